@@ -1,0 +1,13 @@
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+using Utility;
+/// <summary>
+/// About-us view whose behaviour all comes from SettingBaseView.
+/// </summary>
+public class AboutUsView : SettingBaseView
+{
+    public AboutUsView()
+    {
+    }
+}

@@ -1,0 +1,70 @@
+using PureMVC.Interfaces;
+using PureMVC.Patterns;
+
+/// <summary>
+/// Handles the reference-number login page: old-user login, new-user choice, showing the page and
+/// going back.
+/// </summary>
+public class EnterRefNoPageCommand : SimpleCommand {
+	public EnterRefNoPageCommand() {
+		
+	}
+
+	public override void Execute(INotification noti){
+		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		if (noti.Name == PublicNotice.E_OnClickOldUserRefNo) {
+			// The loading page is only shown when a request is sent; offline gives an error pop-up
+			// and no request.
+			if (Server.instance.isNetworking) {
+				string refNo = noti.Body as string;
+				SendNotification (PublicNotice.E_ShowLoadingPage);
+				dataProxy.OTLogin (OnLoginSuccess, LoginErrorCallBack, refNo);
+			} else {
+				SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.network_requries);
+			}
+		} else if (noti.Name == PublicNotice.E_OnClickNewUserRefNo) {
+			dataProxy.OnEnterRefNoClickNewUser ();
+		} else if (noti.Name == PublicNotice.E_ShowEnterRefNoPage) {
+			EnterRefNoPageMediator enterRefNoPageMediator = Facade.RetrieveMediator (PublicNotice.M_EnterRefNoPageMediator) as EnterRefNoPageMediator;
+			if (enterRefNoPageMediator == null) {
+				enterRefNoPageMediator = new EnterRefNoPageMediator ();
+				enterRefNoPageMediator.CreateView (UIRoot.ScreenDeafult);
+				enterRefNoPageMediator.Init ();
+				Facade.RegisterMediator (enterRefNoPageMediator);
+			}
+			enterRefNoPageMediator.Show ();
+			// The page is shown before the name is set, and the name comes from the member already
+			// held by the data proxy.
+			enterRefNoPageMediator.SetOTUserName (dataProxy.GetMember ().username);
+		} else if (noti.Name == PublicNotice.E_BackEnterRefNoPage) {
+			// Going back logs out first so the old login page starts with no member.
+			dataProxy.OnLogout ();
+			SendNotification (PublicNotice.E_ShowOldLoginPage);
+		}
+	}
+
+	private void OnLoginSuccess(){
+		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		dataProxy.OnLoginPageLoginSuccess ();
+	}
+
+	/// <summary>
+	/// Known server error strings get their own handling; any other or empty reply is shown as no
+	/// server response.
+	/// </summary>
+	private void LoginErrorCallBack(string s){
+		if (!string.IsNullOrEmpty (s)) {
+			if (s == "member_not_found") {
+				SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.otmember_not_found);
+			} else if (s == "app_version_obsoleted") {
+				SendNotification (PublicNotice.E_PopUpGoToUpdateApp);
+			} else {
+				SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.null_error);
+			}
+		} else {
+			SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.null_error);
+		}
+		// The loading page is closed on every error path, after the pop-up is sent.
+		SendNotification (PublicNotice.E_CloseLoadingPage);
+	}
+}

@@ -1,0 +1,38 @@
+using PureMVC.Interfaces;
+using PureMVC.Patterns;
+
+/// <summary>
+/// Drives startup: the splash logo, then the first page once the animation ends.
+/// </summary>
+public class EnterSceneCommand : SimpleCommand {
+	public EnterSceneCommand() {
+		
+	}
+
+	public override void Execute(INotification noti){
+		DataProxy dataProxy;
+
+		// The data proxy is created here if missing, so every later command can assume it is
+		// registered.
+		if (!Facade.HasProxy (PublicNotice.P_DataProxy)) {
+			dataProxy = new DataProxy ();
+			Facade.RegisterProxy (dataProxy);
+		} else {
+			dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		}
+
+		if (noti.Name == PublicNotice.E_EnterScene) {
+			dataProxy.OnEnterScene ();
+			LogoMediator logoMediator = new LogoMediator ();
+			Facade.RegisterMediator (logoMediator);
+			logoMediator.CreateView (UIRoot.ScreenDeafult);
+			logoMediator.StartAnimation ();
+		} else if (noti.Name == PublicNotice.E_OnLogoAnimationEnd) {
+			dataProxy.OnLogoAnimationEnd ();
+		} else if (noti.Name == PublicNotice.E_LogoAnimationEndNextAction) {
+			dataProxy.NextPageAction ();
+			// Machine status is shown only after the next page has been chosen.
+			SendNotification (PublicNotice.E_ShowMachineStatus);
+		}
+	}
+}

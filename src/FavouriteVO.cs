@@ -1,0 +1,11 @@
+using UnityEngine;
+using GameFramework;
+
+/// <summary>
+/// Holds a game's name and whether it is a favourite.
+/// </summary>
+public class FavouriteVO
+{
+    public bool isFavourite;
+    public string gameName;
+}

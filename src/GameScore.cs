@@ -1,0 +1,8 @@
+/// <summary>
+/// Pairs a catalogue entry with one score value.
+/// </summary>
+public class GameScore
+{
+    public LocalGameInfo localGameInfo;
+    public int score;
+}

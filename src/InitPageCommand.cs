@@ -1,0 +1,26 @@
+using PureMVC.Interfaces;
+using PureMVC.Patterns;
+
+/// <summary>
+/// Shows the init page, creating and registering its mediator only the first time.
+/// </summary>
+public class InitPageCommand : SimpleCommand {
+	public InitPageCommand() {
+		
+	}
+
+	public override void Execute(INotification noti){
+		if (noti.Name == PublicNotice.E_ShowInitPage) {
+			InitPageMediator initPageMediator;
+			if (Facade.HasMediator (PublicNotice.M_InitPageMediator)) {
+				initPageMediator = Facade.RetrieveMediator (PublicNotice.M_InitPageMediator) as InitPageMediator;
+			} else {
+				initPageMediator = new InitPageMediator ();
+				Facade.RegisterMediator (initPageMediator);
+				initPageMediator.CreateView (UIRoot.ScreenDeafult);
+				initPageMediator.Init ();
+			}
+			initPageMediator.Show ();
+		}
+	}
+}

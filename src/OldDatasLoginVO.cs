@@ -1,0 +1,7 @@
+public class OldDatasLoginVO
+{
+    public OldSaveUploadServerDatas datas;
+    public string username;
+    public string password;
+    public string fbid;
+}

@@ -1,0 +1,14 @@
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+using Utility;
+
+/// <summary>
+/// Empty view on BaseView, with no members of its own.
+/// </summary>
+public class SampleView : BaseView
+{
+    public SampleView()
+    {
+    }
+}

@@ -1,0 +1,4 @@
+public class ServerEditPassword:ServerBaseData
+{
+	public string password;
+}

@@ -1,0 +1,9 @@
+using UnityEngine.Events;
+
+namespace a003_conveyorbelt
+{
+    [System.Serializable]
+    public class OnLevelSelectedEvent : UnityEvent<LevelSelectButtonView>
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using PelraVio;
+
+namespace l003_sailboat {
+	/// <summary>
+	/// Serializable parameterless event so it can be wired in the Inspector.
+	/// </summary>
+	[System.Serializable]
+	public class OnMWaveToBeDestroyEvent : UnityEngine.Events.UnityEvent
+	{
+
+	}
+}

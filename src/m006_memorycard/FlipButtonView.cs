@@ -1,0 +1,52 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+using DG.Tweening;
+using NorviTix;
+using UnityEngine.SceneManagement;
+
+namespace m006_memorycard
+{
+    /**
+     * @brief This class is attached to the UI view that covers the screen.
+     *  It will handle the press events and pass the touch position on.
+     */
+    public class FlipButtonView : GameViewBase
+    {
+        public GameObject flipInstantly;
+        public OnScreenClickedEvent onScreenClickedListener;
+
+        bool canPress;
+        Button fliping;
+
+        public void CreateButton()
+        {
+            canPress = true;
+        }
+
+        protected override void OnPointerDownDelegate(PointerEventData data)
+        {
+            base.OnPointerDownDelegate(data);
+            ScreenClicked();
+        }
+
+        public void ScreenClicked()
+        {
+            if (!canPress) return;
+            
+            Vector3 pos = new Vector3();
+            // Reads the first active touch, so a press with no touches, such as a mouse click,
+            // throws here.
+            pos = Input.GetTouch(0).position;
+            if (onScreenClickedListener != null)
+            {
+                onScreenClickedListener.Invoke(pos);
+            }
+        }
+
+        void OnDestroy() {
+            // Throws if onScreenClickedListener was never assigned.
+            onScreenClickedListener.RemoveAllListeners();
+        }
+    }
+}
