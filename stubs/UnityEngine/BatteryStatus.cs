@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.BatteryStatus (Unity engine).
+namespace UnityEngine
+{
+    public enum BatteryStatus { Unknown = 0, Charging = 1, Discharging = 2, NotCharging = 3, Full = 4 }
+}

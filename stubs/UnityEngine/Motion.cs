@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.Motion (Unity engine): base of animation clips.
+namespace UnityEngine
+{
+    public class Motion : Object { }
+}

@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.RequireComponent (Unity engine): AddComponent adds the required component first when it is missing.
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.ScreenOrientation (Unity engine).
+namespace UnityEngine
+{
+    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+}

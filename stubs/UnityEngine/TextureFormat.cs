@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.TextureFormat (Unity engine).
+namespace UnityEngine
+{
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+}
