@@ -1,0 +1,13 @@
+namespace PureMVC.Interfaces
+{
+	public interface INotifier
+	{
+		void SendNotification(string notificationName);
+
+		void SendNotification(string notificationName, object body);
+
+		void SendNotification(string notificationName, object body, string type);
+
+		void SendNotification(INotification notification);
+	}
+}

@@ -1,0 +1,11 @@
+namespace PureMVC.Interfaces
+{
+	public interface IProxy
+	{
+		string ProxyName { get; }
+
+		void OnRegister();
+
+		void OnRemove();
+	}
+}

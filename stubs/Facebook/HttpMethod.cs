@@ -1,0 +1,8 @@
+// Stand-in for Facebook.Unity.HttpMethod (Facebook SDK for Unity).
+namespace Facebook.Unity
+{
+    public enum HttpMethod
+    {
+        GET
+    }
+}

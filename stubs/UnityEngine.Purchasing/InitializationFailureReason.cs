@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.Purchasing.InitializationFailureReason (Unity IAP).
+namespace UnityEngine.Purchasing
+{
+    public enum InitializationFailureReason
+    {
+        NoProductsAvailable
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for ZXing.BarcodeReader of ZXing.Net's Unity build (Decode of Color32 pixels): hands the pixels to ZXing.Net as RGBA bytes.
+using UnityEngine;
+
+namespace ZXing
+{
+    public class BarcodeReader : BarcodeReaderGeneric
+    {
+        public bool TryHarder
+        {
+            get { return Options.TryHarder; }
+            set { Options.TryHarder = value; }
+        }
+
+        public Result Decode(Color32[] rawColor32, int width, int height)
+        {
+            byte[] rgba = new byte[rawColor32.Length * 4];
+            for (int i = 0; i < rawColor32.Length; i++)
+            {
+                rgba[i * 4] = rawColor32[i].r;
+                rgba[i * 4 + 1] = rawColor32[i].g;
+                rgba[i * 4 + 2] = rawColor32[i].b;
+                rgba[i * 4 + 3] = rawColor32[i].a;
+            }
+            return Decode(rgba, width, height, RGBLuminanceSource.BitmapFormat.RGBA32);
+        }
+    }
+}
