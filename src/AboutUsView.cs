@@ -1,7 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using Utility;
 /// <summary>
 /// About-us view whose behaviour all comes from SettingBaseView.
 /// </summary>

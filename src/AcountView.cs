@@ -1,10 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using JalneVia;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using PublicEnum;
+using static PublicEnum;
 
 /// <summary>
 /// Account page view. It moves the shared scroll rect's content between this page and its

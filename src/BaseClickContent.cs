@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameFramework;
 
 /// <summary>
 /// Base type for click payloads, so handlers can accept any content subtype.

@@ -6,7 +6,6 @@ using PureMVC.Patterns;
 using Newtonsoft.Json;
 using PelraVio;
 using UnityEngine.Purchasing;
-using UnityEngine.Scripting;
 
 public partial class DataProxy : Proxy
 {
@@ -1080,12 +1079,12 @@ public partial class DataProxy : Proxy
         if (IsOTMember)
         {
             // An OT logout switches back to the stored OT local data, resets today's state, then
-            // reloads that member's saved data.
+            // reloads the saved data, leaving out that member's file.
             gameData.localData = gameData.otLocalData;
             OnRestartApp();
             AddAutoLoginRecord(PublicEnum.LoginRecordType.logout);
             SaveLocalData();
-            LoadAllLocalData(AppConst.SaveFolder, null, gameData.localData.currentMember.member.m_id);
+            LoadAllLocalData(AppConst.SaveFolder, null, new string[] { gameData.localData.currentMember.member.m_id });
         }
     }
 

@@ -4,7 +4,6 @@ using PelraVio;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using UnityEngine;
-using static BrainasticServerRequest;
 
 public partial class DataProxy : Proxy, IProxy
 {

@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using UnityEngine;
 using PureMVC.Patterns;
 using PureMVC.Interfaces;
-using GameFramework;
 using Newtonsoft.Json;
-using LitJson;
 using Pathfinding.Serialization.JsonFx;
 using UnityEngine.UI;
 using System.Linq;
-using Google.MiniJSON;
 using DG.Tweening;
 using UnityEngine.Purchasing;
 
-using Transaction = PrdUtil.Transaction;
-using UnityEngine.Networking;
 
 
 public partial class DataProxy : Proxy

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using PureMVC.Patterns;
 using PureMVC.Interfaces;
 using System;
-using AudioSetting = PublicEnum.AudioSetting;
 
 public partial class DataProxy : Proxy, IProxy
 {

@@ -1,8 +1,6 @@
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using UnityEngine;
-using Stores;
-using Kino;
 
 public class DataVersionResetCommand : SimpleCommand
 {

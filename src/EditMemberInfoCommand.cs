@@ -19,11 +19,11 @@ public class EditMemberInfoCommand : SimpleCommand
     {
         if (noti.Name == NotiConst.E_OnClickEditNamePage)
         {
-            DataProxy dataProxy = Facade.RetrieveProxy(ProxyConst.DataProxy) as DataProxy;
+            DataProxy dataProxy = Facade.RetrieveProxy(DataProxy.NAME) as DataProxy;
 
             // A repeated click while the editor is open does nothing, so the view is never created
             // twice.
-            if (!Facade.HasMediator(MediatorConst.EditNameMediator))
+            if (!Facade.HasMediator(EditNameMediator.NAME))
             {
                 EditNameMediator mediator = new EditNameMediator();
                 Facade.RegisterMediator(mediator);
@@ -35,7 +35,7 @@ public class EditMemberInfoCommand : SimpleCommand
         else if (noti.Name == NotiConst.E_EditName)
         {
             string name_display = noti.Body as string;
-            DataProxy dataProxy = Facade.RetrieveProxy(ProxyConst.DataProxy) as DataProxy;
+            DataProxy dataProxy = Facade.RetrieveProxy(DataProxy.NAME) as DataProxy;
 
             // 如果是OT會員
             if (dataProxy.IsOTMember == true)
@@ -100,7 +100,7 @@ public class EditMemberInfoCommand : SimpleCommand
         }
         else if (noti.Name == NotiConst.E_EditMemberInfo)
         {
-            DataProxy dataProxy = Facade.RetrieveProxy(ProxyConst.DataProxy) as DataProxy;
+            DataProxy dataProxy = Facade.RetrieveProxy(DataProxy.NAME) as DataProxy;
             EditProfileVO editProfileVO = noti.Body as EditProfileVO;
 
             // The network is checked first for both member kinds. Offline, even OT members get the
@@ -235,7 +235,7 @@ public class EditMemberInfoCommand : SimpleCommand
     private void OnEditSeccess(DataProxy dataProxy, EditProfileVO editProfileVO)
     {
         // Assumes AcountMediator is registered; the cast result is used without a null check.
-        AcountMediator mediator = Facade.RetrieveMediator(MediatorConst.AcountMediator) as AcountMediator;
+        AcountMediator mediator = Facade.RetrieveMediator(AcountMediator.NAME) as AcountMediator;
         mediator.ProfileUpdate(editProfileVO);
         mediator.CloseEditProfilePage();
     }

@@ -12,23 +12,23 @@ public class EditMemberInfoPopUpCommand : SimpleCommand {
 	}
 
 	public override void Execute(INotification noti){
-		if (noti.Name == PublicNotice.E_PopUpEditMemberInfo) {
+		if (noti.Name == NotiConst.E_PopUpEditMemberInfo) {
 			PopUpMediator popUpMediator;
 			// The pop-up mediator is created and registered on first use, then reused, so repeated
 			// notifications add boxes to one pop-up layer.
-			if(!Facade.HasMediator(PublicNotice.M_PopUpMediator)){
+			if(!Facade.HasMediator(PopUpMediator.NAME)){
 				popUpMediator = new PopUpMediator();
 				Facade.RegisterMediator(popUpMediator);
 				popUpMediator.CreateView(UIRoot.ScreenPopUp);
 				popUpMediator.Init();
 			}
 			else{
-				popUpMediator = Facade.RetrieveMediator(PublicNotice.M_PopUpMediator) as PopUpMediator;
+				popUpMediator = Facade.RetrieveMediator(PopUpMediator.NAME) as PopUpMediator;
 			}
 			popUpMediator.AddPresonalInfoBox(noti.Body as EditProfileVO);
 		}
-		else if (noti.Name == PublicNotice.E_OnCloseEditMemberInfoInLogin) {
-			DataProxy dataProxy = Facade.RetrieveProxy(PublicNotice.P_DataProxy) as DataProxy;
+		else if (noti.Name == NotiConst.E_OnCloseEditMemberInfoInLogin) {
+			DataProxy dataProxy = Facade.RetrieveProxy(DataProxy.NAME) as DataProxy;
 			// Only non-OT members get the skip time stored; OT members carry on without a saved
 			// record.
 			if (!dataProxy.IsOTMember) {
@@ -37,18 +37,18 @@ public class EditMemberInfoPopUpCommand : SimpleCommand {
 			}
 			dataProxy.NextLoginSuccessAction();
 		}
-		else if (noti.Name == PublicNotice.E_CloseEditMemberInfoPopUP){
-			PopUpMediator popUpMediator = Facade.RetrieveMediator(PublicNotice.M_PopUpMediator) as PopUpMediator;
+		else if (noti.Name == NotiConst.E_CloseEditMemberInfoPopUP){
+			PopUpMediator popUpMediator = Facade.RetrieveMediator(PopUpMediator.NAME) as PopUpMediator;
 			popUpMediator.ClosePresonalInfoBox();
 		}
-		else if (noti.Name == PublicNotice.E_OnConfirmEditMemberInfoInLogin) {
+		else if (noti.Name == NotiConst.E_OnConfirmEditMemberInfoInLogin) {
 			EditProfileVO data = noti.Body as EditProfileVO;
-			DataProxy dataProxy = Facade.RetrieveProxy(PublicNotice.P_DataProxy) as DataProxy;
+			DataProxy dataProxy = Facade.RetrieveProxy(DataProxy.NAME) as DataProxy;
 
 			// OT members are not sent to the server; the edited name is kept locally and login
 			// continues at once.
 			if (dataProxy.IsOTMember) {
-				SendNotification (PublicNotice.E_CloseEditMemberInfoPopUP);
+				SendNotification (NotiConst.E_CloseEditMemberInfoPopUP);
 				dataProxy.SetOTMemberDisplayName (data);
 				dataProxy.SetEditProfileVO(data);
 				dataProxy.NextLoginSuccessAction ();
@@ -56,7 +56,7 @@ public class EditMemberInfoPopUpCommand : SimpleCommand {
 				if (Server.instance.isNetworking) {
 					// The pop-up is closed before the request, so a failure reopens it below with
 					// the last saved profile.
-					SendNotification (PublicNotice.E_CloseEditMemberInfoPopUP);
+					SendNotification (NotiConst.E_CloseEditMemberInfoPopUP);
 					Server.instance.EditMemberInfo (dataProxy.GetMember ().m_id, data, (string s) => {
 						bool isSuccess = false;
 						if (!string.IsNullOrEmpty (s)) {
@@ -82,7 +82,7 @@ public class EditMemberInfoPopUpCommand : SimpleCommand {
 						} else {
 							// Every failure reopens the edit pop-up, so the user stays in this
 							// step until an edit succeeds.
-							SendNotification (PublicNotice.E_PopUpEditMemberInfo, dataProxy.GetEditProfileVO ());
+							SendNotification (NotiConst.E_PopUpEditMemberInfo, dataProxy.GetEditProfileVO ());
 						}
 					});
 				} else {
@@ -101,12 +101,12 @@ public class EditMemberInfoPopUpCommand : SimpleCommand {
 	private void OnEditFail(DataProxy dataProxy, EditProfileVO editProfileVO, ErrorType errorType, bool isPopUpClosed = true){
 		if (dataProxy.IsOTMember) {
 			if (!isPopUpClosed) {
-				SendNotification (PublicNotice.E_CloseEditMemberInfoPopUP);
+				SendNotification (NotiConst.E_CloseEditMemberInfoPopUP);
 			}
 			dataProxy.SetEditProfileVO(editProfileVO);
 			dataProxy.NextLoginSuccessAction ();
 		} else {
-			SendNotification (PublicNotice.E_ErrorPopUp, errorType);
+			SendNotification (NotiConst.E_ErrorPopUp, errorType);
 		}
 	}
 }

@@ -11,21 +11,21 @@ public class EnterRefNoPageCommand : SimpleCommand {
 	}
 
 	public override void Execute(INotification noti){
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
-		if (noti.Name == PublicNotice.E_OnClickOldUserRefNo) {
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
+		if (noti.Name == NotiConst.E_OnClickOldUserRefNo) {
 			// The loading page is only shown when a request is sent; offline gives an error pop-up
 			// and no request.
 			if (Server.instance.isNetworking) {
 				string refNo = noti.Body as string;
-				SendNotification (PublicNotice.E_ShowLoadingPage);
+				SendNotification (NotiConst.E_ShowLoadingPage);
 				dataProxy.OTLogin (OnLoginSuccess, LoginErrorCallBack, refNo);
 			} else {
-				SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.network_requries);
+				SendNotification (NotiConst.E_ErrorPopUp, ErrorType.network_requries);
 			}
-		} else if (noti.Name == PublicNotice.E_OnClickNewUserRefNo) {
+		} else if (noti.Name == NotiConst.E_OnClickNewUserRefNo) {
 			dataProxy.OnEnterRefNoClickNewUser ();
-		} else if (noti.Name == PublicNotice.E_ShowEnterRefNoPage) {
-			EnterRefNoPageMediator enterRefNoPageMediator = Facade.RetrieveMediator (PublicNotice.M_EnterRefNoPageMediator) as EnterRefNoPageMediator;
+		} else if (noti.Name == NotiConst.E_ShowEnterRefNoPage) {
+			EnterRefNoPageMediator enterRefNoPageMediator = Facade.RetrieveMediator (EnterRefNoPageMediator.NAME) as EnterRefNoPageMediator;
 			if (enterRefNoPageMediator == null) {
 				enterRefNoPageMediator = new EnterRefNoPageMediator ();
 				enterRefNoPageMediator.CreateView (UIRoot.ScreenDeafult);
@@ -36,15 +36,15 @@ public class EnterRefNoPageCommand : SimpleCommand {
 			// The page is shown before the name is set, and the name comes from the member already
 			// held by the data proxy.
 			enterRefNoPageMediator.SetOTUserName (dataProxy.GetMember ().username);
-		} else if (noti.Name == PublicNotice.E_BackEnterRefNoPage) {
+		} else if (noti.Name == NotiConst.E_BackEnterRefNoPage) {
 			// Going back logs out first so the old login page starts with no member.
 			dataProxy.OnLogout ();
-			SendNotification (PublicNotice.E_ShowOldLoginPage);
+			SendNotification (NotiConst.E_ShowOldLoginPage);
 		}
 	}
 
 	private void OnLoginSuccess(){
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		dataProxy.OnLoginPageLoginSuccess ();
 	}
 
@@ -55,16 +55,16 @@ public class EnterRefNoPageCommand : SimpleCommand {
 	private void LoginErrorCallBack(string s){
 		if (!string.IsNullOrEmpty (s)) {
 			if (s == "member_not_found") {
-				SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.otmember_not_found);
+				SendNotification (NotiConst.E_ErrorPopUp, ErrorType.otmember_not_found);
 			} else if (s == "app_version_obsoleted") {
-				SendNotification (PublicNotice.E_PopUpGoToUpdateApp);
+				SendNotification (NotiConst.E_PopUpGoToUpdateApp);
 			} else {
-				SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.null_error);
+				SendNotification (NotiConst.E_ErrorPopUp, ErrorType.null_error);
 			}
 		} else {
-			SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.null_error);
+			SendNotification (NotiConst.E_ErrorPopUp, ErrorType.null_error);
 		}
 		// The loading page is closed on every error path, after the pop-up is sent.
-		SendNotification (PublicNotice.E_CloseLoadingPage);
+		SendNotification (NotiConst.E_CloseLoadingPage);
 	}
 }

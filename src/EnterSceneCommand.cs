@@ -14,25 +14,25 @@ public class EnterSceneCommand : SimpleCommand {
 
 		// The data proxy is created here if missing, so every later command can assume it is
 		// registered.
-		if (!Facade.HasProxy (PublicNotice.P_DataProxy)) {
+		if (!Facade.HasProxy (DataProxy.NAME)) {
 			dataProxy = new DataProxy ();
 			Facade.RegisterProxy (dataProxy);
 		} else {
-			dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+			dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		}
 
-		if (noti.Name == PublicNotice.E_EnterScene) {
+		if (noti.Name == NotiConst.E_EnterScene) {
 			dataProxy.OnEnterScene ();
 			LogoMediator logoMediator = new LogoMediator ();
 			Facade.RegisterMediator (logoMediator);
 			logoMediator.CreateView (UIRoot.ScreenDeafult);
 			logoMediator.StartAnimation ();
-		} else if (noti.Name == PublicNotice.E_OnLogoAnimationEnd) {
+		} else if (noti.Name == NotiConst.E_OnLogoAnimationEnd) {
 			dataProxy.OnLogoAnimationEnd ();
-		} else if (noti.Name == PublicNotice.E_LogoAnimationEndNextAction) {
+		} else if (noti.Name == NotiConst.E_LogoAnimationEndNextAction) {
 			dataProxy.NextPageAction ();
 			// Machine status is shown only after the next page has been chosen.
-			SendNotification (PublicNotice.E_ShowMachineStatus);
+			SendNotification (NotiConst.E_ShowMachineStatus);
 		}
 	}
 }

@@ -14,7 +14,7 @@ public class ErrorPopupCommand : SimpleCommand {
 		ErrorType errorType = (ErrorType)noti.Body;
 
 		if (errorType == ErrorType.no_network_error) {
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				title = "無法連接網絡",
 				message = "此功能需要網絡連線，請先開啟網絡功能。",
 				buttonCallbacks = new ActionStringPair[]{
@@ -22,7 +22,7 @@ public class ErrorPopupCommand : SimpleCommand {
 				}
 			});
 		} else if (errorType == ErrorType.function_disabled) {
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				title = "錯誤",
 				message = "功能已停止使用。",
 				buttonCallbacks = new ActionStringPair[]{
@@ -31,21 +31,21 @@ public class ErrorPopupCommand : SimpleCommand {
 			});
 		} else if (errorType == ErrorType.member_not_found_or_wrong_password) {
 			// This and the next message have no title, unlike the others.
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				message = "找不到此帳戶或密碼不正確，請重新輸入。",
 				buttonCallbacks = new ActionStringPair[]{
 					new ActionStringPair () { name = "確認" }
 				}
 			});
 		} else if (errorType == ErrorType.otmember_not_found) {
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				message = "參考編號錯誤",
 				buttonCallbacks = new ActionStringPair[]{
 					new ActionStringPair () { name = "確認" }
 				}
 			});
 		} else if (errorType == ErrorType.normal_error) {
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				title = "錯誤",
 				message = "發生錯誤，請重新嘗試。",
 				buttonCallbacks = new ActionStringPair[]{
@@ -53,7 +53,7 @@ public class ErrorPopupCommand : SimpleCommand {
 				}
 			});
 		} else if (errorType == ErrorType.null_error) {
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				title = "錯誤",
 				message = "伺服器沒有回應，請重新嘗試。",
 				buttonCallbacks = new ActionStringPair[]{
@@ -61,7 +61,7 @@ public class ErrorPopupCommand : SimpleCommand {
 				}
 			});
 		} else if (errorType == ErrorType.unknown_error) {
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				title = "錯誤",
 				message = "無法連接伺服器，請重新嘗試。",
 				buttonCallbacks = new ActionStringPair[]{
@@ -69,7 +69,7 @@ public class ErrorPopupCommand : SimpleCommand {
 				}
 			});
 		} else if (errorType == ErrorType.app_error) {
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				title = "應用程式錯誤",
 				message = "請完全關閉應用程式，重新起動再嘗試。",
 				buttonCallbacks = new ActionStringPair[]{
@@ -77,7 +77,7 @@ public class ErrorPopupCommand : SimpleCommand {
 				}
 			});
 		} else if (errorType == ErrorType.member_not_found) {
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				title = "錯誤",
 				message = "找不到此帳戶，請重新輸入。",
 				buttonCallbacks = new ActionStringPair[]{
@@ -87,7 +87,7 @@ public class ErrorPopupCommand : SimpleCommand {
 		} else if (errorType == ErrorType.network_requries) {
 			// Same text as no_network_error minus the final full stop; both are kept as separate
 			// types.
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				title = "無法連接網絡",
 				message = "此功能需要網絡連線，請先開啟網絡功能",
 				buttonCallbacks = new ActionStringPair[]{
@@ -95,7 +95,7 @@ public class ErrorPopupCommand : SimpleCommand {
 				}
 			});
 		} else if (errorType == ErrorType.facebook_account_error) {
-			SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+			SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 				title = "登入錯誤",
 				message = "無法連結Facebook，請重試。",
 				buttonCallbacks = new ActionStringPair[]{

@@ -11,16 +11,16 @@ public class FBConnectCommand : SimpleCommand {
 	}
 
 	public override void Execute(INotification noti){
-		if (noti.Name == PublicNotice.E_ConnectFacebookInAcountPage) {
+		if (noti.Name == NotiConst.E_ConnectFacebookInAcountPage) {
 			this.FBConnect (this.OnConnectFBSuccessInAcountPage);
-		} else if (noti.Name == PublicNotice.E_ConnectFBInLinkPage) {
+		} else if (noti.Name == NotiConst.E_ConnectFBInLinkPage) {
 			this.FBConnect (this.OnConnectFBSuccessInLinkPage);
 		}
 	}
 
 	private void FBConnect(System.Action onSuccess){
 		if (Server.instance.isNetworking) {
-			SendNotification (PublicNotice.E_ShowLoadingPage);
+			SendNotification (NotiConst.E_ShowLoadingPage);
 			FBController.instance.Login (delegate (FBController.FBUserInfo fbUserInfo) {
 				// Network is checked again after Facebook login because it may have dropped while
 				// the login was open.
@@ -28,12 +28,12 @@ public class FBConnectCommand : SimpleCommand {
 					// Without an access token there is nothing to send to the server, so this is
 					// treated as a Facebook error.
 					if (fbUserInfo != null && fbUserInfo.accessToken != null) {
-						DataProxy dataProxy = (Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy);
+						DataProxy dataProxy = (Facade.RetrieveProxy (DataProxy.NAME) as DataProxy);
 						Member member = dataProxy.GetMember();
 						Server.instance.MemberConnectFb (member.m_id, fbUserInfo.fbLoginUserData.fbid, fbUserInfo.accessToken.TokenString, delegate (string s) {
 							// The loading page is closed as soon as the server answers, before any
 							// result pop-up.
-							SendNotification (PublicNotice.E_CloseLoadingPage);
+							SendNotification (NotiConst.E_CloseLoadingPage);
 							if (!string.IsNullOrEmpty (s)) {
 								ServerConnectFacebookData data = PelraVio.JsonHandler.Deserialize<ServerConnectFacebookData> (s);
 								if (data != null) {
@@ -45,7 +45,7 @@ public class FBConnectCommand : SimpleCommand {
 											// The updated member is saved locally before the
 											// success pop-up so the link survives a restart.
 											dataProxy.SaveLocalData ();
-											SendNotification (PublicNotice.E_PopUpMessageBoxToNextAction, new PopUpVO () {
+											SendNotification (NotiConst.E_PopUpMessageBoxToNextAction, new PopUpVO () {
 												title = "連結成功",
 												message = "你的Facebook已成功連結智活無限。",
 												buttonCallbacks = new ActionStringPair[]{
@@ -60,7 +60,7 @@ public class FBConnectCommand : SimpleCommand {
 										// Only "member_not_found" and "in_use" get their own
 										// messages; other error strings get the general error.
 										if (data.error == "member_not_found") {
-											SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+											SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 												title = "錯誤",
 												message = "找不到用戶",
 												buttonCallbacks = new ActionStringPair[]{
@@ -68,7 +68,7 @@ public class FBConnectCommand : SimpleCommand {
 												}
 											});
 										} else if (data.error == "in_use") {
-											SendNotification (PublicNotice.E_PopUpMessageBox, new PopUpVO () {
+											SendNotification (NotiConst.E_PopUpMessageBox, new PopUpVO () {
 												title = "錯誤",
 												message = "Facebook帳戶已被使用",
 												buttonCallbacks = new ActionStringPair[]{
@@ -76,29 +76,29 @@ public class FBConnectCommand : SimpleCommand {
 												}
 											});
 										} else {
-											SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.normal_error);
+											SendNotification (NotiConst.E_ErrorPopUp, ErrorType.normal_error);
 										}
 									} else {
-										SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.normal_error);
+										SendNotification (NotiConst.E_ErrorPopUp, ErrorType.normal_error);
 									}
 								} else {
-									SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.normal_error);
+									SendNotification (NotiConst.E_ErrorPopUp, ErrorType.normal_error);
 								}
 							} else {
-								SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.null_error);
+								SendNotification (NotiConst.E_ErrorPopUp, ErrorType.null_error);
 							}
 						});
 					} else {
-						SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.facebook_account_error);
-						SendNotification (PublicNotice.E_CloseLoadingPage);
+						SendNotification (NotiConst.E_ErrorPopUp, ErrorType.facebook_account_error);
+						SendNotification (NotiConst.E_CloseLoadingPage);
 					}
 				} else {
-					SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.no_network_error);
-					SendNotification (PublicNotice.E_CloseLoadingPage);
+					SendNotification (NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
+					SendNotification (NotiConst.E_CloseLoadingPage);
 				}
 			});
 		} else {
-			SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.no_network_error);
+			SendNotification (NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
 		}
 	}
 
@@ -110,8 +110,8 @@ public class FBConnectCommand : SimpleCommand {
 	/// Finishes login from the link page, then removes that page's mediator.
 	/// </summary>
 	private void OnConnectFBSuccessInLinkPage(){
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		dataProxy.OnLoginPageLoginSuccess();
-		Facade.RemoveMediator (PublicNotice.M_LinkPageMediator);
+		Facade.RemoveMediator (LinkPageMediator.NAME);
 	}
 }

@@ -10,50 +10,50 @@ public class ForgetPasswordCommand : SimpleCommand {
 	}
 
 	public override void Execute(INotification noti){
-		if (noti.Name == PublicNotice.E_ForgetPassword) {
+		if (noti.Name == NotiConst.E_ForgetPassword) {
 			if (Server.instance.isNetworking) {
-				SendNotification (PublicNotice.E_ShowLoadingPage);
+				SendNotification (NotiConst.E_ShowLoadingPage);
 				Server.instance.MemberResetPwRequest(noti.Body as string, (string s)=>{
 					if(!string.IsNullOrEmpty(s)){
 						// The mediator is taken when the reply arrives; the page is expected to
 						// still be registered.
-						ForgetPasswordMediator forgetPasswordMediator = Facade.RetrieveMediator(PublicNotice.M_ForgetPasswordMediator) as ForgetPasswordMediator;
+						ForgetPasswordMediator forgetPasswordMediator = Facade.RetrieveMediator(ForgetPasswordMediator.NAME) as ForgetPasswordMediator;
 						ServerVerifyingLogin data = PelraVio.JsonHandler.Deserialize<ServerVerifyingLogin>(s);
 						if(data != null){
 							if(!string.IsNullOrEmpty(data.done)){
 								forgetPasswordMediator.Hide();
-								SendNotification(PublicNotice.E_ShowRequestResetVerify, data.GetVerifyingLogin());
+								SendNotification(NotiConst.E_ShowRequestResetVerify, data.GetVerifyingLogin());
 
 							} else if(!string.IsNullOrEmpty(data.error)){
 								if(data.error == "member_not_found"){
-									SendNotification(PublicNotice.E_ErrorPopUp, ErrorType.member_not_found);
+									SendNotification(NotiConst.E_ErrorPopUp, ErrorType.member_not_found);
 								} else if(data.error == "exceed_reset_limit"){
-									SendNotification(PublicNotice.E_ShowResetOver);
+									SendNotification(NotiConst.E_ShowResetOver);
 									forgetPasswordMediator.Hide();
 								} else if(data.error == "exceed_limits"){
-									SendNotification(PublicNotice.E_ShowResetOver);
+									SendNotification(NotiConst.E_ShowResetOver);
 									forgetPasswordMediator.Hide();
 								}
 							} else {
-								SendNotification(PublicNotice.E_ErrorPopUp, ErrorType.normal_error);
+								SendNotification(NotiConst.E_ErrorPopUp, ErrorType.normal_error);
 							}
 						} else {
-							SendNotification(PublicNotice.E_ErrorPopUp, ErrorType.null_error);
+							SendNotification(NotiConst.E_ErrorPopUp, ErrorType.null_error);
 						}
 					} else {
-						SendNotification(PublicNotice.E_ErrorPopUp, ErrorType.null_error);
+						SendNotification(NotiConst.E_ErrorPopUp, ErrorType.null_error);
 					}
 					// Runs after every reply, so the loading page always closes once the server
 					// answers.
-					SendNotification (PublicNotice.E_CloseLoadingPage);
+					SendNotification (NotiConst.E_CloseLoadingPage);
 				});
 			} else {
-				SendNotification (PublicNotice.E_ErrorPopUp, ErrorType.no_network_error);
+				SendNotification (NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
 			}
-		}else if(noti.Name == PublicNotice.E_ShowForgetPassword){
+		}else if(noti.Name == NotiConst.E_ShowForgetPassword){
 			// The page is only created and shown if not registered yet; a second request does
 			// nothing.
-			if(!Facade.HasMediator(PublicNotice.M_ForgetPasswordMediator)){
+			if(!Facade.HasMediator(ForgetPasswordMediator.NAME)){
 				ForgetPasswordMediator forgetPasswordMediator = new ForgetPasswordMediator();
 				Facade.RegisterMediator(forgetPasswordMediator);
 				forgetPasswordMediator.CreateView(UIRoot.ScreenDeafult);

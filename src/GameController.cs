@@ -1,4 +1,3 @@
-using EvneRix.Native;
 using System;
 using System.Collections;
 using System.Collections.Generic;

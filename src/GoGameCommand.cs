@@ -18,7 +18,7 @@ public class GoGameCommand : SimpleCommand {
 
 	public override void Execute(INotification noti){
 		EnterGameVO enterGameVO = noti.Body as EnterGameVO;
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		dataProxy.SetEnterGameVO (enterGameVO);
 
 		// Server sending is stopped before the game loads; the return path goes through the data
@@ -26,7 +26,7 @@ public class GoGameCommand : SimpleCommand {
 		Server.instance.StopSendToServer ();
 
 		if (enterGameVO.gameSplashVO.trainingProgress != null) {
-			TrainingPageMediator trainingPageMediator = Facade.RetrieveMediator (PublicNotice.M_TrainingPageMediator) as TrainingPageMediator;
+			TrainingPageMediator trainingPageMediator = Facade.RetrieveMediator (TrainingPageMediator.NAME) as TrainingPageMediator;
 			trainingPageMediator.CloseMiniProgressBar ();
 		}
 
@@ -53,11 +53,11 @@ public class GoGameCommand : SimpleCommand {
 	private void OnBackToApp(List<GameObject> goBackground){
 		OnExitGame (goBackground, (bool isDailyUpdated) => {
 			if (isDailyUpdated) {
-				DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+				DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 				dataProxy.OnRestartApp ();
-				SendNotification (PublicNotice.E_LoginToMainPage);
+				SendNotification (NotiConst.E_LoginToMainPage);
 			} else {
-				SendNotification (PublicNotice.E_ExitGameToMainPage);
+				SendNotification (NotiConst.E_ExitGameToMainPage);
 			}
 			// The old backgrounds fade out only after the main page notification is sent, covering
 			// the change.
@@ -69,13 +69,13 @@ public class GoGameCommand : SimpleCommand {
 	}
 
 	private void OnLoadComplete(){
-		SendNotification (PublicNotice.E_DestroyAll);
+		SendNotification (NotiConst.E_DestroyAll);
 	}
 
 	private void OnRecordReady(TrainingGameRecord trainingGameRecord){
 		// The progress before the game is read before the record is passed on, which updates it.
 		float lastProgress = 0f;
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		if (dataProxy.GetEnterGameVO ().currentTrainingProgress != null) {
 			if (dataProxy.GetEnterGameVO ().currentTrainingProgress.progress.HasValue) {
 				lastProgress = dataProxy.GetEnterGameVO ().currentTrainingProgress.progress.Value;
@@ -102,23 +102,23 @@ public class GoGameCommand : SimpleCommand {
 	private void OnNextTraining(List<GameObject> goBackground){
 		OnExitGame (goBackground, (bool isDailyUpdated) => {
 			if (isDailyUpdated) {
-				DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+				DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 				dataProxy.OnRestartApp ();
-				SendNotification (PublicNotice.E_LoginToMainPage);
+				SendNotification (NotiConst.E_LoginToMainPage);
 			} else {
-				SendNotification (PublicNotice.E_CompleteGameAndNextTrainingToMainPage);
+				SendNotification (NotiConst.E_CompleteGameAndNextTrainingToMainPage);
 			}
 			this.BackgroundFadeOut (goBackground);
 		});
 	}
 
 	private void OnTutorialProgressUpdate(string gameName, List<int> tutorialProgress){
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		dataProxy.UploadTutorialProgress (gameName, tutorialProgress);
 	}
 
 	private void OnContinueGame(){
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		GameController.instance.SetData (dataProxy.UpdateEnterGameVO ());
 	}
 
@@ -151,7 +151,7 @@ public class GoGameCommand : SimpleCommand {
 				goBackground.transform.SetParent (UIRoot.ScreenPopUp, false);
 			}
 		}
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		dataProxy.OnExitGame (onRecordReadyUploaded);
 	}
 }

@@ -10,10 +10,10 @@ public class InitPageCommand : SimpleCommand {
 	}
 
 	public override void Execute(INotification noti){
-		if (noti.Name == PublicNotice.E_ShowInitPage) {
+		if (noti.Name == NotiConst.E_ShowInitPage) {
 			InitPageMediator initPageMediator;
-			if (Facade.HasMediator (PublicNotice.M_InitPageMediator)) {
-				initPageMediator = Facade.RetrieveMediator (PublicNotice.M_InitPageMediator) as InitPageMediator;
+			if (Facade.HasMediator (InitPageMediator.NAME)) {
+				initPageMediator = Facade.RetrieveMediator (InitPageMediator.NAME) as InitPageMediator;
 			} else {
 				initPageMediator = new InitPageMediator ();
 				Facade.RegisterMediator (initPageMediator);

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Text;
 using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
-using UnityEngine.Networking;
 using PelraVio;
 
 public class JsonFxDemo : MonoBehaviour

@@ -12,10 +12,10 @@ public class LeaderBoardPageCommand : SimpleCommand {
 	}
 
 	public override void Execute(INotification noti){
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		if (Server.instance.isNetworking) {
 			// The top block is only used online and is removed once the photos return.
-			SendNotification (PublicNotice.E_PopUpActiveTopBlock);
+			SendNotification (NotiConst.E_PopUpActiveTopBlock);
 			Server.instance.GetMemberLeaderBoard (dataProxy.GetMember ().m_id, (string s) => {
 				// An empty or unparsed reply leaves the old leaderboard data in place.
 				if (!string.IsNullOrEmpty (s)) {
@@ -26,7 +26,7 @@ public class LeaderBoardPageCommand : SimpleCommand {
 				}
 				dataProxy.RequestLeaderBoardPhoto (delegate (DownloadImageGroupVO imageGroup) {
 					this.ShowLeaderBoard (imageGroup);
-					SendNotification (PublicNotice.E_PopUpDisactiveTopBlock);
+					SendNotification (NotiConst.E_PopUpDisactiveTopBlock);
 				});
 			});
 		} else {
@@ -41,7 +41,7 @@ public class LeaderBoardPageCommand : SimpleCommand {
 	}
 
 	private void ShowLeaderBoard(DownloadImageGroupVO downloadImageGroupVO){
-		DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 		// Nothing happens when a mediator named "LeaderBroadMediator" is already registered.
 		if (!Facade.HasMediator ("LeaderBroadMediator")) {
 			LeaderBoardMediator leaderBoardMediator = new LeaderBoardMediator ();

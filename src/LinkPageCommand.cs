@@ -11,17 +11,17 @@ public class LinkPageCommand : SimpleCommand {
 	}
 
 	public override void Execute(INotification noti){
-		if (noti.Name == PublicNotice.E_LinkingPage) {
+		if (noti.Name == NotiConst.E_ShowLinkPage) {
 			LinkPageMediator linkPageMediator;
-			if (!Facade.HasMediator (PublicNotice.M_LinkPageMediator)) {
+			if (!Facade.HasMediator (LinkPageMediator.NAME)) {
 				linkPageMediator = new LinkPageMediator ();
 				Facade.RegisterMediator(linkPageMediator);
 				linkPageMediator.CreateView (UIRoot.ScreenDeafult);
 				linkPageMediator.Init ();
 			} else {
-				linkPageMediator = Facade.RetrieveMediator (PublicNotice.M_LinkPageMediator) as LinkPageMediator;
+				linkPageMediator = Facade.RetrieveMediator (LinkPageMediator.NAME) as LinkPageMediator;
 			}
-			DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+			DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 			List<VerifyingLogin> verifyingLogins = dataProxy.GetVerifyingLogins ();
 			// A null list is passed on as null, not as an empty array.
 			if (verifyingLogins != null) {
@@ -31,19 +31,19 @@ public class LinkPageCommand : SimpleCommand {
 			}
 			linkPageMediator.Show ();
 
-		} else if (noti.Name == PublicNotice.E_ShowLinkEmailPage) {
-			DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		} else if (noti.Name == NotiConst.E_ShowLinkEmailPage) {
+			DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 			LinkVerifyMediator linkVerifyMediator = GetLinkVerifyMediator ();
 			// The verify page is shown before its login data is set.
 			linkVerifyMediator.Show ();
 			linkVerifyMediator.SetVerifyLogin (dataProxy.GetVerifyingLogin("email"), PublicEnum.VerifyLoginType.email);
-		} else if (noti.Name == PublicNotice.E_ShowLinkPhonePage) {
-			DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		} else if (noti.Name == NotiConst.E_ShowLinkPhonePage) {
+			DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 			LinkVerifyMediator linkVerifyMediator = GetLinkVerifyMediator ();
 			linkVerifyMediator.Show ();
 			linkVerifyMediator.SetVerifyLogin (dataProxy.GetVerifyingLogin("phone"), PublicEnum.VerifyLoginType.phone);
-		} else if (noti.Name == PublicNotice.E_OnLinkPageBackToLoginPage) {
-			DataProxy dataProxy = Facade.RetrieveProxy (PublicNotice.P_DataProxy) as DataProxy;
+		} else if (noti.Name == NotiConst.E_OnLinkPageBackToLoginPage) {
+			DataProxy dataProxy = Facade.RetrieveProxy (DataProxy.NAME) as DataProxy;
 			// Going back clears the game data.
 			dataProxy.gameData = null;
 		}
@@ -55,13 +55,13 @@ public class LinkPageCommand : SimpleCommand {
 	/// </summary>
 	private LinkVerifyMediator GetLinkVerifyMediator(){
 		LinkVerifyMediator linkVerifyMediator;
-		if (!Facade.HasMediator (PublicNotice.M_LinkVerifyMediator)) {
+		if (!Facade.HasMediator (LinkVerifyMediator.NAME)) {
 			linkVerifyMediator = new LinkVerifyMediator ();
 			Facade.RegisterMediator(linkVerifyMediator);
 			linkVerifyMediator.CreateView (UIRoot.ScreenDeafult);
 			linkVerifyMediator.Init ();
 		} else {
-			linkVerifyMediator = Facade.RetrieveMediator (PublicNotice.M_LinkVerifyMediator) as LinkVerifyMediator;
+			linkVerifyMediator = Facade.RetrieveMediator (LinkVerifyMediator.NAME) as LinkVerifyMediator;
 		}
 		return linkVerifyMediator;
 	}

@@ -69,7 +69,7 @@ public class LoginMediator : Mediator, IMediator
 
         // Register, QR login and forgot password leave this page registered, so it stays beneath
         // whatever those screens show.
-        SendNotification(NotificationList.UI.E_ShowRegisterPage);
+        SendNotification(NotiConst.E_ShowRegisterPage);
     }
 
     private void OnBack()
@@ -79,7 +79,7 @@ public class LoginMediator : Mediator, IMediator
 
         // The next page is requested before this mediator removes itself. Removing first would
         // send the notification from a mediator no longer registered with the facade.
-        SendNotification(NotificationList.UI.E_ShowInitPage);
+        SendNotification(NotiConst.E_ShowInitPage);
         Facade.RemoveMediator(NAME);
     }
 
@@ -88,7 +88,7 @@ public class LoginMediator : Mediator, IMediator
         if (Debugger.IsShowLog(Debugger.LogType.Mediator))
             Debugger.Log(Debugger.LogType.Mediator, "LoginMediator::OnQRLogin");
 
-        SendNotification(NotificationList.UI.E_ShowQRLogin);
+        SendNotification(NotiConst.E_ShowQRLogin);
     }
 
     private void OnForgotPassword()
@@ -96,7 +96,7 @@ public class LoginMediator : Mediator, IMediator
         if (Debugger.IsShowLog(Debugger.LogType.Mediator))
             Debugger.Log(Debugger.LogType.Mediator, "LoginMediator::OnForgotPassword");
 
-        SendNotification(NotificationList.UI.E_ShowForgetPassword);
+        SendNotification(NotiConst.E_ShowForgetPassword);
     }
 
     private void OnFBLogin()
@@ -104,7 +104,7 @@ public class LoginMediator : Mediator, IMediator
         if (Debugger.IsShowLog(Debugger.LogType.Mediator))
             Debugger.Log(Debugger.LogType.Mediator, "LoginMediator::OnFBLogin");
 
-        SendNotification(NotificationList.UI.E_LoginPageFBLogin);
+        SendNotification(NotiConst.E_LoginPageFBLogin);
     }
 
     private void OnLogin(string username, string password)
@@ -114,7 +114,7 @@ public class LoginMediator : Mediator, IMediator
 
         // Only the normalized username and a hash of the password travel in the notification; the
         // raw password never leaves this method. "Bob " and "bob" are sent as the same account.
-        SendNotification(NotificationList.UI.E_LoginPageLogin, new LoginDataVO(username.Trim().ToLower(), PelraVio.Sec.GetHashString(password)));
+        SendNotification(NotiConst.E_LoginPageLogin, new LoginDataVO(username.Trim().ToLower(), PelraVio.Sec.GetHashString(password)));
     }
 
     private void OnOldLogin()
@@ -124,7 +124,7 @@ public class LoginMediator : Mediator, IMediator
 
         // Switching to the old login page removes this mediator. Coming back means registering and
         // creating it again.
-        SendNotification(NotificationList.UI.E_ShowOldLoginPage);
+        SendNotification(NotiConst.E_ShowOldLoginPage);
         Facade.RemoveMediator(NAME);
     }
 

@@ -71,6 +71,6 @@ public class LogoMediator : Mediator, IMediator
 
         // Sent through the facade so the startup flow can move on once the animation finishes. The
         // log text above repeats the StartAnimation label.
-        Facade.SendNotification(NotificationList.UI.E_OnLogoAnimationEnd);
+        Facade.SendNotification(NotiConst.E_OnLogoAnimationEnd);
     }
 }

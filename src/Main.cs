@@ -3,19 +3,13 @@ using UnityEngine.SceneManagement;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Newtonsoft.Json;
-using EasyMobile;
 using System.Security.Cryptography;
 using System;
-using Models;
-using Models.Auto;
 using DG.Tweening;
 using System.Collections.Generic;
-using SimpleJSON;
-using PagedList;
 using UnityEngine.UI.Extensions;
 using System.Linq;
 using UnityEngine.EventSystems;
-using SimpleJSON;
 
 /// <summary>
 /// Developer test screen: picks a game scene and level, builds an EnterGameVO with simulated

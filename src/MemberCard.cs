@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using PelraVio;
 using System;
-using UnityEngine.Assertions;
-using PublicEnum;
+using static PublicEnum;
 
 /// <summary>
 /// Holds one player's server-side profile alongside the records still waiting to be uploaded; most
@@ -190,11 +189,11 @@ public class MemberCard
         // The comparer never returns 0, so equal BPIs keep no stable order between runs.
         temp.Sort(delegate (ScopeBPIsRecord a, ScopeBPIsRecord b)
         {
-            if (a .scopeName == ScopeKeyShort.mvi.ToString())
+            if (a .scopeName == ScopeKey.mvi.ToString())
             {
                 return -1;
             }
-            if (b .scopeName == ScopeKeyShort.mvi.ToString())
+            if (b .scopeName == ScopeKey.mvi.ToString())
             {
                 return 1;
             }

@@ -107,7 +107,7 @@ public class MenuBarMediator : Mediator, IMediator
 
         // The index is passed straight to the page jump with no range check. The view's button
         // order must match the page order.
-        SendNotification(NotificationList.UI.E_JumpPage, index);
+        SendNotification(NotiConst.E_JumpPage, index);
     }
 
     public void ChangeIndex(int index)

@@ -71,7 +71,7 @@ public class OldLoginMediator : Mediator, IMediator
             Debugger.Log(Debugger.LogType.Mediator, "OldLoginMediator::OnBack");
 
         // Going back reopens the main login page and then removes this mediator.
-        SendNotification(NotificationList.UI.E_ShowLoginPage);
+        SendNotification(NotiConst.E_ShowLoginPage);
         Facade.RemoveMediator(NAME);
     }
 
@@ -82,7 +82,7 @@ public class OldLoginMediator : Mediator, IMediator
 
         // The username is trimmed and lower-cased and the password is hashed, exactly as in
         // LoginMediator, so both pages produce identical credentials.
-        SendNotification(NotificationList.UI.E_LoginPageLogin, new LoginDataVO(username.Trim().ToLower(), PelraVio.Sec.GetHashString(password)));
+        SendNotification(NotiConst.E_LoginPageLogin, new LoginDataVO(username.Trim().ToLower(), PelraVio.Sec.GetHashString(password)));
     }
 
     private void OnForgotPassword()
@@ -93,7 +93,7 @@ public class OldLoginMediator : Mediator, IMediator
         // Unlike LoginMediator, this page removes itself before opening forgot password, so it
         // does not stay beneath that screen.
         Facade.RemoveMediator(NAME);
-        SendNotification(NotificationList.UI.E_ShowForgetPassword);
+        SendNotification(NotiConst.E_ShowForgetPassword);
     }
 
     public void Show()

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
-using PagedList;
 using DG.Tweening;
 
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
-using PagedList;
-using MiniJSON;
 
 public class OnClickConfirmQuestionCommand : SimpleCommand 
 {

@@ -1,8 +1,7 @@
 using UnityEngine;
-using MobileBackend.Core.Model;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
-using PublicEnum;
+using static PublicEnum;
 using PelraVio;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using PureMVC.Patterns;
 using PureMVC.Interfaces;
-using PublicEnum;
+using static PublicEnum;
 using PelraVio;
 using UnityEngine;
 

@@ -1,12 +1,9 @@
 using PureMVC.Patterns;
 using PureMVC.Interfaces;
-using PublicEnum;
+using static PublicEnum;
 using PelraVio;
 using UnityEngine;
 using PureMVC.Core;
-using MobileBackend.Core.Router;
-using MobileBackend.Core.Request;
-using MobileBackend.Core.Model;
 /// <summary>
 /// Sends an edited reminder setting to the server and stores it locally only when the server
 /// confirms it for this member.

@@ -1,8 +1,7 @@
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
-using PelraVio.UI;
 using UnityEngine;
-using PublicEnum;
+using static PublicEnum;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -204,7 +203,7 @@ public class PageActiveCommand : SimpleCommand
                     trainingPageMediator.SetProgress(endTrainingTarget.GetTodayTrainingProgress(), dataproxy.GetUIProgress());                    
                 }
 
-                if (dataproxy.enterTrainingPageMode == EnterTrainingPageMode.E_ArrivePage)
+                if (dataproxy.enterTrainingPageMode == EnterTrainingPageMode.E_LoginToMainPage)
                 {
                     if (endGameDataGroup.todayQuestionCount > 0)
                     {

@@ -72,12 +72,12 @@ public class PageGroupMediator : Mediator, IMediator
 
     private void OnValueChange(float value)
     {
-        SendNotification(NotificationList.UI.E_PageGroupScrollValueChange, value);
+        SendNotification(NotiConst.E_PageGroupScrollValueChange, value);
     }
 
     private void OnPageActive(DragPageInfo dragPageInfo)
     {
-        SendNotification(NotificationList.UI.E_PageActive, dragPageInfo);
+        SendNotification(NotiConst.E_PageActive, dragPageInfo);
     }
 
     public void JumpPage(int index)
@@ -105,12 +105,12 @@ public class PageGroupMediator : Mediator, IMediator
     public void OnNoInputTrigger()
     {
         // The view's idle trigger becomes the regular-update notification.
-        SendNotification(NotificationList.UI.E_RegularUpdate);
+        SendNotification(NotiConst.E_RegularUpdate);
     }
 
     public void OnDailyUpdate()
     {
-        SendNotification(NotificationList.UI.E_DailyUpdate);
+        SendNotification(NotiConst.E_DailyUpdate);
     }
 
     /// <summary>

@@ -54,7 +54,7 @@ public class PopUpCommand : SimpleCommand
         {
             // The edit-settings dialog is seeded with the level derived from the education level
             // held in DataProxy, not with anything in the incoming PopUpVO.
-            LevelType defalutLevelType = dataProxy.GetDefaultLevelFormEducatonLevel();
+            PublicEnum.GameDefaltLevelType defalutLevelType = dataProxy.GetDefaultLevelFormEducatonLevel();
             popUpMediator.AddEditGameSettingNextAction(popUpVO, defalutLevelType);
         }
 

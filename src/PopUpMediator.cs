@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PelraVio.Network;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using UnityEngine;
@@ -187,7 +186,7 @@ public class PopUpMediator : Mediator, IMediator
         ClosePurchasePopUp();
         if (!string.IsNullOrEmpty(productId))
         {
-            SendNotification(NotificationList.UI.E_OnClickPurchase, productId);
+            SendNotification(NotiConst.E_OnClickPurchase, productId);
         }
     }
 
@@ -204,7 +203,7 @@ public class PopUpMediator : Mediator, IMediator
         if (Debugger.IsShowLog(Debugger.LogType.Mediator))
             Debugger.Log(Debugger.LogType.Mediator, "PopUpMediator::OnPurchaseIntroBoxClickGoPurchase");
 
-        SendNotification(NotificationList.UI.E_PopUpPurchaseBox);
+        SendNotification(NotiConst.E_PopUpPurchaseBox);
     }
 
     private void OnPurchaseIntroBoxClickMoreIntro()
@@ -214,7 +213,7 @@ public class PopUpMediator : Mediator, IMediator
 
         // Page index 4 is the page the intro's more-info button jumps to. It must stay in step
         // with the page order.
-        SendNotification(NotificationList.UI.E_JumpPage, 4);
+        SendNotification(NotiConst.E_JumpPage, 4);
     }
 
     public void AddPopUpUpgrade(PopUpVO popUpVO, string association, string expiry_date, string price)
@@ -312,11 +311,11 @@ public class PopUpMediator : Mediator, IMediator
         if (isDataPass)
         {
             // Only complete data reaches the confirm notification.
-            SendNotification(NotificationList.UI.E_OnConfirmEditMemberInfoInLogin, editProfileVO);
+            SendNotification(NotiConst.E_OnConfirmEditMemberInfoInLogin, editProfileVO);
         }
         else
         {
-            SendNotification(NotificationList.UI.E_PopUpMessageBox,
+            SendNotification(NotiConst.E_PopUpMessageBox,
               new PopUpVO
               {
                   message = "請輸入所有資料",
@@ -338,6 +337,6 @@ public class PopUpMediator : Mediator, IMediator
 
         // Skipping profile entry sends the close notification; the close itself is left to
         // whatever handles it.
-        SendNotification(NotificationList.UI.E_OnCloseEditMemberInfoInLogin);
+        SendNotification(NotiConst.E_OnCloseEditMemberInfoInLogin);
     }
 }

@@ -1,4 +1,3 @@
-using Hola.Client;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Hola.Client;
 using System;
 using UnityEngine;
 using UnityEngine.Events;

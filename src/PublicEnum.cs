@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Linq;
 using System;
 using Newtonsoft.Json;
-using Stores;
 
 public static class PublicString
 {
@@ -182,7 +181,8 @@ public static class PublicEnum
 		E_ExitGameToMainPage,
 		E_CompleteGameToMainPage,
 		E_CompleteGameAndNextTrainingToMainPage,
-		E_CompleteGameAndCompleteTrainingToMainPage
+		E_CompleteGameAndCompleteTrainingToMainPage,
+		不顯示進入訓練的過場
 	}
 
 	public enum MenuBarButtonType

@@ -16,7 +16,7 @@ public class QRCommand : SimpleCommand {
 		
 		// This is an if, not else-if, so an upgrade notification also falls through the login test
 		// below; it matches neither later branch and does nothing more.
-		if (noti.Name == NotiConst.QR_SHOW_UPGRADE) {
+		if (noti.Name == NotiConst.E_ShowQRUpgrade) {
 			QRScanMediator qrScanMediator;
 			// The scan mediator is built and registered only once; later notifications reuse it
 			// and just switch the page type.
@@ -31,7 +31,7 @@ public class QRCommand : SimpleCommand {
 			}
 			qrScanMediator.OpenPage(PublicEnum.QRPageType.Upgrade);
 		}
-		if (noti.Name == NotiConst.QR_SHOW_LOGIN) {
+		if (noti.Name == NotiConst.E_ShowQRLogin) {
 			QRScanMediator qrScanMediator;
 			if (!Facade.HasMediator(QRScanMediator.NAME)) {
 				qrScanMediator = new QRScanMediator();
@@ -44,10 +44,10 @@ public class QRCommand : SimpleCommand {
 			}
 			qrScanMediator.OpenPage(PublicEnum.QRPageType.Login);
 		}
-		else if (noti.Name == NotiConst.QR_ON_UPGRADE) {
+		else if (noti.Name == NotiConst.E_OnQRUpgradeScanSuccess) {
 			if (Server.instance.isNetworking) {
 				var qr = noti.Body as string;
-				SendNotification(NotiConst.LOADINGPAGE_SHOW);
+				SendNotification(NotiConst.E_ShowLoadingPage);
 				// The false flag makes this a lookup only; the code is redeemed by the second
 				// QRScan call in UpgradePopUp, which passes true.
 				Server.instance.QRScan(dataProxy.GetMember().m_id, qr, false, (string json) => {
@@ -70,7 +70,7 @@ public class QRCommand : SimpleCommand {
 											SuccessUpgrade(member.premium_expiry.Value);
 
 											dataProxy.SaveLocalData();
-											SendNotification(NotiConst.ACCOUNT_UPDATE_DATA);
+											SendNotification(NotiConst.E_UpdateAcountPageData);
 										}
 									}
 								}
@@ -119,21 +119,21 @@ public class QRCommand : SimpleCommand {
 						}
 					}
 					else {
-						SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.null_error);
+						SendNotification(NotiConst.E_ErrorPopUp, ErrorType.null_error);
 					}
 					// Every reply, including errors, reaches this line, so the loading page shown
 					// above is always closed on the networked path.
-					SendNotification(NotiConst.LOADINGPAGE_CLOSE);
+					SendNotification(NotiConst.E_CloseLoadingPage);
 				});
 			}
 			else {
-				SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.no_network_error);
+				SendNotification(NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
 			}
 		}
-		else if (noti.Name == NotiConst.QR_LOGIN) {
+		else if (noti.Name == NotiConst.E_QRLogin) {
 			if (Server.instance.isNetworking) {
 				var qr = noti.Body as string;
-				SendNotification(NotiConst.LOADINGPAGE_SHOW);
+				SendNotification(NotiConst.E_ShowLoadingPage);
 				var proxy = Facade.RetrieveProxy("DataProxy") as DataProxy;
 				// Old-format save data has to be uploaded and deleted before logging in; login
 				// goes ahead only when the restore reply carries no error.
@@ -152,8 +152,8 @@ public class QRCommand : SimpleCommand {
 							}
 						}
 						if (!succeed) {
-							SendNotification(NotiConst.LOADINGPAGE_CLOSE);
-							SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.null_error);
+							SendNotification(NotiConst.E_CloseLoadingPage);
+							SendNotification(NotiConst.E_ErrorPopUp, ErrorType.null_error);
 						}
 					}, proxy.GetUploadServerDatasFromOldSave(proxy.oldGameData));
 				}
@@ -162,7 +162,7 @@ public class QRCommand : SimpleCommand {
 				}
 			}
 			else {
-				SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.no_network_error);
+				SendNotification(NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
 			}
 		}
 	}
@@ -186,7 +186,7 @@ public class QRCommand : SimpleCommand {
 
 							if (data.is_expiried == null || data.is_expiried.Value == false) {
 								//這邊處理正常登入
-								SendNotification(NotiConst.LOGIN_FROM_QR, data);
+								SendNotification(NotiConst.E_LoginFromQR, data);
 							}
 							else {
 								//這邊處理QR過期登入
@@ -217,7 +217,7 @@ public class QRCommand : SimpleCommand {
 										types += "手機號碼";
 									}
 									PopUpLoginWithLinkAcount(types);
-									SendNotification(NotiConst.LOADINGPAGE_CLOSE);
+									SendNotification(NotiConst.E_CloseLoadingPage);
 								}
 								else {
 									PopUpLinkAcount();
@@ -239,7 +239,7 @@ public class QRCommand : SimpleCommand {
 								TryOtherQRPopUp();
 							}
 							else {
-								SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.unknown_error);
+								SendNotification(NotiConst.E_ErrorPopUp, ErrorType.unknown_error);
 							}
 							if (onFail != null) {
 								onFail();
@@ -247,14 +247,14 @@ public class QRCommand : SimpleCommand {
 						}
 					}
 					else {
-						SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.null_error);
+						SendNotification(NotiConst.E_ErrorPopUp, ErrorType.null_error);
 						if (onFail != null) {
 							onFail();
 						}
 					}
 				}
 				else {
-					SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.null_error);
+					SendNotification(NotiConst.E_ErrorPopUp, ErrorType.null_error);
 					if (onFail != null) {
 						onFail();
 					}
@@ -262,7 +262,7 @@ public class QRCommand : SimpleCommand {
 			});
 		}
 		else {
-			SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.no_network_error);
+			SendNotification(NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
 			if (onFail != null) {
 				onFail();
 			}
@@ -270,7 +270,7 @@ public class QRCommand : SimpleCommand {
 	}
 	//==== QR Login ====
 	void PopUpLoginExpiry() {
-		SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
 			title = "通知",
 			message = $"您的QR Code已到期，不能使用此QR code登入",
 			buttonCallbacks = new ActionStringPair[] {
@@ -280,7 +280,7 @@ public class QRCommand : SimpleCommand {
 	}
 
 	void PopUpLoginWithLinkAcount(string types) {
-		SendNotification(NotiConst.UI_POP_MSGBOXTONEXTACTION, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBoxToNextAction, new PopUpVO() {
 			title = "通知",
 			message = $"請嘗試以{types}方式登入。",
 			buttonCallbacks = new ActionStringPair[] {
@@ -290,15 +290,15 @@ public class QRCommand : SimpleCommand {
 	}
 
 	void PopUpLinkAcount() {
-		SendNotification(NotiConst.UI_POP_MSGBOXTONEXTACTION, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBoxToNextAction, new PopUpVO() {
 			title = "通知",
 			message = "請以Facebook，電郵或手機方式同步帳戶，然後登入。",
 			buttonCallbacks = new ActionStringPair[] {
 				new ActionStringPair() {
 					name = "確認",
 					clickCallback = (BaseClickContent content) => {
-						SendNotification(NotiConst.SHOW_LINKING_PAGE);
-						SendNotification(NotiConst.LOADINGPAGE_CLOSE);
+						SendNotification(NotiConst.E_ShowLinkPage);
+						SendNotification(NotiConst.E_CloseLoadingPage);
 					}
 				}
 			}
@@ -306,7 +306,7 @@ public class QRCommand : SimpleCommand {
 	}
 
 	void TryOtherQRPopUp() {
-		SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
 			title = "認證失敗",
 			message = $"QR code無效，請嘗試另一組條碼。",
 			buttonCallbacks = new ActionStringPair[] {
@@ -319,7 +319,7 @@ public class QRCommand : SimpleCommand {
 
 	//==== QR Upgrade Message ====
 	void UseForLoginPopUp() {
-		SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
 			title = "通知",
 			message = $"QR code為登入用途，此處無法使用。",
 			buttonCallbacks = new ActionStringPair[] {
@@ -331,7 +331,7 @@ public class QRCommand : SimpleCommand {
 	}
 
 	void MemberNotFound() {
-		SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
 			title = "錯誤",
 			message = $"找不到此帳戶，請重新輸入。",
 			buttonCallbacks = new ActionStringPair[] {
@@ -343,7 +343,7 @@ public class QRCommand : SimpleCommand {
 	}
 
 	void SuccessUpgrade(DateTime dateTime) {
-		SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
 			title = "認證完成",
 			message = $"會籍已延長到：\n{dateTime.Year}年{dateTime.Month}月{dateTime.Day}日",
 			buttonCallbacks = new ActionStringPair[] {
@@ -355,7 +355,7 @@ public class QRCommand : SimpleCommand {
 	}
 
 	void UpgradeError() {
-		SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
 			title = "認證失敗",
 			message = $"QR code已被使用或不存在，\n請嘗試另一組條碼。",
 			buttonCallbacks = new ActionStringPair[] {
@@ -366,7 +366,7 @@ public class QRCommand : SimpleCommand {
 		});
 	}
 	void UnitMemberExist() {
-		SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
 			title = "認證失敗",
 			message = $"QR code已被使用或不存在，\n請嘗試另一組條碼。",
 			buttonCallbacks = new ActionStringPair[] {
@@ -378,7 +378,7 @@ public class QRCommand : SimpleCommand {
 	}
 
 	void NoUpgradeRequired() {
-		SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
 			title = "認證失敗",
 			message = $"此帳戶已被升級為專業版，不能再升級。",
 			buttonCallbacks = new ActionStringPair[] {
@@ -391,7 +391,7 @@ public class QRCommand : SimpleCommand {
 
 	//==== QR Login Message ====
 	void NotLoginQRCodeError() {
-		SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+		SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
 			title = "登入失敗",
 			message = $"此為專業版功能，請檢查你的QR Code是否\n智活無限專業版QR Code。",
 			buttonCallbacks = new ActionStringPair[] {
@@ -424,7 +424,7 @@ public class QRCommand : SimpleCommand {
 					clickCallback = (BaseClickContent content) => {
 						if (Server.instance.isNetworking)
 						{
-							SendNotification(NotiConst.LOADINGPAGE_SHOW);
+							SendNotification(NotiConst.E_ShowLoadingPage);
 							var dataProxy = (DataProxy)Facade.RetrieveProxy(DataProxy.NAME);
 							Server.instance.QRScan(dataProxy.GetMember().m_id, qr, true, (string json) =>
 							{
@@ -461,18 +461,18 @@ public class QRCommand : SimpleCommand {
 									}
 									else
 									{
-										SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.normal_error);
+										SendNotification(NotiConst.E_ErrorPopUp, ErrorType.normal_error);
 									}
 								}
 								else
 								{
-									SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.null_error);
+									SendNotification(NotiConst.E_ErrorPopUp, ErrorType.null_error);
 								}
-								SendNotification(NotiConst.LOADINGPAGE_CLOSE);
+								SendNotification(NotiConst.E_CloseLoadingPage);
 							});
 						}
 						else {
-							SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.no_network_error);
+							SendNotification(NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
 						}
 					}
 				},
@@ -486,6 +486,6 @@ public class QRCommand : SimpleCommand {
 	}
 
 	void CloseLoadingPage() {
-		SendNotification(NotiConst.LOADINGPAGE_CLOSE);
+		SendNotification(NotiConst.E_CloseLoadingPage);
 	}
 }

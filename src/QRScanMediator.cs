@@ -91,11 +91,11 @@ public class QRScanMediator : Mediator, IMediator
         // Only Upgrade scans go to the upgrade flow; every other page type is treated as a login.
         if (qrPageType == PublicEnum.QRPageType.Upgrade)
         {
-            SendNotification(NotificationList.UI.E_OnQRUpgradeScanSuccess, result);
+            SendNotification(NotiConst.E_OnQRUpgradeScanSuccess, result);
         }
         else
         {
-            SendNotification(NotificationList.UI.E_QRLogin, result);
+            SendNotification(NotiConst.E_QRLogin, result);
         }
     }
 
@@ -106,7 +106,7 @@ public class QRScanMediator : Mediator, IMediator
 
         // Any failed read shows a fixed error message with a single confirm button that has no
         // callback.
-        SendNotification(NotificationList.UI.E_PopUpMessageBox,
+        SendNotification(NotiConst.E_PopUpMessageBox,
                                                new PopUpVO
                                                {
                                                    title = "讀取錯誤",

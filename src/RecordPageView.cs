@@ -312,7 +312,7 @@ public class RecordPageView : BaseView
             // today, and slot 0 is seven days earlier. The second loop below reaches the same
             // slots from the other end (slot 7 - i for lastDate - i), so both loops must keep this
             // mapping.
-            DateTime date = weekTraingingProgressTotalTimeVO.lastDate.Value.AddDays(i - values.Length + 1);
+            DateTime date = weekTraingingProgressTotalTimeVO.lastDate.AddDays(i - values.Length + 1);
             TraingingProgressTotalTimeVO traingingProgressTotalTimeVO = weekTraingingProgressTotalTimeVO.GetTraingingProgressTotalTimeVO(date);
 
             float targetValue = 0;
@@ -446,7 +446,7 @@ public class RecordPageView : BaseView
 
         for (int i = 0; i < values.Length; ++i)
         {
-            DateTime date = weekTraingingProgressTotalTimeVO.lastDate.Value.AddDays(-i);
+            DateTime date = weekTraingingProgressTotalTimeVO.lastDate.AddDays(-i);
             TraingingProgressTotalTimeVO traingingProgressTotalTimeVO = weekTraingingProgressTotalTimeVO.GetTraingingProgressTotalTimeVO(date);
 
             if (traingingProgressTotalTimeVO == null)

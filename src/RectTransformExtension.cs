@@ -30,4 +30,15 @@ public static class RectTransformExtension
         screenCoords[1].y = Screen.height - screenCoords[1].y;
         return new Rect(screenCoords[0], screenCoords[1] - screenCoords[0]);
     }
+
+    /// <summary>
+    /// Destroys every child; like any Destroy, they go at the end of the frame.
+    /// </summary>
+    public static void Clear(this RectTransform rectTransform)
+    {
+        for (int i = rectTransform.childCount - 1; i >= 0; i--)
+        {
+            Object.Destroy(rectTransform.GetChild(i).gameObject);
+        }
+    }
 }

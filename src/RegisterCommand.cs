@@ -12,7 +12,7 @@ public class RegisterCommand : SimpleCommand {
     public RegisterCommand() { }
 
     public override void Execute(INotification noti) {
-		if (noti.Name == NotiConst.SHOW_REGISTER_PAGE) {
+		if (noti.Name == NotiConst.E_ShowRegisterPage) {
 			// The page is created and shown only if it is not already open; a repeated
 			// notification is ignored.
 			if (!Facade.HasMediator(RegisterMediator.NAME)) {
@@ -23,29 +23,29 @@ public class RegisterCommand : SimpleCommand {
 				registerMediator.Show();
 			}
 		}
-        else if (noti.Name == NotiConst.PHONE_REGISTER) {
+        else if (noti.Name == NotiConst.E_PhoneRegister) {
             if (Server.instance.isNetworking) {
-                SendNotification(NotiConst.LOADINGPAGE_SHOW);
+                SendNotification(NotiConst.E_ShowLoadingPage);
                 var phone = (string)noti.Body;
                 Server.instance.CreateUserRequest(OnCreateUserRequestCallback, "phone", phone);
             }
             else {
-                SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.no_network_error);
+                SendNotification(NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
             }
         }
-        else if (noti.Name == NotiConst.EMAIL_REGISTER) {
+        else if (noti.Name == NotiConst.E_EmailRegister) {
             if (Server.instance.isNetworking) {
-                SendNotification(NotiConst.LOADINGPAGE_SHOW);
+                SendNotification(NotiConst.E_ShowLoadingPage);
                 var email = (string)noti.Body;
                 Server.instance.CreateUserRequest(OnCreateUserRequestCallback, "email", email);
             }
             else {
-                SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.no_network_error);
+                SendNotification(NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
             }
         }
-        else if (noti.Name == NotiConst.REGISTER_VERIFY) {
+        else if (noti.Name == NotiConst.E_RegisterVerify) {
             if (Server.instance.isNetworking) {
-                SendNotification(NotiConst.LOADINGPAGE_SHOW);
+                SendNotification(NotiConst.E_ShowLoadingPage);
                 var serverVerifyLoginAndCode = (VerifyingLoginAndCode)noti.Body;
                 // A by value other than "phone" or "email" sends no request, and the loading page
                 // shown just above stays open.
@@ -57,17 +57,17 @@ public class RegisterCommand : SimpleCommand {
                 }
             }
             else {
-                SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.no_network_error);
+                SendNotification(NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
             }
         }
-        else if (noti.Name == NotiConst.REGISTER_RESEND) {
+        else if (noti.Name == NotiConst.E_RegisterResend) {
             if (Server.instance.isNetworking) {
-                SendNotification(NotiConst.LOADINGPAGE_SHOW);
+                SendNotification(NotiConst.E_ShowLoadingPage);
                 var verifyLogin = noti.Body as VerifyingLogin;
                 Server.instance.ResendCreateVerifCode(verifyLogin.v_id, SendCreateVerifCodeCallback);
             }
             else {
-                SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.no_network_error);
+                SendNotification(NotiConst.E_ErrorPopUp, ErrorType.no_network_error);
             }
         }
     }
@@ -78,7 +78,7 @@ public class RegisterCommand : SimpleCommand {
     /// </summary>
     void OnCreateUserRequestCallback(string result)
     {
-        SendNotification(NotiConst.LOADINGPAGE_CLOSE);
+        SendNotification(NotiConst.E_CloseLoadingPage);
         if (!string.IsNullOrEmpty(result)) {
             var data = JsonHandler.Deserialize<ServerVerifyingLogin>(result);
             if (data != null) {
@@ -86,7 +86,7 @@ public class RegisterCommand : SimpleCommand {
                     GoStepTwo(data.GetVerifyingLogin());
                 }
                 else if (!string.IsNullOrEmpty(data.error)) {
-                    // exceed_limits skips the field-name popups and sends REGISTER_RESET_OVER
+                    // exceed_limits skips the field-name popups and sends E_ShowResetOver
                     // instead.
                     if (data.error != "exceed_limits") {
                         var chineseName = "";
@@ -114,19 +114,19 @@ public class RegisterCommand : SimpleCommand {
                     }
                     else {
                         //超過驗證碼Limit
-                        SendNotification(NotiConst.REGISTER_RESET_OVER);
+                        SendNotification(NotiConst.E_ShowResetOver);
                     }
                 }
                 else {
-                    SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.normal_error);
+                    SendNotification(NotiConst.E_ErrorPopUp, ErrorType.normal_error);
                 }
             }
             else {
-                SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.app_error);
+                SendNotification(NotiConst.E_ErrorPopUp, ErrorType.app_error);
             }
         }
         else {
-            SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.null_error);
+            SendNotification(NotiConst.E_ErrorPopUp, ErrorType.null_error);
         }
     }
 
@@ -139,7 +139,7 @@ public class RegisterCommand : SimpleCommand {
     }
 
     void InUseError(string chineseTypeName) {
-        SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+        SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
             title = "提交失敗",
             message = chineseTypeName + " 已被使用。",
             buttonCallbacks = new ActionStringPair[] {
@@ -151,7 +151,7 @@ public class RegisterCommand : SimpleCommand {
     }
 
     void InValidInputError(string chineseTypeName) {
-        SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+        SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
             title = "提交失敗",
             message = chineseTypeName + " 格式不正確。",
             buttonCallbacks = new ActionStringPair[] {
@@ -163,7 +163,7 @@ public class RegisterCommand : SimpleCommand {
     }
 
     void InValidCodeError() {
-        SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+        SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
             title = "驗證失敗",
             message = "驗證碼錯誤。",
             buttonCallbacks = new ActionStringPair[] {
@@ -194,16 +194,16 @@ public class RegisterCommand : SimpleCommand {
                         {
                             if (serverVerifyLogin.done == "verified")
                             {
-                                cem(NotiConst.UI_POP_MSGBOXTONEXTACTION, new PopUpVO() { title = "註冊成功", message = "<size=45>恭喜你已註冊成功!\n你的驗證碼 <color=#115b74>" + serverVerifyLogin.verif_code + " </color> 已經設定為你的登入密碼。</size>\n<size=35>如你需更改密碼，可到我的帳戶頁更改。</size>", buttonCallbacks = new ActionStringPair[] {
+                                cem(NotiConst.E_PopUpMessageBoxToNextAction, new PopUpVO() { title = "註冊成功", message = "<size=45>恭喜你已註冊成功!\n你的驗證碼 <color=#115b74>" + serverVerifyLogin.verif_code + " </color> 已經設定為你的登入密碼。</size>\n<size=35>如你需更改密碼，可到我的帳戶頁更改。</size>", buttonCallbacks = new ActionStringPair[] {
                                         new ActionStringPair() { name = "繼續", clickCallback = (BaseClickContent content) => {
                                             // Continue hands over the hashed code as the password,
                                             // while the back-to-login button below passes the raw
                                             // code, so each receiver expects a different form.
-                                            cem(NotiConst.LOGIN_LOGIN_FAIL_TO_INITPAGE, new LoginDataVO(){ name=serverVerifyLogin.to, password=Sec.GetHashString(serverVerifyLogin.verif_code) });
+                                            cem(NotiConst.E_LoginPageLoginFailToInitPage, new LoginDataVO(){ name=serverVerifyLogin.to, password=Sec.GetHashString(serverVerifyLogin.verif_code) });
                                                                                                                                                                                } },
                                         new ActionStringPair() { name = "回到登入頁", clickCallback = (BaseClickContent content) => {
-                                            SendNotification(NotiConst.LOADINGPAGE_CLOSE);
-                                            cem(NotiConst.LOGIN_SHOW_PAGE, new LoginDataVO(){ name=serverVerifyLogin.to, password=serverVerifyLogin.verif_code });
+                                            SendNotification(NotiConst.E_CloseLoadingPage);
+                                            cem(NotiConst.E_ShowLoginPage, new LoginDataVO(){ name=serverVerifyLogin.to, password=serverVerifyLogin.verif_code });
                                                                                                                                                                                } }
                                 }
                                 });
@@ -236,19 +236,19 @@ public class RegisterCommand : SimpleCommand {
                                 InValidCodeError();
                                
                             }
-                           cen(NotiConst.LOADINGPAGE_CLOSE);
+                           cen(NotiConst.E_CloseLoadingPage);
                         }
                     }
                     else
                     {
-                        cem(NotiConst.ERROR_TEXT_POPUP, ErrorType.app_error);
-                        cen(NotiConst.LOADINGPAGE_CLOSE);
+                        cem(NotiConst.E_ErrorPopUp, ErrorType.app_error);
+                        cen(NotiConst.E_CloseLoadingPage);
                     }
                 }
                 else
                 {
-                    cem(NotiConst.ERROR_TEXT_POPUP, ErrorType.null_error);
-                    cen(NotiConst.LOADINGPAGE_CLOSE);
+                    cem(NotiConst.E_ErrorPopUp, ErrorType.null_error);
+                    cen(NotiConst.E_CloseLoadingPage);
                 }
             }
         );
@@ -268,9 +268,9 @@ public class RegisterCommand : SimpleCommand {
                         {
                             if (serverVerifyLogin.done == "verified")
                             {
-                                // Sent as UI_POP_MSGBOX, unlike the phone version, which uses
-                                // UI_POP_MSGBOXTONEXTACTION.
-                                cem(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+                                // Sent as E_PopUpMessageBox, unlike the phone version, which uses
+                                // E_PopUpMessageBoxToNextAction.
+                                cem(NotiConst.E_PopUpMessageBox, new PopUpVO() {
                                     title = "註冊成功",
                                     message = "<size=45>恭喜你已註冊成功!\n你的驗證碼 <color=#115b74>" + serverVerifyLogin.verif_code + " </color> 已經設定為你的登入密碼。</size>\n<size=35>如你需更改密碼，可到我的帳戶頁更改。</size>",
                                     buttonCallbacks = new ActionStringPair[]
@@ -279,15 +279,15 @@ public class RegisterCommand : SimpleCommand {
                                             name = "繼續",
                                             clickCallback = (BaseClickContent content) =>
                                             {
-                                                cem(NotiConst.LOGIN_LOGIN_FAIL_TO_INITPAGE, new LoginDataVO(){ name=serverVerifyLogin.to, password=Sec.GetHashString(serverVerifyLogin.verif_code) });
+                                                cem(NotiConst.E_LoginPageLoginFailToInitPage, new LoginDataVO(){ name=serverVerifyLogin.to, password=Sec.GetHashString(serverVerifyLogin.verif_code) });
                                             }
                                         },
                                         new ActionStringPair() {
                                             name = "回到登入頁",
                                             clickCallback = (BaseClickContent content) =>
                                             {
-                                                SendNotification(NotiConst.LOADINGPAGE_CLOSE);
-                                                cem(NotiConst.LOGIN_SHOW_PAGE, new LoginDataVO(){ name=serverVerifyLogin.to, password=serverVerifyLogin.verif_code });
+                                                SendNotification(NotiConst.E_CloseLoadingPage);
+                                                cem(NotiConst.E_ShowLoginPage, new LoginDataVO(){ name=serverVerifyLogin.to, password=serverVerifyLogin.verif_code });
                                             }
                                         }
                                     }
@@ -315,19 +315,19 @@ public class RegisterCommand : SimpleCommand {
                             {
                                 InValidCodeError();
                             }
-                            cen(NotiConst.LOADINGPAGE_CLOSE);
+                            cen(NotiConst.E_CloseLoadingPage);
                         }
                     }
                     else
                     {
-                        cem(NotiConst.ERROR_TEXT_POPUP, ErrorType.app_error);
-                        cen(NotiConst.LOADINGPAGE_CLOSE);
+                        cem(NotiConst.E_ErrorPopUp, ErrorType.app_error);
+                        cen(NotiConst.E_CloseLoadingPage);
                     }
                 }
                 else
                 {
-                    cem(NotiConst.ERROR_TEXT_POPUP, ErrorType.null_error);
-                    cen(NotiConst.LOADINGPAGE_CLOSE);
+                    cem(NotiConst.E_ErrorPopUp, ErrorType.null_error);
+                    cen(NotiConst.E_CloseLoadingPage);
                 }
             }
         );
@@ -339,14 +339,14 @@ public class RegisterCommand : SimpleCommand {
     /// </summary>
     void SendCreateVerifCodeCallback(string result)
     {
-        SendNotification(NotiConst.LOADINGPAGE_CLOSE);
+        SendNotification(NotiConst.E_CloseLoadingPage);
         if (!string.IsNullOrEmpty(result)) {
             var data = JsonHandler.Deserialize<ServerVerifyingLogin>(result);
             if (data != null) {
                 if (!string.IsNullOrEmpty(data.done)) {
                     var registerMediator = (RegisterMediator)Facade.RetrieveMediator(RegisterMediator.NAME);
                     registerMediator.SetVerifyLogin(data.GetVerifyingLogin());
-                    SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+                    SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
                         title = "提交成功",
                         message = "成功重發驗證碼。",
                         buttonCallbacks = new ActionStringPair[] {
@@ -358,7 +358,7 @@ public class RegisterCommand : SimpleCommand {
                 }
                 else if (!string.IsNullOrEmpty(data.error)) {
                     if (data.error == "request_denied") {
-                        SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+                        SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
                             title = "提交失敗",
                             message = "請稍後再嘗試。",
                             buttonCallbacks = new ActionStringPair[] {
@@ -369,16 +369,14 @@ public class RegisterCommand : SimpleCommand {
                         });
                     }
                     else if(data.error == "exceed_resend_limit") {
-                        SendNotification(NotiConst.REGISTER_RESET_OVER);
+                        SendNotification(NotiConst.E_ShowResetOver);
                     }
                     else if (data.error == "in_use")
                     {
-                        // Compares by with NotiConst.VIA_PHONE and VIA_EMAIL here, while other
-                        // branches compare with the literals "phone" and "email".
-                        if(data.by == NotiConst.VIA_PHONE)
+                        if(data.by == "phone")
                         {
                             InUseError("手機號碼");
-                        }else if(data.by == NotiConst.VIA_EMAIL)
+                        }else if(data.by == "email")
                         {
                             InUseError("電郵地址");
                         }
@@ -387,16 +385,16 @@ public class RegisterCommand : SimpleCommand {
                             InUseError("手機號碼 / 電郵地址");
                         }
                     }else {
-                        SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.normal_error);
+                        SendNotification(NotiConst.E_ErrorPopUp, ErrorType.normal_error);
                     }
                 }
             }
             else {
-                SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.app_error);
+                SendNotification(NotiConst.E_ErrorPopUp, ErrorType.app_error);
             }
         }
         else {
-            SendNotification(NotiConst.ERROR_TEXT_POPUP, ErrorType.null_error);
+            SendNotification(NotiConst.E_ErrorPopUp, ErrorType.null_error);
         }
     }
 
@@ -407,7 +405,7 @@ public class RegisterCommand : SimpleCommand {
         if(serverVerifyLogin.done == "done")
         {
             string via = serverVerifyLogin.by == "phone" ? "手機" : (serverVerifyLogin.by == "email" ? "電郵" : "電郵 / 手機");
-            SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+            SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
                 title = "錯誤",
                 message = "超過重試驗證碼上限，你的驗證碼已失效，\n新的驗證碼已發送到你的" + via,
                 buttonCallbacks = new ActionStringPair[] {
@@ -419,7 +417,7 @@ public class RegisterCommand : SimpleCommand {
         }
         else
         {
-            SendNotification(NotiConst.UI_POP_MSGBOX, new PopUpVO() {
+            SendNotification(NotiConst.E_PopUpMessageBox, new PopUpVO() {
                 title = "錯誤",
                 message = "超過重試驗證碼上限，請稍後重發驗證碼。",
                 buttonCallbacks = new ActionStringPair[] {

@@ -13,18 +13,18 @@ public class RegularUpdateCommand : SimpleCommand {
     public RegularUpdateCommand() { }
 
     public override void Execute(INotification noti) {
-		if(noti.Name == NotiConst.APP_REGULAR_UPDATE) {
+		if(noti.Name == NotiConst.E_RegularUpdate) {
 			// A regular update is skipped when offline.
 			if (Server.instance.isNetworking) { 
 				var dataProxy = Facade.RetrieveProxy(DataProxy.NAME) as DataProxy;
 				dataProxy.RegularUpdate();
 			}
 		}
-		else if (noti.Name == NotiConst.APP_DAILY_UPDATE) {
+		else if (noti.Name == NotiConst.E_DailyUpdate) {
 			var dataProxy = Facade.RetrieveProxy(DataProxy.NAME) as DataProxy;
 
 			if (Server.instance.isNetworking) { 
-				SendNotification(NotiConst.LOADINGPAGE_SHOW);
+				SendNotification(NotiConst.E_ShowLoadingPage);
 				dataProxy.DailyUpdate(RestartApp);
 			}
 			else {	
@@ -42,18 +42,18 @@ public class RegularUpdateCommand : SimpleCommand {
 		// down.
 		DOTween.KillAll(false);
 		dataProxy.OnRestartApp();
-		SendNotification(NotiConst.LOADINGPAGE_CLOSE, new Notification(NotiConst.GO_LOGIN_TO_MAINPAGE));
+		SendNotification(NotiConst.E_CloseLoadingPage, new Notification(NotiConst.E_LoginToMainPage));
 	}
 
 	void OfflineRestartApp() {
 		var dataProxy = Facade.RetrieveProxy(DataProxy.NAME) as DataProxy;
 		Facade.RemoveAllMediator(new List<string> { "LoadingPageMediator" });
 		DOTween.KillAll(false);
-		SendNotification(NotiConst.LOADINGPAGE_SHOW);
+		SendNotification(NotiConst.E_ShowLoadingPage);
 		dataProxy.OnRestartApp();
 		// Clears the last server access time after an offline restart; OnRestartApp is called
 		// before it, so this value is not overwritten.
 		dataProxy.lastServerAccessTime = null;
-		SendNotification(NotiConst.LOADINGPAGE_CLOSE, new Notification(NotiConst.GO_LOGIN_TO_MAINPAGE));
+		SendNotification(NotiConst.E_CloseLoadingPage, new Notification(NotiConst.E_LoginToMainPage));
 	}
 }

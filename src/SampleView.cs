@@ -1,7 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using Utility;
 
 /// <summary>
 /// Empty view on BaseView, with no members of its own.

@@ -13,7 +13,7 @@ public class Server : MonoBehaviour
     {
         get
         {   
-            return "https://api.server.example/v1.10/";
+            return Environment.GetEnvironmentVariable("APP_SERVER_URL") ?? "https://api.server.example/v1.10/";
         }
     }
     float timeOutTime { get { return 30f; } }

@@ -72,7 +72,7 @@ public class ShowUserInfoCommand : SimpleCommand
         {
             // Needs a stored level result; this fills the bar up to the new exp and level with
             // animation.
-            mediator.SetExp(dataProxy.GetPlayerLevelResultVO().newExp, dataProxy.GetMember().level,playAnimation:true, ignoreCheck:false);
+            mediator.SetExp(dataProxy.GetPlayerLevelResultVO().newExp, dataProxy.GetMember().level,is_animated:true, skip:false);
         }
         else if(noti.Name == "E_UpdateUserInfo")
         {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PublicEnum;
+using static PublicEnum;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using UnityEngine;
-using Utility;
 using Facebook.Unity;
 
 /// <summary>
@@ -46,9 +45,9 @@ public class TrainingPageMediator : Mediator, IMediator
     public override IList<string> ListNotificationInterests()
     {
         IList<string> notifications = new List<string>();
-        notifications.Add(SystemNotification.E_DeactiveAnimationFrontBlock);
-        notifications.Add(SystemNotification.E_ActiveAnimationFrontBlock);
-        notifications.Add(SystemNotification.E_ShowTrainingReport);
+        notifications.Add(NotiConst.E_DeactiveAnimationFrontBlock);
+        notifications.Add(NotiConst.E_ActiveAnimationFrontBlock);
+        notifications.Add(NotiConst.E_ShowTrainingReport);
         return notifications;
     }
     public override void HandleNotification(INotification notification)
@@ -57,17 +56,17 @@ public class TrainingPageMediator : Mediator, IMediator
         {
             // Notification bodies are not read; each case calls the matching public method
             // directly.
-            case SystemNotification.E_DeactiveAnimationFrontBlock:
+            case NotiConst.E_DeactiveAnimationFrontBlock:
                 {
                     DeactiveAnimationFrontBlock();
                     break;
                 }
-            case SystemNotification.E_ActiveAnimationFrontBlock:
+            case NotiConst.E_ActiveAnimationFrontBlock:
                 {
                     ActiveAnimationFrontBlock();
                     break;
                 }
-            case SystemNotification.E_ShowTrainingReport:
+            case NotiConst.E_ShowTrainingReport:
                 {
                     OnShowTrainingReport();
                     break;
@@ -151,7 +150,7 @@ public class TrainingPageMediator : Mediator, IMediator
         {
             Debugger.Log(Debugger.LogType.Mediator, "TrainingPageMediator::OnClickSubmitButton");
         }
-        SendNotification(SystemNotification.E_OnClickSubmit);
+        SendNotification(NotiConst.E_OnClickSubmit);
     }
     public void GenerateGame(Action<int> onComplete)
     {
@@ -170,7 +169,7 @@ public class TrainingPageMediator : Mediator, IMediator
         // The bar is moved to the top right before the splash page is requested, so listeners of
         // that notification see it already moved.
         ProgressBarToRightTop();
-        SendNotification(SystemNotification.E_ShowTrainingGameSplashPage);
+        SendNotification(NotiConst.E_ShowTrainingGameSplashPage);
     }
     private void OnClickMiniProgressBar()
     {
@@ -181,7 +180,7 @@ public class TrainingPageMediator : Mediator, IMediator
 
         // The mini progress bar reopens nothing itself; it asks whoever handles E_CloseGameSplash
         // to close the splash.
-        SendNotification(SystemNotification.E_CloseGameSplash);
+        SendNotification(NotiConst.E_CloseGameSplash);
     }
     public void SetSubmitButtonText(float progress)
     {

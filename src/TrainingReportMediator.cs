@@ -69,6 +69,6 @@ public class TrainingReportMediator : Mediator, IMediator
             Debugger.Log(Debugger.LogType.Mediator, "TrainingReportMediator::OnClickBack");
         }
         Facade.RemoveMediator(TrainingReportMediator.NAME);
-        SendNotification(SystemNotification.E_OnClickTrainingResultBack);
+        SendNotification(NotiConst.E_OnClickTrainingResultBack);
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using UnityEngine;
-using Utility;
 
 #region PageMediator
 /// <summary>
@@ -40,21 +39,21 @@ public class UserInfomationMediator : Mediator, IMediator
     public override IList<string> ListNotificationInterests()
     {
         IList<string> notifications = new List<string>();
-        notifications.Add(SystemNotification.V_UserInfoSetOverrideSorting);
-        notifications.Add(SystemNotification.V_UserInformationSetAlpha);
+        notifications.Add(NotiConst.V_UserInfoSetOverrideSorting);
+        notifications.Add(NotiConst.V_UserInformationSetAlpha);
         return notifications;
     }
     public override void HandleNotification(INotification notification)
     {
         switch (notification.Name)
         {
-            case SystemNotification.V_UserInfoSetOverrideSorting:
+            case NotiConst.V_UserInfoSetOverrideSorting:
                 {
                     // The body must be a boxed bool; any other type makes this cast throw.
                     UserInfoSetOverrideSorting((bool)notification.Body);
                     break;
                 }
-            case SystemNotification.V_UserInformationSetAlpha:
+            case NotiConst.V_UserInformationSetAlpha:
                 {
                     // The body must be a boxed float; a boxed int or double throws on unboxing
                     // rather than converting.
@@ -141,7 +140,7 @@ public class UserInfomationMediator : Mediator, IMediator
         {
             Debugger.Log(Debugger.LogType.Mediator, "UserInfomationMediator::OnClickLeaderBoard");
         }
-        SendNotification(SystemNotification.E_ShowLeaderBoard);
+        SendNotification(NotiConst.E_ShowLeaderBoard);
     }
 
     private void OnClickChangeRefNo()
@@ -150,7 +149,7 @@ public class UserInfomationMediator : Mediator, IMediator
         {
             Debugger.Log(Debugger.LogType.Mediator, "UserInfomationMediator::OnClickChangeRefNo");
         }
-        this.SendNotification(SystemNotification.E_OnClickChangeRefNo);
+        this.SendNotification(NotiConst.E_OnClickChangeRefNo);
     }
 
     public void UpdateDisplayName(string displayName)

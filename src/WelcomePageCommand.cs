@@ -33,7 +33,7 @@ public class WelcomePageCommand : SimpleCommand
                 // The training page index depends on member type, so it is looked up rather than
                 // fixed. The jump happens behind the welcome page.
                 UICreateData uICreateData = UICreateData.CreateUICreateData(dataProxy.IsOTMember);
-                string targetPage = uICreateData.GetPageIndex(PublicEnum.MenuBarButtonType.training);
+                int targetPage = uICreateData.GetPageIndex(PublicEnum.MenuBarButtonType.training);
                 SendNotification("E_ForceJumpPage", targetPage);
                 SendNotification("E_DisableDragPage");
             }

@@ -80,7 +80,7 @@ public class WelcomePageMediator : Mediator, IMediator
         // Removal comes before the notification, so E_OnClickWelcome handlers can register a fresh
         // welcome mediator under the same NAME.
         Facade.RemoveMediator(NAME);
-        SendNotification(SystemNotification.E_OnClickWelcome);
+        SendNotification(NotiConst.E_OnClickWelcome);
     }
 }
 #endregion

@@ -85,6 +85,7 @@ namespace StandIn
             RunStarts();
             if (Time.timeScale > 0f) Tick("FixedUpdate");
             Tick("Update");
+            Animator.Tick(Time.deltaTime, Time.unscaledDeltaTime);
             Coroutine.RunFramePass();
             Tick("LateUpdate");
             Coroutine.RunEndOfFramePass();

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Animator (Unity engine): holds its parameters and the state it was told to play; nothing animates.
+// Stand-in for UnityEngine.Animator (Unity engine): holds its parameters and the state it was told to play; nothing is drawn.
+// A trigger or state named like a clip of its controller plays that clip's events on the object, over the loop's time.
 // parameters lists the ones set so far (there is no controller asset to declare them).
 using System.Collections.Generic;
 
@@ -11,7 +12,13 @@ namespace UnityEngine
         int m_StateHash;
         float m_StateTime;
 
+        static readonly List<Animator> s_Playing = new List<Animator>();
+        AnimationClip m_Clip;
+        float m_ClipTime;
+        int m_NextEvent;
+
         public float speed { get; set; } = 1f;
+        public AnimatorUpdateMode updateMode { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public AnimatorControllerParameter[] parameters
@@ -34,7 +41,7 @@ namespace UnityEngine
         public void SetInteger(string name, int value) { Set(name, AnimatorControllerParameterType.Int, value); }
         public int GetInteger(string name) => Get<int>(name);
         // A trigger stays set until ResetTrigger: there are no transitions to use it up.
-        public void SetTrigger(string name) { Set(name, AnimatorControllerParameterType.Trigger, true); }
+        public void SetTrigger(string name) { Set(name, AnimatorControllerParameterType.Trigger, true); PlayClip(name); }
         public void ResetTrigger(string name) { Set(name, AnimatorControllerParameterType.Trigger, false); }
 
         public static int StringToHash(string name)
@@ -47,7 +54,41 @@ namespace UnityEngine
             }
         }
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(StringToHash(stateName), layer, normalizedTime); }
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(StringToHash(stateName), layer, normalizedTime); PlayClip(stateName); }
+
+        void PlayClip(string name)
+        {
+            AnimationClip clip = System.Array.Find(runtimeAnimatorController?.animationClips ?? new AnimationClip[0], c => c != null && c.name == name);
+            if (clip == null) return;
+            m_Clip = clip;
+            m_ClipTime = 0f;
+            m_NextEvent = 0;
+            if (!s_Playing.Contains(this)) s_Playing.Add(this);
+        }
+
+        // Called by the frame loop after Update: advances the playing clips and calls their due events.
+        internal static void Tick(float deltaTime, float unscaledDeltaTime)
+        {
+            foreach (Animator a in s_Playing.ToArray())
+            {
+                if (a == null || a.m_Clip == null) { s_Playing.Remove(a); continue; }
+                if (!a.isActiveAndEnabled) continue;
+                a.m_ClipTime += (a.updateMode == AnimatorUpdateMode.UnscaledTime ? unscaledDeltaTime : deltaTime) * a.speed;
+                AnimationClip clip = a.m_Clip;
+                AnimationEvent[] events = clip.events;
+                System.Array.Sort(events, (x, y) => x.time.CompareTo(y.time));
+                while (a.m_Clip == clip && a.m_NextEvent < events.Length && events[a.m_NextEvent].time <= a.m_ClipTime)
+                {
+                    string method = events[a.m_NextEvent++].functionName;
+                    foreach (MonoBehaviour mb in a.GetComponents<MonoBehaviour>()) StandIn.Messages.Send(mb, method);
+                }
+                if (a.m_Clip == clip && a.m_ClipTime >= clip.length && a.m_NextEvent >= events.Length)
+                {
+                    a.m_Clip = null;
+                    s_Playing.Remove(a);
+                }
+            }
+        }
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.AnimatorUpdateMode (Unity engine).
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode { Normal, UnscaledTime }
+}
