@@ -1,5 +1,6 @@
 // Stand-in for the app's backend server: sign-in, registration, verification codes, password reset, login addresses, Facebook link, OT units (account/*, unit/*).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Facebook.Unity;
 using Newtonsoft.Json.Linq;
@@ -76,7 +77,7 @@ namespace StandIn.Backend
             string fbid = Str(req["fbid"]);
             if (m == null || m.fbid != fbid) return Error("member_not_found");
             if (FacebookStandIn.UserIdOfToken(Str(req["fb_token"])) != fbid) return Error("invalid_token");
-            m.FbFriends = req["friends"]?.ToObject<System.Collections.Generic.Dictionary<string, string>>();
+            m.FbFriends = req["friends"]?.ToObject<Dictionary<string, string>>();
             return Done(m.m_id);
         }
 

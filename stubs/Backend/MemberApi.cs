@@ -1,6 +1,5 @@
 // Stand-in for the app's backend server: the account's own edits (profile, photo, password, favourites, questionnaire, reminders), purchases and QR codes.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
