@@ -279,7 +279,8 @@ public class Main : MonoBehaviour {
 
         GameController.instance.StartGame(
             OnStartLoadScene,
-            OnCompleteLoadScene
+            OnCompleteLoadScene,
+            is_replay
         );
     }
 

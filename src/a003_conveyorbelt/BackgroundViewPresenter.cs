@@ -54,12 +54,12 @@ namespace a003_conveyorbelt {
                 for (int i = 0; i < currentBackground.Count; i++) {
                     currentBackground[i].transform.SetParent(gameSceneTransform);
                     currentBackground[i].transform.SetAsFirstSibling();
-                    currentBackground[i].transform.localScale = Vector3.one;
+                    currentBackground[i].transform.localScale = UnityEngine.Vector3.one;
 
                     RectTransform gameSceneRect = currentBackground[i].GetComponent<RectTransform>();
                     // Keeps the vertical anchored position but sets x and z to 0, centring each
                     // background horizontally.
-                    Vector3 newPos = new Vector3(0, gameSceneRect.anchoredPosition.y, 0);
+                    UnityEngine.Vector3 newPos = new UnityEngine.Vector3(0, gameSceneRect.anchoredPosition.y, 0);
                     gameSceneRect.anchoredPosition3D = newPos;
                 }
             }

@@ -3,14 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using BasicFlow.Data;
 using UnityEngine.Events;
-using BasicFlow.Logic;
-using BasicFlow.Action;
-using GameRecords.Enumerations;
-using GameRecords.Logic;
-using GameRecords.Data;
-using SoundManagers.Common;
 
 namespace a003_conveyorbelt
 {
@@ -92,7 +85,7 @@ namespace a003_conveyorbelt
 
             //End of Init
             if (onEngineReady != null)
-                onEngineReady();
+                onEngineReady.Invoke();
         }
 
         void SetupShortCut()

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using DG.Tweening;
 using PelraVio;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

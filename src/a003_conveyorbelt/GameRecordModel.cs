@@ -269,7 +269,7 @@ namespace a003_conveyorbelt {
         /// Stores one click on a junction, identified by switchId, with a single touch point whose
         /// time is the response time.
         /// </summary>
-        public void SaveClick(int stageIndex, int questionIndex, float responseTime, float reactTime, int switchId, Vector3 inGamePos) {
+        public void SaveClick(int stageIndex, int questionIndex, float responseTime, float reactTime, int switchId, UnityEngine.Vector3 inGamePos) {
             if (record != null) {
                 var inputRec = new GameInputRecord {
                     response_time = responseTime,
@@ -281,7 +281,7 @@ namespace a003_conveyorbelt {
                 };
                 // inGamePos is treated as a screen position and turned into world units by the
                 // main camera; only x and y are kept.
-                Vector3 worldPos = Camera.main.ScreenToWorldPoint(inGamePos);
+                UnityEngine.Vector3 worldPos = Camera.main.ScreenToWorldPoint(inGamePos);
                 ELLEVO.TouchRecord ge = new ELLEVO.TouchRecord();
                 ge.t = responseTime;
                 ge.p = new ELLEVO.Vector2(worldPos.x, worldPos.y);
@@ -293,7 +293,7 @@ namespace a003_conveyorbelt {
         }
 
 
-        public void SaveAssortedInput(int stageIndex, int questionIndex, AssortedInput _input, float startTime, Vector2 worldPos) {
+        public void SaveAssortedInput(int stageIndex, int questionIndex, AssortedInput _input, float startTime, UnityEngine.Vector2 worldPos) {
             Debug.Log("SaveAssortedInput: , _input = " + _input);
         }
 

@@ -1,8 +1,7 @@
-using GameController;
+using static GameController;
 using PelraVio;
 using System.Collections.Generic;
 using UnityEngine;
-using UserData;
 
 namespace a009_insect
 {

@@ -92,7 +92,7 @@ namespace a009_insect
             
             // Listeners are told the engine is ready only after the timing lists are filled.
             if (onEngineReady != null)
-                onEngineReady();
+                onEngineReady.Invoke();
         }
       
         /// <summary>

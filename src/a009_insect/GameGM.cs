@@ -1,5 +1,5 @@
 using Facebook.Unity;
-using GameController;
+using static GameController;
 using PelraVio;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using Newtonsoft.Json;
 using ELLEVO;
-using ValteVo.Analytics;
 
 namespace a009_insect
 {
@@ -325,7 +324,7 @@ namespace a009_insect
         /// Each click adds a new input entry. Repeated clicks on one question are kept in order,
         /// not merged.
         /// </summary>
-        public void SaveClick(int stageIndex, int questionIndex, float startTime, float reactTime, bool? isCorrect, int? posIndex, Vector3 inGamePos)
+        public void SaveClick(int stageIndex, int questionIndex, float startTime, float reactTime, bool? isCorrect, int? posIndex, UnityEngine.Vector3 inGamePos)
         {
             if (record != null)
             {

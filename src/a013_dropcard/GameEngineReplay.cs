@@ -81,7 +81,7 @@ namespace a013_dropcard
             // onEngineReady fires only after the record and lists are ready, so listeners can read
             // them.
             if (onEngineReady != null)
-                onEngineReady();
+                onEngineReady.Invoke();
         }
 
         private void SetupShortCut()

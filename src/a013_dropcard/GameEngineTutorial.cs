@@ -178,7 +178,7 @@ namespace a013_dropcard
         {
             // 設定HUD的類型
             HUDDataClass data = new HUDDataClass();
-            data.hudType = GameCommonUI.HUDTypeName.TutType0;
+            data.hudType = HUDTypeName.TutType0;
 
             // 設定「暫停」、「跳過」按鈕的功能
             GameGM.instance.commonUI.onPauseBtnClick.RemoveAllListeners();
@@ -1538,7 +1538,7 @@ namespace a013_dropcard
             if (view.attr.isAnswer && isUserInput)
             {
                 // 玩家選對答案
-                view.PlayCorrectAnim();
+                view.PlayCorrectAnim(0);
 
                 // 播放"做對了的音效"
                 ui.PlaySFX(GameCommonUI.CommonGameSoundType.correct);
@@ -1605,7 +1605,7 @@ namespace a013_dropcard
 
             for (int i = 0; i < linePresenter.lineViewTotalArray.Length; i++)
             {
-                linePresenter.SetupLine(i, lineSpeeds[i], lineDirections[i]);
+                linePresenter.SetupLine(i, lineSpeeds[i], lineDirections[i], 0f, 0f);
             }
 
             InitAllLineTimers();
@@ -1775,7 +1775,7 @@ namespace a013_dropcard
 
             for (int i = 0; i < linePresenter.lineViewTotalArray.Length; i++)
             {
-                linePresenter.SetupLine(i, lineSpeeds[i], lineDirections[i]);
+                linePresenter.SetupLine(i, lineSpeeds[i], lineDirections[i], 0f, 0f);
             }
 
             InitAllLineTimers();

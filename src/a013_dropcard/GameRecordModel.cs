@@ -355,7 +355,7 @@ namespace a013_dropcard
 
             for (int i=0; i < totalLines.Length; i++)
             {
-                if (totalLines[i] != null && totalLines[i].attr != null && totalLines[i].attr.direction != FreeScrollView.Direction.Stop)
+                if (totalLines[i] != null && totalLines[i].attr != null && totalLines[i].attr.direction != LineDirection.stop)
                 {
                     LineConfigRecord lineTemp = new LineConfigRecord();
 

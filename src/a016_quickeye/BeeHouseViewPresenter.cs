@@ -1,7 +1,6 @@
 using PelraVio;
 using System.Collections;
 using UnityEngine;
-using static PelraVio.HolaF;
 
 namespace a016_quickeye
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using bridge;
 using ELLEVO;
 
 namespace a016_quickeye

@@ -5,7 +5,6 @@ using System.Linq;
 
 using Newtonsoft.Json;
 using System.Dynamic;
-using bridge;
 using ELLEVO;
 
 namespace a016_quickeye
@@ -323,7 +322,7 @@ namespace a016_quickeye
         /// Adds one click entry per call, with no deduplication. The single touch sample holds the
         /// response time and only the x and y of the in-game position.
         /// </summary>
-        public void SaveCellClick(int stageIndex, int questionIndex, float responseTime, float reactTime, CellAttr _attr, float honeyRemain, float honeyAdded, bool isCorrect, Vector3 inGamePos)
+        public void SaveCellClick(int stageIndex, int questionIndex, float responseTime, float reactTime, CellAttr _attr, float honeyRemain, float honeyAdded, bool isCorrect, UnityEngine.Vector3 inGamePos)
         {
             if (record != null)
             {
@@ -340,7 +339,7 @@ namespace a016_quickeye
                 inputRec.honey_remaining = honeyRemain;
                 inputRec.is_correct = isCorrect;
                 inputRec.action_detail = new List<TouchRecord>();
-                Vector3 _inGamePos = inGamePos;
+                UnityEngine.Vector3 _inGamePos = inGamePos;
                 TouchRecord record = new TouchRecord { t = responseTime, p = new ELLEVO.Vector2(_inGamePos.x, _inGamePos.y) };
                 inputRec.action_detail.Add(record);
                 this.record.inputRecords.Add(inputRec);
@@ -350,7 +349,7 @@ namespace a016_quickeye
         /// <summary>
         /// A bird tap is logged as neither right nor wrong, so is_correct stays null.
         /// </summary>
-        public void SaveBirdClick(int stageIndex, int questionIndex, float responseTime, float reactTime, string _value, int _birdIndex, float honeyRemain, float honeyAdded, Vector3 inGamePos)
+        public void SaveBirdClick(int stageIndex, int questionIndex, float responseTime, float reactTime, string _value, int _birdIndex, float honeyRemain, float honeyAdded, UnityEngine.Vector3 inGamePos)
         {
             if (record != null)
             {
@@ -367,14 +366,14 @@ namespace a016_quickeye
                 inputRec.honey_remaining = honeyRemain;
                 inputRec.is_correct = null;
                 inputRec.action_detail = new List<TouchRecord>();
-                Vector3 _inGamePos = inGamePos;
+                UnityEngine.Vector3 _inGamePos = inGamePos;
                 TouchRecord record = new TouchRecord { t = responseTime, p = new ELLEVO.Vector2(_inGamePos.x, _inGamePos.y) };
                 inputRec.action_detail.Add(record);
                 this.record.inputRecords.Add(inputRec);
             }
         }
 
-        public void SaveAssortedInput(int stageIndex, int questionIndex, AssortedInput _input, float startTime, Vector2 worldPos)
+        public void SaveAssortedInput(int stageIndex, int questionIndex, AssortedInput _input, float startTime, UnityEngine.Vector2 worldPos)
         {
             Debug.Log("SaveAssortedInput: , _input = " + _input);
         }

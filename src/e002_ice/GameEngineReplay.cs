@@ -82,7 +82,7 @@ namespace e002_ice
             Debug.Log("Record = " + JsonHandler.Serialize(record));
 
             if (this.onEngineReady != null)
-                this.onEngineReady();
+                this.onEngineReady.Invoke();
         }
 
         void SetupShortCut()

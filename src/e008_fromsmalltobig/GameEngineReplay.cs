@@ -72,7 +72,7 @@ namespace e008_fromsmalltobig {
 			Debug.Log ("Record = " + PelraVio.JsonHandler.Serialize (record));
 
 			if (onEngineReady != null)
-				onEngineReady ();
+				onEngineReady.Invoke ();
 		}
 
 		private void SetupShortCut () {

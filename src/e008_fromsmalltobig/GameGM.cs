@@ -466,7 +466,7 @@ namespace e008_fromsmalltobig
         public int typeIndex;
         public int posIndex;
 
-        public LabelAttr(string _displayText, int _actualValue, string _discountValue)
+        public LabelAttr(string _displayText, int _actualValue, string _discountValue = null)
         {
             displayText = _displayText;
             actualValue = _actualValue;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using KanKikuchi.AudioManager;
 using UnityEngine.UI;
 using DG.Tweening;
 using UnityEngine.EventSystems;

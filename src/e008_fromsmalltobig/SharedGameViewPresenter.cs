@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using KanKikuchi.AudioManager;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using KanKikuchi.AudioManager;
 namespace e008_fromsmalltobig
 {
 	/// <summary>

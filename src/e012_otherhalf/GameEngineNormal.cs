@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using HolaHome;
-using HolaHome.model;
 using System.Linq;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -997,7 +995,7 @@ namespace e012_otherhalf
             // Shift -> 2
             totalFishGroupArray[(int)FishGroupType.shift] = shiftArray;
             // Lock -> 3
-            totalFishGroupArray[(int)FishGroupType.lock_icon] = lockArray;
+            totalFishGroupArray[(int)FishGroupType.locked] = lockArray;
 
             // Counter for each FishGroup[index] type
             totalFishGroupArrayCounter = new int[System.Enum.GetValues(typeof(FishGroupType)).Length];
@@ -1360,7 +1358,7 @@ namespace e012_otherhalf
             }
             else
             {
-                oldGridFishIndex = (int)FishPosition.top;
+                oldGridFishIndex = (int)FishPosition.up;
             }
 
 
@@ -1948,7 +1946,7 @@ namespace e012_otherhalf
             Vector3 endPos = Camera.main.ScreenToWorldPoint(_data.position);
             if (CheckInputEnabled(InputGroupType.game))
             {
-                draggingGroup.Shift(gridPresenter.totalGridList[draggingGroup.GetBelongingGridIndex()]);
+                draggingGroup.Shift(gridPresenter.totalGridList[draggingGroup.GetBelongingGridIndex()], true);
                 draggingGroup.DropAnim();
                 GameGM.instance.commonUI.PlaySFX(fishGroupPresenter.dragEndSound);
             }
@@ -1986,7 +1984,7 @@ namespace e012_otherhalf
 
             if (CheckInputEnabled(InputGroupType.game))
             {
-                draggingGroup.Shift(gridPresenter.totalGridList[destinationGroupGridIndex]);
+                draggingGroup.Shift(gridPresenter.totalGridList[destinationGroupGridIndex], true);
                 draggingGroup.DropAnim();
                 GameGM.instance.commonUI.PlaySFX(fishGroupPresenter.dragEndSound);
             }

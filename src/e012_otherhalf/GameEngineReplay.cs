@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using PelraVio;
-using MyBox;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using e012_otherhalf.FloatTextSystem;
 
 
 namespace e012_otherhalf

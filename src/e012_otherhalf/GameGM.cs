@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 using PelraVio;
-using PelraVio.SerializableType;
 
 
 namespace e012_otherhalf {

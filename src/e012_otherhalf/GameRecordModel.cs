@@ -304,7 +304,7 @@ namespace e012_otherhalf
         /// Opens a drag entry. SaveDragging and SaveEndDrag only add to the last input entry, so no
         /// other input may be recorded between them.
         /// </summary>
-        public void SaveStartDrag(int stageIndex, int questionIndex, float startTime, Vector3 startPos, float reactTime, int fishGroupId, int startGrid)
+        public void SaveStartDrag(int stageIndex, int questionIndex, float startTime, UnityEngine.Vector3 startPos, float reactTime, int fishGroupId, int startGrid)
         {
             if (record != null)
             {
@@ -331,7 +331,7 @@ namespace e012_otherhalf
             }
         }
 
-        public void SaveDragging(int stageIndex, int questionIndex, int fishGroupId, float currentTime, Vector3 worldPos)
+        public void SaveDragging(int stageIndex, int questionIndex, int fishGroupId, float currentTime, UnityEngine.Vector3 worldPos)
         {
             if (record != null)
             {
@@ -354,7 +354,7 @@ namespace e012_otherhalf
             }
         }
 
-        public void SaveEndDrag(int stageIndex, int questionIndex, int fishGroupId, float currentTime, int endGrid, Vector3 worldPos, bool isError)
+        public void SaveEndDrag(int stageIndex, int questionIndex, int fishGroupId, float currentTime, int endGrid, UnityEngine.Vector3 worldPos, bool isError)
         {
             if (record != null)
             {
@@ -393,7 +393,7 @@ namespace e012_otherhalf
         public void SaveClick(int stageIndex, int questionIndex, 
             float startTime, float endTime, float reactTime, 
             int fishGroupId, int startGrid, int endGrid,
-            Vector3 startWorldPos, Vector3 endWorldPos)
+            UnityEngine.Vector3 startWorldPos, UnityEngine.Vector3 endWorldPos)
         {
             if (record != null)
             {
@@ -431,7 +431,7 @@ namespace e012_otherhalf
         public void SaveDragError(int stageIndex, int questionIndex,
             float startTime, float endTime, float reactTime,
             int fishGroupId, int startGrid, int endGrid,
-            Vector3 startWorldPos, Vector3 endWorldPos)
+            UnityEngine.Vector3 startWorldPos, UnityEngine.Vector3 endWorldPos)
         {
             if (record != null)
             {
@@ -467,7 +467,7 @@ namespace e012_otherhalf
         public void SaveClickError(int stageIndex, int questionIndex,
             float startTime, float endTime, float reactTime,
             int fishGroupId, int startGrid, int endGrid,
-            Vector3 startWorldPos, Vector3 endWorldPos)
+            UnityEngine.Vector3 startWorldPos, UnityEngine.Vector3 endWorldPos)
         {
             if (record != null)
             {
@@ -503,7 +503,7 @@ namespace e012_otherhalf
         /// <summary>
         /// Only writes to the log; nothing is added to record.
         /// </summary>
-        public void SaveAssortedInput(int stageIndex, int questionIndex, AssortedInput _input, float startTime, Vector2 worldPos)
+        public void SaveAssortedInput(int stageIndex, int questionIndex, AssortedInput _input, float startTime, UnityEngine.Vector2 worldPos)
         {
             Debug.Log("SaveAssortedInput: , _input = " + _input);
         }

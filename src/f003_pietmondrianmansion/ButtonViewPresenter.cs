@@ -1,4 +1,3 @@
-using PelneTra.EventManager;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

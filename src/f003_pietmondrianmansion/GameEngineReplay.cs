@@ -101,7 +101,7 @@ namespace f003_pietmondrianmansion
 
 			if(onEngineReady != null)
 			{
-				onEngineReady();
+				onEngineReady.Invoke();
 			}
 		}
 

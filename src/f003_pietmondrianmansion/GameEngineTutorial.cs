@@ -8,10 +8,7 @@ using PelraVio;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using DG.Tweening;
-using UnityEngine.Experimental.Rendering;
 
-using PelraVio.Localization;
-using Language = PelraVio.Localization.Language;
 
 namespace f003_pietmondrianmansion
 {

@@ -356,7 +356,7 @@ namespace f003_pietmondrianmansion
         /// entries. The touch time t is the response time, and only x and y of the position are
         /// kept.
         /// </summary>
-        public void SaveClick(int stageIndex, int questionIndex, float respTime, float reactTime, string element, bool? isCorrect, Vector3 startWorldPos)
+        public void SaveClick(int stageIndex, int questionIndex, float respTime, float reactTime, string element, bool? isCorrect, UnityEngine.Vector3 startWorldPos)
         {
             if (record != null) 
             {
@@ -369,7 +369,7 @@ namespace f003_pietmondrianmansion
                 inputRecord.action = InputActions.click.ToString();
                 inputRecord.element = element;
                 inputRecord.is_correct = isCorrect;
-                Vector3 vertPos = startWorldPos;
+                UnityEngine.Vector3 vertPos = startWorldPos;
                 TouchRecord newTouch = new ELLEVO.TouchRecord()
                 {
                     t = respTime,

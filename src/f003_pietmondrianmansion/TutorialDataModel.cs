@@ -1,5 +1,4 @@
 using UnityEngine;
-using HolaTutorial;
 
 namespace f003_pietmondrianmansion
 {

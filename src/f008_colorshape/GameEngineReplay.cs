@@ -84,7 +84,7 @@ namespace f008_colorshape
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
             if (onEngineReady != null)
-                onEngineReady();
+                onEngineReady.Invoke();
         }
 
         private void SetupShortCut()

@@ -1,6 +1,5 @@
 using GameCommonUI;
 using PelraVio;
-using ServerAPI;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

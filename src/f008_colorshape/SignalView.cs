@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Facebook.MiniJSON;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -84,7 +84,7 @@ namespace f009_darumaotoshi
 
             if (this.onEngineReady != null)
             {
-                this.onEngineReady();
+                this.onEngineReady.Invoke();
             }
         }
 

@@ -1,4 +1,4 @@
-using GameController;
+using static GameController;
 using PelraVio;
 using Newtonsoft.Json;
 using Pathfinding.Serialization.JsonFx;
@@ -129,12 +129,12 @@ namespace f009_darumaotoshi
                 case GameEngine.normal:
                     // Cleared first, then assigned, so only this instance's handler stays on the
                     // shared controller.
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = null;
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
+                    GameController.instance.onAfterGameDataProcessFinish = null;
+                    GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
                     // Every listener list is cleared before adding, so a re-Init after a restart
                     // does not register handlers twice.
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
                     GENormal.onEngineExit.RemoveAllListeners();
                     GENormal.onEngineExit.AddListener(BackToApp);
                     onRecordReady.RemoveAllListeners();
@@ -163,10 +163,10 @@ namespace f009_darumaotoshi
                     StartCoroutine(GENormal.Init(backgrounds));
                     break;
                 case GameEngine.training:
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = null;
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
+                    GameController.instance.onAfterGameDataProcessFinish = null;
+                    GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
                     GETraining.onEngineExit.RemoveAllListeners();
                     GETraining.onEngineExit.AddListener(BackToApp);
                     onRecordReady.RemoveAllListeners();
@@ -193,11 +193,11 @@ namespace f009_darumaotoshi
                     break;
                 case GameEngine.interactiveTutorial:
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
                     GETutorial.onEngineExit.RemoveAllListeners();
                     GETutorial.onEngineExit.AddListener(BackToApp);
                     onEngineSwitch.RemoveAllListeners();
-                    onEngineSwitch.AddListener(GameController.GameController.instance.TutSwitchToGame);
+                    onEngineSwitch.AddListener(GameController.instance.TutSwitchToGame);
                     GETutorial.onEngineReady.RemoveAllListeners();
                     GETutorial.onEngineReady.AddListener(GameStart);
                     GETutorial.onTutorialProgressUpdate.RemoveAllListeners();
@@ -208,7 +208,7 @@ namespace f009_darumaotoshi
                     break;
                 case GameEngine.replay:
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
                     GEReplay.onEngineExit.RemoveAllListeners();
                     GEReplay.onEngineExit.AddListener(BackToApp);
                     GEReplay.onEngineReady.RemoveAllListeners();
@@ -255,19 +255,19 @@ namespace f009_darumaotoshi
             base.OnEngineRestart(engine, mid_game_restart);
             // A mid-game restart makes the next GameStart use the second start path.
             startEngineByStart2 = mid_game_restart;
-            GameController.GameController.instance.OnEngineRestart(engine);
+            GameController.instance.OnEngineRestart(engine);
         }
 
         protected override void OnNextTraining()
         {
             base.OnNextTraining();
-            GameController.GameController.instance.OnNextTraining();
+            GameController.instance.OnNextTraining();
         }
 
         protected override void OnContinueTraining()
         {
             base.OnContinueTraining();
-            GameController.GameController.instance.OnContinueTraining();
+            GameController.instance.OnContinueTraining();
         }
 
         protected override void TutorialToGame()
@@ -280,7 +280,7 @@ namespace f009_darumaotoshi
 
         protected override void OnRecordIsReady()
         {
-            GameController.GameController.instance.RecordReady(gameRecordModel.record);
+            GameController.instance.RecordReady(gameRecordModel.record);
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace f009_darumaotoshi
 
         protected override void OnTutorialProgressUpdate(List<int> tutorialPorgress)
         {
-            GameController.GameController.instance.OnTutorialProgressUpdate(tutorialPorgress);
+            GameController.instance.OnTutorialProgressUpdate(tutorialPorgress);
         }
 
         protected override void GameStart()

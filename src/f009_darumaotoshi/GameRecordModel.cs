@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using ELLEVO;
 using static GameController;
-using static ActivityResult;
 
 namespace f009_darumaotoshi
 {
@@ -321,7 +320,7 @@ namespace f009_darumaotoshi
         /// Appends one point to the input's touch path. recordId must be a value returned by
         /// CreateStartInputRecord, or the list indexer throws.
         /// </summary>
-        public void SaveDragging(int recordId, float currentTime, Vector3 worldPos)
+        public void SaveDragging(int recordId, float currentTime, UnityEngine.Vector3 worldPos)
         {
             if (record != null)
             {
@@ -335,7 +334,7 @@ namespace f009_darumaotoshi
         /// Stores the end point exactly like a drag sample. The path's last entry is the release
         /// point only if no drag is saved after it.
         /// </summary>
-        public void SaveEndDrag(int recordId, float currentTime, Vector3 worldPos)
+        public void SaveEndDrag(int recordId, float currentTime, UnityEngine.Vector3 worldPos)
         {
             if (record != null)
             {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using HolaTag;
 using UnityEngine;
 
 namespace l002_antonym {

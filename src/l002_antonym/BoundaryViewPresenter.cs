@@ -1,4 +1,3 @@
-using HolaTag;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;

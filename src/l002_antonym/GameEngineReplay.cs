@@ -4,7 +4,6 @@ using PelraVio;
 using DG.Tweening;
 using System.Collections;
 using System.Collections.Generic;
-using GameSchema;
 using UnityEngine.Events;
 
 namespace l002_antonym {
@@ -78,7 +77,7 @@ namespace l002_antonym {
             Debug.Log("Record = " + JsonHandler.Serialize<GameRecord>(record));
 
             if (onEngineReady != null)
-                onEngineReady();
+                onEngineReady.Invoke();
         }
 
         private void SetupShortCut() {

@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using ELLEVO;
-using HolaTag;
 using System.Collections.Generic;
 
 namespace l002_antonym {
@@ -239,7 +238,7 @@ namespace l002_antonym {
 		/// Each tap becomes one input record with a single touch sample; the selected bubbles are
 		/// copied into new lists so later changes to the selection do not alter the record.
 		/// </summary>
-		public void SaveClick(int stageIndex, int questionIndex, bool? isCorrect, float startTime, float reactTime, string action, BubbleAttrRecord bubbleAttr, List<BubbleAttr> selectedBubbles, Vector3 inGamePos) {
+		public void SaveClick(int stageIndex, int questionIndex, bool? isCorrect, float startTime, float reactTime, string action, BubbleAttrRecord bubbleAttr, List<BubbleAttr> selectedBubbles, UnityEngine.Vector3 inGamePos) {
 			if (record != null) {
 				GameInputRecord _record = new GameInputRecord();
 				_record.response_time = startTime;
@@ -261,7 +260,7 @@ namespace l002_antonym {
 
 				// The tap position is converted from screen to world space using the main camera,
 				// which must exist.
-				Vector3 screenPos = Camera.main.ScreenToWorldPoint(inGamePos);
+				UnityEngine.Vector3 screenPos = Camera.main.ScreenToWorldPoint(inGamePos);
 
 				TouchRecord t = new TouchRecord();
 				t.t = startTime; t.p = new ELLEVO.Vector2(screenPos.x, screenPos.y);

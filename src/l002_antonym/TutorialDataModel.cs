@@ -1,4 +1,3 @@
-using HolaTag;
 using ELLEVO;
 using UnityEngine;
 

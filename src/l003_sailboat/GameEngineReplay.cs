@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
-using Gem;
 using PelraVio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using RotaryHeart.Lib.SerializableDictionary;
-using Stores;
-using OneBet;
-using Lean.Touch;
 
 
 namespace l003_sailboat
@@ -89,7 +84,7 @@ namespace l003_sailboat
             Debug.Log("Record = " + JsonHandler.Serialize(record));
 
             if (onEngineReady != null)
-                onEngineReady();
+                onEngineReady.Invoke();
 
         }
 

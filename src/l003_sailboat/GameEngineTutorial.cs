@@ -528,7 +528,7 @@ namespace l003_sailboat
                                     Vector2 pos = buttonPresenter.choicesButtons[ 1 ].transform.position;
                                     // Points at choicesButtons[1], the correct word. Clicking it
                                     // is handled in ButtonClicked, which advances to step 5.
-                                    hintRect = ui.CreateClickHand( Camera.main, pos, placeParent: ui.tutorHintsParent );
+                                    hintRect = ui.CreateClickHand( Camera.main, pos, parent: ui.tutorHintsParent );
                                     AddTutorialHintsToList( hintRect );
                                     break;
                                 }

@@ -35,7 +35,7 @@ namespace m006_memorycard
             gridLayout = gridParent.GetComponent<GridLayoutGroup>();
         }
 
-        public void CreateCard(CardAttr _type, int rows_id)
+        public void CreateCard(CardAttr _type, int rows_id = 0)
         {
             CardView card = Instantiate(cardsPrefab, gridParent.transform);
             // _type.type indexes cardsSprites, so it must lie within 0..cardsSprites.Count-1.

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using DG.Tweening;
-using NorviTix;
 using UnityEngine.SceneManagement;
 
 namespace m006_memorycard

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using HolaTech.GameTimer;
 
 namespace m006_memorycard
 {

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Mirarex.Question;
-using GoogleSpreadsheet;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 

@@ -1,5 +1,4 @@
 using PelraVio;
-using PelraVio.Air;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -85,7 +84,7 @@ namespace m006_memorycard
 			UnityEngine.Debug.Log("Record = " + JsonHandler.Serialize(record));
 			if (this.onEngineReady != null)
 			{
-				this.onEngineReady();
+				this.onEngineReady.Invoke();
 			}
 		}
 

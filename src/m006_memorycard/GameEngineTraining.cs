@@ -6,9 +6,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Timeline;
 using UnityEngine.UI;
-using static GameCommonUI;
+using GameCommonUI;
 using static HelperFunctions;
 
 namespace m006_memorycard
@@ -422,7 +421,7 @@ namespace m006_memorycard
             // At least two cards each
             for (int i = 0; i < dataModel.amtOfKind; i++)
             {
-                int randomType = ChooseRandomly(typePool);
+                int randomType = typePool.ChooseRandomly();
 
                 usedTypePool.Add(randomType);
                 typePool.Remove(randomType);
@@ -455,7 +454,7 @@ namespace m006_memorycard
                 temp.Add(randomType);
             }
 
-            Shuffle(temp);
+            temp.Shuffle();
 
             for (int i = 0; i < temp.Count; i++)
             {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Holaverse.Analytics;
 using PelraVio;
 
 namespace m006_memorycard

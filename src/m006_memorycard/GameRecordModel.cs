@@ -292,7 +292,7 @@ namespace m006_memorycard
 			bool? isCombo, 
 			bool? isComboAvailable, 
 			int? posIndex,
-			Vector3 inGamePos
+			UnityEngine.Vector3 inGamePos
 		){
 			if (record != null) {
 				GameInputRecord input = new GameInputRecord ();
@@ -307,7 +307,7 @@ namespace m006_memorycard
                 input.element = posIndex.ToString();
 				// Uses the main camera with the screen position as given, including its z. A null
 				// Camera.main throws.
-				Vector3 worldPos = Camera.main.ScreenToWorldPoint (inGamePos);
+				UnityEngine.Vector3 worldPos = Camera.main.ScreenToWorldPoint (inGamePos);
 				TouchRecord tRec = new ELLEVO.TouchRecord ();
 				tRec.t = startTime;
 				tRec.p = new ELLEVO.Vector2 (worldPos.x, worldPos.y);

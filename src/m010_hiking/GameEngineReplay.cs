@@ -69,7 +69,7 @@ namespace m010_hiking {
 			Debug.Log("Record = " + JsonHandler.Serialize(record));
 
 			if (onEngineReady != null) {
-				onEngineReady ();
+				onEngineReady.Invoke ();
 			}
 		}
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using GameController;
+using static GameController;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -114,13 +114,13 @@ namespace m010_hiking
                 case GameEngine.normal:
                     // Assigning null first and then the handler leaves exactly one callback, even
                     // when Init runs again on restart.
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = null;
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
+                    GameController.instance.onAfterGameDataProcessFinish = null;
+                    GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
 
                     // Every event is cleared before AddListener so repeated Init calls never stack
                     // duplicate listeners.
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
                     GENormal.onEngineExit.RemoveAllListeners();
                     GENormal.onEngineExit.AddListener(BackToApp);
 
@@ -153,11 +153,11 @@ namespace m010_hiking
                     StartCoroutine(GENormal.Init(backgrounds));
                     break;
                 case GameEngine.training:
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = null;
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
+                    GameController.instance.onAfterGameDataProcessFinish = null;
+                    GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
 
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
                     GETraining.onEngineExit.RemoveAllListeners();
                     GETraining.onEngineExit.AddListener(BackToApp);
 
@@ -189,14 +189,14 @@ namespace m010_hiking
                     break;
                 case GameEngine.interactiveTutorial:
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
                     GETutorial.onEngineExit.RemoveAllListeners();
                     GETutorial.onEngineExit.AddListener(BackToApp);
 
                     // Only the tutorial sets onEngineSwitch, which TutorialToGame invokes to hand
                     // over to the real game.
                     onEngineSwitch.RemoveAllListeners();
-                    onEngineSwitch.AddListener(GameController.GameController.instance.TutSwitchToGame);
+                    onEngineSwitch.AddListener(GameController.instance.TutSwitchToGame);
 
                     GETutorial.onEngineReady.RemoveAllListeners();
                     GETutorial.onEngineReady.AddListener(GameStart);
@@ -210,7 +210,7 @@ namespace m010_hiking
                     break;
                 case GameEngine.replay:
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
                     GEReplay.onEngineExit.RemoveAllListeners();
                     GEReplay.onEngineExit.AddListener(BackToApp);
 
@@ -257,19 +257,19 @@ namespace m010_hiking
             // A mid-game restart makes the next GameStart pass true to the engine; GameStart
             // resets the flag afterwards.
             startEngineByStart2 = mid_game_restart;
-            GameController.GameController.instance.OnEngineRestart(engine);
+            GameController.instance.OnEngineRestart(engine);
         }
 
         protected override void OnNextTraining()
         {
             base.OnNextTraining();
-            GameController.GameController.instance.OnNextTraining();
+            GameController.instance.OnNextTraining();
         }
 
         protected override void OnContinueTraining()
         {
             base.OnContinueTraining();
-            GameController.GameController.instance.OnContinueTraining();
+            GameController.instance.OnContinueTraining();
         }
 
         protected override void TutorialToGame()
@@ -282,7 +282,7 @@ namespace m010_hiking
 
         protected override void OnRecordIsReady()
         {
-            GameController.GameController.instance.RecordReady(gameRecordModel.record);
+            GameController.instance.RecordReady(gameRecordModel.record);
         }
 
         protected override void OnGameEndDataFromAppToGame(TrainingGameEndData data)
@@ -302,7 +302,7 @@ namespace m010_hiking
 
         protected override void OnTutorialProgressUpdate(List<int> tutorialPorgress)
         {
-            GameController.GameController.instance.OnTutorialProgressUpdate(tutorialPorgress);
+            GameController.instance.OnTutorialProgressUpdate(tutorialPorgress);
         }
 
         protected override void GameStart()

@@ -290,7 +290,7 @@ namespace m010_hiking
         /// the position index as text, and action_detail holds one touch at startTime with the
         /// tap's x and y.
         /// </summary>
-        public void SaveClick(int stageIndex, int questionIndex, float startTime, float reactTime, bool? isCorrect, int posIndex, Vector3 inGamePos) 
+        public void SaveClick(int stageIndex, int questionIndex, float startTime, float reactTime, bool? isCorrect, int posIndex, UnityEngine.Vector3 inGamePos) 
         {
             if (this.record != null) 
             {
@@ -306,7 +306,7 @@ namespace m010_hiking
                 _inputRec.element = posIndex.ToString();
 
                 // create step data
-                Vector3 _inGamePos = inGamePos;
+                UnityEngine.Vector3 _inGamePos = inGamePos;
                 TouchRecord _tRec = new TouchRecord();
                 _tRec.t = startTime;
                 _tRec.p = new ELLEVO.Vector2(_inGamePos.x, _inGamePos.y);

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
 namespace m010_hiking{
-	[System.Serializable] 	public class OnGridClickedEvent : UnityEngine.Events.UnityEvent<GridView, Vector3>{}; 
 	public class GridView : GameViewBase {	
 
 		private Animator anim;

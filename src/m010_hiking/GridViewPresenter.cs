@@ -81,7 +81,7 @@ namespace m010_hiking{
 		void Update () {
 		}
 
-		private void ClickedAction(GridView lv, Vector3 _pos) {
+		private void ClickedAction(GridView lv, UnityEngine.Vector3 _pos) {
 			if (this.onGridClickedListener != null) {
 				this.onGridClickedListener.Invoke (lv, _pos);
 			}

@@ -86,7 +86,7 @@ namespace m013_clickbyorder {
             // Listeners learn that the engine is ready only after the record lists are fully
             // built.
             if (onEngineReady != null) {
-                onEngineReady();
+                onEngineReady.Invoke();
             }
         }
 

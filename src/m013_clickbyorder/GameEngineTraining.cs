@@ -5,11 +5,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using BELNEVOApp;
 using DG.Tweening;
-using PelraViorary.Spreadsheets;
 using System.Linq;
 
 namespace m013_clickbyorder
@@ -28,13 +25,6 @@ namespace m013_clickbyorder
 
     [Serializable]
     public class OnContinueTrainingEvent : UnityEvent { }
-
-    public enum InputGroupType
-    {
-        game,
-        hud,
-        commonUI,
-    }
 
     public class GameEngineTraining : GameEngineBase
     {

@@ -449,7 +449,7 @@ namespace m013_clickbyorder
             return null;
         }
 
-        public void CreateEndQuestionDetailRecord(int stageIndex, int questionIndex, string elementID, float endTime, bool? isCorrect)
+        public void CreateEndQuestionDetailRecord(int stageIndex, int questionIndex, string elementID, float endTime, bool? isCorrect = null)
         {
             if (record != null)
             {

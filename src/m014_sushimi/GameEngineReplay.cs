@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using SimpleDynamicTextConverter;
 using PelraVio;
 
 namespace m014_sushimi
@@ -88,7 +87,7 @@ namespace m014_sushimi
       Debug.Log("Record = " + PelraVio.JsonHandler.Serialize<GameRecord>(record));
 
       if (onEngineReady != null)
-        onEngineReady();
+        onEngineReady.Invoke();
 
 
     }

@@ -1,14 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using HolaLandUtilityCS;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Newtonsoft.Json;
-using PelraVioForUnity;
 
 namespace m014_sushimi
 {

@@ -594,7 +594,7 @@ namespace m014_sushimi
             switch (_type)
             {
                 case TutorialWindowType.progressWindow:
-                    StartCoroutine(SetupProgressWindow(tutGoalNum));
+                    StartCoroutine(SetupProgressWindow(tutGoalNum, false));
                     break;
                 case TutorialWindowType.skipWindow:
                     StartCoroutine(SetupSkipWindow());

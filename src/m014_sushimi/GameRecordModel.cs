@@ -313,7 +313,7 @@ namespace m014_sushimi
         /// startTime is saved both as the response time and as the touch time; the click is
         /// appended, so repeated clicks on one sushi give several entries.
         /// </summary>
-        public void SaveClick(int stageIndex, int questionIndex, bool? isCorrect, float startTime, float reactTime, int sushiId, Vector3 inGamePos)
+        public void SaveClick(int stageIndex, int questionIndex, bool? isCorrect, float startTime, float reactTime, int sushiId, UnityEngine.Vector3 inGamePos)
         {
             if(record != null)
             {
@@ -328,7 +328,7 @@ namespace m014_sushimi
 
                 // inGamePos must be in screen pixels; Camera.main must exist or this throws. Only
                 // x and y are kept.
-                Vector3 worldPos = Camera.main.ScreenToWorldPoint(inGamePos);//ScreenToWorldPoint
+                UnityEngine.Vector3 worldPos = Camera.main.ScreenToWorldPoint(inGamePos);//ScreenToWorldPoint
                 TouchRecord r;
                 r = new TouchRecord();
                 r.t = startTime;

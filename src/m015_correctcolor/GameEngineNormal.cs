@@ -6,7 +6,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-using GameController;
+using static GameController;
 
 namespace m015_correctcolor
 {
@@ -264,10 +264,10 @@ namespace m015_correctcolor
             {
                 #region Record Creation
                 recordModel.CreateRecord(
-                    gameScope: dataModel.gameScope,
-                    topicId: dataModel.tId,
-                    topicName: dataModel.tName,
-                    levelId: dataModel.currentLevel
+                    _scope: dataModel.gameScope,
+                    _tId: dataModel.tId,
+                    _tName: dataModel.tName,
+                    startLevel: dataModel.currentLevel
                 );
                 #endregion
 
@@ -667,11 +667,11 @@ namespace m015_correctcolor
             inputRecID = recordModel.CreateInputRecord(
                 stageIndex: dataModel.currentStage,
                 questionIndex: dataModel.currentQuestion,
-                timestamp: GameGM.instance.GetUnscaledGameTime(),
-                rectTime: reactionTime,
-                input: view.attr.posID.ToString(),
-                inputTimestamp: GameGM.instance.GetUnscaledGameTime(),
-                worldPosition: Camera.main.ScreenToWorldPoint(data.position)
+                response: GameGM.instance.GetUnscaledGameTime(),
+                reaction: reactionTime,
+                elementID: view.attr.posID.ToString(),
+                actTime: GameGM.instance.GetUnscaledGameTime(),
+                actPos: Camera.main.ScreenToWorldPoint(data.position)
             );
             #endregion
 
@@ -948,15 +948,15 @@ namespace m015_correctcolor
             }
 
             recordModel.SaveEndGameResult(
-                stars: starNum,
-                isValid: activeRecord,
-                updateLevelTo: endLevel
+                star: starNum,
+                active: activeRecord,
+                endLevel: endLevel
             );
 
             dataModel.gameEndTime = GameGM.instance.GetUnscaledGameTime();
             recordModel.SaveEndGameTime(
-                endTime: dataModel.gameEndTime,
-                gameTimeAfterScaling: GameGM.instance.GetScaledGameTime()
+                gameTime: dataModel.gameEndTime,
+                playTime: GameGM.instance.GetScaledGameTime()
             );
 
             float totalGameTime = GameGM.instance.GetScaledGameTime();
@@ -1288,9 +1288,9 @@ namespace m015_correctcolor
             recordModel.SaveAssortedInput(
                 stageIndex: dataModel.currentStage,
                 questionIndex: dataModel.currentQuestion,
-                input: AssortedInput.invalid,
-                timestamp: GameGM.instance.GetUnscaledGameTime(),
-                worldPosition: Camera.main.ScreenToWorldPoint(data.pressPosition)
+                _input: AssortedInput.invalid,
+                startTime: GameGM.instance.GetUnscaledGameTime(),
+                worldPos: Camera.main.ScreenToWorldPoint(data.pressPosition)
             );
         }
 
@@ -1299,9 +1299,9 @@ namespace m015_correctcolor
             recordModel.SaveAssortedInput(
                 stageIndex: dataModel.currentStage,
                 questionIndex: dataModel.currentQuestion,
-                input: AssortedInput.invalid,
-                timestamp: GameGM.instance.GetUnscaledGameTime(),
-                worldPosition: Camera.main.ScreenToWorldPoint(data.pressPosition)
+                _input: AssortedInput.invalid,
+                startTime: GameGM.instance.GetUnscaledGameTime(),
+                worldPos: Camera.main.ScreenToWorldPoint(data.pressPosition)
             );
         }
         #endregion
@@ -1479,7 +1479,7 @@ namespace m015_correctcolor
                 pauseData.exitAction = PauseMenuExitEngine;
                 pauseData.quickRecapAction = QuickRecap;
 
-                GameGM.instance.ShowPauseMenu(hudData: hudData, pauseMenuData: pauseData);
+                GameGM.instance.ShowPauseMenu(hudDataClass: hudData, pauseData: pauseData);
                 #endregion
             }
         }

@@ -83,7 +83,7 @@ namespace m015_correctcolor {
             
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
-            if(this.onEngineReady != null) this.onEngineReady();
+            if(this.onEngineReady != null) this.onEngineReady.Invoke();
         }
 
         void SetupShortCut() {

@@ -1,5 +1,4 @@
 using GameCommonUI;
-using GameUtilityFunctions;
 using PelraVio;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameController;
+using static GameController;
 using PelraVio;
 
 namespace m015_correctcolor
@@ -121,14 +121,14 @@ namespace m015_correctcolor
                 case GameEngine.normal:
                     // The callback is assigned with =, not +=, so it replaces any handler left
                     // from an earlier Init and can never fire twice.
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = null;
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
+                    GameController.instance.onAfterGameDataProcessFinish = null;
+                    GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
 
                     // Every listener is removed before it is added. Init can run again on restart
                     // or on the switch from the tutorial, and stale listeners would otherwise
                     // stack up.
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
 
                     GENormal.onEngineExit.RemoveAllListeners();
                     GENormal.onEngineExit.AddListener(BackToApp);
@@ -159,11 +159,11 @@ namespace m015_correctcolor
                     StartCoroutine(GENormal.Init(backgrounds));
                     break;
                 case GameEngine.training:
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = null;
-                    GameController.GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
+                    GameController.instance.onAfterGameDataProcessFinish = null;
+                    GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
 
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
 
                     GETraining.onEngineExit.RemoveAllListeners();
                     GETraining.onEngineExit.AddListener(BackToApp);
@@ -192,13 +192,13 @@ namespace m015_correctcolor
                     break;
                 case GameEngine.interactiveTutorial:
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
 
                     GETutorial.onEngineExit.RemoveAllListeners();
                     GETutorial.onEngineExit.AddListener(BackToApp);
 
                     onEngineSwitch.RemoveAllListeners();
-                    onEngineSwitch.AddListener(GameController.GameController.instance.TutSwitchToGame);
+                    onEngineSwitch.AddListener(GameController.instance.TutSwitchToGame);
 
                     GETutorial.onEngineReady.RemoveAllListeners();
                     GETutorial.onEngineReady.AddListener(GameStart);
@@ -213,7 +213,7 @@ namespace m015_correctcolor
                     break;
                 case GameEngine.replay:
                     onEngineExit.RemoveAllListeners();
-                    onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                    onEngineExit.AddListener(GameController.instance.BackToApp);
 
                     GEReplay.onEngineExit.RemoveAllListeners();
                     GEReplay.onEngineExit.AddListener(BackToApp);
@@ -269,19 +269,19 @@ namespace m015_correctcolor
         {
             base.OnEngineRestart(engine, mid_game_restart);
             startEngineByStart2 = mid_game_restart;
-            GameController.GameController.instance.OnEngineRestart(engine);
+            GameController.instance.OnEngineRestart(engine);
         }
 
         protected override void OnNextTraining()
         {
             base.OnNextTraining();
-            GameController.GameController.instance.OnNextTraining();
+            GameController.instance.OnNextTraining();
         }
 
         protected override void OnContinueTraining()
         {
             base.OnContinueTraining();
-            GameController.GameController.instance.OnContinueTraining();
+            GameController.instance.OnContinueTraining();
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace m015_correctcolor
 
         protected override void OnRecordIsReady()
         {
-            GameController.GameController.instance.RecordReady(gameRecordModel.record);
+            GameController.instance.RecordReady(gameRecordModel.record);
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace m015_correctcolor
 
         protected override void OnTutorialProgressUpdate(List<int> tutorialPorgress)
         {
-            GameController.GameController.instance.OnTutorialProgressUpdate(tutorialPorgress);
+            GameController.instance.OnTutorialProgressUpdate(tutorialPorgress);
         }
 
         /// <summary>

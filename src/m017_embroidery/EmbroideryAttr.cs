@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using m001;
 namespace m017_embroidery
 {
     /// <summary>

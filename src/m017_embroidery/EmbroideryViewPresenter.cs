@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using PelraVioDev.TweenAnimations;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.Playables;
 using UnityEngine.Rendering;
 
 namespace m017_embroidery

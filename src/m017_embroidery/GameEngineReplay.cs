@@ -81,7 +81,7 @@ namespace m017_embroidery
             // Callers are told the engine is ready only after the question lists exist.
             if (onEngineReady != null)
             {
-                onEngineReady();
+                onEngineReady.Invoke();
             }
         }
 

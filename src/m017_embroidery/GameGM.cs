@@ -4,11 +4,9 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using UnityEngine.CrashReportHandler;
 using PelraVio;
-using m001;
 using DG.Tweening;
-using GameController;
+using static GameController;
 using UnityEngine.Events;
 
 namespace m017_embroidery
@@ -139,12 +137,12 @@ namespace m017_embroidery
                     case GameEngine.normal:
                         // Cleared before assignment so the delegate holds only this handler, not
                         // ones from earlier runs.
-                        GameController.GameController.instance.onAfterGameDataProcessFinish = null;
-                        GameController.GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
+                        GameController.instance.onAfterGameDataProcessFinish = null;
+                        GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
                         // Every event below is cleared before AddListener so re-running Init on
                         // restart does not stack duplicate handlers.
                         onEngineExit.RemoveAllListeners();
-                        onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                        onEngineExit.AddListener(GameController.instance.BackToApp);
                         GENormal.onEngineExit.RemoveAllListeners();
                         // Engine exit goes through local BackToApp, which runs GameExit before
                         // forwarding to the host.
@@ -166,10 +164,10 @@ namespace m017_embroidery
                         StartCoroutine(GENormal.Init(backgrounds));
                         break;
                     case GameEngine.training:
-                        GameController.GameController.instance.onAfterGameDataProcessFinish = null;
-                        GameController.GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
+                        GameController.instance.onAfterGameDataProcessFinish = null;
+                        GameController.instance.onAfterGameDataProcessFinish = OnGameEndDataFromAppToGame;
                         onEngineExit.RemoveAllListeners();
-                        onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                        onEngineExit.AddListener(GameController.instance.BackToApp);
                         
                         GETraining.onEngineExit.RemoveAllListeners();
                         GETraining.onEngineExit.AddListener(BackToApp);
@@ -192,11 +190,11 @@ namespace m017_embroidery
                     // onEngineSwitch to the host.
                     case GameEngine.interactiveTutorial:
                         onEngineExit.RemoveAllListeners();
-                        onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                        onEngineExit.AddListener(GameController.instance.BackToApp);
                         GETutorial.onEngineExit.RemoveAllListeners();
                         GETutorial.onEngineExit.AddListener(BackToApp);
                         onEngineSwitch.RemoveAllListeners();
-                        onEngineSwitch.AddListener(GameController.GameController.instance.TutSwitchToGame);
+                        onEngineSwitch.AddListener(GameController.instance.TutSwitchToGame);
                         GETutorial.onEngineReady.RemoveAllListeners();
                         GETutorial.onEngineReady.AddListener(GameStart);
                         GETutorial.onTutorialProgressUpdate.RemoveAllListeners();
@@ -208,7 +206,7 @@ namespace m017_embroidery
                     // Replay only needs ready and exit; it produces no new record.
                     case GameEngine.replay:
                         onEngineExit.RemoveAllListeners();
-                        onEngineExit.AddListener(GameController.GameController.instance.BackToApp);
+                        onEngineExit.AddListener(GameController.instance.BackToApp);
                         GEReplay.onEngineExit.RemoveAllListeners();
                         GEReplay.onEngineExit.AddListener(BackToApp);
                         GEReplay.onEngineReady.RemoveAllListeners();
@@ -257,19 +255,19 @@ namespace m017_embroidery
         {
             base.OnEngineRestart(engine, mid_game_restart);
             startEngineByStart2 = mid_game_restart;
-            GameController.GameController.instance.OnEngineRestart(engine);
+            GameController.instance.OnEngineRestart(engine);
         }
 
         protected override void OnNextTraining()
         {
             base.OnNextTraining();
-            GameController.GameController.instance.OnNextTraining();
+            GameController.instance.OnNextTraining();
         }
 
         protected override void OnContinueTraining()
         {
             base.OnContinueTraining();
-            GameController.GameController.instance.OnContinueTraining();
+            GameController.instance.OnContinueTraining();
         }
 
         /// <summary>
@@ -284,7 +282,7 @@ namespace m017_embroidery
 
         protected override void OnRecordIsReady()
         {
-            GameController.GameController.instance.RecordReady(gameRecordModel.record);
+            GameController.instance.RecordReady(gameRecordModel.record);
         }
 
         /// <summary>
@@ -297,18 +295,18 @@ namespace m017_embroidery
             {
                 case GameEngine.normal:
                     if (GENormal.onGameEndDataFromAppToGame != null)
-                        GENormal.onGameEndDataFromAppToGame(data);
+                        GENormal.onGameEndDataFromAppToGame.Invoke(data);
                     break;
                 case GameEngine.training:
                     if (GETraining.onGameEndDataFromAppToGame != null)
-                        GETraining.onGameEndDataFromAppToGame(data);
+                        GETraining.onGameEndDataFromAppToGame.Invoke(data);
                     break;
             }
         }
 
         protected override void OnTutorialProgressUpdate(List<int> tutorialPorgress)
         {
-            GameController.GameController.instance.OnTutorialProgressUpdate(tutorialPorgress);
+            GameController.instance.OnTutorialProgressUpdate(tutorialPorgress);
         }
 
         /// <summary>

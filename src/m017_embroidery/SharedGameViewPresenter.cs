@@ -1,5 +1,4 @@
 using UnityEngine;
-using PelraVioDev.Extension;
 
 namespace m017_embroidery
 {

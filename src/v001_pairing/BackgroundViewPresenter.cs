@@ -25,12 +25,12 @@ namespace v001_pairing
                     // Moved to first sibling so it draws behind the game content under
                     // gameSceneTransform.
                     currentBackground[i].transform.SetAsFirstSibling();
-                    currentBackground[i].transform.localScale = Vector3.one;
+                    currentBackground[i].transform.localScale = UnityEngine.Vector3.one;
 
                     RectTransform temp = currentBackground[i].GetComponent<RectTransform>();
                     // Y and Z are reset to 0 and the horizontal anchored offset is kept, so each
                     // piece lines up on the scene's baseline.
-                    Vector3 pos = new Vector3(temp.anchoredPosition.x, 0, 0);
+                    UnityEngine.Vector3 pos = new UnityEngine.Vector3(temp.anchoredPosition.x, 0, 0);
                     temp.anchoredPosition3D = pos;
                 }
             }

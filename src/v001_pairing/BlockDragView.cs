@@ -11,7 +11,7 @@ namespace v001_pairing
     {
         public Canvas canvas;
         public Canvas birdCanvas;
-        public Vector2? currentAnsPos;
+        public UnityEngine.Vector2? currentAnsPos;
         public BlockQuestion blockQuestion;
 
         Action<BlockDragView, PointerEventData> onBeginDrag;
@@ -65,20 +65,20 @@ namespace v001_pairing
             }
         }
 
-        public void SetPos(Vector2 pos)
+        public void SetPos(UnityEngine.Vector2 pos)
         {
-            Vector3 posIn3d = new Vector3(pos.x, pos.y, transform.position.z);
+            UnityEngine.Vector3 posIn3d = new UnityEngine.Vector3(pos.x, pos.y, transform.position.z);
             this.transform.position = posIn3d;
         }
 
-        public void SetLocalPos(Vector2 pos)
+        public void SetLocalPos(UnityEngine.Vector2 pos)
         {
             this.transform.localPosition = pos;
         }
 
         public void SetZPosition(float z)
         {
-            Vector3 thePos = this.transform.localPosition;
+            UnityEngine.Vector3 thePos = this.transform.localPosition;
             thePos.z = z;
             this.transform.localPosition = thePos;
         }
@@ -88,7 +88,7 @@ namespace v001_pairing
             return this.transform.localPosition.z;
         }
 
-        public void SetAnsPos(Vector2 pos)
+        public void SetAnsPos(UnityEngine.Vector2 pos)
         {
             currentAnsPos = pos;
         }

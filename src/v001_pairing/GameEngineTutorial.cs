@@ -3,7 +3,6 @@ namespace v001_pairing
     using System.Collections;
     using System.Collections.Generic;
     using GameCommonUI;
-    using GoogleSheetUtility;
     using PelraVio;
     using UnityEngine;
     using UnityEngine.Events;

@@ -1,4 +1,3 @@
-using GameDataEditor;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -307,11 +307,11 @@ namespace v009_cantseeme
             {
                 case GameController.GameEngine.normal:
                     if (GENormal.onGameEndDataFromAppToGame != null)
-                        GENormal.onGameEndDataFromAppToGame(data);
+                        GENormal.onGameEndDataFromAppToGame.Invoke(data);
                     break;
                 case GameController.GameEngine.training:
                     if (GETraining.onGameEndDataFromAppToGame != null)
-                        GETraining.onGameEndDataFromAppToGame(data);
+                        GETraining.onGameEndDataFromAppToGame.Invoke(data);
                     break;
             }
         }

@@ -3,7 +3,6 @@ using System;
 using UnityEngine.UI;
 using System.Linq;
 using System.Collections.Generic;
-using PelneTra.GameController;
 
 namespace v009_cantseeme{
 /// <summary>

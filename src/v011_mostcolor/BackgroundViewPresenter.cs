@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DG.Tweening;
-using CurvedUI;
 
 namespace v011_mostcolor {
     public class BackgroundViewPresenter : GameViewPresenterBase {

@@ -2,9 +2,8 @@ using DG.Tweening;
 using PelraVio;
 using System.Collections;
 using System.Collections.Generic;
-using Tutorial;
 using UnityEngine;
-using static GameCommonUI;
+using GameCommonUI;
 
 namespace v011_mostcolor
 {

@@ -29,6 +29,7 @@ namespace StandIn
         internal static SceneData s_Active, s_Keep, s_Building;
         internal static int s_Deferring;
         internal static int s_RequestsInFlight;
+        internal static int s_MouseDownFrame = -1;
         static readonly List<(Object obj, float at)> s_PendingDestroy = new List<(Object, float)>();
         static readonly List<AsyncOperation> s_PendingOps = new List<AsyncOperation>();
         static int s_NextHandle;
@@ -58,6 +59,7 @@ namespace StandIn
             AndroidCalls.Clear();
             QuitRequested = false;
             s_Deferring = 0;
+            s_MouseDownFrame = -1;
             Time.Reset();
             Resources.Clear();
             AssetBundle.Clear();
@@ -143,6 +145,9 @@ namespace StandIn
             Messages.Broadcast("OnApplicationPause", paused, true);
             Messages.Broadcast("OnApplicationFocus", !paused, true);
         }
+
+        // The player's tap: Input.GetMouseButtonDown(0) is true during the next frame.
+        public static void PressMouse() { s_MouseDownFrame = Time.frameCount + 1; }
 
         // Gives the web camera a device that shows these pixels (null: no device again).
         public static void SetCameraFrame(Color32[] pixels, int width, int height) { WebCamTexture.SetFrame(pixels, width, height); }

@@ -1,0 +1,8 @@
+namespace a003_conveyorbelt
+{
+    public enum BoxType
+    {
+        box,
+        circle,
+    }
+}

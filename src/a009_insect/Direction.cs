@@ -1,0 +1,10 @@
+namespace a009_insect
+{
+    public enum Direction
+    {
+        north,
+        east,
+        south,
+        west,
+    }
+}

@@ -1,0 +1,10 @@
+namespace a009_insect
+{
+    public enum Rotation
+    {
+        stationary,
+        clockwise,
+        anticlockwise,
+        none,
+    }
+}

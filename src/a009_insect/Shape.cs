@@ -1,0 +1,6 @@
+namespace a009_insect
+{
+    public enum Shape
+    {
+    }
+}

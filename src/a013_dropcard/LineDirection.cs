@@ -1,0 +1,9 @@
+namespace a013_dropcard
+{
+    public enum LineDirection
+    {
+        stop,
+        down,
+        up,
+    }
+}

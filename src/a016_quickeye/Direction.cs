@@ -1,0 +1,8 @@
+namespace a016_quickeye
+{
+    public enum Direction
+    {
+        left,
+        right,
+    }
+}

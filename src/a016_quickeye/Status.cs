@@ -1,0 +1,10 @@
+namespace a016_quickeye
+{
+    public enum Status
+    {
+        Out,
+        GoingIn,
+        Stealing,
+        GoingOut,
+    }
+}

@@ -1,0 +1,8 @@
+namespace e012_otherhalf {
+	public enum FishGroupType {
+		free,
+		rotate,
+		shift,
+		locked
+	}
+}

@@ -1,0 +1,8 @@
+namespace e012_otherhalf {
+	public enum FishPosition {
+		up,
+		right,
+		bottom,
+		left
+	}
+}

@@ -1,0 +1,8 @@
+namespace f008_colorshape
+{
+    public enum DiffCondition
+    {
+        Color,
+        Type,
+    }
+}

@@ -1,0 +1,11 @@
+namespace f009_darumaotoshi
+{
+    public enum ArrowDirection
+    {
+        up,
+        left,
+        down,
+        right,
+        none,
+    }
+}

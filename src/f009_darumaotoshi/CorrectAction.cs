@@ -1,0 +1,10 @@
+namespace f009_darumaotoshi
+{
+    public enum CorrectAction
+    {
+        left,
+        right,
+        click,
+        none,
+    }
+}

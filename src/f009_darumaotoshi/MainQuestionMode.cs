@@ -1,0 +1,7 @@
+namespace f009_darumaotoshi
+{
+    public enum MainQuestionMode
+    {
+        color,
+    }
+}

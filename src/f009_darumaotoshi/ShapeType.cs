@@ -1,0 +1,9 @@
+namespace f009_darumaotoshi
+{
+    public enum ShapeType
+    {
+        board,
+        rhombus,
+        arrow,
+    }
+}

@@ -1,0 +1,9 @@
+namespace v006_set
+{
+    public enum ColorPool
+    {
+        red,
+        yellow,
+        blue,
+    }
+}

@@ -1,0 +1,9 @@
+namespace v006_set
+{
+    public enum PatternPool
+    {
+        plain,
+        dots,
+        strip,
+    }
+}

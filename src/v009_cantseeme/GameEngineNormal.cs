@@ -1,0 +1,846 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using GameCommonUI;
+
+namespace v009_cantseeme
+{
+    /// <summary>
+    /// The scored game. Umbrellas of different looks drift down the screen (one that leaves comes
+    /// back in at the top); each question shows the hints of one of them, and one tap on the
+    /// umbrella with that look within questionTime answers it. The features in play (colours,
+    /// pattern, shape, top, rotation) come from the level. The totalQuestion questions are split
+    /// equally over totalStage stages, each with a fresh set of umbrellas.
+    /// </summary>
+    public class GameEngineNormal : GameEngineBase
+    {
+        public OnRecordReadyEvent onRecordReady;
+        public OnGameEndEvent onGameEnd;
+        public OnGameEndDataFromAppToGameEvent onGameEndDataFromAppToGame;
+
+        protected bool receivedGameEndDataFromApp;
+        protected TrainingGameEndData endData;
+        protected IEnumerator resultViewAnim;
+        List<InputGroupType> inputEnableList;
+        bool resumeGameInput;
+
+        // Question
+        UmbrellaAttr targetAttr;
+        int nextUmbrellaId;
+        bool startQuestionTimer;
+        float questionEndTime;
+        float lastReactTime;
+        float totalReactionTime;
+        int tapCount;
+        int answeredCount;
+
+        // Short Cut
+        protected BackgroundViewPresenter backgroundPresenter;
+        UmbrellaViewPresenter umbrellaPresenter;
+        HintViewPresenter hintPresenter;
+        protected GameRecordModel recordModel;
+        protected GameDataModel dataModel;
+        protected CommonUI ui;
+
+        protected virtual void OnDestroy()
+        {
+            onEngineReady.RemoveAllListeners();
+            onRecordReady.RemoveAllListeners();
+            onEngineRestart.RemoveAllListeners();
+            onEngineExit.RemoveAllListeners();
+            onGameEnd.RemoveAllListeners();
+            onGameEndDataFromAppToGame.RemoveAllListeners();
+        }
+
+        //------Init----------
+        public IEnumerator Init(List<GameObject> background)
+        {
+            yield return StartCoroutine(base.Init());
+
+            backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            umbrellaPresenter = GameGM.instance.umbrellaPresenter;
+            hintPresenter = GameGM.instance.hintPresenter;
+            recordModel = GameGM.instance.gameRecordModel;
+            dataModel = GameGM.instance.gameDataModel;
+            ui = GameGM.instance.commonUI;
+
+            SharedGameViewPresenter share = GameGM.instance.sharePresenter;
+            share.Init();
+            hintPresenter.Init(share.hintTopPool, share.hintShapePool, share.hintRotatePool, share.hintPatternPool, share.colorPool);
+            umbrellaPresenter.Init(share.topPool, share.shapePool, share.secondShapePool, share.patternPool, share.colorPool);
+            backgroundPresenter.Init();
+            // A restart keeps the background already set up.
+            if (!backgroundPresenter.GetCurrentBackground())
+            {
+                backgroundPresenter.SetupBackground(background);
+            }
+            backgroundPresenter.ParticlesActive(false);
+
+            receivedGameEndDataFromApp = false;
+            endData = null;
+            inputEnableList = new List<InputGroupType>();
+            startQuestionTimer = false;
+            nextUmbrellaId = 0;
+            totalReactionTime = 0;
+            tapCount = 0;
+            answeredCount = 0;
+
+            AssignEvents();
+            SetupCommonUI();
+
+            yield return null;
+            onEngineReady.Invoke();
+        }
+
+        void AssignEvents()
+        {
+            // Cleared before adding, because Init runs again on every restart.
+            umbrellaPresenter.onUmClicked.RemoveAllListeners();
+            umbrellaPresenter.onUmClicked.AddListener(AnswerCheck);
+            umbrellaPresenter.onUmOutOfBound.RemoveAllListeners();
+            umbrellaPresenter.onUmOutOfBound.AddListener(UmbrellaOutOfBound);
+            hintPresenter.onHintPlaySound.RemoveAllListeners();
+            hintPresenter.onHintPlaySound.AddListener(hintIn => ui.PlaySFX(hintIn ? hintPresenter.hintInSFX : hintPresenter.hintOutSFX));
+
+            GameGM.instance.gameCanvasInput.onCanvasPointerDown.RemoveAllListeners();
+            GameGM.instance.gameCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
+            GameGM.instance.uiCanvasInput.onCanvasPointerDown.RemoveAllListeners();
+            GameGM.instance.uiCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
+
+            onGameEndDataFromAppToGame.RemoveAllListeners();
+            onGameEndDataFromAppToGame.AddListener(GameEndDataProcessDone);
+        }
+
+        protected virtual void SetupCommonUI()
+        {
+            HUDDataClass hudData = new HUDDataClass
+            {
+                hudType = HUDTypeName.Type3,
+                hudIcon = dataModel.hudIcon,
+                totalQuestion = dataModel.totalQuestion,
+                firstStarScore = dataModel.oneStarScore,
+                secondStarScore = dataModel.twoStarScore,
+                thirdStarScore = dataModel.threeStarScore,
+                maxScore = dataModel.maxScore
+            };
+
+            PauseMenuDataClass pauseData = new PauseMenuDataClass
+            {
+                chineseName = dataModel.gameChineseName,
+                quickRecapPrefab = GameGM.instance.tutorialDataModel.quickRecapPrefab,
+                quickRecapString = GameGM.instance.tutorialDataModel.GetQuickRecapString(),
+                recapToMenuAction = QuickRecapBackToMenu,
+                recapToGameAction = QuickRecapBackToGame
+            };
+
+            ui.onQuickRecapDrag.RemoveAllListeners();
+            ui.onQuickRecapDrag.AddListener(data => { if (CheckInputEnabled(InputGroupType.commonUI)) ui.QuickRecapCanDrag(data); });
+            ui.onPauseBtnClick.RemoveAllListeners();
+            ui.onPauseBtnClick.AddListener(PauseGame);
+
+            ui.SetupCommonUI(hudData, pauseData);
+        }
+
+        //------Game----------
+        public IEnumerator GameStart(bool startFromStart2 = false)
+        {
+            yield return StartCoroutine(base.GameStart());
+
+            if (startFromStart2)
+            {
+                backgroundPresenter.PlayStart2Anim();
+                yield return new WaitForSeconds(0.5f);
+            }
+            else
+            {
+                ui.PlayBGM(backgroundPresenter.bgm);
+                backgroundPresenter.PlayStartAnim();
+                yield return new WaitForSeconds(1f);
+            }
+            backgroundPresenter.OpenAnim();
+
+            // Training shows its score target only at progress 0; normal always shows the
+            // level-up target.
+            if (GameGM.instance.currentGameEngine != GameController.GameEngine.training)
+            {
+                yield return StartCoroutine(ShowTarget(TargetPopUpType.levelUpScoreTarget));
+            }
+            else if (dataModel.currentTrainingProgress.progress == 0)
+            {
+                yield return StartCoroutine(ShowTarget(TargetPopUpType.scoreTarget));
+            }
+
+            ui.Show321();
+            ui.on321CountEnd.RemoveAllListeners();
+            // The record and the game timer start when the countdown ends, so the intro is not
+            // game time.
+            ui.on321CountEnd.AddListener(() =>
+            {
+                recordModel.CreateRecord(dataModel.gameScope, dataModel.tId, dataModel.tName, dataModel.currentLevel);
+                GameGM.instance.StartGameTimer();
+                dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
+                recordModel.SaveStartGameTime(dataModel.gameStartTime);
+                backgroundPresenter.ParticlesActive(true);
+                GameGM.instance.GameStartEnd();
+                StartCoroutine(StageStart());
+            });
+        }
+
+        IEnumerator ShowTarget(TargetPopUpType type)
+        {
+            yield return StartCoroutine(WaitForUI(ui.onTargetPopupEnd, () => ui.ShowTargetScorePopup(dataModel.targetScore, type)));
+            yield return new WaitForSeconds(0.5f);
+        }
+
+        /// <summary>
+        /// Calls the common UI and waits until it reports the end of that animation.
+        /// </summary>
+        IEnumerator WaitForUI(OnBasicAnimEndEvent uiEvent, UnityAction call)
+        {
+            bool ended = false;
+            uiEvent.RemoveAllListeners();
+            uiEvent.AddListener(() => ended = true);
+            call();
+            yield return new WaitUntil(() => ended);
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+            QuestionTimerControl();
+        }
+
+        /// <summary>
+        /// A stage starts with maxUmbrella umbrellas of different looks.
+        /// </summary>
+        protected override IEnumerator StageStart()
+        {
+            yield return StartCoroutine(base.StageStart());
+            dataModel.currentStageQuestion = 0;
+            dataModel.currentStageScore = 0;
+            recordModel.CreateStartStageData(dataModel.currentStage, GameGM.instance.GetUnscaledGameTime());
+            for (int i = 0; i < dataModel.maxUmbrella; i++)
+            {
+                SpawnUmbrella(NewLook());
+            }
+            StartCoroutine(QuestionSetup());
+        }
+
+        /// <summary>
+        /// A look unlike those on screen. A feature not in play keeps its first value (no second
+        /// colour, no pattern); the second colour differs from the first.
+        /// </summary>
+        UmbrellaAttr NewLook()
+        {
+            UmbrellaAttr look = null;
+            for (int tries = 0; tries < 100 && (look == null || umbrellaPresenter.listOfUmbrellas.Any(uv => SameLook(uv.attr, look))); tries++)
+            {
+                int colorNum = Pool(dataModel.firstColorActive, dataModel.firstColorPoolNum);
+                int firstColor = Random.Range(0, colorNum);
+                look = new UmbrellaAttr(
+                    (ColorType)firstColor,
+                    dataModel.secondColorActive ? (ColorType)((firstColor + Random.Range(1, colorNum)) % colorNum) : ColorType.NONE,
+                    dataModel.patternActive ? (PatternType)Random.Range(0, dataModel.patternPoolNum) : PatternType.NONE,
+                    (ShapeType)Random.Range(0, Pool(dataModel.shapeActive, dataModel.shapeTypeNum)),
+                    (TopType)Random.Range(0, Pool(dataModel.topActive, dataModel.topPoolNum)),
+                    (RotationType)Random.Range(0, Pool(dataModel.rotationActive, dataModel.rotationTypeNum)));
+            }
+            return look;
+        }
+
+        static int Pool(bool active, int poolNum)
+        {
+            return active ? poolNum : 1;
+        }
+
+        static bool SameLook(UmbrellaAttr a, UmbrellaAttr b)
+        {
+            return a.firstColor == b.firstColor && a.secondColor == b.secondColor && a.pattern == b.pattern
+                && a.shape == b.shape && a.top == b.top && a.rotate == b.rotate;
+        }
+
+        UmbrellaAttrRecord AttrRecord(UmbrellaAttr attr)
+        {
+            return new UmbrellaAttrRecord(attr, dataModel.secondColorActive, dataModel.patternActive, dataModel.topActive, dataModel.rotationActive);
+        }
+
+        /// <summary>
+        /// A new umbrella appears anywhere across the screen, one coming back (its view reused,
+        /// with a new id) at the top; each drifts to a random point of the bottom edge.
+        /// </summary>
+        void SpawnUmbrella(UmbrellaAttr attr, UmbrellaView comingBack = null)
+        {
+            Vector3 leftTop = umbrellaPresenter.leftTop.position;
+            Vector3 rightBottom = umbrellaPresenter.rightBottom.position;
+            Vector3 start = new Vector3(Random.Range(leftTop.x, rightBottom.x), comingBack == null ? Random.Range(rightBottom.y, leftTop.y) : leftTop.y);
+            Vector3 end = new Vector3(Random.Range(leftTop.x, rightBottom.x), rightBottom.y);
+            Vector2 velocity = (end - start).normalized * dataModel.moveSpeed;
+            int id = nextUmbrellaId++;
+            umbrellaPresenter.CreateUmbrellas(start, end, velocity, dataModel.moveSpeed, dataModel.rotateSpeed, id, default(StartDir), attr, comingBack);
+            recordModel.CreateStartStageDetails(dataModel.currentStage, start, velocity, id, AttrRecord(attr));
+        }
+
+        void UmbrellaOutOfBound(UmbrellaView uv)
+        {
+            recordModel.SaveEndStageDetails(null, dataModel.currentStage, uv.umbrellaId, uv.transform.position, GameGM.instance.GetUnscaledGameTime());
+            umbrellaPresenter.listOfUmbrellas.Remove(uv);
+            SpawnUmbrella(uv.attr, uv);
+        }
+
+        IEnumerator QuestionSetup()
+        {
+            yield return StartCoroutine(base.QuestionSetup());
+            // Looks on screen all differ, so exactly one umbrella matches the target.
+            targetAttr = umbrellaPresenter.listOfUmbrellas.ChooseRandomly().attr;
+            StartCoroutine(QuestionStart());
+        }
+
+        IEnumerator QuestionStart()
+        {
+            yield return StartCoroutine(base.QuestionStart());
+
+            recordModel.CreateStartQuestionData(dataModel.currentStage, dataModel.currentStageQuestion, GameGM.instance.GetUnscaledGameTime());
+            UmbrellaAttrRecord answer = AttrRecord(targetAttr);
+            recordModel.CreateStartQuestionDetail(new GameQuestionDetailRecord
+            {
+                stage_index = dataModel.currentStage,
+                question_index = dataModel.currentStageQuestion,
+                ans_color_index1 = answer.color_index1,
+                ans_color_index2 = answer.color_index2,
+                ans_pattern_index = answer.pattern_index,
+                ans_shape_index = answer.shape_index,
+                ans_top_index = answer.top_index,
+                ans_rotate_index = answer.rotate
+            });
+            hintPresenter.CreateHint(targetAttr, dataModel.firstColorActive, dataModel.shapeActive, dataModel.topActive,
+                dataModel.secondColorActive, dataModel.rotationActive, dataModel.patternActive);
+
+            lastReactTime = GameGM.instance.GetScaledGameTime();
+            questionEndTime = lastReactTime + dataModel.questionTime;
+            ui.hud.ResetQuestionTimer();
+            startQuestionTimer = true;
+            EnableInput(InputGroupType.game);
+            EnableInput(InputGroupType.hud);
+        }
+
+        /// <summary>
+        /// The timer runs on scaled game time, so it stands still while the game is paused.
+        /// </summary>
+        void QuestionTimerControl()
+        {
+            if (startQuestionTimer)
+            {
+                float timeLeft = Mathf.Clamp(questionEndTime - GameGM.instance.GetScaledGameTime(), 0, dataModel.questionTime);
+                ui.hud.UpdateQuestionTimer(timeLeft / dataModel.questionTime);
+                if (timeLeft <= 0)
+                {
+                    TimesUp();
+                }
+            }
+        }
+
+        void TimesUp()
+        {
+            startQuestionTimer = false;
+            DisableInput(InputGroupType.game);
+            DisableInput(InputGroupType.hud);
+            int marksLimit;
+            ScoreCalculation(false, dataModel.questionTime, out marksLimit);
+            ui.AnswerWrong(true);
+            StartCoroutine(QuestionEnd(false));
+        }
+
+        void AnswerCheck(UmbrellaView uv, Vector3 pos)
+        {
+            // startQuestionTimer is on while the question waits for its answer.
+            if (!CheckInputEnabled(InputGroupType.game) || !startQuestionTimer || !uv.canClick)
+            {
+                return;
+            }
+            startQuestionTimer = false;
+            DisableInput(InputGroupType.game);
+            DisableInput(InputGroupType.hud);
+
+            float reactionTime = GameGM.instance.GetScaledGameTime() - lastReactTime;
+            totalReactionTime += reactionTime;
+            tapCount++;
+            bool isCorrect = SameLook(uv.attr, targetAttr);
+
+            float now = GameGM.instance.GetUnscaledGameTime();
+            recordModel.SaveClick(dataModel.currentStage, dataModel.currentStageQuestion, isCorrect, now, reactionTime, uv.umbrellaId, pos);
+            int marksLimit;
+            int marks = ScoreCalculation(isCorrect, reactionTime, out marksLimit);
+            recordModel.SaveInputMarks(dataModel.currentStage, uv.umbrellaId, marks, dataModel.currentScore, marksLimit);
+
+            if (isCorrect)
+            {
+                recordModel.SaveStageDetailMarks(dataModel.currentStage, uv.umbrellaId, marks, dataModel.currentScore, marksLimit);
+                if (dataModel.combo > 1)
+                {
+                    uv.PlayComboAnim();
+                }
+                else
+                {
+                    uv.PlayCorrectAnim();
+                }
+                ui.AnswerCorrect(uv.transform.position, Vector3.one, Mathf.Clamp(dataModel.combo - 1, 0, 9), true);
+
+                // The umbrella found leaves; one of another look takes its place.
+                uv.StopMovement();
+                recordModel.SaveEndStageDetails(true, dataModel.currentStage, uv.umbrellaId, uv.transform.position, now);
+                umbrellaPresenter.listOfUmbrellas.Remove(uv);
+                Destroy(uv.gameObject, 1f);
+                SpawnUmbrella(NewLook());
+            }
+            else
+            {
+                uv.PlayIncorrectAnim();
+                ui.AnswerWrong(uv.transform.position, Vector3.one, true);
+            }
+
+            StartCoroutine(QuestionEnd(isCorrect));
+        }
+
+        /// <summary>
+        /// Marks for one answer: baseScore, a combo bonus from the second correct answer in a row
+        /// (comboBaseBonus, then comboPlusBonus more per answer until maxComboCount) and
+        /// reactGapBonus for each reactGap seconds under maxReactTime (the time held to
+        /// minReactTime..maxReactTime). A wrong answer scores 0 and ends the combo. The limit is
+        /// what the answer would have earned if correct and at once.
+        /// </summary>
+        int ScoreCalculation(bool isCorrect, float reactionTime, out int marksLimit)
+        {
+            int combo = dataModel.combo + 1;
+            int comboBonus = combo < 2 ? 0 : dataModel.comboBaseBonus + dataModel.comboPlusBonus * Mathf.Min(combo - 2, dataModel.maxComboCount - 2);
+            int reactBonus = Mathf.FloorToInt((dataModel.maxReactTime - Mathf.Clamp(reactionTime, dataModel.minReactTime, dataModel.maxReactTime)) / dataModel.reactGap) * dataModel.reactGapBonus;
+            int maxReactBonus = Mathf.FloorToInt((dataModel.maxReactTime - dataModel.minReactTime) / dataModel.reactGap) * dataModel.reactGapBonus;
+
+            marksLimit = dataModel.baseScore + comboBonus + maxReactBonus;
+            int marks = isCorrect ? dataModel.baseScore + comboBonus + reactBonus : 0;
+            dataModel.combo = isCorrect ? combo : 0;
+            dataModel.highestCombo = Mathf.Max(dataModel.highestCombo, dataModel.combo);
+
+            dataModel.currentScore += marks;
+            dataModel.currentStageScore += marks;
+            recordModel.SaveQuestionMarks(dataModel.currentStage, dataModel.currentStageQuestion, marks, dataModel.currentScore, marksLimit);
+            recordModel.SaveQuestionDetailMarks(dataModel.currentStage, dataModel.currentStageQuestion, marks, dataModel.currentScore, marksLimit);
+            recordModel.SaveStageMarks(dataModel.currentStage, dataModel.currentStageScore, dataModel.currentScore, dataModel.maxStageMarks);
+            recordModel.SaveGameMarks(dataModel.currentScore);
+            ui.hud.AddGameScore(marks);
+            return marks;
+        }
+
+        IEnumerator QuestionEnd(bool isCorrect)
+        {
+            yield return StartCoroutine(base.QuestionEnd());
+
+            float now = GameGM.instance.GetUnscaledGameTime();
+            ui.hud.UpdateCurrentQuestion(dataModel.currentQuestion + 1);
+            recordModel.SaveEndQuestionRecordBoolIsCorrect(dataModel.currentStage, dataModel.currentStageQuestion, isCorrect, dataModel.combo);
+            recordModel.CreateEndQuestionRecord(dataModel.currentStage, dataModel.currentStageQuestion, now);
+            answeredCount++;
+            if (isCorrect)
+            {
+                dataModel.correctQuestion++;
+            }
+
+            StartCoroutine(isCorrect ? hintPresenter.CorrectHintAnim() : hintPresenter.IncorrectHintAnim());
+            yield return new WaitForSeconds(1f);
+            // Ends the hint animation also where the hints did not remove themselves.
+            hintPresenter.RemoveAllHints();
+
+            dataModel.currentStageQuestion++;
+            bool isLastQuestion = dataModel.currentQuestion == dataModel.totalQuestion - 1;
+            if (isLastQuestion || dataModel.currentStageQuestion == Mathf.Max(1, dataModel.totalQuestion / dataModel.totalStage))
+            {
+                recordModel.CreateEndStageRecord(dataModel.currentStage, now);
+                foreach (UmbrellaView uv in umbrellaPresenter.listOfUmbrellas)
+                {
+                    recordModel.SaveEndStageDetails(null, dataModel.currentStage, uv.umbrellaId, uv.transform.position, now);
+                    uv.PlayOutAnim();
+                }
+                if (isLastQuestion)
+                {
+                    GameEnd(GameEndState.complete);
+                    yield break;
+                }
+                yield return new WaitForSeconds(0.5f);
+                umbrellaPresenter.RemoveAllUmbrellas();
+                dataModel.currentStage++;
+                dataModel.currentQuestion++;
+                StartCoroutine(StageStart());
+            }
+            else
+            {
+                dataModel.currentQuestion++;
+                StartCoroutine(QuestionSetup());
+            }
+        }
+
+        void InvalidInputReceive(PointerEventData data)
+        {
+            recordModel.SaveAssortedInput(dataModel.currentStage, dataModel.currentStageQuestion, AssortedInput.invalid,
+                GameGM.instance.GetUnscaledGameTime(), Camera.main.ScreenToWorldPoint(data.pressPosition));
+        }
+
+        //------Game End----------
+        public void IdleCheckerForcedFinish()
+        {
+            GameEnd(GameEndState.idleOvertime);
+        }
+
+        void GameEnd(GameEndState state)
+        {
+            // Stops the question flow and timer, so only the end sequence runs.
+            startQuestionTimer = false;
+            StopAllCoroutines();
+            StartCoroutine(_GameEnd(state));
+        }
+
+        IEnumerator _GameEnd(GameEndState state)
+        {
+            GameGM.instance.StopGameTimer();
+
+            // One level up from the two-star score, one down below the one-star score.
+            int startLevel = dataModel.currentLevel;
+            int endLevel = startLevel;
+            if (dataModel.currentScore >= dataModel.twoStarScore)
+            {
+                endLevel = Mathf.Clamp(startLevel + 1, 1, 30);
+            }
+            else if (dataModel.currentScore < dataModel.oneStarScore)
+            {
+                endLevel = Mathf.Clamp(startLevel - 1, 1, 30);
+            }
+            int starNum = DetermineStarNum(dataModel.currentScore);
+
+            recordModel.SaveEndGameResult(starNum, state != GameEndState.idleOvertime && state != GameEndState.none, endLevel);
+            dataModel.gameEndTime = GameGM.instance.GetUnscaledGameTime();
+            recordModel.SaveEndGameTime(dataModel.gameEndTime, GameGM.instance.GetScaledGameTime());
+
+            float averageReaction = tapCount > 0 ? totalReactionTime / tapCount : 0;
+            dataModel.stats[0].value = dataModel.correctQuestion.ToString();
+            dataModel.stats[1].value = averageReaction.ToString("0.00");
+            dataModel.stats[2].value = (answeredCount > 0 ? dataModel.correctQuestion * 100 / answeredCount : 0).ToString();
+            recordModel.SaveStats(dataModel.stats);
+            string[] statContent =
+            {
+                dataModel.correctQuestion + "/" + dataModel.totalQuestion + dataModel.stats[0].unit,
+                dataModel.stats[1].value + dataModel.stats[1].unit,
+                dataModel.stats[2].value + dataModel.stats[2].unit
+            };
+
+            backgroundPresenter.PlayEndAnim();
+            yield return new WaitForSeconds(1f);
+            onGameEnd.Invoke();
+
+            yield return StartCoroutine(WaitForUI(ui.onGameEndStatePopUpFinishShow, () => ui.CallGameEndStatePopup(state)));
+            onRecordReady.Invoke();
+            // The result screen needs the app's end data (progress, last trainings).
+            yield return new WaitUntil(() => receivedGameEndDataFromApp);
+            yield return StartCoroutine(WaitForUI(ui.onGameEndStatePopUpFinishClose, ui.CloseGameEndStatePopup));
+
+            Color scopeColor;
+            ColorUtility.TryParseHtmlString(ui.scopeColorCode[dataModel.gameScope], out scopeColor);
+            ResultMenuDataClass data = new ResultMenuDataClass
+            {
+                chineseName = dataModel.gameChineseName,
+                startLevel = startLevel,
+                endLevel = endLevel,
+                targetScore = dataModel.targetScore.ToString(),
+                score = dataModel.currentScore.ToString(),
+                isNewHighScore = dataModel.currentScore > dataModel.highestSelfScore,
+                scopeColor = scopeColor,
+                infoStatTitle = dataModel.stats.Select(s => s.type).ToArray(),
+                infoStatContent = statContent
+            };
+            SetupResultData(data);
+
+            ui.onResultDrag.RemoveAllListeners();
+            ui.onResultDrag.AddListener(drag => { if (CheckInputEnabled(InputGroupType.commonUI)) ui.ResultViewCanDrag(drag); });
+            ui.ResultViewSetup(data);
+            SetupLineChart();
+
+            resultViewAnim = PlayGameEndResultAnim(starNum);
+            StartCoroutine(resultViewAnim);
+            yield return new WaitForSeconds(2f);
+            EnableInput(InputGroupType.commonUI);
+        }
+
+        /// <summary>
+        /// The engine's part of the result screen: its type and buttons.
+        /// </summary>
+        protected virtual void SetupResultData(ResultMenuDataClass data)
+        {
+            data.engineType = GameController.GameEngine.normal;
+            data.btnLeftAction = ResultViewRestartGame;
+            data.btnRightAction = ResultViewExitEngine;
+        }
+
+        void GameEndDataProcessDone(TrainingGameEndData trainingData)
+        {
+            endData = trainingData;
+            receivedGameEndDataFromApp = true;
+        }
+
+        /// <summary>
+        /// Ten points: the last trainings' marks over the best score, oldest first, padded at the
+        /// front with zeros.
+        /// </summary>
+        void SetupLineChart()
+        {
+            List<float> rates = new List<float>();
+            List<bool> hasRecord = new List<bool>();
+            List<TrainingGameRecord> lastTrainings = endData.lastTrainings;
+            if (lastTrainings != null)
+            {
+                int count = Mathf.Min(lastTrainings.Count, 10);
+                for (int i = count; i < 10; i++)
+                {
+                    rates.Add(0);
+                    hasRecord.Add(false);
+                }
+                for (int i = count - 1; i >= 0; i--)
+                {
+                    rates.Add(Mathf.Clamp01((float)lastTrainings[i].marks.Value / dataModel.highestSelfScore));
+                    hasRecord.Add(true);
+                }
+            }
+            ui.SetupLineChart(rates, new List<Vector2>(), hasRecord, dataModel.highestSelfScore.ToString());
+        }
+
+        protected virtual IEnumerator PlayGameEndResultAnim(int star)
+        {
+            ui.CanShine(star >= 2);
+            ui.ShowResultView();
+            yield return new WaitForSeconds(1f);
+            yield return StartCoroutine(ui.ResultAnimShowName());
+            yield return StartCoroutine(ui.ResultAnimShowStar(star));
+            yield return StartCoroutine(ui.ResultAnimShowStat());
+            yield return StartCoroutine(ui.ResultAnimShowDetail());
+        }
+
+        int DetermineStarNum(int score)
+        {
+            return score >= dataModel.threeStarScore ? 3 : score >= dataModel.twoStarScore ? 2 : score >= dataModel.oneStarScore ? 1 : 0;
+        }
+
+        protected virtual void ResultViewRestartGame()
+        {
+            LeaveResultView(OnRestart, ui.ResultViewRestartGame, () => onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false));
+        }
+
+        protected void ResultViewExitEngine()
+        {
+            LeaveResultView(OnExit, ui.ResultViewExit, onEngineExit.Invoke);
+        }
+
+        /// <summary>
+        /// A result-screen button: runs once, stops the result animation, plays the screen's exit
+        /// and hands over after 0.8 s.
+        /// </summary>
+        protected void LeaveResultView(UnityAction hook, UnityAction uiCall, UnityAction next)
+        {
+            if (TakeUIInput())
+            {
+                hook();
+                StopCoroutine(resultViewAnim);
+                uiCall();
+                StartCoroutine(InvokeAfter(0.8f, next));
+            }
+        }
+
+        IEnumerator InvokeAfter(float seconds, UnityAction action)
+        {
+            yield return new WaitForSeconds(seconds);
+            action();
+        }
+
+        //------Input----------
+        public void EnableInput(InputGroupType theType)
+        {
+            SetInput(theType, true);
+        }
+
+        public void DisableInput(InputGroupType theType)
+        {
+            SetInput(theType, false);
+        }
+
+        /// <summary>
+        /// The hud group also switches the HUD buttons, the commonUI group the UI raycast blocker.
+        /// </summary>
+        void SetInput(InputGroupType theType, bool enable)
+        {
+            inputEnableList.Remove(theType);
+            if (enable)
+            {
+                inputEnableList.Add(theType);
+            }
+
+            if (theType == InputGroupType.hud)
+            {
+                ui.hud.SetInteractable(enable);
+            }
+            else if (theType == InputGroupType.commonUI)
+            {
+                ui.uiBlocker.blocksRaycasts = enable;
+            }
+        }
+
+        protected bool CheckInputEnabled(InputGroupType theType)
+        {
+            return inputEnableList.Contains(theType);
+        }
+
+        /// <summary>
+        /// A common-UI action runs once: it needs the commonUI group, which it turns off.
+        /// </summary>
+        protected bool TakeUIInput()
+        {
+            if (!CheckInputEnabled(InputGroupType.commonUI))
+            {
+                return false;
+            }
+            DisableInput(InputGroupType.commonUI);
+            return true;
+        }
+
+        //------Pause----------
+        void PauseGame()
+        {
+            if (!CheckInputEnabled(InputGroupType.hud))
+            {
+                return;
+            }
+            OnPause();
+            TimeScaleControl(0);
+            resumeGameInput = CheckInputEnabled(InputGroupType.game);
+            DisableInput(InputGroupType.hud);
+            DisableInput(InputGroupType.game);
+
+            backgroundPresenter.PlayPauseAnim();
+            ui.hud.PlayHUDAnim("out");
+
+            HUDDataClass hudData = new HUDDataClass
+            {
+                gameIcon = dataModel.gameIcon,
+                currentScore = dataModel.currentScore,
+                firstStarScore = dataModel.oneStarScore,
+                secondStarScore = dataModel.twoStarScore,
+                thirdStarScore = dataModel.threeStarScore
+            };
+            PauseMenuDataClass pauseData = new PauseMenuDataClass
+            {
+                chineseName = dataModel.gameChineseName,
+                scope = dataModel.gameScopeChinese,
+                currentLevel = dataModel.currentLevel,
+                pageInEndAction = () => EnableInput(InputGroupType.commonUI),
+                resumeAction = ResumeGame,
+                restartAction = PauseViewRestartGame,
+                exitAction = PauseMenuExitEngine,
+                quickRecapAction = QuickRecap
+            };
+            GameGM.instance.ShowPauseMenu(hudData, pauseData);
+        }
+
+        void ResumeGame()
+        {
+            if (TakeUIInput())
+            {
+                OnResume();
+                StartCoroutine(_ResumeGame(GameGM.instance.PauseMenuResumeGame));
+            }
+        }
+
+        void QuickRecapBackToGame()
+        {
+            if (TakeUIInput())
+            {
+                OnResume();
+                StartCoroutine(_ResumeGame(ui.QuickRecapBackToGame));
+            }
+        }
+
+        /// <summary>
+        /// The page goes out, a 3-2-1 runs, then time and input come back (the board only if it
+        /// was taking taps when paused).
+        /// </summary>
+        IEnumerator _ResumeGame(UnityAction pageOut)
+        {
+            pageOut();
+            yield return new WaitForSecondsRealtime(0.5f);
+            yield return StartCoroutine(WaitForUI(ui.on321CountEnd, ui.GameResumeEvent));
+
+            backgroundPresenter.PlayResumeAnim();
+            TimeScaleControl(1);
+            if (resumeGameInput)
+            {
+                EnableInput(InputGroupType.game);
+            }
+            yield return new WaitForSeconds(0.5f);
+            EnableInput(InputGroupType.hud);
+        }
+
+        void PauseViewRestartGame()
+        {
+            if (TakeUIInput())
+            {
+                OnRestart();
+                StartCoroutine(_PauseViewRestartGame());
+            }
+        }
+
+        IEnumerator _PauseViewRestartGame()
+        {
+            GameGM.instance.StopGameTimer();
+            ui.PauseMenuRestartGame();
+            yield return new WaitForSecondsRealtime(0.5f);
+            yield return StartCoroutine(WaitForUI(ui.onRestartPopupEnd, ui.ShowRestartPopup));
+
+            umbrellaPresenter.RemoveAllUmbrellas();
+            hintPresenter.RemoveAllHints();
+            // Stopped before the restart, which starts Init on this engine again.
+            StopAllCoroutines();
+            TimeScaleControl(1);
+            onEngineRestart.Invoke(GameGM.instance.currentGameEngine, true);
+        }
+
+        void PauseMenuExitEngine()
+        {
+            if (TakeUIInput())
+            {
+                OnExit();
+                StartCoroutine(_PauseMenuExitEngine());
+            }
+        }
+
+        IEnumerator _PauseMenuExitEngine()
+        {
+            ui.PauseMenuExitGame();
+            yield return new WaitForSecondsRealtime(0.5f);
+            TimeScaleControl(1);
+            onEngineExit.Invoke();
+        }
+
+        void QuickRecap()
+        {
+            if (TakeUIInput())
+            {
+                OnQuickRecap();
+                ui.ShowQuickRecap(() => EnableInput(InputGroupType.commonUI));
+            }
+        }
+
+        void QuickRecapBackToMenu()
+        {
+            if (TakeUIInput())
+            {
+                ui.QuickRecapBackToMenu(() => EnableInput(InputGroupType.commonUI));
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace v009_cantseeme
+{
+    public enum RotationType
+    {
+        NoRotate,
+        LeftRotate,
+        RightRotate,
+    }
+}

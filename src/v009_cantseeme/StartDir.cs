@@ -1,0 +1,6 @@
+namespace v009_cantseeme
+{
+    public enum StartDir
+    {
+    }
+}
