@@ -20,12 +20,19 @@ public static class AppHost
     // the view's index runs over where that is fixed (hint categories, digits, days of the week).
     const int Entries = 8;
     static readonly (Type view, string field, int count)[] Counts =
-        { (typeof(LoadingPageView), "hintIcon", LoadingHint.GetHints().Length), (typeof(UserInfomationView), "numberSprite", 10), (typeof(UserInfomationView), "sevenDayProgressIcons", 7) };
+        { (typeof(LoadingPageView), "hintIcon", LoadingHint.GetHints().Length), (typeof(UserInfomationView), "numberSprite", 10), (typeof(UserInfomationView), "sevenDayProgressIcons", 7),
+          (typeof(StatOverallView), "fillBar", 7), (typeof(StatOverallView), "mviText", 7), (typeof(StatOverallView), "mviGrade", 7), (typeof(StatOverallView), "points", 7),
+          (typeof(QuestionGroup), "emojiPrefab", PublicString.EmotionString.Length), (typeof(QuestionGroup), "textPrefab", PublicString.SleepHourString.Length),
+          (typeof(TrainingReportView), "trainingResultScopeChanges", 4), (typeof(RecordPageView), "txtTimeUnits", 5), (typeof(NotificationView), "weekDayButton", 7),
+          (typeof(GameSettingView), "gameLevelButton", Enum.GetValues(typeof(PublicEnum.GameDefaltLevelType)).Length) };
 
     // Components a view takes from its own object (GetComponent in Awake), as the prefab has them beside it.
     static readonly (Type view, Type beside)[] Beside =
         { (typeof(PageGroupView), typeof(ScrollStepManager)), (typeof(ScrollStepManager), typeof(ScrollRect)), (typeof(ScrollPageView), typeof(ScrollConflictManager)),
-          (typeof(ScrollConflictManager), typeof(ScrollRect)), (typeof(ParticlePoints), typeof(Image)) };
+          (typeof(ScrollConflictManager), typeof(ScrollRect)), (typeof(ParticlePoints), typeof(Image)),
+          (typeof(QuestionnaireOption), typeof(Animator)), (typeof(ParticleSystem), typeof(ParticleSystemRenderer)),
+          (typeof(StatProgressSubview), typeof(HorizontalLayoutGroup)), (typeof(StatCompareView), typeof(HorizontalLayoutGroup)),
+          (typeof(InputfieldSlideScreen), typeof(InputField)) };
 
     // The prefabs a view instantiates (its GameObject fields) -> the component the view takes from the copy.
     static readonly (Type view, string field, Func<GameObject> make)[] Parts =
@@ -61,6 +68,9 @@ public static class AppHost
     };
 
     static (Type, string, Func<GameObject>) P(Type view, string field, Type part) => (view, field, () => Prefab(part));
+
+    // GameObject fields (or arrays of them) whose object carries a component the view takes from it (field.GetComponent<T>()).
+    static readonly (Type view, string field, Type holds)[] Holding = { (typeof(RegisterView), "usernameTips", typeof(Text)), (typeof(StatProgressSubview), "pointPool", typeof(Image)) };
 
     // Prefab name (the mediator's PREFAB_NAME) -> the view class on it.
     static readonly (string name, Type view)[] Views =
@@ -109,7 +119,7 @@ public static class AppHost
     {
         GameObject go = Engine.Placeholder(view, name);
         foreach (var (owner, beside) in Beside)
-            foreach (MonoBehaviour c in go.GetComponentsInChildren<MonoBehaviour>(true))
+            foreach (Component c in go.GetComponentsInChildren<Component>(true))
                 if (owner.IsInstanceOfType(c) && c.GetComponent(beside) == null) c.gameObject.AddComponent(beside);
         foreach (var (owner, field, clip, length, events) in Clips)
             foreach (MonoBehaviour c in go.GetComponentsInChildren<MonoBehaviour>(true))
@@ -124,6 +134,18 @@ public static class AppHost
             }
         foreach (MonoBehaviour c in go.GetComponentsInChildren<MonoBehaviour>(true))
             if (c.GetType().Assembly == App_) Fill(c);
+        // A control's own image is its target graphic (Button.image, Toggle.image), as a UI control is made.
+        foreach (Selectable b in go.GetComponentsInChildren<Selectable>(true))
+            if (b.targetGraphic == null) b.targetGraphic = b.GetComponent<Image>() ?? b.gameObject.AddComponent<Image>();
+        // A pager's scroll view moves the pager's content, as the prefab wires them.
+        foreach (ScrollStepManager p in go.GetComponentsInChildren<ScrollStepManager>(true))
+            if (p.GetComponent<ScrollRect>().content == null) p.GetComponent<ScrollRect>().content = p.content;
+        // An input field's placeholder is a Text child, as a UI input field is made.
+        foreach (InputField f in go.GetComponentsInChildren<InputField>(true))
+            if (f.placeholder == null) f.placeholder = (Text)Blank(typeof(Text), "Placeholder", f.transform);
+        // A camera page's picture is 820 high, the height its shot is measured against (WebCamTool.CamShoot).
+        foreach (BaseCameraPageView c in go.GetComponentsInChildren<BaseCameraPageView>(true))
+            c.rawImage.rectTransform.sizeDelta = new Vector2(820, 820);
         return go;
     }
 
@@ -137,10 +159,13 @@ public static class AppHost
                 Type e = f.FieldType.IsArray ? f.FieldType.GetElementType() : null;
                 if (e == null && typeof(Object).IsAssignableFrom(f.FieldType) && (make != null || !(Object)f.GetValue(view)))
                     f.SetValue(view, make != null ? make() : Blank(f.FieldType, f.Name, view.transform));
+                Type holds = Array.Find(Holding, h => h.view == t && h.field == f.Name).holds;
+                if (holds != null && e == null && ((GameObject)f.GetValue(view)).GetComponent(holds) == null) ((GameObject)f.GetValue(view)).AddComponent(holds);
                 if (e == null || !typeof(Object).IsAssignableFrom(e) || ((Array)f.GetValue(view)).Length > 0) continue;
                 int n = Array.Find(Counts, c => c.view == t && c.field == f.Name).count;
                 Array items = Array.CreateInstance(e, n > 0 ? n : Entries);
                 for (int i = 0; i < items.Length; i++) items.SetValue(make != null ? make() : Blank(e, f.Name + i, view.transform), i);
+                if (holds != null) foreach (GameObject item in items) item.AddComponent(holds);
                 f.SetValue(view, items);
             }
     }
@@ -166,11 +191,12 @@ public static class AppHost
         return blank;
     }
 
-    // The start scene: what it holds besides App (the sound manager with its clips, the event system), and App; loaded
-    // on a fresh facade, as in a new process.
+    // The start scene: what it holds besides App (the sound manager with its clips, the event system, the image picker's
+    // receiver), and App; loaded on a fresh facade and IAP store manager, as in a new process.
     public static void Start()
     {
         typeof(PureMVC.Patterns.Facade).GetField("m_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        IAPStoreManager.Instance = null;
         Engine.RegisterScene("Start", () =>
         {
             SoundManager sound = new GameObject("SoundManager").AddComponent<SoundManager>();
@@ -179,6 +205,7 @@ public static class AppHost
                 if (f.IsLiteral) clips.Add(new AudioClip { name = (string)f.GetValue(null), length = 1f });
             sound.audioClips = clips.ToArray();
             new GameObject("EventSystem").AddComponent<EventSystem>();
+            new GameObject("MainSceneController").AddComponent<PhotoLibraryTool>();
             new GameObject("App").AddComponent<App>();
         });
         UnityEngine.SceneManagement.SceneManager.LoadScene("Start");

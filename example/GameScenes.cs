@@ -3,8 +3,8 @@
 // instantiate and the animation clips whose events the code waits for — the "CommonUI" scene, the game's backgrounds,
 // and the entry data the app hands GameController.
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using StandIn;
 using UnityEngine;
@@ -22,15 +22,21 @@ public static class GameScenes
     sealed class Scene
     {
         public int backgrounds = 2;
-        // Arrays and lists the code indexes: entries (blank children, or prefabs where the field holds prefabs).
+        public Func<int, GameObject> background = i => new GameObject("Background" + i);
+        // Arrays and lists the code indexes: entries (blank children or default values, prefabs where the field holds
+        // prefabs: its name says so or it is listed in prefabs).
         public (string field, int count)[] entries = { };
+        public string[] prefabs = { };
         // Components a place needs on its object (child: on new child objects, in order).
         public (string at, Type part, bool child)[] parts = { };
         // Animators and their clips: "trigger>Event,Event; ...", events at the clip's end; "*name" plays when enabled.
         public (string at, string clips)[] clips = { };
-        // Objects the prefab holds hidden until the code shows them.
+        // Objects the prefab holds hidden until the code shows them; references the code sets itself (left empty).
         public string[] hidden = { };
+        public string[] empty = { };
         public bool unscaled;
+        // What the scene's own objects hold beyond that (ids given in the editor and the like), done on the prefab.
+        public Action<GameObject> setup;
     }
 
     static readonly Scene Common = new Scene
@@ -47,26 +53,104 @@ public static class GameScenes
                         ("ScoreBonusViewPrefab", "*bonus>OnAfterAnim") },
     };
 
-    // Entries every game's scene has (the hint prefabs its tutorial places).
-    static readonly (string, int)[] Shared = { ("TutorialDataModelBase`1.tutorialHintsPrefabArray", 5) };
+    // What every game's scene has: the hint prefabs its tutorial places, the scene Animator its background presenter plays.
+    static readonly Scene Shared = new Scene
+    {
+        entries = new[] { ("TutorialDataModelBase`1.tutorialHintsPrefabArray", 5) },
+        clips = new[] { ("BackgroundViewPresenter.gameSceneTransform", "") },
+    };
 
     static readonly Dictionary<string, Scene> Games = new Dictionary<string, Scene>
     {
+        ["e012_otherhalf"] = new Scene
+        {
+            entries = new[] { ("FishGroupView.fish", 4), ("FishGroupViewPresenter.fishGroupTypePic", 5), ("FishViewPresenter.fishType", 3) },
+            empty = new[] { "GridView.fishGroupView" },
+            parts = new[] { ("GridViewPresenter.gridViewPrefab", typeof(Image), true), ("FishGroupView.dropAnimPrefab", typeof(Animator), false),
+                            ("FishGroupView", typeof(EventTrigger), false) },
+            clips = new[] { ("FishGroupView", "rotate>AfterRotateAnim; disappear>OnAfterDisappear"), ("FishView", "rotate>OnAfterAnim; win>OnAfterDisappearAnim; lose>OnAfterDisappearAnim") },
+        },
+        ["m006_memorycard"] = new Scene
+        {
+            entries = new[] { ("CardViewPresenter.cardsSprites", 10) },
+            parts = new[] { ("CardViewPresenter.gridParent", typeof(GridLayoutGroup), false), ("CardView.containImage", typeof(Image), false),
+                            ("CardView.highlightLine", typeof(Image), false) },
+            clips = new[] { ("CardView", "flipopencorrect>CorrectAnimFinished") },
+        },
         ["m013_clickbyorder"] = new Scene
         {
             entries = new[] { ("StarViewPresenter.redStarsPrefab", 2), ("StarViewPresenter.blueStarsPrefab", 2) },
-            clips = new[] { ("BackgroundViewPresenter.gameSceneTransform", ""),
-                            ("StarView", "*appear>AppearFinished; IncorrectShake>IncorrectShakeFinished; Disappear>SetFalse") },
+            clips = new[] { ("StarView", "*appear>AppearFinished; IncorrectShake>IncorrectShakeFinished; Disappear>SetFalse") },
+        },
+        ["m014_sushimi"] = new Scene
+        {
+            background = i => Nested("Background" + i, typeof(Image), typeof(Image), typeof(Image)),
+            entries = "ABCDEFGHIJ".Select(c => ("SushiViewPresenter.group" + c, 5)).Concat(new[] { ("BeltViewPresenter.listOfBelts", 3) })
+                      .Concat(new[] { "chopstickRack", "beltBorder", "belt", "table", "background", "backgroundStraights" }.Select(c => ("BackgroundViewPresenter." + c + "Color", 3))).ToArray(),
+            prefabs = "ABCDEFGHIJ".Select(c => "SushiViewPresenter.group" + c).ToArray(),
+            parts = new[] { ("BackgroundViewPresenter.dish", typeof(Image), false), ("ResultViewPresenter.WrongDish", typeof(Image), false) },
+            clips = new[] { ("SushiView", ""), ("ResultView", "resultAppear>ResultAppeared") },
+        },
+        ["m015_correctcolor"] = new Scene
+        {
+            entries = new[] { ("GridViewPresenter.gridTotalList", 12), ("BulbViewPresenter.bulbTotalList", 12) },
+            parts = new[] { ("BulbView.animator", typeof(m015_correctcolor.Fly), false), ("BulbView.animator", typeof(Rigidbody2D), false) },
+            clips = new[] { ("BulbView.animator", "") },
+            setup = gm =>   // grid i holds bulb i
+            {
+                var grids = gm.GetComponentInChildren<m015_correctcolor.GridViewPresenter>(true).gridTotalList;
+                var bulbs = gm.GetComponentInChildren<m015_correctcolor.BulbViewPresenter>(true).bulbTotalList;
+                for (int i = 0; i < grids.Count; i++)
+                {
+                    typeof(m015_correctcolor.GridView).GetField("_gridId", Declared).SetValue(grids[i], i);
+                    grids[i].bulbView = bulbs[i];
+                }
+            },
+        },
+        ["v001_pairing"] = new Scene
+        {
+            entries = new[] { "Bird", "Body", "Faces", "Hat", "Wings" }.Select(p => ("BlockGroupViewPresenter.block" + p + "Prefab", 2)).ToArray(),
+            parts = new[] { "Beak", "Bird", "Body", "Faces", "Hat", "Wings" }.Select(p => ("BlockGroupViewPresenter.block" + p + "Prefab", typeof(v001_pairing.BlockView), false))
+                    .Concat(new[] { ("BlockGroupViewPresenter.dragPrefab", typeof(v001_pairing.BlockDragView), false), ("BlockGroupViewPresenter.dragPrefab", typeof(GraphicRaycaster), false),
+                                    ("BlockGroupViewPresenter.blockGroupPrefab", typeof(v001_pairing.BlockGroupView), false),
+                                    ("BlockGroupViewPresenter.unfilledBlocksPanelPrefab", typeof(v001_pairing.UnfilledBlocksPanelView), false),
+                                    ("TipsViewPresenter.tipsViewPrefab", typeof(v001_pairing.TipsView), false), ("MapViewPresenter.blockPrefab", typeof(v001_pairing.BlockMapView), false),
+                                    ("MapViewPresenter.blockPrefab", typeof(Image), false), ("MapViewPresenter.emptyPrefab", typeof(Image), false),
+                                    ("MapViewPresenter.goMapGrid", typeof(Image), false) }).ToArray(),
+            clips = new[] { ("BlockView", "") },
+            setup = gm =>   // the map grid: one object, a corner pivot, a size; the scene's raycaster above it
+            {
+                var map = gm.GetComponentInChildren<v001_pairing.MapViewPresenter>(true);
+                map.rtMapGrid = map.goMapGrid.GetComponent<RectTransform>();
+                map.rtMapGrid.pivot = Vector2.zero;
+                map.rtMapGrid.sizeDelta = new Vector2(600f, 600f);
+                gm.GetComponent<v001_pairing.GameGM>().graphicRaycaster = gm.AddComponent<GraphicRaycaster>();
+            },
         },
     };
+
+    static Scene Of(string game)
+    {
+        Scene g = Games.TryGetValue(game, out Scene s) ? s : new Scene();
+        return new Scene
+        {
+            backgrounds = g.backgrounds, background = g.background, hidden = g.hidden, empty = g.empty, prefabs = g.prefabs, entries = Shared.entries.Concat(g.entries).ToArray(),
+            parts = g.parts, clips = Shared.clips.Concat(g.clips).ToArray(), setup = g.setup,
+        };
+    }
 
     // Registers the game's scene (named after the game, as GameController loads it), the "CommonUI" scene and the game's
     // backgrounds (Resources GameFolders/<game>/Background<i>, as the splash page loads them).
     public static void Register(string game)
     {
-        Scene scene = Games.TryGetValue(game, out Scene s) ? s : new Scene();
+        Scene scene = Of(game);
         Type gm = App_.GetType(game + ".GameGM", true);
-        Engine.RegisterScene(game, () => Object.Instantiate(Prefab(gm, scene)).name = game);
+        Engine.RegisterScene(game, () =>
+        {
+            GameObject prefab = Prefab(gm, scene);
+            scene.setup?.Invoke(prefab);
+            Object.Instantiate(prefab).name = game;
+        });
         Engine.RegisterScene("CommonUI", () =>
         {
             if (CommonCamera.instance == null)
@@ -75,11 +159,12 @@ public static class GameScenes
                 camera.AddComponent<Camera>();
                 camera.AddComponent<CommonCamera>();
             }
+            if (EventSystem.current == null) new GameObject("EventSystem").AddComponent<EventSystem>();
             Object.Instantiate(Prefab(typeof(GameCommonUI.CommonUI), Common)).name = "CommonUI";
         });
         typeof(PrefabTool).GetField("bg", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);   // a new process's cache
         for (int i = 0; i < scene.backgrounds; i++)
-            Engine.RegisterResource("GameFolders/" + game + "/Background" + i, new GameObject("Background" + i));
+            Engine.RegisterResource("GameFolders/" + game + "/Background" + i, scene.background(i));
     }
 
     // The developer launcher's scenes: "init" (its object makes the GameController and loads "main") and "main" (the Main
@@ -118,18 +203,34 @@ public static class GameScenes
         };
     }
 
-    // A player's tap on a view: the pointer goes down and up on it (its EventTrigger or handlers), and the mouse button
-    // counts as pressed for the next frame.
+    // A player's tap on a view: the pointer goes down and up on it (its EventTrigger or handlers, or OnMouseDown where it
+    // has a collider's click), and the mouse button counts as pressed for the next frame.
     public static void Tap(Component view)
     {
         Engine.PressMouse();
-        var data = new PointerEventData(EventSystem.current) { position = view.transform.position, pressPosition = view.transform.position };
+        PointerEventData data = Pointer(view.transform.position);
         foreach (MonoBehaviour c in view.GetComponents<MonoBehaviour>())
         {
             (c as IPointerDownHandler)?.OnPointerDown(data);
             (c as IPointerUpHandler)?.OnPointerUp(data);
+            c.GetType().GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(c, null);
         }
     }
+
+    // A player's drag of a view to a screen point: down on it, the drag to the point, and the release there.
+    public static void Drag(Component view, Vector2 to)
+    {
+        Engine.PressMouse();
+        PointerEventData down = Pointer(view.transform.position), at = Pointer(to);
+        MonoBehaviour[] handlers = view.GetComponents<MonoBehaviour>();
+        foreach (MonoBehaviour c in handlers) (c as IPointerDownHandler)?.OnPointerDown(down);
+        foreach (MonoBehaviour c in handlers) (c as IBeginDragHandler)?.OnBeginDrag(at);
+        foreach (MonoBehaviour c in handlers) (c as IDragHandler)?.OnDrag(at);
+        foreach (MonoBehaviour c in handlers) (c as IPointerUpHandler)?.OnPointerUp(at);
+        foreach (MonoBehaviour c in handlers) (c as IEndDragHandler)?.OnEndDrag(at);
+    }
+
+    static PointerEventData Pointer(Vector2 at) => new PointerEventData(EventSystem.current) { position = at, pressPosition = at };
 
     // ---- placeholders ----
 
@@ -158,10 +259,10 @@ public static class GameScenes
         for (Type t = view.GetType(); t.Assembly == App_; t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(Declared))
             {
-                if (f.IsStatic || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField)))) continue;
+                if (f.IsStatic || f.IsDefined(typeof(NonSerializedAttribute)) || (!f.IsPublic && !f.IsDefined(typeof(SerializeField)))) continue;
                 Type ft = f.FieldType;
                 object value = f.GetValue(view);
-                if (ft == typeof(GameCommonUI.CommonUI) || ft == typeof(CommonCamera))
+                if (ft == typeof(GameCommonUI.CommonUI) || ft == typeof(CommonCamera) || scene.empty.Contains(t.Name + "." + f.Name))
                 {
                     if (value is Component shared) Object.DestroyImmediate(shared.gameObject);
                     f.SetValue(view, null);
@@ -169,30 +270,36 @@ public static class GameScenes
                 }
                 if (ft == typeof(GameTimer) && f.Name.Contains("Unscaled") && value != null)
                     typeof(GameTimer).GetField("isUnscaled", Declared).SetValue(value, true);
-                bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+                bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || scene.prefabs.Contains(t.Name + "." + f.Name);
                 Type e = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
                 if (e == null)
                 {
                     if (prefab && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) && !ft.IsAbstract)
                     {
                         if (value is Object blank) Object.DestroyImmediate(blank is Component bc ? bc.gameObject : blank);
-                        f.SetValue(view, Item(ft, f.Name, null, scene));
+                        f.SetValue(view, Item(ft, f.Name, null, scene, view.GetType(), f.Name));
                     }
                     if (f.GetValue(view) is Object target) AddParts(view.GetType(), f.Name, target, scene);
                     if (Array.Exists(scene.hidden, h => h == t.Name + "." + f.Name)) (f.GetValue(view) as GameObject)?.SetActive(false);
                     continue;
                 }
-                int count = Math.Max(Find(scene.entries, t, f.Name, x => x.field).count, Find(Shared, t, f.Name, x => x.Item1).Item2);
-                if (count == 0 || !typeof(Object).IsAssignableFrom(e)) continue;
+                int count = Find(scene.entries, t, f.Name, x => x.field).count;
+                if (count == 0) continue;
                 Array items = Array.CreateInstance(e, count);
-                for (int i = 0; i < count; i++) items.SetValue(Item(e, f.Name + i, prefab ? null : view.transform, scene), i);
+                for (int i = 0; i < count && typeof(Object).IsAssignableFrom(e); i++)
+                {
+                    Object item = Item(e, f.Name + i, prefab ? null : view.transform, scene, view.GetType(), f.Name);
+                    AddParts(view.GetType(), f.Name, item, scene);
+                    items.SetValue(item, i);
+                }
                 f.SetValue(view, ft.IsArray ? items : Activator.CreateInstance(ft, items));
             }
         AddParts(view.GetType(), null, view, scene);
     }
 
-    // An entry or prefab: a blank object of the type (the project's views dressed), a child of owner, or a prefab asset.
-    static Object Item(Type t, string name, Transform owner, Scene scene)
+    // An entry or prefab: a blank object of the type (the project's views dressed; a GameObject carrying the project's
+    // component its place names), a child of owner, or a prefab asset.
+    static Object Item(Type t, string name, Transform owner, Scene scene, Type type, string field)
     {
         if (!typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject))
         {
@@ -200,8 +307,9 @@ public static class GameScenes
             blank.name = name;
             return blank;
         }
-        GameObject go = t == typeof(GameObject) || typeof(Transform).IsAssignableFrom(t) ? Engine.Placeholder(typeof(Transform), name)
-                      : t.Assembly == App_ ? Prefab(t, scene, name) : Engine.Placeholder(t, name);
+        Type view = t == typeof(GameObject) ? PartsOf(type, field, scene).FirstOrDefault(p => !p.child && p.part.Assembly == App_).part : t;
+        GameObject go = view != null && view.Assembly == App_ ? Prefab(view, scene, name)
+                      : t == typeof(GameObject) || typeof(Transform).IsAssignableFrom(t) ? Engine.Placeholder(typeof(Transform), name) : Engine.Placeholder(t, name);
         if (owner != null) go.transform.SetParent(owner, false);
         return t == typeof(GameObject) ? go : (Object)go.GetComponent(t);
     }
@@ -210,16 +318,15 @@ public static class GameScenes
     {
         GameObject go = target as GameObject ?? (target as Component)?.gameObject;
         if (go == null) return;
-        foreach (var p in scene.parts)
-            if (Array.Exists(Names(type), n => p.at == (field == null ? n : n + "." + field)))
-            {
-                GameObject on = go;
-                if (p.child) (on = new GameObject(p.part.Name)).transform.SetParent(go.transform, false);
-                if (on.GetComponent(p.part) == null) on.AddComponent(p.part);
-            }
+        foreach (var p in PartsOf(type, field, scene))
+        {
+            GameObject on = go;
+            if (p.child) (on = new GameObject(p.part.Name)).transform.SetParent(go.transform, false);
+            if (on.GetComponent(p.part) == null) on.AddComponent(p.part);
+        }
         string clips = Find(scene.clips, type, field, c => c.at).clips;
-        if (clips == null || go.GetComponent<Animator>() != null) return;
-        Animator animator = go.AddComponent<Animator>();
+        if (clips == null || go.GetComponent<Animator>()?.runtimeAnimatorController != null) return;
+        Animator animator = go.GetComponent<Animator>() ?? go.AddComponent<Animator>();
         if (scene.unscaled) animator.updateMode = AnimatorUpdateMode.UnscaledTime;
         var list = new List<AnimationClip>();
         foreach (string spec in clips.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
@@ -233,13 +340,32 @@ public static class GameScenes
             if (spec.StartsWith("*")) go.AddComponent<EntryClip>().clip = clip.name;
         }
         animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = list.ToArray() };
-        if (field == null)
-            foreach (FieldInfo f in type.GetFields(Declared | BindingFlags.FlattenHierarchy))
+        for (Type t = type; field == null && t.Assembly == App_; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(Declared))
                 if (f.FieldType == typeof(Animator) && f.GetValue(target) is Animator blank && blank.gameObject != go)
                 {
                     Object.DestroyImmediate(blank.gameObject);
                     f.SetValue(target, animator);
                 }
+    }
+
+    static IEnumerable<(string at, Type part, bool child)> PartsOf(Type type, string field, Scene scene)
+        => scene.parts.Where(p => Array.Exists(Names(type), n => p.at == (field == null ? n : n + "." + field)));
+
+    // An object with a chain of children, the components given one a level (the first on the object itself).
+    static GameObject Nested(string name, params Type[] levels)
+    {
+        GameObject root = null;
+        Transform parent = null;
+        foreach (Type part in levels)
+        {
+            var go = new GameObject(root == null ? name : part.Name);
+            go.AddComponent(part);
+            if (parent != null) go.transform.SetParent(parent, false);
+            root ??= go;
+            parent = go.transform;
+        }
+        return root;
     }
 
     // The clip an Animator plays by itself when its object is enabled (its controller's default state).

@@ -762,7 +762,7 @@ public partial class DataProxy : Proxy
 
     string GenerateGameFromScope(string scopeName)
     {
-        var localGameInfos = gameData.GetNotBetaLocalTrainingInfos();
+        var localGameInfos = Array.FindAll(gameData.GetNotBetaLocalTrainingInfos(), info => info.scope == scopeName);
 
 
 

@@ -644,6 +644,7 @@ public partial class DataProxy : Proxy, IProxy
             else
             {
                 iAPUpdateDataGroup.tryUploadCount++;
+                TryIAPUpdate(iAPUpdateDataGroup);
             }
         }
         else

@@ -242,14 +242,14 @@ public class MemberCard
             }
         }
 
-        // The sorted list puts mvi first, so it is always chosen in this pass whenever fewer than
-        // four slots are already filled.
+        // The sorted list puts mvi first; it is no game scope, so it is skipped like language when
+        // off.
         ScopeBPIsRecord[] sortedScopeBPIsRecords = GetScopeBPIsRecordsSortByLastBPI();
 
         int sorted_index = 0;
         while (result.Count < 4 && sorted_index < sortedScopeBPIsRecords.Length)
         {
-            if (sortedScopeBPIsRecords[sorted_index].scopeName == ScopeKeyShort.l.ToString() && !IsLangOn())
+            if (sortedScopeBPIsRecords[sorted_index].scopeName == ScopeKeyShort.l.ToString() && !IsLangOn() || sortedScopeBPIsRecords[sorted_index].scopeName == ScopeKey.mvi.ToString())
             {
 
             }

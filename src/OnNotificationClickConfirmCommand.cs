@@ -45,6 +45,7 @@ public class OnNotificationClickConfirmCommand : SimpleCommand
                                 // gets stored and shown.
                                 dataProxy.UpdateNotificationSetting(serverNotificationSetting.setting);
                                 acountMediator.SetNotificationSetting(serverNotificationSetting.setting);
+                                NotificationService.instance.SetNotificationSetting(serverNotificationSetting.setting);
                                 SendNotification("E_PopUpMessageBoxToNextAction", new PopUpVO()
                                     {
                                         title = "更改成功"

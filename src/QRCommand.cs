@@ -447,6 +447,7 @@ public class QRCommand : SimpleCommand {
 														SuccessUpgrade(member.premium_expiry.Value);
 
 														dataProxy.SaveLocalData();
+														SendNotification(NotiConst.E_UpdateAcountPageData);
 													}
 												}
 											}

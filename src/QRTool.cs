@@ -76,8 +76,9 @@ public class QRTool
         isQuit = true;
         if(qrThread != null)
         {
-            // The thread is aborted, so a decode in progress stops at once.
-            qrThread.Abort();
+            // The thread ends at its next check of isQuit (after a decode in progress); Join
+            // waits for it, as .NET has no Thread.Abort.
+            qrThread.Join();
             qrThread = null;
         }
         isFrameUpdate = false;

@@ -102,6 +102,7 @@ namespace e012_otherhalf
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
 
             onEngineReady?.Invoke();
         }

@@ -82,6 +82,7 @@ namespace m006_memorycard
 				}
 			}
 			UnityEngine.Debug.Log("Record = " + JsonHandler.Serialize(record));
+			SetupCommonUI();
 			if (this.onEngineReady != null)
 			{
 				this.onEngineReady.Invoke();

@@ -80,6 +80,7 @@ namespace m013_clickbyorder {
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
 
             
 

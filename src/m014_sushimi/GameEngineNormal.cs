@@ -87,7 +87,7 @@ namespace m014_sushimi
             sushiPresenter.Init(dataModel.beltCount, sharePresenter.dishColor);
             beltPresenter.Init(dataModel.beltCount);
 
-            if (backgroundPresenter.GetCurrentBackground() == null)
+            if (backgroundPresenter.GetCurrentBackground() == false)
             {
                 // Setup background
                 backgroundPresenter.SetupBackground(background);

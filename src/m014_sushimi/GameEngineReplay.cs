@@ -56,7 +56,7 @@ namespace m014_sushimi
       yield return StartCoroutine(base.Init());
 
       SetupShortCut();
-      backgroundPresenter.Init();
+      backgroundPresenter.Init(dataModel.beltCount, GameGM.instance.sharePresenter.dishColor);
       // The background is set up only when none is current, so a replay that re-enters Init keeps
       // the existing one.
       if (!backgroundPresenter.GetCurrentBackground())
@@ -85,6 +85,7 @@ namespace m014_sushimi
       }
 
       Debug.Log("Record = " + PelraVio.JsonHandler.Serialize<GameRecord>(record));
+      SetupCommonUI();
 
       if (onEngineReady != null)
         onEngineReady.Invoke();

@@ -12,9 +12,9 @@ namespace m015_correctcolor
 {
     public class GameEngineNormal : GameEngineBase
     {
-        [NonSerialized] public OnRecordReadyEvent onRecordReady;
-        [NonSerialized] public OnGameEndEvent onGameEnd;
-        [NonSerialized] public OnGameEndDataFromAppToGameEvent onGameEndDataFromAppToGame; //trigger by training only
+        [NonSerialized] public OnRecordReadyEvent onRecordReady = new OnRecordReadyEvent();
+        [NonSerialized] public OnGameEndEvent onGameEnd = new OnGameEndEvent();
+        [NonSerialized] public OnGameEndDataFromAppToGameEvent onGameEndDataFromAppToGame = new OnGameEndDataFromAppToGameEvent(); //trigger by training only
 
         #region Game Variable
         private bool receivedGameEndDataFromApp; //trigger by training only
@@ -118,7 +118,7 @@ namespace m015_correctcolor
             rowPresenter.Init();
             backgroundPresenter.Init();
 
-            if (backgroundPresenter.GetCurrentBackground() == null)
+            if (backgroundPresenter.GetCurrentBackground() == false)
             {
                 backgroundPresenter.SetupBackground(background);
             }

@@ -83,6 +83,7 @@ namespace m015_correctcolor {
             
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
             if(this.onEngineReady != null) this.onEngineReady.Invoke();
         }
 

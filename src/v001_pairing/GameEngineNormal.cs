@@ -80,7 +80,7 @@ namespace v001_pairing
             SetupShortCut();
             backgroundPresenter.Init();
 
-            if (backgroundPresenter.GetCurrentBackground() == null)
+            if (backgroundPresenter.GetCurrentBackground() == false)
             {
                 backgroundPresenter.SetupBackground(background);
             }

@@ -83,6 +83,7 @@ namespace v001_pairing
                 }
             }
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
 
             // Raised only after the record is loaded and the lists are built, so listeners can
             // rely on them.

@@ -29,6 +29,7 @@ namespace v009_cantseeme
 
         // Question
         UmbrellaAttr targetAttr;
+        int hintsIn;
         int nextUmbrellaId;
         bool startQuestionTimer;
         float questionEndTime;
@@ -103,7 +104,7 @@ namespace v009_cantseeme
             umbrellaPresenter.onUmOutOfBound.RemoveAllListeners();
             umbrellaPresenter.onUmOutOfBound.AddListener(UmbrellaOutOfBound);
             hintPresenter.onHintPlaySound.RemoveAllListeners();
-            hintPresenter.onHintPlaySound.AddListener(hintIn => ui.PlaySFX(hintIn ? hintPresenter.hintInSFX : hintPresenter.hintOutSFX));
+            hintPresenter.onHintPlaySound.AddListener(HintSound);
 
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.RemoveAllListeners();
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
@@ -315,8 +316,13 @@ namespace v009_cantseeme
                 ans_top_index = answer.top_index,
                 ans_rotate_index = answer.rotate
             });
+            hintsIn = 0;
             hintPresenter.CreateHint(targetAttr, dataModel.firstColorActive, dataModel.shapeActive, dataModel.topActive,
                 dataModel.secondColorActive, dataModel.rotationActive, dataModel.patternActive);
+            // The question starts once the hint bar is complete: the hints come in 0.1 s apart, and
+            // none may go before the last one is in.
+            yield return new WaitUntil(() => hintsIn == hintPresenter.listOfHints.Count);
+            yield return new WaitForSeconds(0.2f);
 
             lastReactTime = GameGM.instance.GetScaledGameTime();
             questionEndTime = lastReactTime + dataModel.questionTime;
@@ -324,6 +330,12 @@ namespace v009_cantseeme
             startQuestionTimer = true;
             EnableInput(InputGroupType.game);
             EnableInput(InputGroupType.hud);
+        }
+
+        void HintSound(bool hintIn)
+        {
+            hintsIn += hintIn ? 1 : 0;
+            ui.PlaySFX(hintIn ? hintPresenter.hintInSFX : hintPresenter.hintOutSFX);
         }
 
         /// <summary>
@@ -461,6 +473,7 @@ namespace v009_cantseeme
                 {
                     recordModel.SaveEndStageDetails(null, dataModel.currentStage, uv.umbrellaId, uv.transform.position, now);
                     uv.PlayOutAnim();
+                    uv.StopMovement();
                 }
                 if (isLastQuestion)
                 {
@@ -494,8 +507,9 @@ namespace v009_cantseeme
 
         void GameEnd(GameEndState state)
         {
-            // Stops the question flow and timer, so only the end sequence runs.
+            // Stops the question flow, timer and umbrellas, so only the end sequence runs.
             startQuestionTimer = false;
+            umbrellaPresenter.listOfUmbrellas.ForEach(uv => uv.StopMovement());
             StopAllCoroutines();
             StartCoroutine(_GameEnd(state));
         }

@@ -83,17 +83,31 @@ namespace StandIn.Backend
         // A purchase receipt for this account: null when counted (now or before), else the error.
         internal static string ApplyReceipt(BackendState s, MemberRecord m, string productId, string receipt)
         {
-            if (m.Receipts.Contains(receipt)) return null;
-            if (s.Members.Any(x => x.Receipts.Contains(receipt))) return "purchase_exist";
+            string purchase = PurchaseToken(receipt);
+            if (m.Receipts.Contains(purchase)) return null;
+            if (s.Members.Any(x => x.Receipts.Contains(purchase))) return "purchase_exist";
             Match match = Regex.Match(productId ?? "", @"^(\d+)(month|year)");
             if (!match.Success) return "invalid_product";
             if (receipt == null || !UnityEngine.Purchasing.StoreStandIn.IsConfirmed(receipt)) return "invalid_receipt";
             int months = int.Parse(match.Groups[1].Value) * (match.Groups[2].Value == "year" ? 12 : 1);
             DateTime from = m.premium_expiry.HasValue && m.premium_expiry.Value > DateTime.Now ? m.premium_expiry.Value : DateTime.Now;
             m.premium_expiry = from.AddMonths(months);
-            m.Receipts.Add(receipt);
+            m.Receipts.Add(purchase);
             m.Versions["member_infos"]++;
             return null;
+        }
+
+        // The purchase a receipt stands for, in whichever form the app sends it (the store's receipt, its Payload, or the
+        // purchase data in it): the purchase data's token; the receipt itself when it holds none.
+        static string PurchaseToken(string receipt)
+        {
+            try
+            {
+                JObject o = JObject.Parse(receipt);
+                for (int i = 0; i < 2 && o["purchaseToken"] == null; i++) o = JObject.Parse(Str(o["Payload"] ?? o["json"]));
+                return Str(o["purchaseToken"]) ?? receipt;
+            }
+            catch (Exception) { return receipt; }
         }
     }
 }

@@ -97,7 +97,7 @@ namespace StandIn.Backend
                         Console.Error.WriteLine("backend stand-in: " + path + ": " + e);
                         answer = Api.Error("invalid_input");
                     }
-                    answer["now"] = DateTime.Now;
+                    answer["now"] = DateTime.Now + State.Clock;
                     reply = BodyCipher.Encrypt(answer.ToString(Formatting.None));
                 }
                 context.Response.StatusCode = 200;

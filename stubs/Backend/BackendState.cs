@@ -19,6 +19,7 @@ namespace StandIn.Backend
         public string LatestVersion;     // GET MVX/android; older apps get "app_version_obsoleted" at login
         public bool Maintenance;         // the version check answers "maintenance", requests get error "maintenance"
         public bool Unresponsive;        // requests are held unanswered (the app's timeout path)
+        public TimeSpan Clock;           // how far the server's clock ("now" in every answer) is ahead of this machine's
 
         internal BackendState(string latestVersion)
         {
@@ -78,6 +79,7 @@ namespace StandIn.Backend
         public void SetMaintenance(bool on) { lock (Gate) Maintenance = on; }
         public void SetLatestVersion(string version) { lock (Gate) LatestVersion = version; }
         public void SetUnresponsive(bool on) { lock (Gate) Unresponsive = on; }
+        public void SetClock(DateTime now) { lock (Gate) Clock = now - DateTime.Now; }
 
         // ---- used by the handlers (under Gate) ----
 

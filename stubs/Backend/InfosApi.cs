@@ -19,6 +19,9 @@ namespace StandIn.Backend
             if (m == null) return Error("member_not_found");
             JObject datasResponse = Upload(s, m, req["datas"] as JObject);
             JObject r = new JObject { ["data_versions"] = JObject.FromObject(m.Versions), ["infos"] = Sections(s, m, req["data_request"] as JObject) };
+            // An account newer than the app's copy (its data_versions) comes with the reply, asked for or not (the app's
+            // sync never asks for it, and takes it by the version).
+            if (r["infos"]["member"] == null && ((req["data_versions"] as JObject)?["member_infos"]?.ToObject<int?>() ?? 0) < m.Versions["member_infos"]) r["infos"]["member"] = ToJson(m);
             if (datasResponse.Count > 0) r["datas_response"] = datasResponse;
             return r;
         }
@@ -163,7 +166,7 @@ namespace StandIn.Backend
         static JToken Section(BackendState s, MemberRecord m, string name, JObject args)
         {
             int count = args?["count"]?.ToObject<int?>() ?? 10;
-            DateTime today = DateTime.Now.Date;
+            DateTime today = (DateTime.Now + s.Clock).Date;   // the server's day
             switch (name)
             {
                 case "member": return ToJson(m);
@@ -180,7 +183,10 @@ namespace StandIn.Backend
                 case "topScoresOfGames":
                     return new JArray(m.GameRecords.Where(r => r["marks"]?.Type == JTokenType.Integer).GroupBy(r => Str(r["t_name"])).Select(g => g.OrderByDescending(r => (int)r["marks"]).First()));
                 case "trainingTargets":
-                    return new JArray(m.TrainingTargets.OrderByDescending(t => When(t["start_date"])).Take(count));
+                    // Today's target first (one without progresses while the day has none: the app then makes today's), then the older ones.
+                    JObject todays = m.TrainingTargets.FirstOrDefault(t => When(t["start_date"]).Date == today)
+                        ?? new JObject { ["m_id"] = long.Parse(m.m_id), ["start_date"] = today.ToString("yyyy-MM-dd"), ["end_date"] = today.ToString("yyyy-MM-dd"), ["progresses"] = new JArray() };
+                    return new JArray(m.TrainingTargets.Where(t => t != todays).OrderByDescending(t => When(t["start_date"])).Prepend(todays).Take(count));
                 case "trainingSuggestionFinishesInLifeTime":
                     return new JArray(m.TrainingTargets.Select(t =>
                     {
@@ -205,7 +211,7 @@ namespace StandIn.Backend
                         ["sleepCounts"] = Counts(answers.Where(IsSleepQuestion)),
                         ["moodCounts"] = Counts(answers.Where(x => !IsSleepQuestion(x)))
                     };
-                case "playerLevels": return PlayerLevels(m);
+                case "playerLevels": return PlayerLevels(m, DateTime.Now + s.Clock);
                 case "bpisInDateRange":
                     JObject byDay = new JObject();
                     foreach (DateTime day in m.GameRecords.Select(r => Start(r).Date).Where(d => d > today.AddDays(-30)).Distinct().OrderBy(d => d))
@@ -280,23 +286,25 @@ namespace StandIn.Backend
                 .Where(x => x.Value >= 0).OrderByDescending(x => x.Value).ToList();
         }
 
-        // Level and exp from the training records, with the app's exp rule: [level before the last day played, level now].
-        static JArray PlayerLevels(MemberRecord m)
+        // Level and exp from the training records, with the app's exp rule, at the server's time: [level at the start of its day,
+        // level now], or only [level now] for a member whose training began today.
+        static JArray PlayerLevels(MemberRecord m, DateTime at)
         {
             var played = m.GameRecords.Where(r => r["isTraining"]?.ToObject<bool?>() == true).OrderBy(End).ToList();
             if (played.Count == 0) return new JArray();
-            DateTime lastDay = End(played.Last()).Date;
+            DateTime today = at.Date;
             int level = 1, exp = 0;
             JObject before = null;
             for (int i = 0; i < played.Count; i++)
             {
-                if (before == null && End(played[i]).Date == lastDay) before = new JObject { ["level"] = level, ["exp"] = exp, ["exp_limit"] = ExpLimit(level) };
+                if (before == null && End(played[i]).Date >= today) before = new JObject { ["level"] = level, ["exp"] = exp, ["exp_limit"] = ExpLimit(level) };
                 int nth = played.Take(i + 1).Count(r => Str(r["t_name"]) == Str(played[i]["t_name"]) && End(r).Date == End(played[i]).Date);
                 exp += (nth <= 1 ? 25 : nth == 2 ? 20 : nth == 3 ? 15 : 10) + 25 + (played[i]["start_level"]?.ToObject<int?>() ?? 1) - 1;
                 while (exp >= ExpLimit(level)) { exp -= ExpLimit(level); level++; }
             }
-            JObject now = new JObject { ["level"] = level, ["exp"] = exp, ["exp_limit"] = ExpLimit(level), ["datetime"] = End(played.Last()), ["oncreate_datetime"] = End(played.Last()) };
-            return new JArray(before, now);
+            before ??= new JObject { ["level"] = level, ["exp"] = exp, ["exp_limit"] = ExpLimit(level) };
+            JObject now = new JObject { ["level"] = level, ["exp"] = exp, ["exp_limit"] = ExpLimit(level), ["datetime"] = at, ["oncreate_datetime"] = at };
+            return End(played[0]).Date >= today ? new JArray(now) : new JArray(before, now);
         }
 
         // The app's exp table: 200 at level 1 growing to 866 at 15, then levels 16-20 repeating.

@@ -24,6 +24,7 @@ namespace StandIn.Backend
         public bool agreed;
         public bool active = true;
         public DateTime? premium_expiry;
+        public bool? is_demo;            // a demo account (set by a test's own call)
         public int? unit_id;
         public string ref_code;
         public int? default_level;
@@ -43,7 +44,7 @@ namespace StandIn.Backend
         [JsonIgnore] public Dictionary<string, JObject> GameLevels = new Dictionary<string, JObject>();
         [JsonIgnore] public JObject NotiSetting;
         [JsonIgnore] public Dictionary<string, string> FbFriends;
-        [JsonIgnore] public List<string> Receipts = new List<string>();   // purchase receipts already counted
+        [JsonIgnore] public List<string> Receipts = new List<string>();   // purchases already counted (their tokens)
         [JsonIgnore] public Dictionary<string, int> Versions = new Dictionary<string, int>
         {
             { "member_infos", 1 }, { "settings", 1 }, { "game_records", 1 }, { "tut_progress", 1 }, { "statistics", 1 }, { "game_levels", 1 }

@@ -19,6 +19,8 @@ namespace StandIn
         public static readonly List<string> AndroidCalls = new List<string>();
         // Set by Application.Quit.
         public static bool QuitRequested { get; internal set; }
+        // The device has no network while this is set (Application.internetReachability).
+        public static bool Offline { get; set; }
 
         internal static readonly List<GameObject> s_Objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
@@ -58,6 +60,7 @@ namespace StandIn
             Exceptions.Clear();
             AndroidCalls.Clear();
             QuitRequested = false;
+            Offline = false;
             s_Deferring = 0;
             s_MouseDownFrame = -1;
             Time.Reset();

@@ -39,7 +39,8 @@ namespace UnityEngine
         }
 
         public static RuntimePlatform platform => RuntimePlatform.Android;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        // Reachable unless the host took the device offline (StandIn.Engine.Offline).
+        public static NetworkReachability internetReachability => StandIn.Engine.Offline ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string productName => "App";
         public static string version => "1.10.0";
         public static int targetFrameRate { get; set; } = -1;

@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         static Color32[] s_Frame;
         static int s_FrameWidth, s_FrameHeight, s_FrameNumber;
-        int m_SeenFrame = -1;
+        int m_SeenFrame = -1, m_SeenAt = -1;
 
         internal static void SetFrame(Color32[] pixels, int width, int height)
         {
@@ -39,14 +39,14 @@ namespace UnityEngine
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
 
-        // True once for each new frame the host gave.
+        // True during the engine frame in which a new frame the host gave is first seen.
         public bool didUpdateThisFrame
         {
             get
             {
-                if (!isPlaying || s_Frame == null || m_SeenFrame == s_FrameNumber) return false;
-                m_SeenFrame = s_FrameNumber;
-                return true;
+                if (!isPlaying || s_Frame == null) return false;
+                if (m_SeenFrame != s_FrameNumber) { m_SeenFrame = s_FrameNumber; m_SeenAt = Time.frameCount; }
+                return m_SeenAt == Time.frameCount;
             }
         }
 

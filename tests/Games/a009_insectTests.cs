@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using a009_insect;
+using StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// a009: insects in columns, all but one in groups of look-alikes; the player taps the only one without a twin.
+public class a009_insectTests
+{
+    const string Game = "a009_insect";
+
+    static a009_insectTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("InsectViewPresenter.insectsPrefab", 10) }, parts: new[] { ("InsectViewPresenter.horiGroup", typeof(HorizontalLayoutGroup), false) },
+            clips: new[] { ("InsectView", "") }, background: GameSceneNeeds.AnimatedBackground);
+    }
+
+    static string Look(InsectAttr a) => $"{a.colorId} {a.patternId} {a.shapeId} {a.directionId} {a.rotationId}";
+
+    // Taps the insect without a twin (another one where wrong(question)) until the record is handed over.
+    static void Play(GamePlay play, Func<int, bool> wrong)
+    {
+        for (int q = 0; play.records.Count == 0; q++)
+        {
+            object engine = null;
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (play.records.Count > 0) break;
+            List<InsectView> insects = GameGM.instance.insectPresenter.listOfInsects;
+            InsectView unique = insects.GroupBy(i => Look(i.attr)).Single(g => g.Count() == 1).Single();
+            GameScenes.Tap(wrong(q) ? insects.First(i => i != unique) : unique);
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameScoresTheUniqueInsectsAndGoesUpALevel()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1, 1, 1 });
+        Play(play, q => q == 4);
+        var record = (a009_insect.GameRecord)Assert.Single(play.records);
+        List<GameQuestionRecord> questions = record.stageRecords.Single().questionRecords;
+        Assert.Equal(10, questions.Count);
+        foreach (GameQuestionRecord q in questions)
+        {
+            // Level 1: three insects, two alike; the answer recorded is the one unlike the others.
+            Assert.Equal(3, q.questionDetailRecords.Count);
+            var looks = q.questionDetailRecords.Select(d => d.insect_attr).ToList();
+            string Key(InsectAttrRecord a) => $"{a.color_index} {a.pattern_index} {a.shape} {a.direction} {a.rotation}";
+            Assert.Single(looks, a => looks.Count(b => Key(b) == Key(a)) == 1);
+            Assert.Equal(q.correct_ans, looks.Single(a => looks.Count(b => Key(b) == Key(a)) == 1).insect_index.ToString());
+            Assert.Equal(q.is_correct, q.player_ans == q.correct_ans);
+        }
+        Assert.Equal(new bool?[] { false }, questions.Where(q => q.is_correct != true).Select(q => q.is_correct));
+        // Each right answer at once: 10 + 8 (reaction) + combo 0, 2, 4, 6 / 0, 2, 4, 6, 8.
+        Assert.Equal(9 * 18 + 12 + 20, record.marks);
+        Assert.Equal((3, 1, 2), (record.star, record.start_level, record.end_level));
+        Assert.Equal(new[] { "9", "90" }, new[] { record.stats[0].value, record.stats[2].value });
+        Assert.Equal(6, record.stageRecords[0].column_pos.Count);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 1, new[] { -1, -1, -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+            GameScenes.Tap(GameGM.instance.insectPresenter.listOfInsects.GroupBy(i => Look(i.attr)).Single(g => g.Count() == 1).Single()));
+        Assert.Equal(1, play.tutorialProgress[0]);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play, q => false);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingBelowItsTargetContinuesTheSameTraining()
+    {
+        var play = new GamePlay(Game, 24, new[] { 1, 1, 1 }, trainingTarget: 100000);
+        Play(play, q => q % 2 == 0);
+        var record = (a009_insect.GameRecord)Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        // Level 24: insects turn (rotation) and face different ways (direction).
+        var insects = record.stageRecords[0].questionRecords.SelectMany(q => q.questionDetailRecords).Select(d => d.insect_attr).ToList();
+        Assert.Contains(insects, a => a.rotation != 0);
+        Assert.Contains(insects, a => a.direction != 0);
+        ResultPopupView result = GamePlay.Result();
+        Assert.Equal("繼續訓練", result.btnLeft.GetComponentInChildren<Text>().text);
+        GamePlay.Press(result, "btnLeft");
+        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 20));
+        Assert.Contains("continue", play.calls);
+        Assert.Equal(0, GameGM.instance.gameDataModel.currentScore);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

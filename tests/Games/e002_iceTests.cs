@@ -1,0 +1,121 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using e002_ice;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// e002: numbered ice blocks fall; the player taps the blocks whose digits spell the answer of the formula shown.
+public class e002_iceTests
+{
+    const string Game = "e002_ice";
+    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+    static e002_iceTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("IceViewPresenter.iceFrontSprites", 10), ("IceViewPresenter.iceBGSprites", 10) },
+            parts: new[] { ("IceView", typeof(Image), false), ("IceView.bgNum", typeof(Image), false), ("IceView.frontNum", typeof(Image), false),
+                           ("SmokeView", typeof(Rigidbody2D), false), ("SmokeView", typeof(Image), false),
+                           ("QuestionTagView.reset", typeof(Button), false), ("QuestionTagView.question", typeof(Text), false), ("QuestionTagView.answer", typeof(Text), false) },
+            clips: new[] { ("IceView", "destroy>DestroyIce"), ("QuestionTagView", "") });
+        // The smoke a bomb spreads is a prefab, though its field's name does not say so.
+        object scene = ((IDictionary)typeof(GameScenes).GetField("Games", Any | BindingFlags.Static).GetValue(null))[Game];
+        FieldInfo prefabs = scene.GetType().GetField("prefabs");
+        if (((string[])prefabs.GetValue(scene)).Length == 0) prefabs.SetValue(scene, new[] { "IceViewPresenter.smoke" });
+    }
+
+    // A tap on a block reaches it as the mouse-down message Unity sends to the collider under the finger.
+    static void Tap(IceView ice) => typeof(IceView).GetMethod("OnMouseDown", Any).Invoke(ice, null);
+
+    // The answer the player works out from the formula on the tag.
+    static string Answer()
+    {
+        Match m = Regex.Match(GameGM.instance.questionViewPresenter.tagView.question.GetComponent<Text>().text, @"(\d+)(\D)(\d+)");
+        int a = int.Parse(m.Groups[1].Value), b = int.Parse(m.Groups[3].Value);
+        return (m.Groups[2].Value switch { "+" => a + b, "-" => a - b, "×" => a * b, _ => a / b }).ToString();
+    }
+
+    static void Spell(string number, List<IceView> used)
+    {
+        foreach (char digit in number)
+        {
+            IceView ice = GameGM.instance.iceViewPresenter.listOfIce.SelectMany(c => c).First(i => i.value == digit - '0' && !used.Contains(i));
+            used.Add(ice);
+            Tap(ice);
+        }
+    }
+
+    // Answers each question (count of them, or up to the end); the "wrong" one with its first digit typed and cleared
+    // with the cross, then another first digit; the "late" one not at all.
+    static void Play(GamePlay play, int count = 100, int wrong = -1, int late = -1)
+    {
+        for (int q = 0; q < count && play.records.Count == 0; q++)
+        {
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
+            if (play.records.Count > 0) break;
+            if (q == late)
+            {
+                Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 16));
+                continue;
+            }
+            string answer = Answer();
+            var used = new List<IceView>();
+            if (q == wrong)
+            {
+                if (answer.Length > 1)
+                {
+                    Spell(answer.Substring(0, 1), new List<IceView>());
+                    GamePlay.Press(GameGM.instance.questionViewPresenter.tagView, "resetButton");
+                    Assert.Equal("", GameGM.instance.questionViewPresenter.tagView.answer.GetComponent<Text>().text);
+                }
+                used.Add(GameGM.instance.iceViewPresenter.listOfIce.SelectMany(c => c).First(i => i.value != answer[0] - '0'));
+                Tap(used[0]);
+                answer = answer.Substring(1);
+            }
+            Spell(answer, used);
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(GamePlay.Engine_(Game)), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameScoresRightAnswersAndBreaksTheirBlocks()
+    {
+        var play = new GamePlay(Game, 1, new[] { 2 });
+        Play(play, wrong: 2);
+        var record = (GameRecord)Assert.Single(play.records);
+        // 10 a right answer + the combo bonus + the full time bonus (10 - 2) x 2: 26, 28, wrong, 26, 28, 30, 32, 34 x 8.
+        Assert.Equal(442, record.marks);
+        Assert.Equal((3, 2), (record.star.Value, record.end_level.Value));
+        List<GameQuestionRecord> questions = record.stageRecords[0].questionRecords;
+        Assert.Equal(15, questions.Count);
+        Assert.False(questions[2].is_correct);
+        if (questions[2].correct_ans.Length > 1) Assert.Contains(record.inputRecords, input => input.action == "reset");
+        // The blocks broken by right answers (and their bombs) are recorded as gone; the others still stand.
+        Assert.Equal(GameGM.instance.iceViewPresenter.listOfIce.Sum(c => c.Count), record.stageRecords[0].stageDetailRecords.Count(d => d.end_time == null));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingEndsWhenTheIceReachesTheLine()
+    {
+        var play = new GamePlay(Game, 4, new[] { 2 }, trainingTarget: 100);
+        Play(play, count: 3, late: 2);
+        int ice = GameGM.instance.iceViewPresenter.listOfIce.Sum(c => c.Count);
+        // The late answer drops OvertimeIce (2) blocks at once.
+        Assert.True(ice >= 2 + GameGM.instance.gameDataModel.columnAmt);
+        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 5));
+        // The stack touches the deadline's trigger.
+        typeof(deadlineView).GetMethod("OnTriggerEnter2D", Any).Invoke(GameGM.instance.backgroundViewPresenter.deadline, new object[] { null });
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 5));
+        var record = (GameRecord)play.records[0];
+        Assert.True(record.isTraining);
+        // Two right answers (26 + 28); below one star, so the level goes down.
+        Assert.Equal((54, 0, 3), (record.marks.Value, record.star.Value, record.end_level.Value));
+        Assert.Equal(new bool?[] { true, true, false, null }, record.stageRecords[0].questionRecords.Select(q => q.is_correct));
+        Assert.Empty(Engine.Exceptions);
+    }
+}

@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.Linq;
+using e008_fromsmalltobig;
+using StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// e008: labels show numbers as digits, dots, Chinese numerals, formulas or discounts; the player taps them from the
+// smallest to the largest.
+public class e008_fromsmalltobigTests
+{
+    const string Game = "e008_fromsmalltobig";
+
+    static e008_fromsmalltobigTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("LabelViewPresenter.dices", 9) },
+            parts: new[] { ("LabelViewPresenter.rowsPrefab", typeof(HorizontalLayoutGroup), false), ("LabelViewPresenter.verticalGroup", typeof(VerticalLayoutGroup), false),
+                           ("LabelView", typeof(Image), false), ("LabelView.texts", typeof(Text), false), ("LabelView.discount", typeof(Text), true) },
+            clips: new[] { ("LabelView", "") });
+    }
+
+    // Taps each question's labels from the smallest value up; in the questions listed as wrong, the largest first.
+    static void Play(GamePlay play, params int[] wrong)
+    {
+        for (int q = 0; play.records.Count == 0; q++)
+        {
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
+            if (play.records.Count > 0) break;
+            List<LabelView> labels = GameGM.instance.labelViewPresenter.listOfLabels.OrderBy(l => l.attr.actualValue).ToList();
+            if (wrong.Contains(q)) labels.Reverse();
+            foreach (LabelView label in labels.Take(wrong.Contains(q) ? 1 : labels.Count)) GameScenes.Tap(label);
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(GamePlay.Engine_(Game)), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameScoresEachClearedQuestionAndGoesUpALevel()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1, 1, 1 });
+        Play(play, 2);
+        var record = (GameRecord)Assert.Single(play.records);
+        // 7 cleared questions of 4 labels: 4 x 10 + the clear bonus 20 + the full time bonus (10 - 2) x 2.
+        Assert.Equal(7 * 76, record.marks);
+        Assert.Equal((3, 1, 2), (record.star.Value, record.start_level.Value, record.end_level.Value));
+        Assert.True(record.active);
+        List<GameQuestionRecord> questions = record.stageRecords[0].questionRecords;
+        Assert.Equal(8, questions.Count);
+        Assert.Equal(new bool?[] { true, true, false, true }, questions.Take(4).Select(q => q.is_correct));
+        Assert.Equal(questions[2].correct_ans.Last(), questions[2].player_ans.Single());
+        Assert.Equal(new[] { "7", "28", "0.00" }, GameGM.instance.gameDataModel.stats.Select(s => s.value));
+        Assert.Equal("等級 1", GamePlay.Result().currLevel.text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingClearingEveryQuestionReachesTheTargetAndOffersTheNextTraining()
+    {
+        var play = new GamePlay(Game, 6, new[] { 1, 1, 1 }, trainingTarget: 300);
+        Play(play);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        // 9 questions of 5 labels: 5 x 10 + 20 + (12 - 2) x 2, all cleared.
+        Assert.Equal(9 * 90, record.marks);
+        Assert.Equal("下一個訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        GamePlay.Press(GamePlay.Result(), "btnLeft");
+        Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 120));
+        Assert.Empty(Engine.Exceptions);
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using f003_pietmondrianmansion;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// f003: a floor per question; the lift shows a colour word, and the player judges with ✓ (left) or X (right) whether
+// its ink colour (lift lights on) or its meaning (lights off) is the wall's colour.
+public class f003_pietmondrianmansionTests
+{
+    const string Game = "f003_pietmondrianmansion";
+
+    static f003_pietmondrianmansionTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("FloorView.windows", 4) },
+            clips: new[] { ("BackgroundViewPresenter.gamePlayAreaTransform", ""), ("BackgroundViewPresenter.hintObject", ""), ("LiftView", ""), ("ButtonView", "") },
+            background: GameSceneNeeds.AnimatedBackground);
+        // The building, the clouds and the ground; each window has two frames and two panes.
+        object scene = ((IDictionary)typeof(GameScenes).GetField("Games", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[Game];
+        scene.GetType().GetField("backgrounds").SetValue(scene, 3);
+        scene.GetType().GetField("setup").SetValue(scene, (Action<GameObject>)(gm =>
+        {
+            foreach (GameObject window in gm.GetComponentInChildren<FloorViewPresenter>(true).floorPrefab.windows)
+                for (int i = 0; i < 4; i++) new GameObject("pane" + i).AddComponent<Image>().transform.SetParent(window.transform, false);
+        }));
+    }
+
+    // Answers every question as the player sees it (wrong where wrong(question), not at all where idle(question)).
+    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle)
+    {
+        for (int q = 0; play.records.Count == 0; q++)
+        {
+            MonoBehaviour engine = null;
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (play.records.Count > 0) break;
+            if (idle(q))
+            {
+                Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 60 * 10));
+                continue;
+            }
+            GameGM gm = GameGM.instance;
+            var colors = gm.sharePresenter.CC;
+            string wall = colors[GamePlay.Get<FloorAttr>(engine, "floorAttr").floorColorId].name;
+            Text lift = gm.liftPresenter.lift.text;
+            string judged = gm.liftPresenter.LightsOn() ? colors.First(c => c.wall == lift.color).name : lift.text;
+            GameScenes.Tap((judged == wall) != wrong(q) ? gm.buttonPresenter.leftButton : gm.buttonPresenter.rightButton);
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameJudgesInkOrMeaningAndDropsFloorsOnMisses()
+    {
+        var play = new GamePlay(Game, 5, new[] { 2 });
+        Play(play, q => q == 4, q => q == 9);
+        var record = (GameRecord)Assert.Single(play.records);
+        var questions = record.stageRecords.Single().questionRecords;
+        Assert.Equal(21, questions.Count);
+        foreach (GameQuestionRecord q in questions)
+        {
+            LiftAttrRecord lift = q.questionDetailRecords.Single().lift_attr;
+            string judged = lift.is_light_on == true ? lift.lift_color : lift.lift_char;
+            Assert.Equal((judged == q.floor_attr.floor_color).ToString(), q.correct_ans);
+        }
+        // Level 5 has lift words both in their own colour and in another one.
+        var lifts = questions.Select(q => q.questionDetailRecords[0].lift_attr).ToList();
+        Assert.Contains(lifts, l => l.lift_char == l.lift_color);
+        Assert.Contains(lifts, l => l.lift_char != l.lift_color);
+        // One floor up for each right answer, one down (DropWhenWrong 1) for the wrong one and the missed one.
+        Assert.Equal(new int?[] { 0, 1, 2, 3, 4, 3, 4, 5, 6, 7, 6 }, questions.Take(11).Select(q => q.floor_index));
+        Assert.Equal(new bool?[] { false, false }, questions.Where(q => q.is_correct != true).Select(q => q.is_correct));
+        Assert.Null(questions[9].player_ans);
+        // Right answers at once: 10 + 8 (reaction) + combo 0, 2, 4, 6, 8, 8, ...
+        Assert.Equal(84 + 84 + 84 + 7 * 26, record.marks);
+        Assert.Equal((3, 5, 6), (record.star, record.start_level, record.end_level));
+        Assert.Equal(new[] { "19", "11" }, new[] { record.stats[0].value, record.stats[1].value });
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingThatReachesItsTargetLeadsToTheNextTraining()
+    {
+        var play = new GamePlay(Game, 23, new[] { 2 }, trainingTarget: 300);
+        Play(play, q => false, q => false);
+        var record = (GameRecord)Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        // From level 23 a lift word is never in its own colour.
+        Assert.All(record.stageRecords[0].questionRecords, q => Assert.NotEqual(q.questionDetailRecords[0].lift_attr.lift_char, q.questionDetailRecords[0].lift_attr.lift_color));
+        ResultPopupView result = GamePlay.Result();
+        Assert.Equal("下一個訓練", result.btnLeft.GetComponentInChildren<Text>().text);
+        GamePlay.Press(result, "btnLeft");
+        Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 60 * 5));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 1, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        // Each goal asks for ✓ on a matching lift word, then X on one that does not match.
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        {
+            bool match = GamePlay.Get<int>(engine, "tutStepNum") == 3 - GamePlay.Get<int>(engine, "tutGoalNum");
+            GameScenes.Tap(match ? GameGM.instance.buttonPresenter.leftButton : GameGM.instance.buttonPresenter.rightButton);
+        });
+        Assert.Equal(new System.Collections.Generic.List<int> { 2 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play, q => false, q => false);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

@@ -1,0 +1,80 @@
+using System.Linq;
+using System.Reflection;
+using l002_antonym;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+// l002: word bubbles float up; the player pairs a blue and an orange bubble of opposite meaning.
+public class l002_antonymTests
+{
+    const string Game = "l002_antonym";
+
+    static l002_antonymTests()
+    {
+        GameSceneNeeds.Add(Game, parts: new[] { ("BubbleView", typeof(Rigidbody2D), false) }, clips: new[] { ("BubbleView", "") });
+    }
+
+    // A tap on a bubble reaches it as the mouse-down message Unity sends to the collider under the finger.
+    static void Tap(BubbleView bubble) => typeof(BubbleView).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bubble, null);
+
+    static BubbleView[] Pair() => GameGM.instance.bubblePresenter.bubbleList
+        .SelectMany(a => GameGM.instance.bubblePresenter.bubbleList.Where(b => b.attr.wordIndex == a.attr.wordIndex && b.attr.colorIndex != a.attr.colorIndex).Select(b => new[] { a, b }))
+        .FirstOrDefault();
+
+    // Pairs the bubbles as they come, up to count pairs (or the end of the game).
+    static void Play(GamePlay play, int count)
+    {
+        for (int n = 0; n < count && play.records.Count == 0; n++)
+        {
+            BubbleView[] pair = null;
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) && (pair = Pair()) != null, 60 * 60));
+            Tap(pair[0]);
+            Tap(pair[1]);
+        }
+    }
+
+    [Fact]
+    public void NormalGameEndsWhenAllPairsAreFoundAndAWrongPairGrowsTheBubbles()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        Assert.Equal(4, GameGM.instance.bubblePresenter.bubbleList.Count);
+        BubbleView first = GameGM.instance.bubblePresenter.bubbleList[0];
+        BubbleView other = GameGM.instance.bubblePresenter.bubbleList.First(b => b.attr.wordIndex != first.attr.wordIndex);
+        float scale = other.transform.localScale.x;
+        Tap(first);
+        Tap(other);
+        Engine.RunFrames(30);
+        Assert.True(other.transform.localScale.x >= scale * GameGM.instance.gameDataModel.enlargeScale);
+        Assert.Equal(4, GameGM.instance.bubblePresenter.bubbleList.Count);
+
+        Play(play, 10);
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 5));
+        var record = (GameRecord)play.records[0];
+        // 10 pairs of 10 points with the combo bonus 0, 2, 4, 6, then 8.
+        Assert.Equal(160, record.marks);
+        Assert.Equal((3, 2), (record.star.Value, record.end_level.Value));
+        Assert.Equal(10, record.stageRecords[0].questionRecords.Count);
+        Assert.Equal(1, record.stageRecords[0].questionRecords[0].incorrect_count);
+        Assert.Equal(new[] { "10", "10", "90" }, GameGM.instance.gameDataModel.stats.Select(s => s.value));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingEndsWhenTheBubblesReachTheTop()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 }, trainingTarget: 100);
+        Play(play, 2);
+        Assert.True(Engine.RunUntil(() => GameGM.instance.bubblePresenter.bubbleList.Count > 0, 60 * 15));
+        // A bubble enters the death line's trigger.
+        typeof(DeathBoundaryView).GetMethod("OnTriggerEnter2D", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameGM.instance.boundaryPresenter.dBound, new object[] { null });
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 5));
+        TrainingGameRecord record = play.records[0];
+        Assert.True(record.isTraining);
+        Assert.Equal((22, 0, 1), (record.marks.Value, record.star.Value, record.end_level.Value));
+        Assert.Empty(GameGM.instance.bubblePresenter.bubbleList);
+        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

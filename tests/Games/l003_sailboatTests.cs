@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using l003_sailboat;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// l003: two words, one of them miswritten; the player taps the right one before the wave reaches the ship.
+public class l003_sailboatTests
+{
+    const string Game = "l003_sailboat";
+
+    static l003_sailboatTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("ButtonViewPresenter.choicesButtons", 2), ("ShipViewPresenter.shipPrefabs", 2) },
+            clips: new[] { ("ButtonView", ""), ("ContinueButtonView", ""), ("ShipView", "destroy>Destroy"), ("WaveElement", "") });
+    }
+
+    // Taps the correctly written word (the other one where wrong(question), none where idle(question), then Continue),
+    // after delay(question) frames.
+    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle, Func<int, int> delay)
+    {
+        for (int q = 0; play.records.Count == 0; q++)
+        {
+            MonoBehaviour engine = null;
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (play.records.Count > 0) break;
+            ButtonViewPresenter buttons = GameGM.instance.buttonPresenter;
+            if (idle(q))
+            {
+                Assert.True(Engine.RunUntil(() => GamePlay.Get<bool>(engine, "waitingContinue") || play.records.Count > 0, 60 * 15));
+                if (play.records.Count == 0) GameScenes.Tap(buttons.continueButton);
+                continue;
+            }
+            Engine.RunFrames(delay(q));
+            string[] words = buttons.choicesButtons.Select(b => b.word).ToArray();
+            string correct = GameGM.instance.gameDataModel.currentLevelWords.Single(p => words.Contains(p[0]) && words.Contains(p[1]))[0];
+            GameScenes.Tap(buttons.choicesButtons.Single(b => (b.word == correct) != wrong(q)));
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameScoresTheRightWordsAndANewShipFollowsASunkOne()
+    {
+        var play = new GamePlay(Game, 3, new[] { 1 });
+        ShipView first = null;
+        Play(play, q => q == 3, q => q == 7, q => { first ??= GameGM.instance.shipPresenter.currentShip; return q == 0 ? 75 : 0; });
+        var record = (GameRecord)Assert.Single(play.records);
+        var questions = record.stageRecords.Single().questionRecords;
+        Assert.Equal(16, questions.Count);
+        Assert.Equal(16, questions.Select(q => q.player_ans_index).Distinct().Count());
+        Assert.All(questions, q => Assert.Contains(q.correct_ans, q.questionDetailRecords.Select(d => d.value)));
+        Assert.Equal(new bool?[] { false, false }, questions.Where(q => q.is_correct != true).Select(q => q.is_correct));
+        Assert.Null(questions[7].player_ans);
+        // The wave sank the first ship at question 7; Continue brought the second one.
+        Assert.Equal(1, record.inputRecords.Count(i => i.action == "continue"));
+        Assert.False(first);
+        Assert.True(GameGM.instance.shipPresenter.currentShip);
+        // Right answers: 10 + time bonus (8 at once, 7 after 1.25 s) + combo 0, 2, 4, 6, 8, 8, ...
+        Assert.Equal(new int?[] { 17, 20, 22, 0 }, questions.Take(4).Select(q => q.marks));
+        Assert.Equal(59 + 60 + 84 + 4 * 26, record.marks);
+        Assert.Equal((2, 3, 4), (record.star, record.start_level, record.end_level));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingBelowItsTargetContinuesTheSameTraining()
+    {
+        var play = new GamePlay(Game, 20, new[] { 1 }, trainingTarget: 100000);
+        Play(play, q => q % 3 == 0, q => false, q => 0);
+        var record = (GameRecord)Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        Assert.Equal(22, record.stageRecords[0].questionRecords.Count);
+        ResultPopupView result = GamePlay.Result();
+        Assert.Equal("繼續訓練", result.btnLeft.GetComponentInChildren<Text>().text);
+        GamePlay.Press(result, "btnLeft");
+        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 30));
+        Assert.Contains("continue", play.calls);
+        Assert.Equal(0, GameGM.instance.gameDataModel.currentScore);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 1, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+            GameScenes.Tap(GameGM.instance.buttonPresenter.choicesButtons.Single(b => b.word == "豪氣")));
+        Assert.Equal(new System.Collections.Generic.List<int> { 1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play, q => false, q => false, q => 0);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

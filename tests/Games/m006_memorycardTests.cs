@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using m006_memorycard;
+using StandIn;
+using Xunit;
+
+// m006: the cards show, then turn over; the player turns over every pair (or set) of a kind, leaving the fire cards.
+public class m006_memorycardTests
+{
+    const string Game = "m006_memorycard";
+
+    // Closes the shown cards with a tap on the screen, then turns the cards over kind by kind (or, wrong, a fire card
+    // first) until the record is handed over.
+    internal static void Play(GamePlay play, bool right = true)
+    {
+        while (play.records.Count == 0)
+        {
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
+            if (play.records.Count > 0) break;
+            if (GameGM.instance.flipButtonView.flipInstantly.activeSelf) GameScenes.Tap(GameGM.instance.flipButtonView);
+            List<CardView> cards = GameGM.instance.cardViewPresenter.listOfCards;
+            CardView card = cards.Where(c => !c.opened && (c.attr.type != 0) == right).OrderBy(c => c.attr.type).First();
+            GameScenes.Tap(card);
+            Assert.True(Engine.RunUntil(() => card.opened, 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 });
+        Play(play);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.Equal(record.marks, GameGM.instance.gameDataModel.currentScore);
+        Assert.Equal(3, record.star);
+        Assert.Equal((5, 6), (record.start_level, record.end_level));
+        Assert.Equal("9", record.stats[0].value);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingLostOnFireCardsGoesDownALevelAndOffersToContinue()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 800);
+        Play(play, right: false);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        Assert.Equal((0, 0, 4), (record.marks, record.star, record.end_level));
+        Assert.Equal(3, GameGM.instance.gameDataModel.wrongQuestion);
+        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 5, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        play.Tutorial(Game, engine =>
+        {
+            int step = GamePlay.Get<int>(engine, "tutStepNum");
+            if (step == 3 && GameGM.instance.flipButtonView.flipInstantly.activeSelf) return () => GameScenes.Tap(GameGM.instance.flipButtonView);
+            if (!GamePlay.Accepts(engine)) return null;
+            return () => GameScenes.Tap(GameGM.instance.cardViewPresenter.listOfCards[new[] { 0, 3, 1, 4 }[step - 4]]);
+        });
+        Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play);
+        Assert.Equal(5, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

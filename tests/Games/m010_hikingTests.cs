@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using m010_hiking;
+using StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// m010: a page of hiking items to remember; each next page keeps all but one and adds one, and the player taps the new
+// item (that page is then the one to remember).
+public class m010_hikingTests
+{
+    const string Game = "m010_hiking";
+
+    static m010_hikingTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("GridViewPresenter.itemSprites", 34) },
+            parts: new[] { ("GridView", typeof(Image), false), ("MapView.textGameobj", typeof(Text), false) },
+            clips: new[] { ("GridView", ""), ("MapView", ""), ("MapView.textGameobj", "") });
+    }
+
+    static List<GridView> Items() => GameGM.instance.gridViewPresenter.listOfItems.Where(g => g.itemId >= 0).ToList();
+
+    // Remembers each page and taps the item new on the next one (another item where wrong(question)), a little after
+    // the page has dropped in, until the record is handed over.
+    static void Play(GamePlay play, Func<int, bool> wrong)
+    {
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && Items().Count > 0, 60 * 20));
+        List<int> remembered = Items().Select(g => g.itemId).ToList();
+        for (int q = 0; play.records.Count == 0; q++)
+        {
+            object engine = null;
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (play.records.Count > 0) break;
+            Engine.RunFrames(70);
+            List<GridView> page = Items();
+            GridView fresh = page.Single(g => !remembered.Contains(g.itemId));
+            GameScenes.Tap(wrong(q) ? page.First(g => g != fresh) : fresh);
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+            remembered = page.Select(g => g.itemId).ToList();
+        }
+    }
+
+    [Fact]
+    public void NormalGameAddsAnItemAfterThreeRightAnswersInARow()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Play(play, q => q % 4 == 3);
+        var record = (m010_hiking.GameRecord)Assert.Single(play.records);
+        List<GameQuestionRecord> pages = record.stageRecords.Single().questionRecords;
+        Assert.True(pages[0].is_memorization);
+        Assert.Equal(3, pages[0].questionDetailRecords.Count);
+        // Level 1 starts with 3 items a page; 3 right answers in a row add one.
+        Assert.Equal(new int?[] { 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 6 }, pages.Skip(1).Select(p => p.level));
+        Assert.All(pages.Skip(1), p => Assert.Equal(p.level, p.questionDetailRecords.Count));
+        Assert.Equal(new bool?[] { true, true, true, false }, pages.Skip(1).Take(4).Select(p => p.is_correct));
+        // Right answers a little over a second after the page is in: 10 + 7 (reaction) + combo 0, 2, 4.
+        Assert.Equal(9 * 17 + 3 * 6, record.marks);
+        Assert.Equal((1, 1, 1), (record.star, record.start_level, record.end_level));
+        Assert.Equal(new[] { "9", "3", "75" }, record.stats.Select(s => s.value));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 1, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        // The tutorial's second page swaps the matches (item 5) for the knife (item 6).
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () => GameScenes.Tap(Items().Single(g => g.itemId == 6)));
+        Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play, q => false);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingTakesAnItemAwayAfterTwoWrongAnswersInARowAndExits()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 100000);
+        Play(play, q => q < 10);
+        var record = (m010_hiking.GameRecord)Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        Assert.Equal(new int?[] { 4, 4, 3, 3, 2 }, record.stageRecords[0].questionRecords.Skip(1).Take(5).Select(p => p.level));
+        Assert.Equal((5, 4), (record.start_level, record.end_level));
+        GamePlay.Press(GamePlay.Result(), "btnRight");
+        Assert.True(Engine.RunUntil(() => play.calls.Contains("back"), 120));
+        Assert.Empty(Engine.Exceptions);
+    }
+}

@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.Linq;
+using m013_clickbyorder;
+using StandIn;
+using Xunit;
+
+// m013: stars appear one by one; the player taps them in the order shown (blue) or in reverse (orange).
+public class m013_clickbyorderTests
+{
+    const string Game = "m013_clickbyorder";
+
+    // Taps every question's stars in the asked order (or, wrong, the last one first) until the game has ended.
+    internal static void Play(GamePlay play, bool right = true) => Play(() => play.records.Count > 0, right);
+
+    internal static void Play(System.Func<bool> ended, bool right = true)
+    {
+        while (!ended())
+        {
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || ended(), 60 * 60));
+            if (ended()) break;
+            object engine = GamePlay.Engine_(Game);
+            List<int> order = GamePlay.Get<List<int>>(engine, "answerOrder").ToList();
+            if (!right) order.Reverse();
+            foreach (int id in order)
+                GameScenes.Tap(GameGM.instance.starViewPresenter.listOfExistStars.First(s => s.id == id));
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 });
+        Play(play);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.Equal(510, record.marks);
+        Assert.Equal(3, record.star);
+        Assert.Equal((5, 6), (record.start_level, record.end_level));
+        Assert.False(record.isTraining);
+        Assert.True(record.active);
+        Assert.Equal("等級 5", GamePlay.Result().currLevel.text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingAllWrongScoresNothingAndGoesDownALevel()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 400);
+        Play(play, right: false);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        Assert.Equal((0, 0, 4), (record.marks, record.star, record.end_level));
+        Assert.Equal(0, GameGM.instance.gameDataModel.correctQuestion);
+        Assert.Equal(1, GameGM.instance.gameDataModel.stageLevel);
+        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 3, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        {
+            int step = GamePlay.Get<int>(engine, "tutStepNum");
+            int id = GamePlay.Get<List<int>>(engine, "ansIndexList")[step <= 4 ? step - 2 : 8 - step];
+            GameScenes.Tap(GameGM.instance.starViewPresenter.listOfExistStars.Last(s => s.id == id));
+        });
+        Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play);
+        Assert.Equal(3, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using m014_sushimi;
+using StandIn;
+using Xunit;
+
+// m014: sushi ride the belts; the player takes each kind once, and a kind taken again ends the round.
+public class m014_sushimiTests
+{
+    const string Game = "m014_sushimi";
+
+    // Takes a kind not taken yet (or, wrong, one already taken where the belt shows one) until the round ends, closes
+    // each round's result page with a tap, until the record is handed over.
+    internal static void Play(GamePlay play, bool right = true)
+    {
+        while (play.records.Count == 0)
+        {
+            object engine = null;
+            List<SushiAttr> taken = null;
+            ResultView result = null;
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game))
+                && (GamePlay.Accepts(engine, "hud") || (result = GameGM.instance.resultPresenter.resultView).button.gameObject.activeSelf), 60 * 60));
+            if (play.records.Count > 0) break;
+            if (!GamePlay.Accepts(engine, "hud"))
+            {
+                GamePlay.Press(result, "button");
+                Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+                continue;
+            }
+            taken = GamePlay.Get<List<SushiAttr>>(engine, "selectedPool");
+            List<SushiView> belt = GameGM.instance.sushiPresenter.allSushisInBelt.SelectMany(b => b).Where(s => !s.clicked).ToList();
+            SushiView sushi = (right ? null : belt.FirstOrDefault(s => taken.Contains(s.attr))) ?? belt.First(s => !taken.Contains(s.attr));
+            GameScenes.Tap(sushi);
+            Engine.Step();
+        }
+    }
+
+    [Fact]
+    public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 });
+        Play(play);
+        TrainingGameRecord record = Assert.Single(play.records);
+        GameDataModel data = GameGM.instance.gameDataModel;
+        Assert.Equal(data.totalStage * data.totalQuestion, data.totalCorrectSushiClicked);
+        Assert.Equal(record.marks, data.currentScore);
+        Assert.Equal(3, record.star);
+        Assert.Equal((5, 6), (record.start_level, record.end_level));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingRoundsEndedByARepeatScoreOnTheLevelRule()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 240);
+        Play(play, right: false);
+        TrainingGameRecord record = Assert.Single(play.records);
+        GameDataModel data = GameGM.instance.gameDataModel;
+        int marks = record.marks.Value;
+        Assert.True(record.isTraining);
+        Assert.True(data.totalCorrectSushiClicked < data.totalStage * data.totalQuestion);
+        Assert.Equal(marks >= data.threeStarScore ? 3 : marks >= data.twoStarScore ? 2 : marks >= data.oneStarScore ? 1 : 0, record.star);
+        Assert.Equal(marks >= data.twoStarScore ? 6 : marks < data.oneStarScore ? 4 : 5, record.end_level);
+        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 5, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        {
+            int step = GamePlay.Get<int>(engine, "tutStepNum");
+            GameScenes.Tap(GameGM.instance.sushiPresenter.allSushisInBelt[0][step == 2 ? 0 : step == 3 ? 1 : 3]);
+        });
+        Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play);
+        Assert.Equal(5, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

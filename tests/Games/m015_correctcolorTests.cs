@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Linq;
+using m015_correctcolor;
+using StandIn;
+using Xunit;
+
+// m015: bulbs light up in colours, go dark and all take one colour; the player taps the bulbs that had it.
+public class m015_correctcolorTests
+{
+    const string Game = "m015_correctcolor";
+
+    // Taps each question's answer bulbs (or, wrong, a bulb that was not the colour) until the record is handed over.
+    internal static void Play(GamePlay play, bool right = true)
+    {
+        while (play.records.Count == 0)
+        {
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
+            if (play.records.Count > 0) break;
+            object engine = GamePlay.Engine_(Game);
+            BulbViewPresenter bulbs = GameGM.instance.bulbViewPresenter;
+            foreach (BulbView bulb in right ? bulbs.bulbAnsList.ToList() : bulbs.bulbActiveList.Except(bulbs.bulbAnsList).Take(1).ToList())
+            {
+                GameScenes.Tap(bulb);
+                Engine.Step();
+            }
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 });
+        Play(play);
+        TrainingGameRecord record = Assert.Single(play.records);
+        GameDataModel data = GameGM.instance.gameDataModel;
+        Assert.Equal(data.totalQuestion, data.correctQuestion);
+        Assert.Equal(record.marks, data.currentScore);
+        Assert.Equal(3, record.star);
+        Assert.Equal((5, 6), (record.start_level, record.end_level));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingAllWrongScoresNothingAndGoesDownALevel()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 200);
+        Play(play, right: false);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        Assert.Equal((0, 0, 4), (record.marks, record.star, record.end_level));
+        Assert.Equal(0, GameGM.instance.gameDataModel.correctQuestion);
+        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 5, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+            GameScenes.Tap(GameGM.instance.bulbViewPresenter.bulbActiveList[GamePlay.Get<int>(engine, "tutStepNum") == 4 ? 0 : 3]));
+        Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play);
+        Assert.Equal(5, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

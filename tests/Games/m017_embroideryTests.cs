@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using m017_embroidery;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// m017 (1-back): each new embroidery is the same as the one before it or not; the player answers Same (left) or
+// Different (right).
+public class m017_embroideryTests
+{
+    const string Game = "m017_embroidery";
+
+    static m017_embroideryTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("EmbroideryViewPresenter.fgList", 5), ("EmbroideryViewPresenter.mgList", 5), ("EmbroideryViewPresenter.bgList", 5) },
+            clips: new[] { ("EmbroideryView", ""), ("ButtonView", "") });
+    }
+
+    // What the player sees of the embroidery: the cloth's colour and the three layers.
+    static string Look(EmbroideryViewPresenter p)
+        => $"{p.embroItem.bg.color} {p.bgList.IndexOf(p.embroItem.bg.sprite)} {p.mgList.IndexOf(p.embroItem.mg.sprite)} {p.fgList.IndexOf(p.embroItem.fg.sprite)}";
+
+    // Remembers each embroidery and answers whether the next is the same (wrong where wrong(question), not at all where
+    // idle(question)).
+    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle)
+    {
+        string previous = null;
+        for (int q = 0; play.records.Count == 0; q++)
+        {
+            MonoBehaviour engine = null;
+            string shown = previous;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                if (play.records.Count > 0) return true;
+                if (GameGM.instance == null || !GamePlay.Accepts(engine = GamePlay.Engine_(Game)))
+                {
+                    if (GameGM.instance?.embroideryViewPresenter.embroInTheScreen == true) shown = Look(GameGM.instance.embroideryViewPresenter);
+                    return false;
+                }
+                return true;
+            }, 60 * 60));
+            if (play.records.Count > 0) break;
+            EmbroideryViewPresenter embro = GameGM.instance.embroideryViewPresenter;
+            string now = Look(embro);
+            if (idle(q))
+                Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 60 * 10));
+            else
+            {
+                GameScenes.Tap((now == shown) != wrong(q) ? embro.leftButton : embro.rightButton);
+                Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+            }
+            previous = now;
+        }
+    }
+
+    [Fact]
+    public void NormalGameComparesEachEmbroideryWithThePreviousOne()
+    {
+        var play = new GamePlay(Game, 12, new[] { 1, 1 });
+        Play(play, q => q == 3, q => q == 7);
+        var record = (GameRecord)Assert.Single(play.records);
+        var questions = record.stageRecords.Single().questionRecords;
+        Assert.Equal(19, questions.Count);
+        // Level 12: a centre motif from two; a different embroidery changes one to three of its four parts.
+        var looks = questions.Select(q => q.questionDetailRecords.Single().embroidery_attr).ToList();
+        Assert.All(looks, a => Assert.InRange(a.top_index.Value, 0, 1));
+        for (int i = 1; i < looks.Count; i++)
+        {
+            int changed = new[] { looks[i].color_index != looks[i - 1].color_index, looks[i].btm_index != looks[i - 1].btm_index,
+                                   looks[i].mid_index != looks[i - 1].mid_index, looks[i].top_index != looks[i - 1].top_index }.Count(c => c);
+            if (questions[i].correct_ans == 0) Assert.Equal(0, changed); else Assert.InRange(changed, 1, 3);
+        }
+        Assert.Contains(questions, q => q.correct_ans == 0);
+        Assert.Contains(questions, q => q.correct_ans == 1);
+        Assert.Equal(new bool?[] { false, false }, questions.Where(q => q.is_correct != true).Select(q => q.is_correct));
+        Assert.Null(questions[7].player_ans);
+        Assert.False(questions[7].questionDetailRecords[0].is_touched);
+        // Right answers at once: 10 + 8 (reaction) + combo 0, 2, 4, 6, 8, 8, ...
+        Assert.Equal(60 + 60 + 84 + 7 * 26, record.marks);
+        Assert.Equal((3, 12, 13), (record.star, record.start_level, record.end_level));
+        Assert.Equal(18, record.inputRecords.Count);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingBelowItsTargetContinuesTheSameTraining()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1, 1 }, trainingTarget: 100000);
+        Play(play, q => q % 2 == 1, q => false);
+        var record = (GameRecord)Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        // Level 1: no centre motif.
+        Assert.All(record.stageRecords[0].questionRecords, q => Assert.Null(q.questionDetailRecords[0].embroidery_attr.top_index));
+        ResultPopupView result = GamePlay.Result();
+        Assert.Equal("繼續訓練", result.btnLeft.GetComponentInChildren<Text>().text);
+        GamePlay.Press(result, "btnLeft");
+        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 30));
+        Assert.Contains("continue", play.calls);
+        Assert.Equal(0, GameGM.instance.gameDataModel.currentScore);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 1, new[] { -1, -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        // Same for the second embroidery, Different for the third.
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        {
+            EmbroideryViewPresenter embro = GameGM.instance.embroideryViewPresenter;
+            GameScenes.Tap(GamePlay.Get<int>(engine, "tutStepNum") == 5 ? embro.leftButton : embro.rightButton);
+        });
+        Assert.Equal(new System.Collections.Generic.List<int> { 1, -1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play, q => false, q => false);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using v001_pairing;
+using Xunit;
+
+// v001: totem pieces are dragged from the panel into the wall's empty cells until the wall is full.
+public class v001_pairingTests
+{
+    const string Game = "v001_pairing";
+
+    // The screen point over a cell of the wall.
+    static Vector2 Cell(Vector2 cell, int mapLength)
+    {
+        RectTransform grid = GameGM.instance.mapViewPresenter.rtMapGrid;
+        return grid.TransformPoint((cell + new Vector2(0.5f, 0.5f)) * grid.sizeDelta.x / mapLength);
+    }
+
+    // The piece of a kind the panel shows on top.
+    static BlockDragView Piece(int type)
+        => GamePlay.Get<List<BlockGroupView>>(GameGM.instance.blockGroupViewPresenter, "blockGroupViews").First(g => g.type == type).blockDragViews.Last();
+
+    // Drags the pieces of every question to the model answer's cells until the record is handed over (or, with
+    // questions, plays only that many and then leaves the game alone).
+    internal static void Play(GamePlay play, int questions = int.MaxValue, bool tips = false)
+    {
+        for (int q = 0; q < questions && play.records.Count == 0; q++)
+        {
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
+            if (play.records.Count > 0) break;
+            object engine = GamePlay.Engine_(Game);
+            GameDataModel data = GameGM.instance.gameDataModel;
+            for (int i = 0; tips && i < data.hint.Count; i++) GameScenes.Tap(GamePlay.Get<TipsView>(GameGM.instance.tipsViewPresenter, "tipsView"));
+            foreach (BlockGroupHint hint in data.hint.ToList())
+            {
+                GameScenes.Drag(Piece(hint.type), Cell(hint.mapPos, data.mapLength));
+                Engine.RunFrames(30);
+            }
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 });
+        Play(play);
+        TrainingGameRecord record = Assert.Single(play.records);
+        GameDataModel data = GameGM.instance.gameDataModel;
+        Assert.Equal(data.totalQuestion, data.correctQuestion);
+        Assert.Equal(record.marks, data.currentScore);
+        Assert.Equal(3, record.star);
+        Assert.Equal((5, 6), (record.start_level, record.end_level));
+        Assert.True(record.active);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingLeftIdleAfterOneQuestionIsForcedToEndAndGoesDownALevel()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 400);
+        Play(play, questions: 1, tips: true);
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 90));
+        TrainingGameRecord record = play.records[0];
+        Assert.True(record.isTraining);
+        Assert.False(record.active);
+        Assert.Equal(1, GameGM.instance.gameDataModel.correctQuestion);
+        Assert.InRange(record.marks.Value, 1, GameGM.instance.gameDataModel.oneStarScore - 1);
+        Assert.Equal((0, 4), (record.star, record.end_level));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 5, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        {
+            TutorialDataModel tut = GameGM.instance.tutorialDataModel;
+            int type = GamePlay.Get<int>(engine, "tutStepNum") == 4 ? 5 : 2;
+            BlockDragView piece = Piece(type);
+            Vector2 at = Enumerable.Range(0, tut.mapLength * tut.mapLength).Select(i => new Vector2(i / tut.mapLength, i % tut.mapLength))
+                .First(c => piece.blockQuestion.blockDatas.All(b => b.position + c is Vector2 p && p.x >= 0 && p.y >= 0 && p.x < tut.mapLength && p.y < tut.mapLength
+                                                                 && tut.layoutTagetPlayerAns[(int)p.x, (int)p.y] == type));
+            GameScenes.Drag(piece, Cell(at, tut.mapLength));
+        });
+        Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play);
+        Assert.Equal(5, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Linq;
+using StandIn;
+using v006_set;
+using Xunit;
+
+// v006: the player picks three mushrooms whose colour, shape, pattern and count are each all the same or all different.
+public class v006_setTests
+{
+    const string Game = "v006_set";
+
+    static v006_setTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("MushroomViewPresenter.littlePrefab", 3), ("MushroomViewPresenter.tallPrefab", 3), ("MushroomViewPresenter.treePrefab", 3),
+                                                  ("MushroomViewPresenter.containerObjects", 12), ("MushroomViewPresenter.patterns", 3) },
+            clips: new[] { ("MushroomView", "") });
+    }
+
+    static int[] Features(MushroomView m) => new[] { (int)m.attr.mushroomColor, (int)m.attr.mushroomShape, (int)m.attr.mushroomPattern, m.attr.mushroomNum };
+
+    static bool IsSet(IEnumerable<MushroomView> three) => Enumerable.Range(0, 4).All(f => three.Sum(m => Features(m)[f]) % 3 == 0);
+
+    static IEnumerable<MushroomView[]> Triples(List<MushroomView> field) =>
+        from i in Enumerable.Range(0, field.Count) from j in Enumerable.Range(i + 1, field.Count - i - 1) from k in Enumerable.Range(j + 1, field.Count - j - 1)
+        select new[] { field[i], field[j], field[k] };
+
+    // Picks a set in each question; in the "wrong" question a triple that is no set first; in the "miss" one nothing.
+    static void Play(GamePlay play, int wrong = -1, int miss = -1)
+    {
+        for (int q = 0; play.records.Count == 0; q++)
+        {
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
+            if (play.records.Count > 0) break;
+            var field = GameGM.instance.mushroomPresenter.listOfMushroom;
+            if (q == miss)
+            {
+                Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 31));
+                continue;
+            }
+            if (q == wrong)
+            {
+                foreach (MushroomView m in Triples(field).First(t => !IsSet(t))) GameScenes.Tap(m);
+                Assert.True(GamePlay.Accepts(GamePlay.Engine_(Game)));
+            }
+            GameScenes.Tap(field[0]);
+            GameScenes.Tap(field[0]);   // select and deselect
+            foreach (MushroomView m in Triples(field).First(IsSet)) GameScenes.Tap(m);
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(GamePlay.Engine_(Game)), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameScoresSetsWithComboAndTimeBonusAndAMissedSetEndsTheStreak()
+    {
+        var play = new GamePlay(Game, 10, new[] { 1, 1, 1, 1 });
+        Play(play, miss: 1);
+        var record = (GameRecord)Assert.Single(play.records);
+        // 30 a set + the combo bonus (0, 2, 4, 6, then 8) + the full time bonus 12: 42, miss, 42, 44, 46, 48, 50 x 4.
+        Assert.Equal(422, record.marks);
+        Assert.Equal((3, 11), (record.star.Value, record.end_level.Value));
+        Assert.Equal(new bool?[] { true, false, true }, record.stageRecords[0].questionRecords.Take(3).Select(q => q.is_correct));
+        // Every mushroom grown is recorded, each picked one with the time it went.
+        Assert.All(record.stageRecords[0].stageDetailRecords, d => Assert.NotNull(d.end_time));
+        Assert.Equal(new[] { "9", "8", "100" }, GameGM.instance.gameDataModel.stats.Select(s => s.value));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingWrongTripleKeepsTheQuestionButBreaksTheCombo()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1, 1, 1, 1 }, trainingTarget: 1000);
+        UnityEngine.Random.InitState(3);
+        Play(play, wrong: 3);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        // 42, 44, 46, then the wrong pick: 42, 44, 46, 48, 50.
+        Assert.Equal(362, record.marks);
+        Assert.Equal(new[] { "8", "5", "88" }, GameGM.instance.gameDataModel.stats.Select(s => s.value));
+        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

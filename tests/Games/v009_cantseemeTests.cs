@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using v009_cantseeme;
+using Xunit;
+
+// v009: umbrellas of different looks drift down; the hints show one look and the player taps that umbrella in time.
+public class v009_cantseemeTests
+{
+    const string Game = "v009_cantseeme";
+
+    static v009_cantseemeTests()
+    {
+        GameSceneNeeds.Add(Game,
+            entries: new[] { ("topPool", 3), ("shapePool", 9), ("secondShapePool", 9), ("patternPool", 6), ("hintTopPool", 3), ("hintShapePool", 9), ("hintRotatePool", 3), ("hintPatternPool", 6) }
+                .Select(e => ("SharedGameViewPresenter." + e.Item1, e.Item2)).ToArray(),
+            parts: new[] { ("UmbrellaView", typeof(CircleCollider2D), false), ("UmbrellaView", typeof(Rigidbody2D), false), ("HintViewPresenter.hintsParents", typeof(HorizontalLayoutGroup), false) },
+            clips: new[] { ("UmbrellaView", ""), ("HintView", "correct>DestroyGameObject; incorrect>DestroyGameObject") },
+            background: GameSceneNeeds.AnimatedBackground);
+    }
+
+    // What the hints of a look show, in the hint bar's order: colours, shape, top, turn, pattern.
+    static List<object> Hints(UmbrellaAttr a)
+    {
+        GameDataModel data = GameGM.instance.gameDataModel;
+        HintViewPresenter hints = GameGM.instance.hintPresenter;
+        var shown = new List<object>();
+        if (data.firstColorActive) shown.Add(hints.listOfColors[(int)a.firstColor]);
+        if (data.secondColorActive) shown.Add(hints.listOfColors[(int)a.secondColor]);
+        if (data.shapeActive) shown.Add(hints.shapePool[(int)a.shape]);
+        if (data.topActive) shown.Add(hints.topPool[(int)a.top]);
+        if (data.rotationActive && a.rotate != RotationType.NoRotate) shown.Add(hints.rotatePool[(int)a.rotate]);
+        if (data.patternActive) shown.Add(hints.patternPool[(int)a.pattern]);
+        return shown;
+    }
+
+    // Reads the hints and taps the umbrella they show (another one where wrong(question), none where late(question))
+    // until the record is handed over.
+    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> late)
+    {
+        for (int q = 0; play.records.Count == 0; q++)
+        {
+            object engine = null;
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (play.records.Count > 0) break;
+            Engine.RunFrames(10);
+            List<object> shown = GameGM.instance.hintPresenter.listOfHints.Select(h => h.hintImage.sprite != null ? (object)h.hintImage.sprite : h.hintImage.color).ToList();
+            List<UmbrellaView> umbrellas = GameGM.instance.umbrellaPresenter.listOfUmbrellas;
+            UmbrellaView target = umbrellas.Single(u => Hints(u.attr).SequenceEqual(shown));
+            if (q == 0)
+            {
+                // One umbrella drifts off the screen and comes back in at the top, as another one (a new id).
+                UmbrellaView drifting = umbrellas.First(u => u != target);
+                int id = drifting.umbrellaId;
+                drifting.transform.localPosition = new Vector3(10000, 0, 0);
+                Engine.Step();
+                Assert.Contains(drifting, umbrellas);
+                Assert.NotEqual(id, drifting.umbrellaId);
+            }
+            if (!late(q)) GameScenes.Tap(wrong(q) ? umbrellas.First(u => u != target) : target);
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 60 * 12));
+        }
+    }
+
+    [Fact]
+    public void NormalGameOverThreeStagesScoresRightTapsOnly()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1, 1, 1, 1, 1 });
+        Play(play, q => q == 5, q => q == 2);
+        var record = (v009_cantseeme.GameRecord)Assert.Single(play.records);
+        // Level 1: 12 questions over 3 stages, 3 umbrellas each (one more for each one found or come back).
+        Assert.Equal(new[] { 4, 4, 4 }, record.stageRecords.Select(s => s.questionRecords.Count));
+        Assert.Equal(new[] { 7, 6, 7 }, record.stageRecords.Select(s => s.stageDetailRecords.Count));
+        Assert.All(record.stageRecords.SelectMany(s => s.stageDetailRecords), d => Assert.NotNull(d.end_time));
+        Assert.Equal(new bool?[] { true, true, false, true, true, false, true, true, true, true, true, true },
+            record.stageRecords.SelectMany(s => s.questionRecords).Select(q => q.is_correct));
+        Assert.Equal(11, record.inputRecords.Count);   // no tap on the question that ran out of time
+        // Right answers at once: 10 + 7 (reaction) + combo 0, 2 / 0, 2 / 0, 2, 4, 6, 8, 8.
+        Assert.Equal(10 * 17 + 2 + 2 + 28, record.marks);
+        Assert.Equal((2, 1, 2), (record.star, record.start_level, record.end_level));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingWithEveryFeatureReachesItsTarget()
+    {
+        var play = new GamePlay(Game, 26, new[] { 1, 1, 1, 1, 1 }, trainingTarget: 100);
+        Play(play, q => false, q => false);
+        var record = (v009_cantseeme.GameRecord)Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        GameQuestionDetailRecord answer = record.stageRecords[0].questionRecords[0].questionDetailRecords.Single();
+        Assert.NotNull(answer.ans_color_index2);
+        Assert.NotNull(answer.ans_pattern_index);
+        Assert.NotNull(answer.ans_top_index);
+        Assert.NotNull(answer.ans_rotate_index);
+        ResultPopupView result = GamePlay.Result();
+        Assert.Equal("下一個訓練", result.btnLeft.GetComponentInChildren<Text>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using v011_mostcolor;
+using Xunit;
+
+// v011: a TV grid of coloured cells; the player taps a cell of the colour that fills the most cells.
+public class v011_mostcolorTests
+{
+    const string Game = "v011_mostcolor";
+
+    static v011_mostcolorTests()
+    {
+        GameSceneNeeds.Add(Game, parts: new[] { ("GridLayoutViewPresenter.squarePrefab", typeof(GridView), false), ("GridLayoutViewPresenter.squarePrefab", typeof(Image), false) },
+            clips: new[] { ("GridLayoutViewPresenter.squarePrefab", "") });
+    }
+
+    // Taps a cell of the colour with the most cells (another colour where wrong(question)) until the record is handed over.
+    static void Play(GamePlay play, Func<int, bool> wrong)
+    {
+        for (int q = 0; play.records.Count == 0; q++)
+        {
+            object engine = null;
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (play.records.Count > 0) break;
+            Engine.Step();   // the cells come to life (their Start) before the player can tap them
+            List<GridView> cells = GameGM.instance.gridViewPresenter.existGrids;
+            int most = cells.GroupBy(c => c.colorId).OrderByDescending(g => g.Count()).First().Key;
+            GameScenes.Tap(cells.First(c => (c.colorId == most) != wrong(q)));
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameGrowsTheGridWithRightAnswersAndScoresOnTheStars()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Play(play, q => q == 11);
+        var record = (v011_mostcolor.GameRecord)Assert.Single(play.records);
+        // Level 1: 12 grids; every 2nd right answer in a row moves the stage up (4x3, 5x4, 6x4, 6x5 at most: max level 4).
+        List<GameQuestionRecord> questions = record.stageRecords.Single().questionRecords;
+        Assert.Equal(new int?[] { 1, 1, 2, 2, 3, 3, 4, 4, 4, 4, 4, 4 }, questions.Select(q => q.level));
+        Assert.Equal(new[] { 12, 20, 24, 30 }, questions.Select(q => q.layout.Count).Distinct());
+        Assert.All(questions, q => Assert.Equal(q.color_count.Max(), q.color_count[q.correct_color_index.Value]));
+        Assert.All(questions, q => Assert.Single(q.color_count, q.color_count.Max()));
+        Assert.Equal(new bool?[] { false }, questions.Where(q => q.is_correct != true).Select(q => q.is_correct));
+        // Each right answer at once: 10 + 8 (reaction) + combo 0, 2, 4, 6, then 8; the wrong one 0.
+        Assert.Equal(11 * 18 + 0 + 2 + 4 + 6 + 7 * 8, record.marks);
+        Assert.Equal((3, 1, 2), (record.star, record.start_level, record.end_level));
+        Assert.Equal(new[] { "11", "11" }, record.stats.Take(2).Select(s => s.value));
+        Assert.Equal(12, record.inputRecords.Count);
+        Assert.Equal("等級 1", GamePlay.Result().currLevel.text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 1, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        // The tutorial's grid: more orange (colour 2) cells than blue.
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () => GameScenes.Tap(GameGM.instance.gridViewPresenter.existGrids.First(c => c.colorId == 2)));
+        Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play, q => false);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingReachingItsTargetOffersTheNextTraining()
+    {
+        var play = new GamePlay(Game, 10, new[] { 1 }, trainingTarget: 100);
+        Play(play, q => q % 3 == 0);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        Assert.True(record.marks >= 100);
+        ResultPopupView result = GamePlay.Result();
+        Assert.Equal("下一個訓練", result.btnLeft.GetComponentInChildren<Text>().text);
+        GamePlay.Press(result, "btnLeft");
+        Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 120));
+        Assert.Empty(Engine.Exceptions);
+    }
+}
+
+// A game's scene needs (presenters' prefabs and entries) in the harness's table, example/GameScenes.cs, until it lists the game.
+static class GameSceneNeeds
+{
+    internal static void Add(string game, (string, int)[] entries = null, (string, Type, bool)[] parts = null, (string, string)[] clips = null, Func<int, GameObject> background = null)
+    {
+        Type type = typeof(GameScenes).GetNestedType("Scene", BindingFlags.NonPublic);
+        object scene = Activator.CreateInstance(type, true);
+        foreach ((string field, object value) in new (string, object)[] { ("entries", entries), ("parts", parts), ("clips", clips), ("background", background) })
+            if (value != null) type.GetField(field).SetValue(scene, value);
+        var games = (IDictionary)typeof(GameScenes).GetField("Games", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        if (!games.Contains(game)) games[game] = scene;
+    }
+
+    // A background with the Animator the game's background presenter plays.
+    internal static GameObject AnimatedBackground(int i)
+    {
+        var go = new GameObject("Background" + i);
+        go.AddComponent<Animator>();
+        return go;
+    }
+}

@@ -1,0 +1,132 @@
+using System;
+using System.Linq;
+using Assets.SimpleAndroidNotifications;
+using StandIn;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Issue 8: training reminders (A31), sound effects (A32), game settings of an OT client (A33), and the FAQ, terms,
+// privacy, about, web site and support e-mail (A34), from the account page's settings.
+public class SettingsTests : AccountSession
+{
+    static SettingView Settings(AcountView page)
+    {
+        page.btnSetting.onClick.Invoke();
+        Engine.RunFrames(60);
+        return page.settingView;
+    }
+
+    // Reminders on Monday and Wednesday at 08:00: the server keeps them, and when the app goes to the background the
+    // local notifications are scheduled for those days at that hour.
+    [Fact]
+    public void RemindersAreScheduled()
+    {
+        AcountView page = SignIn();
+        Settings(page).btnNotice.onClick.Invoke();
+        Engine.RunFrames(60);
+        NotificationView notice = page.notificationView;
+        for (int day = 0; day < 7; day++)
+            if (notice.weekDayButton[day].isOn != (day == 1 || day == 3)) notice.weekDayButton[day].button.onClick.Invoke();
+        notice.timeDropdown.value = notice.timeDropdown.options.FindIndex(o => o.text == "08:00");
+        notice.btnComfirm.onClick.Invoke();
+        UntilLoaded();
+
+        Assert.Equal("已成功變更訓練提醒設定。", BoxText());
+        Assert.Equal("0101000", (string)Member.NotiSetting["days"]);
+        Assert.Equal("08:00", (string)Member.NotiSetting["time"]);
+        Assert.Equal("0101000", Data.GetNotificationSetting().days);
+
+        NotificationManager.Calls.Clear();
+        Engine.SendPause(true);
+        var scheduled = NotificationManager.Calls.Where(c => c.Method == "SendWithAppIcon").Select(c => DateTime.Now + c.Delay).ToList();
+        Assert.NotEmpty(scheduled);
+        Assert.All(scheduled, at =>
+        {
+            Assert.Contains(at.DayOfWeek, new[] { DayOfWeek.Monday, DayOfWeek.Wednesday });
+            Assert.Equal((8, 0), (at.Hour, at.Minute));
+        });
+        Assert.Equal(scheduled.Count, scheduled.Select(at => at.DayOfWeek).Distinct().Count());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The sound switch turns the effects off (kept on the device) and on again.
+    [Fact]
+    public void SoundEffectsSwitch()
+    {
+        AcountView page = SignIn();
+        SwitchButton sound = Settings(page).btnSound;
+        Assert.True(sound.isOn);
+        sound._button.onClick.Invoke();
+        Assert.False(sound.isOn);
+        Assert.Equal(0f, SoundManager.instance.sfxVolume);
+        Assert.Equal(0f, PlayerPrefs.GetFloat("soundSFX"));
+        sound._button.onClick.Invoke();
+        Assert.Equal(0.35f, SoundManager.instance.sfxVolume);
+        Assert.Equal(0.35f, PlayerPrefs.GetFloat("soundSFX"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // An OT client's game settings: default difficulty high, language games off; the client's data is uploaded.
+    [Fact]
+    public void OtClientGameSettingsAreChanged()
+    {
+        AcountView page = SignInOtClient();
+        Assert.True(page.gameSettingZone.activeSelf);
+        page.btnGameSetting.onClick.Invoke();
+        Engine.RunFrames(60);
+        GameSettingView setting = page.gameSettingView;
+        setting.gameLevelButton.First(b => b.elementIndex == (int)PublicEnum.GameDefaltLevelType.high).button.onClick.Invoke();
+        Assert.True(setting.switchButton.isOn);
+        setting.switchButton._button.onClick.Invoke();
+        setting.btnComfirm.onClick.Invoke();
+        Engine.RunFrames(30);
+        if (BoxText() == "今天的訓練將會重新生成，是否繼續？") Press("是");
+        UntilLoaded();
+
+        Assert.Equal("已成功變更遊戲設定。", BoxText());
+        Assert.Equal((30, 0), (Data.GetGameSetting().defaultLevel, Data.GetGameSetting().isLangGameOn));
+        Assert.Equal((30, 0), (Member.default_level, Member.language_on));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The information pages open over the settings and close with their back button; the web site, support e-mail (with
+    // the member's id) and the purchase box's terms and privacy open outside the app.
+    [Fact]
+    public void InformationPagesAndLinks()
+    {
+        AcountView page = SignIn();
+        SettingView settings = Settings(page);
+        foreach (var (button, view) in new (UnityEngine.UI.Button, SettingBaseView)[]
+            { (settings.btnFAQ, page.problemPageView), (settings.btnTerms, page.termsView), (settings.btnAboutus, page.aboutUsView) })
+        {
+            button.onClick.Invoke();
+            Engine.RunFrames(90);
+            Assert.Equal(1f, view.rootCanvasGroup.alpha);
+            view.backButton.onClick.Invoke();
+            Engine.RunFrames(90);
+            Assert.Equal(0f, view.rootCanvasGroup.alpha);
+        }
+        settings.btnTerms.onClick.Invoke();
+        Engine.RunFrames(90);
+        page.termsView.privacyButton.onClick.Invoke();
+        Engine.RunFrames(90);
+        Assert.Equal(1f, page.privacyView.rootCanvasGroup.alpha);
+
+        settings.btnWebsite.onClick.Invoke();
+        settings.btnContactus.onClick.Invoke();
+        page.btnPurchase.onClick.Invoke();
+        Engine.RunFrames(60);
+        PurchaseBoxView box = Object.FindObjectsOfType<PurchaseBoxView>().Last(b => b.gameObject.activeInHierarchy);
+        box.btnTeam.onClick.Invoke();
+        box.btnPrivacyPolicy.onClick.Invoke();
+
+        Assert.Equal(4, Engine.OpenedUrls.Count);
+        Assert.Equal("http://www.vendor.example", Engine.OpenedUrls[0]);
+        Assert.StartsWith("mailto:support@vendor.example?subject=Report%20a%20Problem&body=", Engine.OpenedUrls[1]);
+        Assert.EndsWith("=Member%20ID%20%3A%20%23" + Member.m_id + "%0AMember%20Name%20%3A%20Ann%20Lee", Engine.OpenedUrls[1]);
+        Assert.Equal("http://www.sample-vendor.example/term.html", Engine.OpenedUrls[2]);
+        Assert.Equal("http://www.sample-vendor.example/privacy.html", Engine.OpenedUrls[3]);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
