@@ -44,7 +44,7 @@ namespace a003_conveyorbelt
         float beltSpeed;
         int answeredBoxes;
 
-        void OnDestroy()
+        protected virtual void OnDestroy()
         {
             onEngineReady.RemoveAllListeners();
             onRecordReady.RemoveAllListeners();
@@ -53,11 +53,6 @@ namespace a003_conveyorbelt
             onGameEnd.RemoveAllListeners();
             onGameEndDataFromAppToGame.RemoveAllListeners();
             onDisableLevelSelect.RemoveAllListeners();
-            DestroyHook();
-        }
-
-        protected virtual void DestroyHook()
-        {
         }
 
         protected override void Update()
@@ -628,15 +623,6 @@ namespace a003_conveyorbelt
         {
             yield return new WaitForSeconds(0.8f);
             onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false);
-        }
-
-        public void ResultViewTestReplay()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                StartCoroutine(ResultViewLeave(GameGM.instance.commonUI.ResultViewExit, () => GameGM.instance.Init(GameController.GameEngine.replay)));
-            }
         }
 
         protected void ResultViewExitEngine()

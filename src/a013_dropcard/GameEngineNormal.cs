@@ -41,7 +41,7 @@ namespace a013_dropcard
         int correctCount, missedCount, wrongCount;
         float reactionTotal;
 
-        void OnDestroy()
+        protected virtual void OnDestroy()
         {
             onEngineReady.RemoveAllListeners();
             onRecordReady.RemoveAllListeners();
@@ -49,11 +49,6 @@ namespace a013_dropcard
             onEngineExit.RemoveAllListeners();
             onGameEnd.RemoveAllListeners();
             onGameEndDataFromAppToGame.RemoveAllListeners();
-            DestroyHook();
-        }
-
-        protected virtual void DestroyHook()
-        {
         }
 
         protected override void Update()
@@ -640,15 +635,6 @@ namespace a013_dropcard
         {
             yield return new WaitForSeconds(0.8f);
             onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false);
-        }
-
-        public void ResultViewTestReplay()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                StartCoroutine(ResultViewLeave(GameGM.instance.commonUI.ResultViewExit, () => GameGM.instance.Init(GameController.GameEngine.replay)));
-            }
         }
 
         protected void ResultViewExitEngine()

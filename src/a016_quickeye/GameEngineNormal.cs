@@ -43,7 +43,7 @@ namespace a016_quickeye
         int answeredCount;
         float reactionTotal;
 
-        void OnDestroy()
+        protected virtual void OnDestroy()
         {
             onEngineReady.RemoveAllListeners();
             onRecordReady.RemoveAllListeners();
@@ -51,11 +51,6 @@ namespace a016_quickeye
             onEngineExit.RemoveAllListeners();
             onGameEnd.RemoveAllListeners();
             onGameEndDataFromAppToGame.RemoveAllListeners();
-            DestroyHook();
-        }
-
-        protected virtual void DestroyHook()
-        {
         }
 
         /// <summary>
@@ -651,15 +646,6 @@ namespace a016_quickeye
         {
             yield return new WaitForSeconds(0.8f);
             onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false);
-        }
-
-        public void ResultViewTestReplay()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                StartCoroutine(ResultViewLeave(GameGM.instance.commonUI.ResultViewExit, () => GameGM.instance.Init(GameController.GameEngine.replay)));
-            }
         }
 
         protected void ResultViewExitEngine()

@@ -49,7 +49,7 @@ namespace f008_colorshape
         Dictionary<int, DiffCondition> flyingSignals;
         Dictionary<LeakageView, int> leakageQuestion;
 
-        void OnDestroy()
+        protected virtual void OnDestroy()
         {
             onEngineReady.RemoveAllListeners();
             onRecordReady.RemoveAllListeners();
@@ -57,11 +57,6 @@ namespace f008_colorshape
             onEngineExit.RemoveAllListeners();
             onGameEnd.RemoveAllListeners();
             onGameEndDataFromAppToGame.RemoveAllListeners();
-            DestroyHook();
-        }
-
-        protected virtual void DestroyHook()
-        {
         }
 
         protected override void Update()
@@ -653,15 +648,6 @@ namespace f008_colorshape
         {
             yield return new WaitForSeconds(0.8f);
             onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false);
-        }
-
-        public void ResultViewTestReplay()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                StartCoroutine(ResultViewLeave(GameGM.instance.commonUI.ResultViewExit, () => GameGM.instance.Init(GameController.GameEngine.replay)));
-            }
         }
 
         protected void ResultViewExitEngine()

@@ -52,7 +52,7 @@ namespace f009_darumaotoshi
         int inputRecId;
         float reactionTotal;
 
-        void OnDestroy()
+        protected virtual void OnDestroy()
         {
             onEngineReady.RemoveAllListeners();
             onRecordReady.RemoveAllListeners();
@@ -60,11 +60,6 @@ namespace f009_darumaotoshi
             onEngineExit.RemoveAllListeners();
             onGameEnd.RemoveAllListeners();
             onGameEndDataFromAppToGame.RemoveAllListeners();
-            DestroyHook();
-        }
-
-        protected virtual void DestroyHook()
-        {
         }
 
         protected override void Update()
@@ -763,15 +758,6 @@ namespace f009_darumaotoshi
         {
             yield return new WaitForSeconds(0.8f);
             onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false);
-        }
-
-        public void ResultViewTestReplay()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                StartCoroutine(ResultViewLeave(GameGM.instance.commonUI.ResultViewExit, () => GameGM.instance.Init(GameController.GameEngine.replay)));
-            }
         }
 
         protected void ResultViewExitEngine()

@@ -12,8 +12,9 @@ namespace f009_darumaotoshi
         public OnNextTrainingEvent onNextTraining;
         public OnContinueTrainingEvent onContinueTraining;
 
-        protected override void DestroyHook()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             onNextTraining.RemoveAllListeners();
             onContinueTraining.RemoveAllListeners();
         }

@@ -1,0 +1,192 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using a003_conveyorbelt;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// a003: boxes leave the start point on the conveyor; the player taps the bridges so that each box reaches an entrance of
+// its colour and shape (still open, from level 21 some take only a few). Normal mode starts on the level select page.
+public class a003_conveyorbeltTests
+{
+    const string Game = "a003_conveyorbelt";
+
+    static GameGM GM => GameGM.instance;
+
+    static a003_conveyorbeltTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("BoxViewPresenter.boxPrefab", 2), ("EndPointViewPresenter.baseImage", 2), ("EndPointViewPresenter.frontImage", 2), ("LevelSelectViewPresenter.listOfButtons", 30) },
+            parts: new[] { ("BoxView", typeof(Rigidbody2D), false), ("LevelSelectButtonView", typeof(Button), false), ("LevelSelectButtonView", typeof(Image), false), ("LevelSelectBackButtonView", typeof(Button), false) },
+            clips: new[] { ("BoxView", "destroy>DestroyGameObjectTrigger"), ("LevelSelectButtonView", "") });
+        GameSceneSetup.Add(Game, gm =>
+        {
+            var game = gm.GetComponent<GameGM>();
+            // The level prefabs' presenter is an object of the scene (only its name looks like a prefab's).
+            game.levelPrefabPresenter = Engine.Placeholder(typeof(LevelPrefabViewPresenter), "levelPrefabPresenter").GetComponent<LevelPrefabViewPresenter>();
+            game.levelPrefabPresenter.transform.SetParent(gm.transform, false);
+            List<LevelSelectButtonView> buttons = game.levelSelectPresenter.listOfButtons;
+            for (int i = 0; i < buttons.Count; i++) buttons[i].level = i + 1;
+            game.levelPrefabPresenter.allLevelPrefabs = buttons.ConvertAll(b => Level(int.Parse(GameLocalData.levelSetting[b.level.ToString()]["BridgeNum"])));
+        });
+    }
+
+    // A level's prefab as the editor lays it out: the start point, then the bridges in a row; bridge i turns to entrance i
+    // below it or on to the next bridge, the last bridge to the last two entrances. Each road runs from its in to its out point.
+    static LevelPrefabView Level(int bridges)
+    {
+        var level = Engine.Placeholder<LevelPrefabView>();
+        T Road<T>(string name, Vector3 from, Vector3 to) where T : RoadViewBase
+        {
+            var road = Engine.Placeholder(typeof(T), name).GetComponent<T>();
+            road.transform.SetParent(level.transform, false);
+            road.transform.position = from;
+            road.inRoad.position = from;
+            road.outRoad.position = to;
+            return road;
+        }
+        var start = Road<StartPointView>("Start", Vector3.zero, Vector3.right);
+        var exits = new List<EndPointView>();
+        var switches = new List<SwitchView>();
+        for (int i = 0; i < bridges; i++)
+        {
+            switches.Add(Road<SwitchView>("Bridge" + i, new Vector3(2 + 2 * i, 0), new Vector3(3 + 2 * i, 0)));
+            exits.Add(Road<EndPointView>("Entrance" + i, new Vector3(3 + 2 * i, -1), new Vector3(3 + 2 * i, -2)));
+        }
+        exits.Add(Road<EndPointView>("Entrance" + bridges, new Vector3(2 + 2 * bridges, 0), new Vector3(3 + 2 * bridges, 0)));
+        start.nextRoad = new RoadViewBase[] { switches[0] };
+        for (int i = 0; i < bridges; i++)
+            switches[i].nextRoad = new RoadViewBase[] { exits[i], i + 1 < bridges ? switches[i + 1] : exits[bridges] };
+        foreach (EndPointView exit in exits)
+            exit.end = new[] { "bottom", "top" }.Select(part =>
+            {
+                var image = Engine.Placeholder(typeof(Image), part).GetComponent<Image>();
+                image.transform.SetParent(exit.transform, false);
+                return image;
+            }).ToArray();
+        return level;
+    }
+
+    // The game with its level select: the server's level is also the highest level unlocked.
+    static GamePlay Start(int level, int[] progress, int? trainingTarget = null)
+    {
+        var play = new GamePlay(Game, level, progress, trainingTarget: trainingTarget);
+        GamePlay.Get<EnterGameVO>(play.controller, "enterGameVO").gameSplashVO.gameInfoGroupVO.serverGameInfo.CreateNonUploadGameLevel(level, level);
+        return play;
+    }
+
+    static bool Fits(BoxView box, EndPointView exit)
+        => exit.isActive && exit.attr.boxAttr.type == box.attr.type && exit.attr.boxAttr.topColor == box.attr.topColor && exit.attr.boxAttr.bottomColor == box.attr.bottomColor;
+
+    // Plays until the game has ended: whenever a box is on a bridge, the bridge is tapped if it does not point the way to
+    // an open entrance of the box's kind, one without a limit if there is one (for the box numbered astray, to another
+    // entrance).
+    internal static void Play(GamePlay play, int astray = -1)
+    {
+        var goal = new Dictionary<BoxView, int>();
+        for (int frame = 0; play.records.Count == 0; frame++)
+        {
+            Assert.True(frame < 60 * 60 * 5, "the game does not end");
+            Engine.Step();
+            if (GM == null || !GamePlay.Accepts(GamePlay.Engine_(Game))) continue;
+            List<EndPointView> exits = GM.endPointPresenter.listOfCurrentEndPoint.ToList();
+            List<SwitchView> bridges = GM.switchPresenter.listOfCurrentSwitch;
+            foreach (BoxView box in GM.boxPresenter.listOfBoxes.Where(b => b != null && !b.reachEnd && b.current is SwitchView))
+            {
+                if (!goal.ContainsKey(box))
+                    goal[box] = box.boxId == astray ? exits.FindIndex(e => !Fits(box, e))
+                        : exits.FindIndex(e => Fits(box, e) && e.attr.boxCount == null) is int open && open >= 0 ? open : exits.FindIndex(e => Fits(box, e));
+                SwitchView bridge = (SwitchView)box.current;
+                int at = bridges.IndexOf(bridge);
+                RoadViewBase way = goal[box] == at ? exits[at] : at + 1 < bridges.Count ? bridges[at + 1] : exits[bridges.Count];
+                if (bridge.nextRoad[0] != way && bridge.GetComponent<UnityEngine.EventSystems.EventTrigger>() != null)
+                    GameScenes.Tap(bridge);
+            }
+        }
+    }
+
+    static void ChooseLevel(GamePlay play, int level)
+    {
+        LevelSelectButtonView button = null;
+        Assert.True(Engine.RunUntil(() => GM != null && GM.currentGameEngine == GameController.GameEngine.normal
+            && GamePlay.Get<UnityEngine.UI.Button>(button = GM.levelSelectPresenter.listOfButtons[level - 1], "button") != null, 120));
+        Assert.True(GM.levelSelectPresenter.levelParent.activeSelf);
+        GamePlay.Press(button, "button");
+        Assert.True(Engine.RunUntil(() => !GM.levelSelectPresenter.levelParent.activeSelf, 10));
+    }
+
+    [Fact]
+    public void NormalGameFromTheLevelSelectWithOneBoxAstrayGoesUp()
+    {
+        var play = Start(3, new[] { 1 });
+        ChooseLevel(play, 1);
+        Play(play, astray: 2);
+        TrainingGameRecord record = Assert.Single(play.records);
+        // Fifteen boxes, the third astray: 14 * 10 + combo 2 + (2 + 4 + 6 + 8 * 8).
+        Assert.Equal(218, record.marks);
+        Assert.Equal(3, record.star);
+        Assert.Equal((1, 2), (record.start_level, record.end_level));
+        List<GameQuestionRecord> boxes = GM.gameRecordModel.record.stageRecords[0].questionRecords;
+        Assert.Equal(new bool?[] { true, true, false, true }, boxes.Take(4).Select(b => b.questionDetailRecords.Single().is_correct));
+        Assert.DoesNotContain(boxes[2].questionDetailRecords[0].player_ans.Value, boxes[2].questionDetailRecords[0].possible_correct_ans);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingWithExpressGoodsAndALimitedEntranceAllRight()
+    {
+        var play = Start(22, new[] { 1, 1, 1 }, 100);
+        Play(play);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        // Twenty-six boxes: 26 * 10 + combo 2 + 4 + 6 + 8 * 22.
+        Assert.Equal(448, record.marks);
+        GameRecord game = GM.gameRecordModel.record;
+        Assert.Equal(4, game.stageRecords[0].questionRecords.Count(q => q.questionDetailRecords[0].box_attr.is_express == true));
+        Assert.Single(game.stageRecords[0].stageDetailRecords, d => d.endpoint_attr.box_count == 2);
+        Assert.Equal("下一個訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheLevelSelect()
+    {
+        var play = Start(1, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GM != null && GM.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GM.currentGameEngine);
+        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null
+            : () => GameScenes.Tap(GM.switchPresenter.listOfCurrentSwitch[GamePlay.Get<int>(engine, "tutStepNum") - 4]));
+        Assert.Equal(GameController.GameEngine.normal, GM.currentGameEngine);
+        ChooseLevel(play, 1);
+        Play(play);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
+
+// What the editor gives a scene's objects beyond their prefabs (GameScenes' setup), and the common UI's life icons, in the
+// harness's tables until they list them.
+static class GameSceneSetup
+{
+    const BindingFlags Table = BindingFlags.NonPublic | BindingFlags.Static;
+
+    internal static void Add(string game, Action<GameObject> setup)
+    {
+        object scene = ((IDictionary)typeof(GameScenes).GetField("Games", Table).GetValue(null))[game];
+        FieldInfo field = scene.GetType().GetField("setup");
+        if (field.GetValue(scene) == null) field.SetValue(scene, setup);
+    }
+
+    // The HUD's lives (LifeView.lifePrefab: a Life icon).
+    internal static void AddLifeIcon()
+    {
+        object common = typeof(GameScenes).GetField("Common", Table).GetValue(null);
+        FieldInfo field = common.GetType().GetField("parts");
+        var parts = ((ValueTuple<string, Type, bool>[])field.GetValue(common)).ToList();
+        if (!parts.Exists(p => p.Item1 == "LifeView.lifePrefab")) parts.Add(("LifeView.lifePrefab", typeof(GameCommonUI.Life), false));
+        field.SetValue(common, parts.ToArray());
+    }
+}

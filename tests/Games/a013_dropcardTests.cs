@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Linq;
+using a013_dropcard;
+using StandIn;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// a013: film strips drop cards; the player taps a card that matches the hint (a colour, a pattern, or both from
+// level 11). A wrong tap costs one of three lives.
+public class a013_dropcardTests
+{
+    const string Game = "a013_dropcard";
+
+    static a013_dropcardTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("SharedGameViewPresenter._patternPool", 5), ("LineViewPresenter.lineViewTotalArray", 5) },
+            clips: new[] { ("LineView", ""), ("CardView", "") });
+        GameSceneSetup.AddLifeIcon();
+    }
+
+    static bool Matches(CardAttr card)
+    {
+        GameDataModel data = GameGM.instance.gameDataModel;
+        return (data.colorAnsID == -1 || card.colorID == data.colorAnsID) && (data.patternAnsID == -1 || card.patternID == data.patternAnsID);
+    }
+
+    // Taps, for each hint, a card that matches it (before that, wrong times a card that does not) until the game ends.
+    internal static void Play(GamePlay play, int wrong = 0)
+    {
+        var tapped = new HashSet<CardView>();
+        while (play.records.Count == 0)
+        {
+            CardView card = null;
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game))
+                && (card = GameGM.instance.cardViewPresenter.cardParent.GetComponentsInChildren<CardView>().FirstOrDefault(c => c.GetComponent<EventTrigger>() != null && !tapped.Contains(c) && Matches(c.attr) == (wrong == 0))) != null, 60 * 60));
+            if (card == null) break;
+            tapped.Add(card);
+            GameScenes.Tap(card);
+            wrong = System.Math.Max(0, wrong - 1);
+            Engine.Step();
+        }
+    }
+
+    [Fact]
+    public void NormalGameWithAWrongTapLosesALifeAndGoesUp()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Play(play, wrong: 1);
+        TrainingGameRecord record = Assert.Single(play.records);
+        // Ten hints, each tapped before its card reached the detector (the fastest reaction bonus, 5), the wrong tap
+        // before the first: 10 * (10 + 5) + combo 2 + 4 + 6 + 8 * 6.
+        Assert.Equal(210, record.marks);
+        Assert.Equal(3, record.star);
+        Assert.Equal((1, 2), (record.start_level, record.end_level));
+        Assert.Equal(2, GameGM.instance.gameDataModel.currentLife);
+        GameRecord game = GameGM.instance.gameRecordModel.record;
+        Assert.Equal(11, game.inputRecords.Count);
+        GameQuestionRecord first = game.stageRecords[0].questionRecords[0];
+        Assert.Equal((1, 1, 0, true), (first.correct_count, first.incorrect_count, first.missed_count, first.is_correct));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingWithBothHintsAllRightScoresTheMaximumAndGoesOnToTheNextTraining()
+    {
+        var play = new GamePlay(Game, 12, new[] { 1, 1 }, trainingTarget: 100);
+        Play(play);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        // Fourteen hints at the fastest reaction: 14 * (10 + 5) + combo 2 + 4 + 6 + 8 * 10.
+        Assert.Equal(302, record.marks);
+        Assert.All(GameGM.instance.gameRecordModel.record.stageRecords[0].questionRecords, q => Assert.NotNull(q.correct_pattern_index));
+        ResultPopupView result = GamePlay.Result();
+        Assert.Equal("下一個訓練", result.btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        GamePlay.Press(result, "btnLeft");
+        Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 120));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ReachingLevel11StartsTheSecondTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 11, new[] { 1, -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        play.Tutorial(Game, engine =>
+        {
+            CardView card = GamePlay.Accepts(engine) ? GameGM.instance.cardViewPresenter.cardParent.GetComponentsInChildren<CardView>().FirstOrDefault(c => c.attr.isAnswer) : null;
+            return card == null ? null : () => GameScenes.Tap(card);
+        });
+        Assert.Equal(new List<int> { 1, 1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play);
+        Assert.Equal(11, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

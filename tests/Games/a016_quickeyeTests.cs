@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.Linq;
+using a016_quickeye;
+using StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// a016: the honey drains; the player taps the cell with the number the beehive asks for, which refills it.
+public class a016_quickeyeTests
+{
+    const string Game = "a016_quickeye";
+
+    static a016_quickeyeTests()
+    {
+        GameSceneNeeds.Add(Game, clips: new[] { ("CellView.baseCell", "") });
+    }
+
+    static string Asked => GamePlay.Get<Text>(GameGM.instance.beeHouseViewPresenter.beeHouseView, "questionText").text;
+
+    // Answers each question with a tap on the asked cell (the first wrong times on another numbered cell) until the end.
+    internal static void Play(GamePlay play, int wrong = 0)
+    {
+        while (play.records.Count == 0)
+        {
+            CellView cell = null;
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) && Asked != ""
+                && (cell = GameGM.instance.cellViewPresenter.listOfExistCells.FirstOrDefault(c => c.GetComponent<UnityEngine.EventSystems.EventTrigger>() != null && (c.GetAns().ToString() == Asked) == (wrong == 0))) != null, 60 * 60));
+            if (cell == null) break;
+            GameScenes.Tap(cell);
+            wrong = System.Math.Max(0, wrong - 1);
+            Engine.Step();
+        }
+    }
+
+    [Fact]
+    public void NormalGameWithOneWrongCellScoresTheRestAndGoesUp()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Play(play, wrong: 1);
+        TrainingGameRecord record = Assert.Single(play.records);
+        // Fifteen questions, the first answered wrong, the others at once (the fastest reaction bonus, 6):
+        // 14 * (10 + 6) + combo 2 + 4 + 6 + 8 * 10.
+        Assert.Equal(316, record.marks);
+        Assert.Equal(3, record.star);
+        Assert.Equal((1, 2), (record.start_level, record.end_level));
+        List<GameQuestionRecord> questions = GameGM.instance.gameRecordModel.record.stageRecords[0].questionRecords;
+        Assert.Equal(15, questions.Count);
+        Assert.False(questions[0].is_correct);
+        Assert.NotEqual(questions[0].question, questions[0].player_ans.ToString());
+        Assert.True(questions[1].is_correct);
+        // Only the right cell refills the honey.
+        Assert.Equal((0f, true), (questions[0].honey_added.Value, questions[1].honey_added > 0));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingEndsWhenTheHoneyRunsOutAndOffersToContinue()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 }, trainingTarget: 200);
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 60));
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        Assert.Equal((0, 0, 1), (record.marks, record.star, record.end_level));
+        Assert.Equal(0f, GamePlay.Get<float>(GamePlay.Engine_(Game), "honey"));
+        ResultPopupView result = GamePlay.Result();
+        Assert.Equal("繼續訓練", result.btnLeft.GetComponentInChildren<Text>().text);
+        GamePlay.Press(result, "btnLeft");
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 20));
+        Assert.Contains("continue", play.calls);
+        Assert.Equal(1f, GamePlay.Get<float>(GamePlay.Engine_(Game), "honey"), 1);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 1, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
+        play.Tutorial(Game, engine =>
+        {
+            CellView cell = GamePlay.Accepts(engine) ? GameGM.instance.cellViewPresenter.listOfEmptyCells.FirstOrDefault(c => c.attr.ans == 2) : null;
+            return cell == null ? null : () => GameScenes.Tap(cell);
+        });
+        Assert.Equal(new List<int> { 1, -1 }, play.tutorialProgress);
+        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
+        Play(play);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}

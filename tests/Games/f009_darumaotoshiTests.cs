@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using f009_darumaotoshi;
+using StandIn;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// f009: boards stack up; the player drags the bottom one to the side whose picture it matches, or taps it when it
+// matches neither. Bombs switch the pictures between colours and arrows.
+public class f009_darumaotoshiTests
+{
+    const string Game = "f009_darumaotoshi";
+
+    static f009_darumaotoshiTests()
+    {
+        GameSceneNeeds.Add(Game, entries: new[] { ("PictureViewPresenter._pictureViewList", 2), ("BoardView.arrows", 2) },
+            parts: new[] { ("BoardView", typeof(BoxCollider2D), false) },
+            clips: new[] { ("PictureView", "change>ChangeQuestion"), ("BoardView.element", ""), ("DarumaView", "") });
+        // The pictures' art: a board, a rhombus and an arrow.
+        GameSceneSetup.Add(Game, gm => typeof(PictureViewPresenter).GetField("_objectPool", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(gm.GetComponent<GameGM>().pictureViewPresenter, new[] { new PictureObject(), new PictureObject(), new PictureObject() }));
+    }
+
+    static GameGM GM => GameGM.instance;
+
+    // What the pictures shown ask of a board: the side whose picture it matches, else a tap.
+    static CorrectAction Needed(BoardAttr board)
+    {
+        List<PictureView> pictures = GM.pictureViewPresenter.pictureViewList;
+        for (int side = 0; side < 2; side++)
+        {
+            PictureAttr pic = pictures[side].attr;
+            int part = pic.shapeType == ShapeType.board ? board.boardColorId : board.rhombusColorId;
+            if (pic.shapeType == ShapeType.arrow ? board.direction == pic.direction : part == pic.colorId)
+                return side == 0 ? CorrectAction.left : CorrectAction.right;
+        }
+        return CorrectAction.click;
+    }
+
+    // A player's finger on the board stack: down, a sideways drag for left or right, up.
+    internal static void Act(CorrectAction action)
+    {
+        EventTrigger detector = GM.detectorView.GetComponent<EventTrigger>();
+        Vector2 at = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        var data = new PointerEventData(EventSystem.current) { pressPosition = at, position = at };
+        detector.OnPointerDown(data);
+        if (action != CorrectAction.click)
+        {
+            data.position = at + new Vector2(action == CorrectAction.left ? -Screen.width / 4f : Screen.width / 4f, 0);
+            detector.OnDrag(data);
+        }
+        detector.OnPointerUp(data);
+    }
+
+    static BoardView Bottom(object engine) => GM.boardViewPresenter.totalBoardList[GamePlay.Get<int>(engine, "boardIndex")];
+
+    // Answers each bottom board as its pictures ask (the first wrong ones the other way round, the one at timeOut not at
+    // all) until the game has ended.
+    internal static void Play(GamePlay play, int wrong = 0, int timeOut = -1)
+    {
+        for (int board = 0; play.records.Count == 0; board++)
+        {
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GM != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60), string.Join("\n", Engine.Exceptions));
+            if (play.records.Count > 0) break;
+            object engine = GamePlay.Engine_(Game);
+            BoardView bottom = Bottom(engine);
+            if (board == timeOut)
+            {
+                Assert.True(Engine.RunUntil(() => Bottom(engine) != bottom, 60 * 10));
+                continue;
+            }
+            CorrectAction action = Needed(bottom.attr);
+            Assert.Equal(bottom.attr.correctAction, action);
+            Act(board < wrong ? (action == CorrectAction.left ? CorrectAction.right : CorrectAction.left) : action);
+            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || !GamePlay.Accepts(engine) || Bottom(engine) != bottom, 10));
+        }
+    }
+
+    [Fact]
+    public void NormalGameWithAWrongAndALateBoardStillGoesUp()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Play(play, wrong: 1, timeOut: 1);
+        TrainingGameRecord record = Assert.Single(play.records);
+        // Twenty boards, two of them lost, the others answered at once (the fastest reaction bonus, 8):
+        // 18 * (10 + 8) + combo 2 + 4 + 6 + 8 * 14.
+        Assert.Equal(448, record.marks);
+        Assert.Equal(3, record.star);
+        Assert.Equal((1, 2), (record.start_level, record.end_level));
+        List<GameQuestionRecord> questions = GM.gameRecordModel.record.stageRecords[0].questionRecords;
+        Assert.Equal((false, false, true), (questions[0].is_correct, questions[1].is_correct, questions[2].is_correct));
+        Assert.Equal("none", questions[1].player_ans);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TrainingWithBombsSwitchesToArrowsAndBack()
+    {
+        var play = new GamePlay(Game, 10, new[] { 1, 1 }, trainingTarget: 100);
+        Play(play);
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.True(record.isTraining);
+        // Twenty-six boards at once: 26 * (10 + 8) + combo 2 + 4 + 6 + 8 * 22.
+        Assert.Equal(656, record.marks);
+        List<GameQuestionDetailRecord> boards = GM.gameRecordModel.record.stageRecords[0].questionRecords.Select(q => q.questionDetailRecords[0]).ToList();
+        Assert.Contains(boards, b => b.is_bomb == true);
+        Assert.Contains(boards, b => b.left_choice_attr.color_index == null);
+        Assert.Equal(26, boards.Count(b => b.is_bomb == false));
+        Assert.Equal("下一個訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = new GamePlay(Game, 1, new[] { -1 });
+        Assert.True(Engine.RunUntil(() => GM != null && GM.currentGameEngine != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, GM.currentGameEngine);
+        play.Tutorial(Game, engine => GamePlay.Accepts(engine)
+            ? () => Act(GM.boardViewPresenter.totalBoardList[GamePlay.Get<int>(engine, "boardIndex")].attr.correctAction) : null);
+        Assert.Equal(GameController.GameEngine.normal, GM.currentGameEngine);
+        Play(play);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
