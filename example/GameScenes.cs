@@ -23,8 +23,9 @@ public static class GameScenes
     {
         public int backgrounds = 2;
         public Func<int, GameObject> background = i => new GameObject("Background" + i);
-        // Arrays and lists the code indexes: entries (blank children or default values, prefabs where the field holds
-        // prefabs: its name says so or it is listed in prefabs).
+        // Arrays and lists the code indexes: entries (blank children, instances of [Serializable] classes or default
+        // values; prefabs where the field holds prefabs: its name says so, unless it names a presenter, or it is listed in
+        // prefabs).
         public (string field, int count)[] entries = { };
         public string[] prefabs = { };
         // Components a place needs on its object (child: on new child objects, in order).
@@ -46,7 +47,8 @@ public static class GameScenes
         entries = new[] { ("CommonUI.correctSounds", 2), ("CommonUI.tutorWindowList", 3), ("StarProgressView.star", 3), ("StarProgressView.starBase", 3),
                           ("PauseView.stars", 3), ("PauseView.starsGroupBase", 3), ("ResultPopupView.star", 3), ("ResultPopupView._lineGraphPoints", 10) },
         parts = new[] { ("ScoreBonusViewPrefab", typeof(Text), false), ("MiniTrainingProgressView.progressDotPrefab", typeof(Image), false),
-                        ("ResultPopupView.statPrefab", typeof(Text), true), ("ResultPopupView.statPrefab", typeof(Text), true), ("ResultPopupView.btnLeft", typeof(Text), true) },
+                        ("ResultPopupView.statPrefab", typeof(Text), true), ("ResultPopupView.statPrefab", typeof(Text), true), ("ResultPopupView.btnLeft", typeof(Text), true),
+                        ("LifeView.lifePrefab", typeof(GameCommonUI.Life), false) },
         clips = new[] { ("HUDType", ""), ("GameTargetView", "show>OnAfterTargetView"), ("RestartPopupView", "in>OnAfterRestartPopupView"),
                         ("PauseView", "in>PageInEnd"), ("QuickRecapView", "recap_in>RecapViewPageInEnd; recap_out>RecapViewPageOutToMenuEnd"),
                         ("ResultPopupView", "in>PageInEnd"), ("TutorialWindowView", "in>OnStartInAnim,OnAfterInAnim; out>OnAfterCloseAnim"),
@@ -60,8 +62,54 @@ public static class GameScenes
         clips = new[] { ("BackgroundViewPresenter.gameSceneTransform", "") },
     };
 
+    // A background the background presenter plays (its Animator).
+    static GameObject Animated(int i) => Nested("Background" + i, typeof(Animator));
+
     static readonly Dictionary<string, Scene> Games = new Dictionary<string, Scene>
     {
+        ["a003_conveyorbelt"] = new Scene
+        {
+            entries = new[] { ("BoxViewPresenter.boxPrefab", 2), ("EndPointViewPresenter.baseImage", 2), ("EndPointViewPresenter.frontImage", 2), ("LevelSelectViewPresenter.listOfButtons", 30) },
+            parts = new[] { ("BoxView", typeof(Rigidbody2D), false), ("LevelSelectButtonView", typeof(Button), false), ("LevelSelectButtonView", typeof(Image), false),
+                            ("LevelSelectBackButtonView", typeof(Button), false) },
+            clips = new[] { ("BoxView", "destroy>DestroyGameObjectTrigger"), ("LevelSelectButtonView", "") },
+            setup = gm =>   // the level select's buttons, and each level's prefab with its number of bridges
+            {
+                var game = gm.GetComponent<a003_conveyorbelt.GameGM>();
+                List<a003_conveyorbelt.LevelSelectButtonView> buttons = game.levelSelectPresenter.listOfButtons;
+                for (int i = 0; i < buttons.Count; i++) buttons[i].level = i + 1;
+                game.levelPrefabPresenter.allLevelPrefabs = buttons.ConvertAll(b => Conveyor(int.Parse(GameLocalData.levelSetting[b.level.ToString()]["BridgeNum"])));
+            },
+        },
+        ["a009_insect"] = new Scene
+        {
+            background = Animated,
+            entries = new[] { ("InsectViewPresenter.insectsPrefab", 10) },
+            parts = new[] { ("InsectViewPresenter.horiGroup", typeof(HorizontalLayoutGroup), false) },
+            clips = new[] { ("InsectView", "") },
+        },
+        ["a013_dropcard"] = new Scene
+        {
+            entries = new[] { ("SharedGameViewPresenter._patternPool", 5), ("LineViewPresenter.lineViewTotalArray", 5) },
+            clips = new[] { ("LineView", ""), ("CardView", "") },
+        },
+        ["a016_quickeye"] = new Scene { clips = new[] { ("CellView.baseCell", "") } },
+        ["e002_ice"] = new Scene
+        {
+            entries = new[] { ("IceViewPresenter.iceFrontSprites", 10), ("IceViewPresenter.iceBGSprites", 10) },
+            prefabs = new[] { "IceViewPresenter.smoke" },
+            parts = new[] { ("IceView", typeof(Image), false), ("IceView.bgNum", typeof(Image), false), ("IceView.frontNum", typeof(Image), false),
+                            ("SmokeView", typeof(Rigidbody2D), false), ("SmokeView", typeof(Image), false), ("QuestionTagView.reset", typeof(Button), false),
+                            ("QuestionTagView.question", typeof(Text), false), ("QuestionTagView.answer", typeof(Text), false) },
+            clips = new[] { ("IceView", "destroy>DestroyIce"), ("QuestionTagView", "") },
+        },
+        ["e008_fromsmalltobig"] = new Scene
+        {
+            entries = new[] { ("LabelViewPresenter.dices", 9) },
+            parts = new[] { ("LabelViewPresenter.rowsPrefab", typeof(HorizontalLayoutGroup), false), ("LabelViewPresenter.verticalGroup", typeof(VerticalLayoutGroup), false),
+                            ("LabelView", typeof(Image), false), ("LabelView.texts", typeof(Text), false), ("LabelView.discount", typeof(Text), true) },
+            clips = new[] { ("LabelView", "") },
+        },
         ["e012_otherhalf"] = new Scene
         {
             entries = new[] { ("FishGroupView.fish", 4), ("FishGroupViewPresenter.fishGroupTypePic", 5), ("FishViewPresenter.fishType", 3) },
@@ -70,12 +118,53 @@ public static class GameScenes
                             ("FishGroupView", typeof(EventTrigger), false) },
             clips = new[] { ("FishGroupView", "rotate>AfterRotateAnim; disappear>OnAfterDisappear"), ("FishView", "rotate>OnAfterAnim; win>OnAfterDisappearAnim; lose>OnAfterDisappearAnim") },
         },
+        ["f003_pietmondrianmansion"] = new Scene
+        {
+            backgrounds = 3,   // the building, the clouds, the ground
+            background = Animated,
+            entries = new[] { ("FloorView.windows", 4) },
+            parts = Enumerable.Repeat(("FloorView.windows", typeof(Image), true), 4).ToArray(),   // two frames and two panes a window
+            clips = new[] { ("BackgroundViewPresenter.gamePlayAreaTransform", ""), ("BackgroundViewPresenter.hintObject", ""), ("LiftView", ""), ("ButtonView", "") },
+        },
+        ["f008_colorshape"] = new Scene
+        {
+            entries = new[] { ("SharedGameViewPresenter._lines", 4), ("SharedGameViewPresenter._back", 4), ("SharedGameViewPresenter._img", 4), ("SignalViewPresenter.startPositionPrefab", 4),
+                              ("TargetViewPresenter.listOfTargets", 2), ("LineViewPresenter.listOfLines", 4), ("LineViewPresenter.hints", 4) },
+            parts = new[] { ("SignalView", typeof(BoxCollider2D), false), ("TargetView", typeof(BoxCollider2D), false), ("LeakageView", typeof(BoxCollider2D), false) },
+            clips = new[] { ("SignalView", "correct>SelfDisable; incorrect>SelfDisable; combo>SelfDisable"), ("TargetView", ""), ("LineView", ""), ("LeakageView", "") },
+            setup = gm =>   // the wires: upper (0, 1) and lower (2, 3), from the left and the right, to the pole's upper and lower part
+            {
+                var game = gm.GetComponent<f008_colorshape.GameGM>();
+                for (int i = 0; i < 4; i++)
+                    game.signalPresenter.startPositionPrefab[i].transform.position = game.linePresenter.listOfLines[i].transform.position
+                        = new Vector3(i % 2 == 0 ? -10f : 10f, i < 2 ? 1f : -1f, 0f);
+                for (int i = 0; i < 2; i++) game.targetPresenter.listOfTargets[i].transform.position = new Vector3(0f, 1f - 2 * i, 0f);
+            },
+        },
+        ["f009_darumaotoshi"] = new Scene
+        {
+            entries = new[] { ("PictureViewPresenter._pictureViewList", 2), ("PictureViewPresenter._objectPool", 3), ("BoardView.arrows", 2) },
+            parts = new[] { ("BoardView", typeof(BoxCollider2D), false) },
+            clips = new[] { ("PictureView", "change>ChangeQuestion"), ("BoardView.element", ""), ("DarumaView", "") },
+        },
+        ["l002_antonym"] = new Scene { parts = new[] { ("BubbleView", typeof(Rigidbody2D), false) }, clips = new[] { ("BubbleView", "") } },
+        ["l003_sailboat"] = new Scene
+        {
+            entries = new[] { ("ButtonViewPresenter.choicesButtons", 2), ("ShipViewPresenter.shipPrefabs", 2) },
+            clips = new[] { ("ButtonView", ""), ("ContinueButtonView", ""), ("ShipView", "destroy>Destroy"), ("WaveElement", "") },
+        },
         ["m006_memorycard"] = new Scene
         {
             entries = new[] { ("CardViewPresenter.cardsSprites", 10) },
             parts = new[] { ("CardViewPresenter.gridParent", typeof(GridLayoutGroup), false), ("CardView.containImage", typeof(Image), false),
                             ("CardView.highlightLine", typeof(Image), false) },
             clips = new[] { ("CardView", "flipopencorrect>CorrectAnimFinished") },
+        },
+        ["m010_hiking"] = new Scene
+        {
+            entries = new[] { ("GridViewPresenter.itemSprites", 34) },
+            parts = new[] { ("GridView", typeof(Image), false), ("MapView.textGameobj", typeof(Text), false) },
+            clips = new[] { ("GridView", ""), ("MapView", ""), ("MapView.textGameobj", "") },
         },
         ["m013_clickbyorder"] = new Scene
         {
@@ -107,6 +196,11 @@ public static class GameScenes
                 }
             },
         },
+        ["m017_embroidery"] = new Scene
+        {
+            entries = new[] { ("EmbroideryViewPresenter.fgList", 5), ("EmbroideryViewPresenter.mgList", 5), ("EmbroideryViewPresenter.bgList", 5) },
+            clips = new[] { ("EmbroideryView", ""), ("ButtonView", "") },
+        },
         ["v001_pairing"] = new Scene
         {
             entries = new[] { "Bird", "Body", "Faces", "Hat", "Wings" }.Select(p => ("BlockGroupViewPresenter.block" + p + "Prefab", 2)).ToArray(),
@@ -127,7 +221,63 @@ public static class GameScenes
                 gm.GetComponent<v001_pairing.GameGM>().graphicRaycaster = gm.AddComponent<GraphicRaycaster>();
             },
         },
+        ["v006_set"] = new Scene
+        {
+            entries = new[] { ("MushroomViewPresenter.littlePrefab", 3), ("MushroomViewPresenter.tallPrefab", 3), ("MushroomViewPresenter.treePrefab", 3),
+                              ("MushroomViewPresenter.containerObjects", 12), ("MushroomViewPresenter.patterns", 3) },
+            clips = new[] { ("MushroomView", "") },
+        },
+        ["v009_cantseeme"] = new Scene
+        {
+            background = Animated,
+            entries = new[] { ("topPool", 3), ("shapePool", 9), ("secondShapePool", 9), ("patternPool", 6), ("hintTopPool", 3), ("hintShapePool", 9), ("hintRotatePool", 3), ("hintPatternPool", 6) }
+                      .Select(e => ("SharedGameViewPresenter." + e.Item1, e.Item2)).ToArray(),
+            parts = new[] { ("UmbrellaView", typeof(CircleCollider2D), false), ("UmbrellaView", typeof(Rigidbody2D), false), ("HintViewPresenter.hintsParents", typeof(HorizontalLayoutGroup), false) },
+            clips = new[] { ("UmbrellaView", ""), ("HintView", "correct>DestroyGameObject; incorrect>DestroyGameObject") },
+        },
+        ["v011_mostcolor"] = new Scene
+        {
+            parts = new[] { ("GridLayoutViewPresenter.squarePrefab", typeof(v011_mostcolor.GridView), false), ("GridLayoutViewPresenter.squarePrefab", typeof(Image), false) },
+            clips = new[] { ("GridLayoutViewPresenter.squarePrefab", "") },
+        },
     };
+
+    // A level of the conveyor belt as the editor lays it out: the start point, then the bridges in a row; bridge i turns
+    // to entrance i below it or on to the next bridge, the last bridge to the last two entrances. Each road runs from its
+    // in to its out point; each entrance shows a bottom and a top.
+    static a003_conveyorbelt.LevelPrefabView Conveyor(int bridges)
+    {
+        var level = Engine.Placeholder<a003_conveyorbelt.LevelPrefabView>();
+        T Add<T>(string name, Transform parent) where T : Component
+        {
+            var part = Engine.Placeholder(typeof(T), name).GetComponent<T>();
+            part.transform.SetParent(parent, false);
+            return part;
+        }
+        T Road<T>(string name, float x, float y, float dx, float dy) where T : a003_conveyorbelt.RoadViewBase
+        {
+            T road = Add<T>(name, level.transform);
+            road.transform.position = new Vector3(x, y);
+            road.inRoad.position = new Vector3(x, y);
+            road.outRoad.position = new Vector3(x + dx, y + dy);
+            return road;
+        }
+        var start = Road<a003_conveyorbelt.StartPointView>("Start", 0, 0, 1, 0);
+        var switches = new List<a003_conveyorbelt.SwitchView>();
+        var exits = new List<a003_conveyorbelt.EndPointView>();
+        for (int i = 0; i < bridges; i++)
+        {
+            switches.Add(Road<a003_conveyorbelt.SwitchView>("Bridge" + i, 2 + 2 * i, 0, 1, 0));
+            exits.Add(Road<a003_conveyorbelt.EndPointView>("Entrance" + i, 3 + 2 * i, -1, 0, -1));
+        }
+        exits.Add(Road<a003_conveyorbelt.EndPointView>("Entrance" + bridges, 2 + 2 * bridges, 0, 1, 0));
+        start.nextRoad = new a003_conveyorbelt.RoadViewBase[] { switches[0] };
+        for (int i = 0; i < bridges; i++)
+            switches[i].nextRoad = new a003_conveyorbelt.RoadViewBase[] { exits[i], i + 1 < bridges ? switches[i + 1] : exits[bridges] };
+        foreach (a003_conveyorbelt.EndPointView exit in exits)
+            exit.end = new[] { Add<Image>("bottom", exit.transform), Add<Image>("top", exit.transform) };
+        return level;
+    }
 
     static Scene Of(string game)
     {
@@ -189,12 +339,13 @@ public static class GameScenes
     }
 
     // What the splash page hands the game (GameSplashMediator.OnClickGoGame): the game's info, its level and tutorial
-    // progress as the server keeps them, the training slot (training mode) and fresh copies of the backgrounds.
+    // progress as the server keeps them (a game with a level select: the level is also the highest one unlocked, as
+    // DataProxy sets it), the training slot (training mode) and fresh copies of the backgrounds.
     public static EnterGameVO EnterGame(string game, int level, int[] tutorialProgress, bool tutorial = false, TrainingProgress training = null)
     {
         var server = new ServerGameInfo { t_name = game, top_score = new List<int> { 0 }, tutorial_progress = tutorialProgress };
-        server.CreateNonUploadGameLevel(level);
         var info = new GameInfoGroupVO { serverGameInfo = server, localTrainingInfo = Array.Find(new GameData().training_infos, i => i.name == game) };
+        server.CreateNonUploadGameLevel(level, info.localTrainingInfo.isLevelSelect ? level : (int?)null);
         return new EnterGameVO
         {
             gameSplashVO = new GameSplashVO { gameInfoGroupVO = info, trainingProgress = training },
@@ -203,17 +354,39 @@ public static class GameScenes
         };
     }
 
-    // A player's tap on a view: the pointer goes down and up on it (its EventTrigger or handlers, or OnMouseDown where it
-    // has a collider's click), and the mouse button counts as pressed for the next frame.
+    // A player's tap on a view: the mouse button goes down for the next frame, and in that frame the pointer goes down
+    // and up on the view (its EventTrigger or handlers, or OnMouseDown where it has a collider's click), as the event
+    // system delivers it. Taps given before the same frame reach their views in that frame, in order.
     public static void Tap(Component view)
     {
         Engine.PressMouse();
-        PointerEventData data = Pointer(view.transform.position);
-        foreach (MonoBehaviour c in view.GetComponents<MonoBehaviour>())
+        if (finger == null)
         {
-            (c as IPointerDownHandler)?.OnPointerDown(data);
-            (c as IPointerUpHandler)?.OnPointerUp(data);
-            c.GetType().GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(c, null);
+            finger = new GameObject("Finger").AddComponent<Finger>();
+            Object.DontDestroyOnLoad(finger.gameObject);
+        }
+        finger.views.Add(view);
+    }
+
+    static Finger finger;
+
+    public sealed class Finger : MonoBehaviour
+    {
+        internal readonly List<Component> views = new List<Component>();
+
+        void Update()
+        {
+            Destroy(gameObject);
+            foreach (Component view in views.Where(v => v != null))
+            {
+                PointerEventData data = Pointer(view.transform.position);
+                foreach (MonoBehaviour c in view.GetComponents<MonoBehaviour>())
+                {
+                    (c as IPointerDownHandler)?.OnPointerDown(data);
+                    (c as IPointerUpHandler)?.OnPointerUp(data);
+                    c.GetType().GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(c, null);
+                }
+            }
         }
     }
 
@@ -252,8 +425,8 @@ public static class GameScenes
         return names.ToArray();
     }
 
-    // The component's serialized fields: shared objects of other scenes dropped, prefab fields pointing at prefab
-    // assets, the indexed arrays and lists filled; then its own parts and clips.
+    // The component's serialized fields: shared objects of other scenes dropped, prefab fields (a presenter's stays in
+    // the scene) pointing at prefab assets, the indexed arrays and lists filled; then its own parts and clips.
     static void Dress(MonoBehaviour view, Scene scene)
     {
         for (Type t = view.GetType(); t.Assembly == App_; t = t.BaseType)
@@ -270,7 +443,7 @@ public static class GameScenes
                 }
                 if (ft == typeof(GameTimer) && f.Name.Contains("Unscaled") && value != null)
                     typeof(GameTimer).GetField("isUnscaled", Declared).SetValue(value, true);
-                bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || scene.prefabs.Contains(t.Name + "." + f.Name);
+                bool prefab = f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 && !f.Name.EndsWith("Presenter") || scene.prefabs.Contains(t.Name + "." + f.Name);
                 Type e = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
                 if (e == null)
                 {
@@ -286,6 +459,8 @@ public static class GameScenes
                 int count = Find(scene.entries, t, f.Name, x => x.field).count;
                 if (count == 0) continue;
                 Array items = Array.CreateInstance(e, count);
+                for (int i = 0; i < count && e.Assembly == App_ && e.IsClass && (e.Attributes & TypeAttributes.Serializable) != 0; i++)
+                    items.SetValue(Activator.CreateInstance(e, true), i);   // [Serializable] classes: an instance each
                 for (int i = 0; i < count && typeof(Object).IsAssignableFrom(e); i++)
                 {
                     Object item = Item(e, f.Name + i, prefab ? null : view.transform, scene, view.GetType(), f.Name);

@@ -244,18 +244,27 @@ public class GameHandOffTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    public static IEnumerable<object[]> Games => new GameData().training_infos.Select(g => new object[] { g.name });
+
+    // The record the game's record model keeps (each game's own GameRecord).
+    static object Record(string game)
+    {
+        object model = GamePlay.Get<object>(GamePlay.GM(game), "gameRecordModel");
+        return model.GetType().GetProperty("record", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).GetValue(model);
+    }
+
     // Replay (the launcher's only) runs its start — intro, target, 3-2-1, game timer — from the record a developer keeps
-    // as StreamingAssets/test_record.json; here each game's record of a game left idle (or out of time).
+    // as StreamingAssets/test_record.json; here the record each game keeps of a training at level 1 once its first
+    // question is on. The app hands the replay level 5; the replay takes the record's.
     [Theory]
-    [InlineData("e012_otherhalf")] [InlineData("m006_memorycard")] [InlineData("m013_clickbyorder")]
-    [InlineData("m014_sushimi")] [InlineData("m015_correctcolor")] [InlineData("v001_pairing")]
+    [MemberData(nameof(Games))]
     public void ReplayRunsItsStartFromAKeptRecord(string game)
     {
-        int[] progress = game == "e012_otherhalf" ? new[] { 1, 1, 1 } : new[] { 1 };
-        var play = new GamePlay(game, 5, progress);
-        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 400));
+        int[] progress = { 1 };
+        new GamePlay(game, 1, progress, trainingTarget: 100000);
+        Assert.True(Engine.RunUntil(() => GamePlay.GM(game) != null && GamePlay.Accepts(GamePlay.Engine_(game)), 60 * 60));
         System.IO.Directory.CreateDirectory(Application.streamingAssetsPath);
-        System.IO.File.WriteAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json"), PelraVio.JsonHandler.Serialize((object)play.records[0]));
+        System.IO.File.WriteAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json"), PelraVio.JsonHandler.Serialize(Record(game)));
         Engine.Reset();
         GameScenes.Register(game);
         GameController controller = GameScenes.Controller();
@@ -264,6 +273,7 @@ public class GameHandOffTests
         Assert.True(Engine.RunUntil(() => GamePlay.GM(game) != null && GamePlay.Engine_(game) != null, 120));
         Assert.Equal(GameController.GameEngine.replay, GamePlay.Get<GameController.GameEngine>(GamePlay.GM(game), "currentGameEngine"));
         Assert.True(Engine.RunUntil(() => GamePlay.Get<GameTimer>(GamePlay.GM(game), "gameTimerUnscaled").currentTime > 0, 60 * 10));
+        Assert.Equal(1, Record(game).GetType().GetProperty("start_level").GetValue(Record(game)));
         Assert.Empty(Engine.Exceptions);
     }
 }

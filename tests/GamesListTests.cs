@@ -3,14 +3,12 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using StandIn;
 using StandIn.Backend;
-using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 using static PublicEnum;
 
 // The games page: the skill tabs, favourites and the pro lock (A11); a game's splash, started in normal mode or as its
 // tutorial (A12, A13), the record it hands back; an OT client's level change (A14) (issue 7).
-public class GamesListTests : AppJobSession
+public class GamesListTests : AppSession
 {
     static GamePageView Page { get { return Shown<GamePageView>(); } }
 
@@ -20,20 +18,19 @@ public class GamesListTests : AppJobSession
 
     static void OpenTab(int tab) { Tap(Page.tabButtonGroup.GetComponentsInChildren<FilterButton>()[tab].button, 60); }
 
-    static void OpenGames()
+    // Ann signs in and opens the games page: Ann.
+    MemberRecord OnGamesPage()
     {
-        Tap(Shown<WelcomePageView>().btnClose, 300);
+        MemberRecord m = Member();
+        SignIn(closeWelcome: true);
         OpenPage(MenuBarButtonType.game);
+        return m;
     }
-
-    static m013_clickbyorder.GameGM GM { get { return m013_clickbyorder.GameGM.instance; } }
 
     [Fact]
     public void EachSkillTabListsItsGamesAndFavouritesAreUploaded()
     {
-        MemberRecord m = Member();
-        SignIn();
-        OpenGames();
+        MemberRecord m = OnGamesPage();
 
         for (int tab = 0; tab < 6; tab++)
         {
@@ -65,9 +62,7 @@ public class GamesListTests : AppJobSession
     [Fact]
     public void ProGamesOpenOnlyWithProTime()
     {
-        MemberRecord m = Member();
-        SignIn();
-        OpenGames();
+        MemberRecord m = OnGamesPage();
         Tap(Button("m014_sushimi").btnGameButton);
         Assert.NotNull(Shown<ProIntroBoxView>());
         Assert.False(Facade.HasMediator(GameSplashMediator.NAME));
@@ -90,9 +85,7 @@ public class GamesListTests : AppJobSession
     [Fact]
     public void GamePlaysFromItsSplashAndItsRecordComesBack()
     {
-        MemberRecord m = Member();
-        SignIn();
-        OpenGames();
+        MemberRecord m = OnGamesPage();
         Tap(Button(Game).btnGameButton);
         GameSplashView splash = Shown<GameSplashView>();
         Assert.Equal("點點星光", splash.txtName.text);
@@ -127,9 +120,7 @@ public class GamesListTests : AppJobSession
     [Fact]
     public void RecordTheServerMissedGoesUpWithTheNextSync()
     {
-        MemberRecord m = Member();
-        SignIn();
-        OpenGames();
+        MemberRecord m = OnGamesPage();
         Tap(Button(Game).btnGameButton);
         Tap(Shown<GameSplashView>().btnStart, 300);
         Assert.True(Until(() => GM != null && GM.currentGameEngine == GameController.GameEngine.normal));
@@ -152,9 +143,7 @@ public class GamesListTests : AppJobSession
     [Fact]
     public void TutorialButtonStartsTheGamesTutorial()
     {
-        Member();
-        SignIn();
-        OpenGames();
+        OnGamesPage();
         Tap(Button(Game).btnGameButton);
         Tap(Shown<GameSplashView>().btnTutorial, 300);
         Assert.True(Until(() => GM != null && GM.currentGameEngine != 0));
@@ -168,16 +157,7 @@ public class GamesListTests : AppJobSession
     [Fact]
     public void OtClientStepsAGamesLevelOnItsSplash()
     {
-        MemberRecord staff = Member("ot@example.com", "Staff");
-        Backend.State.MakeOtStaff(staff.m_id, 7);
-        MemberRecord client = Member("client@example.com", "Chan");
-        client.u_type = "ot_member"; client.ref_code = "R001"; client.unit_id = 7;
-        SignIn("ot@example.com");
-        EnterRefNoPageView refNo = Shown<EnterRefNoPageView>();
-        refNo.inputField.text = "R001";
-        Tap(refNo.btnOldUser);
-        Assert.True(Until(() => Facade.HasMediator(PageGroupMediator.NAME)));
-        Engine.RunFrames(300);
+        MemberRecord client = SignInOtClient();
 
         Tap(Button(Game).btnGameButton);
         GameSplashView splash = Shown<GameSplashView>();

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using StandIn;
 using StandIn.Backend;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -11,7 +11,7 @@ using static PublicEnum;
 
 // The main page after sign-in (its pages, menu bar, user bar, page jumps and drag), the record and performance pages,
 // the leaderboard and the background sync (issue 7: A18-A20, A38).
-public class MainPageTests : AppJobSession
+public class MainPageTests : AppSession
 {
     // The member trained yesterday: four games and the day's target done.
     MemberRecord TrainedYesterday(int endLevel = 6)
@@ -27,6 +27,17 @@ public class MainPageTests : AppJobSession
     static string Digits(UserInfomationView bar, System.Collections.Generic.List<GameObject> digits)
     {
         return string.Concat(digits.Where(d => d.activeSelf).Select(d => Array.IndexOf(bar.numberSprite, d.GetComponent<Image>().sprite)));
+    }
+
+    // A finger drags the pages sideways (dx < 0: towards the next page).
+    static void Drag(float dx)
+    {
+        GameObject pages = ((PageGroupMediator)Facade.RetrieveMediator(PageGroupMediator.NAME)).PageGroupView.gameObject;
+        var data = new PointerEventData(EventSystem.current) { delta = new Vector2(dx, 0) };
+        foreach (IBeginDragHandler h in pages.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
+        foreach (IDragHandler h in pages.GetComponents<IDragHandler>()) h.OnDrag(data);
+        foreach (IEndDragHandler h in pages.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);
+        Engine.RunFrames(300);
     }
 
     [Fact]
@@ -72,16 +83,7 @@ public class MainPageTests : AppJobSession
     [Fact]
     public void OtClientGetsFourPagesStartingOnTheGames()
     {
-        MemberRecord staff = Member("ot@example.com", "Staff");
-        Backend.State.MakeOtStaff(staff.m_id, 7);
-        MemberRecord client = Member("client@example.com", "Chan");
-        client.u_type = "ot_member"; client.ref_code = "R001"; client.unit_id = 7;
-        SignIn("ot@example.com");
-        EnterRefNoPageView refNo = Shown<EnterRefNoPageView>();
-        refNo.inputField.text = "R001";
-        Tap(refNo.btnOldUser);
-        Assert.True(Until(() => Facade.HasMediator(PageGroupMediator.NAME)));
-        Engine.RunFrames(300);
+        SignInOtClient();
 
         Assert.Equal(new[] { "遊戲", "紀錄", "訓練", "設定" }, Object.FindObjectsOfType<MenuBarButton>().OrderBy(b => b.i).Select(b => b.title.text));
         Assert.False(Facade.HasMediator(StatPageMediator.NAME));
@@ -108,12 +110,8 @@ public class MainPageTests : AppJobSession
         m.premium_expiry = DateTime.Now.AddDays(30);
         DateTime lastMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 10).AddMonths(-1);
         m.TrainingTargets.Add(Target(m, lastMonth, 2, ("a009_insect", 1f), ("e002_ice", 1f), ("f003_pietmondrianmansion", 1f), (Game, 1f)));
-        foreach (DateTime day in new[] { lastMonth, DateTime.Now.AddDays(-1) })
-            m.Questionnaires.Add(new JObject { ["m_id"] = m.m_id, ["oncreate_datetime"] = day.ToString("yyyy-MM-dd"), ["questions"] = new JArray(
-                new JObject { ["question"] = "你現在的心情如何？", ["choices"] = new JArray(PublicString.EmotionString), ["response"] = "normal" },
-                new JObject { ["question"] = "你每晚睡多久？(小時)", ["choices"] = new JArray(PublicString.SleepHourString), ["response"] = "7" }) });
-        SignIn();
-        Tap(Shown<WelcomePageView>().btnClose, 300);
+        foreach (DateTime day in new[] { lastMonth, DateTime.Now.AddDays(-1) }) Answered(m, day, "normal", "7");
+        SignIn(closeWelcome: true);
         OpenPage(MenuBarButtonType.record);
 
         RecordPageView page = Shown<RecordPageView>();
@@ -144,8 +142,7 @@ public class MainPageTests : AppJobSession
     public void RecordAndPerformanceDetailsAreLockedWithoutProTime()
     {
         TrainedYesterday();
-        SignIn();
-        Tap(Shown<WelcomePageView>().btnClose, 300);
+        SignIn(closeWelcome: true);
 
         OpenPage(MenuBarButtonType.record);
         RecordPageView record = Shown<RecordPageView>();
@@ -172,8 +169,7 @@ public class MainPageTests : AppJobSession
         DateTime yesterday = DateTime.Now.AddDays(-1);
         foreach (var (game, level) in new[] { (Game, 27), ("a009_insect", 9), ("e002_ice", 6), ("f003_pietmondrianmansion", 3) })
             m.GameRecords.Add(Record(m, game, yesterday, level));
-        SignIn();
-        Tap(Shown<WelcomePageView>().btnClose, 300);
+        SignIn(closeWelcome: true);
         OpenPage(MenuBarButtonType.preformance);
 
         StatPageView page = Shown<StatPageView>();
@@ -191,12 +187,11 @@ public class MainPageTests : AppJobSession
     public void LeaderboardListsTheMembersByMviWithTheirPhotos()
     {
         MemberRecord ann = TrainedYesterday(6);
-        MemberRecord bob = Member("bob@example.com", "Bob");
+        MemberRecord bob = Member("bob@example.com", name: "Bob");
         bob.GameRecords.Add(Record(bob, "a009_insect", DateTime.Now.AddDays(-1), 15));
         byte[] photo = new Texture2D(2, 2).EncodeToPNG();
         bob.Photo = photo; bob.PhotoHash = "bob1";
-        SignIn();
-        Tap(Shown<WelcomePageView>().btnClose, 300);
+        SignIn(closeWelcome: true);
 
         Tap(Shown<UserInfomationView>().rankingBtn, 300);
         LeaderBoardView board = Shown<LeaderBoardView>();
@@ -216,8 +211,7 @@ public class MainPageTests : AppJobSession
     public void IdleMainPageSyncsWithTheServer()
     {
         MemberRecord m = TrainedYesterday(6);
-        SignIn();
-        Tap(Shown<WelcomePageView>().btnClose, 300);
+        SignIn(closeWelcome: true);
         Assert.DoesNotContain(m.TrainingTargets, t => (string)t["start_date"] == DateTime.Now.ToString("yyyy-MM-dd"));
         m.GameRecords.Add(Record(m, "v001_pairing", DateTime.Now.AddDays(-1), 30));
         m.Versions["statistics"]++;
@@ -236,8 +230,7 @@ public class MainPageTests : AppJobSession
     {
         TrainedYesterday();
         Backend.State.SetClock(DateTime.Now.Date.AddDays(1).AddSeconds(-3));
-        SignIn();
-        Tap(Shown<WelcomePageView>().btnClose, 300);
+        SignIn(closeWelcome: true);
         DayOfWeek today = DateTime.Now.DayOfWeek;
         Assert.Equal(PublicString.ChineseDay[(int)today], Shown<UserInfomationView>().sevenDayProgressIcons[6].txtDay.text);
 

@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 
 // Issue 8: the profile photo (A24), display name (A25), personal profile (A26), e-mail and phone (A27), Facebook (A28)
 // and password (A29), from the account page.
-public class ProfileTests : AccountSession
+public class ProfileTests : AppSession
 {
     static Color32[] Frame(int w, int h, Color32 c) { return Enumerable.Repeat(c, w * h).ToArray(); }
 
@@ -25,7 +25,7 @@ public class ProfileTests : AccountSession
     [Fact]
     public void TakenPhotoIsUploadedAndDeleted()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         Sprite noPhoto = page.icon.sprite;
         Color32 red = new Color32(200, 40, 40, 255);
         Engine.SetCameraFrame(Frame(640, 480, red), 640, 480);
@@ -39,7 +39,7 @@ public class ProfileTests : AccountSession
 
         Assert.False(Facade.HasMediator(CameraPageMediator.NAME));
         Texture2D uploaded = new Texture2D(2, 2);
-        uploaded.LoadImage(Member.Photo);
+        uploaded.LoadImage(Account.Photo);
         Assert.Equal(480, uploaded.width);
         Assert.Equal((Color)red, uploaded.GetPixel(240, 240));
         Assert.NotSame(noPhoto, page.icon.sprite);
@@ -51,7 +51,7 @@ public class ProfileTests : AccountSession
         Press("是");
         UntilLoaded();
 
-        Assert.Null(Member.Photo);
+        Assert.Null(Account.Photo);
         Assert.Same(noPhoto, page.icon.sprite);
         Assert.Empty(Engine.Exceptions);
     }
@@ -61,7 +61,7 @@ public class ProfileTests : AccountSession
     [Fact]
     public void PickedPhotoIsUploaded()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         Texture2D picture = new Texture2D(300, 200);
         picture.SetPixels(Enumerable.Repeat((Color)new Color32(40, 200, 40, 255), 300 * 200).ToArray());
         string path = Path.Combine(Application.persistentDataPath, "picked.png");
@@ -77,7 +77,7 @@ public class ProfileTests : AccountSession
         UntilLoaded();
 
         Texture2D uploaded = new Texture2D(2, 2);
-        uploaded.LoadImage(Member.Photo);
+        uploaded.LoadImage(Account.Photo);
         Assert.Equal(200, uploaded.width);
         Assert.Equal(200, uploaded.height);
         Assert.Equal(200, page.icon.sprite.texture.width);
@@ -87,17 +87,16 @@ public class ProfileTests : AccountSession
     [Fact]
     public void DisplayNameIsChanged()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         page.btnEditDisplayName.onClick.Invoke();
-        Assert.True(Until(() => Object.FindObjectOfType<EditNameView>() != null));
-        EditNameView edit = Object.FindObjectOfType<EditNameView>();
+        EditNameView edit = WaitFor<EditNameView>();
         Assert.Equal("Ann", edit.inputField.text);
         edit.inputField.text = "Annie";
         edit.btnComfirm.onClick.Invoke();
         UntilLoaded();
 
         Assert.Equal("我們已成功更新你的顯示名稱", BoxText());
-        Assert.Equal("Annie", Member.name_display);
+        Assert.Equal("Annie", Account.name_display);
         Assert.Equal("Annie", Data.GetMember().name_display);
         Assert.Equal("Annie", page.txtDisplayName.text);
         Assert.False(Facade.HasMediator(EditNameMediator.NAME));
@@ -107,11 +106,9 @@ public class ProfileTests : AccountSession
     [Fact]
     public void ProfileIsEdited()
     {
-        AcountView page = SignIn();
-        page.btnProfile.onClick.Invoke();
-        Engine.RunFrames(60);
-        page.profileView.btnEditInfo.onClick.Invoke();
-        Engine.RunFrames(60);
+        AcountView page = SignInToAccountPage();
+        Tap(page.btnProfile, 60);
+        Tap(page.profileView.btnEditInfo, 60);
         EditProfileView edit = page.editProfileView;
         Assert.Equal("Lee", edit.lastNameField.text);
         edit.lastNameField.text = "Wong";
@@ -124,7 +121,7 @@ public class ProfileTests : AccountSession
         UntilLoaded();
 
         Assert.Equal("我們已成功更新你的個人資料", BoxText());
-        Assert.Equal(("Wong", "M", new DateTime(1948, 1, 1), 14), (Member.lastname, Member.gender, Member.birthdate.Value, Member.el_id.Value));
+        Assert.Equal(("Wong", "M", new DateTime(1948, 1, 1), 14), (Account.lastname, Account.gender, Account.birthdate.Value, Account.el_id.Value));
         Assert.Equal("Wong Ann", page.profileView.txtName.text);
         Assert.Equal("男", page.profileView.txtGender.text);
         Assert.Equal("1948年1月1日", page.profileView.txtBirthday.text);
@@ -136,10 +133,8 @@ public class ProfileTests : AccountSession
     // Profile page -> mobile -> the verify view: a phone number, then the code the server sent to it.
     static VerifyComponent RequestPhone(AcountView page, string phone)
     {
-        page.btnProfile.onClick.Invoke();
-        Engine.RunFrames(60);
-        page.profileView.btnMobile.onClick.Invoke();
-        Engine.RunFrames(60);
+        Tap(page.btnProfile, 60);
+        Tap(page.profileView.btnMobile, 60);
         VerifyComponent verify = page.verifyView.verifyComponent;
         Assert.Equal("新增手機號碼", verify.title.text);
         verify.inputField.text = phone;
@@ -151,7 +146,7 @@ public class ProfileTests : AccountSession
     [Fact]
     public void AddedPhoneIsVerified()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         VerifyComponent verify = RequestPhone(page, "91234567");
         Assert.Equal("我們已發送認證碼至你的手機短訊", BoxText());
         Press("確定");
@@ -163,7 +158,7 @@ public class ProfileTests : AccountSession
         UntilLoaded();
 
         Assert.Equal("你的手機號碼已成功連結智活無限。", BoxText());
-        Assert.Equal("91234567", Member.phone_mobile);
+        Assert.Equal("91234567", Account.phone_mobile);
         Assert.Equal("91234567", Data.GetMember().phone_mobile);
         Assert.Equal("91234567", page.profileView.txtMobile.text);
         Assert.False(page.profileView.mobileIsVerified.activeSelf);
@@ -175,11 +170,11 @@ public class ProfileTests : AccountSession
     public void PhoneRefusalsAndRemoval()
     {
         Backend.State.AddMember(phone: "98765432");
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         RequestPhone(page, "98765432");
         Assert.Equal("手機號碼 已被使用。", BoxText());
         Press("確定");
-        Assert.Null(Member.phone_mobile);
+        Assert.Null(Account.phone_mobile);
 
         VerifyComponent verify = RequestPhone(page, "91234567");
         Press("確定");
@@ -189,10 +184,9 @@ public class ProfileTests : AccountSession
         UntilLoaded();
         Assert.Equal("認證碼錯誤。", BoxText());
         Press("確定");
-        Assert.Null(Member.phone_mobile);
+        Assert.Null(Account.phone_mobile);
 
-        page.profileView.btnMobile.onClick.Invoke();
-        Engine.RunFrames(60);
+        Tap(page.profileView.btnMobile, 60);
         Assert.Equal("驗證手機號碼", verify.title.text);
         verify.removeButton.onClick.Invoke();
         Assert.Contains("91234567", BoxText());
@@ -209,20 +203,15 @@ public class ProfileTests : AccountSession
     [Fact]
     public void FacebookIsConnected()
     {
-        AcountView page = SignIn();
-        page.btnProfile.onClick.Invoke();
-        Engine.RunFrames(60);
+        AcountView page = SignInToAccountPage();
+        Tap(page.btnProfile, 60);
         Assert.True(page.profileView.fbNotConnected.activeSelf);
         Facebook.Unity.FacebookStandIn.SignIn("fb-ann", "Ann Lee", "Ann", "Lee");
-        try
-        {
-            page.profileView.btnConnectFB.onClick.Invoke();
-            UntilLoaded();
-        }
-        finally { Facebook.Unity.FacebookStandIn.SignOut(); }
+        page.profileView.btnConnectFB.onClick.Invoke();
+        UntilLoaded();
 
         Assert.Equal("你的Facebook已成功連結智活無限。", BoxText());
-        Assert.Equal("fb-ann", Member.fbid);
+        Assert.Equal("fb-ann", Account.fbid);
         Assert.Equal("fb-ann", Data.GetMember().fbid);
         Assert.True(page.profileView.fbConnected.activeSelf);
         Assert.False(page.profileView.fbNotConnected.activeSelf);
@@ -232,10 +221,8 @@ public class ProfileTests : AccountSession
     // Settings -> edit password: a new password (6 to 20 characters, typed twice) replaces the old one on the server.
     static UpdatePassswordView PasswordPage(AcountView page)
     {
-        page.btnSetting.onClick.Invoke();
-        Engine.RunFrames(60);
-        page.settingView.btnEditPassword.onClick.Invoke();
-        Engine.RunFrames(60);
+        Tap(page.btnSetting, 60);
+        Tap(page.settingView.btnEditPassword, 60);
         return page.updatePassswordView;
     }
 
@@ -243,21 +230,20 @@ public class ProfileTests : AccountSession
     {
         view.newPasswordField.text = password;
         view.newPasswordConfirmField.text = confirm;
-        view.changeButton.onClick.Invoke();
-        Engine.RunFrames(30);
+        Tap(view.changeButton, 30);
     }
 
     [Fact]
     public void PasswordIsChanged()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         UpdatePassswordView view = PasswordPage(page);
         ChangePassword(view, "newpass77", "newpass77");
         UntilLoaded();
 
         Assert.Equal("我們已成功更新你的密碼。", BoxText());
-        Assert.Equal(PelraVio.Sec.GetHashString("newpass77"), Member.password);
-        Assert.Equal(Member.password, Data.GetMember().password);
+        Assert.Equal(PelraVio.Sec.GetHashString("newpass77"), Account.password);
+        Assert.Equal(Account.password, Data.GetMember().password);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -265,8 +251,8 @@ public class ProfileTests : AccountSession
     [Fact]
     public void PasswordChecks()
     {
-        AcountView page = SignIn();
-        string old = Member.password;
+        AcountView page = SignInToAccountPage();
+        string old = Account.password;
         UpdatePassswordView view = PasswordPage(page);
         ChangePassword(view, "", "");
         Assert.Equal("請先輸入及確認新密碼", BoxText());
@@ -277,21 +263,18 @@ public class ProfileTests : AccountSession
         ChangePassword(view, "newpass77", "newpass78");
         Assert.Equal("密碼與確認密碼不相符", BoxText());
         Press("重試");
-        Assert.Equal(old, Member.password);
+        Assert.Equal(old, Account.password);
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
     public void PasswordNeedsALinkedEmailOrPhone()
     {
-        AcountView page;
-        try { page = SignIn(fbid: "fb-ann"); }
-        finally { Facebook.Unity.FacebookStandIn.SignOut(); }
-        while (BoxText() != null) Press(Box().GetComponentsInChildren<PopUpButton>().First().text.text);
-        page.btnSetting.onClick.Invoke();
-        Engine.RunFrames(60);
-        page.settingView.btnEditPassword.onClick.Invoke();
-        Engine.RunFrames(60);
+        Account = Member(null, fbid: "fb-ann");
+        SignInWithFacebook("fb-ann");
+        AcountView page = AccountPage();
+        while (Box() != null) Press(Box().GetComponentsInChildren<PopUpButton>().First().text.text);
+        PasswordPage(page);
         Assert.Equal("請先同步手機﹑電郵。", BoxText());
         Assert.Equal(0f, page.updatePassswordView.rootCanvasGroup.alpha);
         Assert.Empty(Engine.Exceptions);

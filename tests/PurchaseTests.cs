@@ -1,37 +1,35 @@
 using System;
 using System.Linq;
 using StandIn;
-using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 using Object = UnityEngine.Object;
 
 // Issue 8: buying the pro version (A21), restoring purchases (A22), redeeming a gift card (A23), from the account page.
-public class PurchaseTests : AccountSession
+public class PurchaseTests : AppSession
 {
     // Account page "buy" -> the purchase box -> a subscription button; waits for the loading page to close.
     static void Buy(AcountView page, Func<PurchaseBoxView, IAPButton> product)
     {
         page.btnPurchase.onClick.Invoke();
-        Assert.True(Until(() => Object.FindObjectsOfType<PurchaseBoxView>().Any(b => b.gameObject.activeInHierarchy)));
-        product(Object.FindObjectsOfType<PurchaseBoxView>().Last(b => b.gameObject.activeInHierarchy)).button.onClick.Invoke();
+        product(WaitFor<PurchaseBoxView>()).button.onClick.Invoke();
         UntilLoaded();
     }
 
     [Fact]
     public void ConfirmedPurchaseExtendsProTime()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         Assert.False(Data.IsInPremiumExpiry);
         StoreStandIn.ConfirmNextPurchase();
         Buy(page, box => box.sixMonthButton);
 
         PurchaseSuccessPopUpView success = Object.FindObjectOfType<PurchaseSuccessPopUpView>();
-        Assert.NotNull(Member.premium_expiry);
-        Assert.InRange(Member.premium_expiry.Value, DateTime.Now.AddMonths(6).AddMinutes(-1), DateTime.Now.AddMonths(6));
-        DateTime shown = Member.premium_expiry.Value.AddHours(8);
+        Assert.NotNull(Account.premium_expiry);
+        Assert.InRange(Account.premium_expiry.Value, DateTime.Now.AddMonths(6).AddMinutes(-1), DateTime.Now.AddMonths(6));
+        DateTime shown = Account.premium_expiry.Value.AddHours(8);
         Assert.Equal(string.Format("有效期將由即日起至{0}年{1}月{2}日。", shown.Year, shown.Month, shown.Day), success.txtContent.text);
-        Assert.Equal(Member.premium_expiry, Data.GetMember().premium_expiry);
+        Assert.Equal(Account.premium_expiry, Data.GetMember().premium_expiry);
         Assert.True(Data.IsInPremiumExpiry);
         Assert.Equal("專業版會員", page.txtUserType.text);
         Assert.Empty(Data.GetMemberCard().transactionReceipt);
@@ -42,16 +40,27 @@ public class PurchaseTests : AccountSession
     [Fact]
     public void UnpaidPurchaseFails()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         Buy(page, box => box.monthButton);
 
         Assert.Null(Object.FindObjectOfType<PurchaseSuccessPopUpView>());
         Assert.DoesNotContain(Object.FindObjectsOfType<PurchaseBoxView>(), b => b.gameObject.activeInHierarchy);
-        Assert.Null(Member.premium_expiry);
-        Assert.Empty(Member.Receipts);
+        Assert.Null(Account.premium_expiry);
+        Assert.Empty(Account.Receipts);
         Assert.False(Data.IsInPremiumExpiry);
         Assert.Equal("一般會員", page.txtUserType.text);
         Assert.Empty(Engine.Exceptions);
+    }
+
+    // A purchase the store confirms while the server is down for maintenance: the error box, closed; the server back.
+    void BuyWhileServerIsDown(AcountView page, Func<PurchaseBoxView, IAPButton> product)
+    {
+        Backend.State.SetMaintenance(true);
+        StoreStandIn.ConfirmNextPurchase();
+        Buy(page, product);
+        Assert.Equal("發生錯誤，請重新嘗試。", BoxText());
+        Press("確認");
+        Backend.State.SetMaintenance(false);
     }
 
     // A purchase the store confirmed but the server did not count (it was down for maintenance): the restore button
@@ -60,23 +69,40 @@ public class PurchaseTests : AccountSession
     [Fact]
     public void RestoreCountsAPurchaseTheServerMissed()
     {
-        AcountView page = SignIn();
-        Backend.State.SetMaintenance(true);
-        StoreStandIn.ConfirmNextPurchase();
-        Buy(page, box => box.monthButton);
-        Assert.Equal("發生錯誤，請重新嘗試。", BoxText());
-        Press("確認");
-        Assert.Null(Member.premium_expiry);
+        AcountView page = SignInToAccountPage();
+        BuyWhileServerIsDown(page, box => box.monthButton);
+        Assert.Null(Account.premium_expiry);
         Assert.Equal("一般會員", page.txtUserType.text);
 
-        Backend.State.SetMaintenance(false);
         page.OnClickRestorePurchase();
         UntilLoaded();
 
-        Assert.NotNull(Member.premium_expiry);
-        Assert.True(Member.premium_expiry.Value > DateTime.Now.AddMonths(1).AddMinutes(-1));   // and the store's earlier purchases
-        Assert.Equal(Member.premium_expiry, Data.GetMember().premium_expiry);
+        Assert.NotNull(Account.premium_expiry);
+        Assert.True(Account.premium_expiry.Value > DateTime.Now.AddMonths(1).AddMinutes(-1));   // and the store's earlier purchases
+        Assert.Equal(Account.premium_expiry, Data.GetMember().premium_expiry);
         Assert.Equal("專業版會員", page.txtUserType.text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // A22 offline: two purchases the server missed; the device goes offline while the restore sends the first receipt.
+    // The second is passed over offline, the restore ends and the loading page closes; offline, the sync that would
+    // bring the account back fails and the page stays as it was.
+    [Fact]
+    public void RestoreEndsWhenTheDeviceGoesOffline()
+    {
+        AcountView page = SignInToAccountPage();
+        BuyWhileServerIsDown(page, box => box.monthButton);
+        BuyWhileServerIsDown(page, box => box.sixMonthButton);
+
+        page.OnClickRestorePurchase();
+        Engine.Offline = true;
+        UntilLoaded();
+
+        Assert.Single(Account.Receipts);
+        Assert.Null(Box());
+        Assert.False(Data.IsInPremiumExpiry);
+        Assert.Equal("一般會員", page.txtUserType.text);
+
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -92,18 +118,18 @@ public class PurchaseTests : AccountSession
     [Fact]
     public void GiftCardExtendsProTime()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         Backend.State.RegisterGiftCode("GIFT-30", 30, "專業版 30 日", "88");
         ScanGiftCard(page, "GIFT-30");
 
         QRUpgradePopUpView lookUp = Object.FindObjectsOfType<QRUpgradePopUpView>().Single(v => v.gameObject.activeInHierarchy);
         Assert.Equal("專業版 30 日", lookUp.association.text);
         Assert.Equal("HKD $88", lookUp.price.text);
-        Assert.Null(Member.premium_expiry);
+        Assert.Null(Account.premium_expiry);
         lookUp.btnConfirm.onClick.Invoke();
-        Assert.True(Until(() => BoxText() != null && BoxText().StartsWith("會籍已延長到")));
+        Assert.True(Until(() => Box() != null && Box().txtMessage.text.StartsWith("會籍已延長到")));
 
-        DateTime expiry = Member.premium_expiry.Value;
+        DateTime expiry = Account.premium_expiry.Value;
         Assert.InRange(expiry, DateTime.Now.AddDays(30).AddMinutes(-1), DateTime.Now.AddDays(30));
         Assert.Equal(string.Format("會籍已延長到：\n{0}年{1}月{2}日", expiry.Year, expiry.Month, expiry.Day), BoxText());
         Assert.True(Data.IsInPremiumExpiry);
@@ -115,17 +141,17 @@ public class PurchaseTests : AccountSession
     [Fact]
     public void GiftCardLookUpRefusals()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         ScanGiftCard(page, "NO-SUCH-CARD");
         Assert.Equal("QR code已被使用或不存在，\n請嘗試另一組條碼。", BoxText());
         Press("確認");
 
-        Backend.State.RegisterLoginCode("LOGIN-1", Member.m_id);
+        Backend.State.RegisterLoginCode("LOGIN-1", Account.m_id);
         ScanGiftCard(page, "LOGIN-1");
         Assert.Equal("QR code為登入用途，此處無法使用。", BoxText());
 
         Assert.DoesNotContain(Object.FindObjectsOfType<QRUpgradePopUpView>(), v => v.gameObject.activeInHierarchy);
-        Assert.Null(Member.premium_expiry);
+        Assert.Null(Account.premium_expiry);
         Assert.Equal("一般會員", page.txtUserType.text);
         Assert.Empty(Engine.Exceptions);
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using PelraVio;
 using StandIn;
@@ -10,39 +9,22 @@ using Xunit;
 
 // The app's requests (Server.cs) as its DataProxy makes them, answered by the backend stand-in: a reply fills the app's
 // data, and a failed request (error reply, no answer, timeout) takes the app's error path.
-public class ServerTests : IDisposable
+public class ServerTests : AppSession
 {
-    readonly BackendServer backend = AppHost.StartBackend();
-    readonly DataProxy proxy;
-
     // A freshly installed app, started up to its first screen (the init page: no saved account).
-    public ServerTests()
-    {
-        foreach (string path in Directory.GetFileSystemEntries(Application.persistentDataPath))
-            if (Directory.Exists(path)) Directory.Delete(path, true); else File.Delete(path);
-        Engine.Reset();
-        AppHost.Register();
-        AppHost.Start();
-        Assert.True(Engine.RunUntil(() => AppHost.FirstScreen() != null));
-        proxy = (DataProxy)AppFacade.Instance.RetrieveProxy(DataProxy.NAME);
-    }
-
-    public void Dispose() { backend.Stop(); }
+    public ServerTests() { StartApp(); }
 
     // The login page's sign-in (LoginCommand): the error the app is handed, "" when it gets none, null on success.
     string Login(string name, string password)
     {
         bool done = false;
         string error = null;
-        proxy.LoginPageLogin(() => done = true, e => { error = e ?? ""; done = true; }, name, Sec.GetHashString(password));
+        Data.LoginPageLogin(() => done = true, e => { error = e ?? ""; done = true; }, name, Sec.GetHashString(password));
         Assert.True(Engine.RunUntil(() => done), string.Join("\n", Engine.Exceptions));
         return error;
     }
 
-    MemberRecord Amy()
-    {
-        return backend.State.AddMember(email: "amy@mail.example", password: "secret1", nameDisplay: "Amy");
-    }
+    MemberRecord Amy() => Backend.State.AddMember(email: "amy@mail.example", password: "secret1", nameDisplay: "Amy");
 
     static TrainingGameRecord Record(string game, int endLevel)
     {
@@ -57,11 +39,11 @@ public class ServerTests : IDisposable
 
         Assert.Null(Login("amy@mail.example", "secret1"));
 
-        Assert.Equal(amy.m_id, proxy.GetMember().m_id);
-        Assert.Equal("Amy", proxy.GetMember().name_display);
-        Assert.Equal("member", proxy.GetMember().u_type);
-        Assert.Equal(amy.password, proxy.GetMember().password);
-        Assert.False(proxy.IsInPremiumExpiry);
+        Assert.Equal(amy.m_id, Data.GetMember().m_id);
+        Assert.Equal("Amy", Data.GetMember().name_display);
+        Assert.Equal("member", Data.GetMember().u_type);
+        Assert.Equal(amy.password, Data.GetMember().password);
+        Assert.False(Data.IsInPremiumExpiry);
         Assert.NotNull(amy.lastlogin_datetime);
     }
 
@@ -71,17 +53,17 @@ public class ServerTests : IDisposable
         Amy();
 
         Assert.Equal("member_not_found", Login("amy@mail.example", "secret2"));
-        Assert.Null(proxy.gameData);
+        Assert.Null(Data.gameData);
     }
 
     [Fact]
     public void NoAnswerTakesTheErrorPath()
     {
         Amy();
-        backend.Stop();
+        Backend.Stop();
 
         Assert.Equal("", Login("amy@mail.example", "secret1"));
-        Assert.Null(proxy.gameData);
+        Assert.Null(Data.gameData);
     }
 
     // A record whose upload timed out stays pending on the device, and the next upload takes it.
@@ -93,18 +75,18 @@ public class ServerTests : IDisposable
         bool timedOut = false;
         Application.logMessageReceived += (message, stack, type) => timedOut |= message.Contains("timeout");
 
-        backend.State.SetUnresponsive(true);
-        proxy.OnRecordReady(Record("m006_memorycard", 7));
+        Backend.State.SetUnresponsive(true);
+        Data.OnRecordReady(Record("m006_memorycard", 7));
         Assert.True(Engine.RunUntil(() => timedOut));
 
-        Assert.False(proxy.hadGameRecordUpload);
-        Assert.Single(proxy.GetNonUploadTrainingGameRecord("m006_memorycard"));
-        backend.State.SetUnresponsive(false);
+        Assert.False(Data.hadGameRecordUpload);
+        Assert.Single(Data.GetNonUploadTrainingGameRecord("m006_memorycard"));
+        Backend.State.SetUnresponsive(false);
 
-        proxy.OnRecordReady(Record("v001_pairing", 4));
-        Assert.True(Engine.RunUntil(() => proxy.hadGameRecordUpload));
-        Assert.Empty(proxy.GetNonUploadTrainingGameRecord("m006_memorycard"));
-        Assert.Equal(7, proxy.GetLastTrainingGameRecord("m006_memorycard").end_level);
+        Data.OnRecordReady(Record("v001_pairing", 4));
+        Assert.True(Engine.RunUntil(() => Data.hadGameRecordUpload));
+        Assert.Empty(Data.GetNonUploadTrainingGameRecord("m006_memorycard"));
+        Assert.Equal(7, Data.GetLastTrainingGameRecord("m006_memorycard").end_level);
         Assert.Equal(new[] { "m006_memorycard", "v001_pairing" }, amy.GameRecords.Select(r => (string)r["t_name"]).OrderBy(n => n));
     }
 
@@ -114,7 +96,7 @@ public class ServerTests : IDisposable
     {
         MemberRecord amy = Amy();
         Assert.Null(Login("amy@mail.example", "secret1"));
-        Assert.Null(proxy.GetLastTrainingGameRecord("m006_memorycard"));
+        Assert.Null(Data.GetLastTrainingGameRecord("m006_memorycard"));
         NewSaveUploadServerDatas other = new NewSaveUploadServerDatas();
         TrainingGameRecord played = Record("m006_memorycard", 9);
         played.m_id = amy.m_id;
@@ -124,9 +106,9 @@ public class ServerTests : IDisposable
         Assert.True(Engine.RunUntil(() => reply != null));
 
         bool synced = false;
-        proxy.RegularUpdate(() => synced = true);
+        Data.RegularUpdate(() => synced = true);
         Assert.True(Engine.RunUntil(() => synced));
 
-        Assert.Equal(9, proxy.GetLastTrainingGameRecord("m006_memorycard").end_level);
+        Assert.Equal(9, Data.GetLastTrainingGameRecord("m006_memorycard").end_level);
     }
 }

@@ -8,12 +8,11 @@ using Object = UnityEngine.Object;
 
 // Issue 8: training reminders (A31), sound effects (A32), game settings of an OT client (A33), and the FAQ, terms,
 // privacy, about, web site and support e-mail (A34), from the account page's settings.
-public class SettingsTests : AccountSession
+public class SettingsTests : AppSession
 {
     static SettingView Settings(AcountView page)
     {
-        page.btnSetting.onClick.Invoke();
-        Engine.RunFrames(60);
+        Tap(page.btnSetting, 60);
         return page.settingView;
     }
 
@@ -22,7 +21,7 @@ public class SettingsTests : AccountSession
     [Fact]
     public void RemindersAreScheduled()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         Settings(page).btnNotice.onClick.Invoke();
         Engine.RunFrames(60);
         NotificationView notice = page.notificationView;
@@ -33,8 +32,8 @@ public class SettingsTests : AccountSession
         UntilLoaded();
 
         Assert.Equal("已成功變更訓練提醒設定。", BoxText());
-        Assert.Equal("0101000", (string)Member.NotiSetting["days"]);
-        Assert.Equal("08:00", (string)Member.NotiSetting["time"]);
+        Assert.Equal("0101000", (string)Account.NotiSetting["days"]);
+        Assert.Equal("08:00", (string)Account.NotiSetting["time"]);
         Assert.Equal("0101000", Data.GetNotificationSetting().days);
 
         NotificationManager.Calls.Clear();
@@ -54,7 +53,7 @@ public class SettingsTests : AccountSession
     [Fact]
     public void SoundEffectsSwitch()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         SwitchButton sound = Settings(page).btnSound;
         Assert.True(sound.isOn);
         sound._button.onClick.Invoke();
@@ -71,22 +70,21 @@ public class SettingsTests : AccountSession
     [Fact]
     public void OtClientGameSettingsAreChanged()
     {
-        AcountView page = SignInOtClient();
+        Account = SignInOtClient();
+        AcountView page = AccountPage();
         Assert.True(page.gameSettingZone.activeSelf);
-        page.btnGameSetting.onClick.Invoke();
-        Engine.RunFrames(60);
+        Tap(page.btnGameSetting, 60);
         GameSettingView setting = page.gameSettingView;
         setting.gameLevelButton.First(b => b.elementIndex == (int)PublicEnum.GameDefaltLevelType.high).button.onClick.Invoke();
         Assert.True(setting.switchButton.isOn);
         setting.switchButton._button.onClick.Invoke();
-        setting.btnComfirm.onClick.Invoke();
-        Engine.RunFrames(30);
-        if (BoxText() == "今天的訓練將會重新生成，是否繼續？") Press("是");
+        Tap(setting.btnComfirm, 30);
+        if (Box()?.txtMessage.text == "今天的訓練將會重新生成，是否繼續？") Press("是");
         UntilLoaded();
 
         Assert.Equal("已成功變更遊戲設定。", BoxText());
         Assert.Equal((30, 0), (Data.GetGameSetting().defaultLevel, Data.GetGameSetting().isLangGameOn));
-        Assert.Equal((30, 0), (Member.default_level, Member.language_on));
+        Assert.Equal((30, 0), (Account.default_level, Account.language_on));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -95,28 +93,23 @@ public class SettingsTests : AccountSession
     [Fact]
     public void InformationPagesAndLinks()
     {
-        AcountView page = SignIn();
+        AcountView page = SignInToAccountPage();
         SettingView settings = Settings(page);
         foreach (var (button, view) in new (UnityEngine.UI.Button, SettingBaseView)[]
             { (settings.btnFAQ, page.problemPageView), (settings.btnTerms, page.termsView), (settings.btnAboutus, page.aboutUsView) })
         {
-            button.onClick.Invoke();
-            Engine.RunFrames(90);
+            Tap(button, 90);
             Assert.Equal(1f, view.rootCanvasGroup.alpha);
-            view.backButton.onClick.Invoke();
-            Engine.RunFrames(90);
+            Tap(view.backButton, 90);
             Assert.Equal(0f, view.rootCanvasGroup.alpha);
         }
-        settings.btnTerms.onClick.Invoke();
-        Engine.RunFrames(90);
-        page.termsView.privacyButton.onClick.Invoke();
-        Engine.RunFrames(90);
+        Tap(settings.btnTerms, 90);
+        Tap(page.termsView.privacyButton, 90);
         Assert.Equal(1f, page.privacyView.rootCanvasGroup.alpha);
 
         settings.btnWebsite.onClick.Invoke();
         settings.btnContactus.onClick.Invoke();
-        page.btnPurchase.onClick.Invoke();
-        Engine.RunFrames(60);
+        Tap(page.btnPurchase, 60);
         PurchaseBoxView box = Object.FindObjectsOfType<PurchaseBoxView>().Last(b => b.gameObject.activeInHierarchy);
         box.btnTeam.onClick.Invoke();
         box.btnPrivacyPolicy.onClick.Invoke();
@@ -124,7 +117,7 @@ public class SettingsTests : AccountSession
         Assert.Equal(4, Engine.OpenedUrls.Count);
         Assert.Equal("http://www.vendor.example", Engine.OpenedUrls[0]);
         Assert.StartsWith("mailto:support@vendor.example?subject=Report%20a%20Problem&body=", Engine.OpenedUrls[1]);
-        Assert.EndsWith("=Member%20ID%20%3A%20%23" + Member.m_id + "%0AMember%20Name%20%3A%20Ann%20Lee", Engine.OpenedUrls[1]);
+        Assert.EndsWith("=Member%20ID%20%3A%20%23" + Account.m_id + "%0AMember%20Name%20%3A%20Ann%20Lee", Engine.OpenedUrls[1]);
         Assert.Equal("http://www.sample-vendor.example/term.html", Engine.OpenedUrls[2]);
         Assert.Equal("http://www.sample-vendor.example/privacy.html", Engine.OpenedUrls[3]);
         Assert.Empty(Engine.Exceptions);

@@ -1,99 +1,21 @@
 using System;
 using System.IO;
 using System.Linq;
-using PureMVC.Interfaces;
 using StandIn;
 using StandIn.Backend;
-using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 // Signing in and reaching an account (issue 6: jobs A1-A10, A35-A37): the app started as the engine runs it, against the
 // backend stand-in, driven through its views' buttons and fields, checked by what the user sees.
-public class SignInTests : IDisposable
+public class SignInTests : AppSession
 {
-    readonly BackendServer backend = AppHost.StartBackend();
-    static IFacade Facade { get { return AppFacade.Instance; } }
-    static DataProxy Proxy { get { return (DataProxy)Facade.RetrieveProxy(DataProxy.NAME); } }
-
-    // A freshly installed app: nothing under persistentDataPath (saves, PlayerPrefs) from earlier tests; nobody signed in
-    // to Facebook on the device.
-    public SignInTests()
-    {
-        foreach (string path in Directory.GetFileSystemEntries(Application.persistentDataPath))
-            if (Directory.Exists(path)) Directory.Delete(path, true); else File.Delete(path);
-        Engine.Reset();
-        Facebook.Unity.FacebookStandIn.SignOut();
-    }
-
-    public void Dispose() { Facebook.Unity.FacebookStandIn.SignOut(); backend.Stop(); }
-
-    static void StartApp()
-    {
-        AppHost.Register();
-        AppHost.Start();
-        Assert.True(Until(() => AppHost.FirstScreen() != null || Box() != null || Shown<MaintenancePopUpView>() != null));
-    }
-
-    static void Restart() { Engine.Reset(); StartApp(); }
-
-    static bool Until(Func<bool> cond) { return Engine.RunUntil(cond, 60 * 60); }
-
-    static bool MainPage() { return Facade.HasMediator(PageGroupMediator.NAME); }
-
-    static T Shown<T>() where T : Component
-    {
-        return Object.FindObjectsOfType<T>().LastOrDefault(v => v.gameObject.activeInHierarchy);
-    }
-
-    static MessageBoxView Box() { return Shown<MessageBoxView>(); }
-
-    // The text of the message box on screen, once one is up.
-    static string BoxText()
-    {
-        Assert.True(Until(() => Box() != null));
-        return Box().txtMessage.text;
-    }
-
-    // Presses the pop-up's button labelled name and lets the pop-up close.
-    static void Press(string name, PopUpBaseView popUp = null)
-    {
-        (popUp ?? Box()).GetComponentsInChildren<PopUpButton>().First(b => b.text.text == name).button.onClick.Invoke();
-        Engine.RunFrames(60);
-    }
-
-    static LoginPageView LoginPage()
-    {
-        Shown<InitPageView>().btnEnter.onClick.Invoke();
-        Assert.True(Until(() => Shown<LoginPageView>() != null));
-        return Shown<LoginPageView>();
-    }
-
-    static void SignIn(BaseLoginView page, string name, string password)
-    {
-        page.username.text = name;
-        page.password.text = password;
-        page.loginButton.onClick.Invoke();
-    }
-
-    // An account that has agreed to the terms and has a full profile (no pop-ups at sign-in).
-    MemberRecord Member(string email = null, string phone = null, string username = null, string fbid = null)
-    {
-        MemberRecord m = backend.State.AddMember(email, phone, username, "secret123", fbid, "Ann");
-        m.agreed = true; m.firstname = "Ann"; m.lastname = "Lee"; m.gender = "F"; m.birthdate = new DateTime(1950, 1, 1); m.el_id = 1;
-        return m;
-    }
-
     // The login page's QR button, with the camera showing a QR code of text until the scanner closes.
     static void Scan(string text)
     {
-        ZXing.Common.BitMatrix bits = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 200, 200);
-        Color32[] pixels = new Color32[200 * 200];
-        for (int i = 0; i < pixels.Length; i++) pixels[i] = bits[i % 200, i / 200] ? new Color32(0, 0, 0, 255) : new Color32(255, 255, 255, 255);
-        Engine.SetCameraFrame(pixels, 200, 200);
+        ShowQRCode(text);
         Shown<LoginPageView>().qrLoginButton.onClick.Invoke();
-        Assert.True(Until(() => Shown<QRScanView>() != null));
-        Assert.True(Engine.RunUntil(() => { Engine.SetCameraFrame(pixels, 200, 200); System.Threading.Thread.Sleep(1); return Shown<QRScanView>() == null; }, 3000));
+        WaitFor<QRScanView>();
+        Assert.True(Engine.RunUntil(() => { ShowQRCode(text); System.Threading.Thread.Sleep(1); return Shown<QRScanView>() == null; }, 3000));
         Engine.SetCameraFrame(null, 0, 0);
     }
 
@@ -103,17 +25,14 @@ public class SignInTests : IDisposable
     [Fact]
     public void FacebookAccountSignsInAndAgainAtNextStart()
     {
-        MemberRecord m = Member(fbid: "fb55");
-        Facebook.Unity.FacebookStandIn.SignIn("fb55", "Ann Lee", "Ann", "Lee");
-        StartApp();
-        LoginPage().fbLoginButton.onClick.Invoke();
-        Assert.True(Until(MainPage));
+        MemberRecord m = Member(null, fbid: "fb55");
+        SignInWithFacebook("fb55");
 
         Restart();
 
         Assert.Equal("main page", AppHost.FirstScreen());
         Assert.Equal(new[] { "fb", "auto" }, m.LoginRecords.Take(2).Select(r => (string)r["login_mode"]));
-        Assert.Equal(m.m_id, Proxy.GetMember().m_id);
+        Assert.Equal(m.m_id, Data.GetMember().m_id);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -121,7 +40,7 @@ public class SignInTests : IDisposable
     [Fact]
     public void OldSaveIsRestoredAndItsAccountSignedIn()
     {
-        MemberRecord m = Member(email: "ann@example.com");
+        MemberRecord m = Member();
         string save = "{\"currentMember\":{\"member\":{\"m_id\":\"" + m.m_id + "\",\"password\":\"" + m.password + "\"}},"
                     + "\"v001_pairing\":[{\"m_id\":\"" + m.m_id + "\",\"t_name\":\"v001_pairing\",\"marks\":5}]}";
         File.WriteAllBytes(AppConst.SavePath, PelraVio.Sec.encryptToBytes(save));
@@ -139,11 +58,9 @@ public class SignInTests : IDisposable
     [Fact]
     public void MaintenanceOffersOfflineModeToSavedAccount()
     {
-        Member(email: "ann@example.com");
-        StartApp();
-        SignIn(LoginPage(), "ann@example.com", "secret123");
-        Assert.True(Until(MainPage));
-        backend.State.SetMaintenance(true);
+        Member();
+        SignIn();
+        Backend.State.SetMaintenance(true);
 
         Restart();
         Assert.Equal("伺服器維護中，請稍後賞試。", BoxText());
@@ -152,20 +69,20 @@ public class SignInTests : IDisposable
         Press("進入離線模式");
 
         Assert.True(Until(MainPage));
-        Assert.Equal("ann@example.com", Proxy.GetMember().email);
+        Assert.Equal("ann@example.com", Data.GetMember().email);
     }
 
     // Without a save, the maintenance box stays until the retried version check finds the server back.
     [Fact]
     public void MaintenanceBoxStaysUntilServerIsBack()
     {
-        backend.State.SetMaintenance(true);
+        Backend.State.SetMaintenance(true);
         StartApp();
         Engine.RunFrames(60);
         Assert.NotNull(Shown<MaintenancePopUpView>());
         Assert.Null(AppHost.FirstScreen());
 
-        backend.State.SetMaintenance(false);
+        Backend.State.SetMaintenance(false);
 
         Assert.True(Until(() => AppHost.FirstScreen() == "init page"));
         Engine.RunFrames(60);
@@ -177,7 +94,7 @@ public class SignInTests : IDisposable
     [Fact]
     public void ObsoleteVersionSendsToTheStore()
     {
-        backend.State.SetLatestVersion("v99.0");
+        Backend.State.SetLatestVersion("v99.0");
         StartApp();
 
         Assert.Equal("你的應用程式版本需要更新。", BoxText());
@@ -194,18 +111,17 @@ public class SignInTests : IDisposable
     [Fact]
     public void UsernamePageSignsInAfterWrongPassword()
     {
-        MemberRecord m = Member(email: "ann@example.com", username: "annlee1");
+        MemberRecord m = Member(username: "annlee1");
         StartApp();
         LoginPage().loginUsernameButton.onClick.Invoke();
-        Assert.True(Until(() => Shown<OldLoginView>() != null));
-        OldLoginView page = Shown<OldLoginView>();
+        OldLoginView page = WaitFor<OldLoginView>();
 
-        SignIn(page, "annlee1", "secret999");
+        Login(page, "annlee1", "secret999");
         Assert.Equal("找不到此帳戶或密碼不正確，請重新輸入。", BoxText());
         Press("確認");
         Assert.False(MainPage());
 
-        SignIn(page, " AnnLee1 ", "secret123");
+        Login(page, " AnnLee1 ");
         Assert.True(Until(MainPage));
         Assert.Equal("username", (string)m.LoginRecords.Single()["login_mode"]);
         Assert.Empty(Engine.Exceptions);
@@ -225,17 +141,15 @@ public class SignInTests : IDisposable
 
         Facebook.Unity.FacebookStandIn.SignIn("fb77", "Bo Chan", "Bo", "Chan");
         login.fbLoginButton.onClick.Invoke();
-        Assert.True(Until(() => Shown<AgreementView>() != null));
-        Shown<AgreementView>().btnAgree.onClick.Invoke();
+        WaitFor<AgreementView>().btnAgree.onClick.Invoke();
         Assert.StartsWith("恭喜你已註冊成功!", BoxText());
         Press("確認");
-        Assert.True(Until(() => Shown<PresonalInfoView>() != null));
-        Shown<PresonalInfoView>().btnSkip.onClick.Invoke();
+        WaitFor<PresonalInfoView>().btnSkip.onClick.Invoke();
 
         Assert.True(Until(MainPage));
-        MemberRecord m = backend.State.Members.Single();
+        MemberRecord m = Backend.State.Members.Single();
         Assert.Equal(("fb77", "Bo Chan", true), (m.fbid, m.name_display, m.agreed));
-        Assert.Equal(m.m_id, Proxy.GetMember().m_id);
+        Assert.Equal(m.m_id, Data.GetMember().m_id);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -245,11 +159,10 @@ public class SignInTests : IDisposable
     [Fact]
     public void PhoneRegistrationWithCodeSignsIn()
     {
-        Member(phone: "91234567");
+        Member(null, "91234567");
         StartApp();
         LoginPage().registerButton.onClick.Invoke();
-        Assert.True(Until(() => Shown<RegisterView>() != null));
-        RegisterView page = Shown<RegisterView>();
+        RegisterView page = WaitFor<RegisterView>();
         page.usernameInputfield.text = "91234567";
         page.registerNext.onClick.Invoke();
         Assert.Equal("手機號碼 已被使用。", BoxText());
@@ -262,16 +175,16 @@ public class SignInTests : IDisposable
         page.registerButton.onClick.Invoke();
         Assert.Equal("驗證碼錯誤。", BoxText());
         Press("確認");
-        string code = backend.State.LastCodeSentTo("92345678");
+        string code = Backend.State.LastCodeSentTo("92345678");
         page.verifyCode.text = code;
         page.registerButton.onClick.Invoke();
         Assert.Contains(code, BoxText());
         Press("繼續");
 
-        Assert.True(Until(() => Shown<AgreementView>() != null));
-        MemberRecord m = backend.State.Members.Single(x => x.phone_mobile == "92345678");
+        WaitFor<AgreementView>();
+        MemberRecord m = Backend.State.Members.Single(x => x.phone_mobile == "92345678");
         Assert.Equal("phone", (string)m.LoginRecords.Single()["login_mode"]);
-        Assert.Equal(m.m_id, Proxy.GetMember().m_id);
+        Assert.Equal(m.m_id, Data.GetMember().m_id);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -281,8 +194,7 @@ public class SignInTests : IDisposable
     {
         StartApp();
         LoginPage().registerButton.onClick.Invoke();
-        Assert.True(Until(() => Shown<RegisterView>() != null));
-        RegisterView page = Shown<RegisterView>();
+        RegisterView page = WaitFor<RegisterView>();
         page.acTabButton[1].button.onClick.Invoke();
         page.usernameInputfield.text = "dan@example.com";
         page.registerNext.onClick.Invoke();
@@ -293,15 +205,15 @@ public class SignInTests : IDisposable
 
         for (int i = 0; i < 5; i++)   // the backend stand-in's resend limit
         {
-            string before = backend.State.LastCodeSentTo("dan@example.com");
-            backend.State.Verifications.Single().next_resend_datetime = DateTime.Now;
+            string before = Backend.State.LastCodeSentTo("dan@example.com");
+            Backend.State.Verifications.Single().next_resend_datetime = DateTime.Now;
             page.btnResend.onClick.Invoke();
             Assert.Equal("成功重發驗證碼。", BoxText());
             Press("確認");
-            Assert.Equal(i + 1, backend.State.Verifications.Single().resent_count);
-            Assert.NotEqual(before, backend.State.LastCodeSentTo("dan@example.com"));
+            Assert.Equal(i + 1, Backend.State.Verifications.Single().resent_count);
+            Assert.NotEqual(before, Backend.State.LastCodeSentTo("dan@example.com"));
         }
-        backend.State.Verifications.Single().next_resend_datetime = DateTime.Now;
+        Backend.State.Verifications.Single().next_resend_datetime = DateTime.Now;
         page.btnResend.onClick.Invoke();
 
         Assert.True(Until(() => Facade.HasMediator(ResetOverMediator.NAME)));
@@ -314,11 +226,10 @@ public class SignInTests : IDisposable
     [Fact]
     public void ForgottenPasswordIsResetWithCode()
     {
-        MemberRecord m = Member(email: "ann@example.com");
+        MemberRecord m = Member();
         StartApp();
         LoginPage().forgotPasswordButton.onClick.Invoke();
-        Assert.True(Until(() => Shown<ForgetPasswordView>() != null));
-        ForgetPasswordView page = Shown<ForgetPasswordView>();
+        ForgetPasswordView page = WaitFor<ForgetPasswordView>();
         page.user_name.text = "nobody@example.com";
         page.confirm_button.onClick.Invoke();
         Assert.Equal("找不到此帳戶，請重新輸入。", BoxText());
@@ -326,13 +237,12 @@ public class SignInTests : IDisposable
 
         page.user_name.text = "ann@example.com";
         page.confirm_button.onClick.Invoke();
-        Assert.True(Until(() => Shown<RequestResetVerifyView>() != null));
-        RequestResetVerifyView verify = Shown<RequestResetVerifyView>();
+        RequestResetVerifyView verify = WaitFor<RequestResetVerifyView>();
         verify.ver_code.text = "000000";
         verify.verify_btn.onClick.Invoke();
         Assert.Equal("驗證碼錯誤。", BoxText());
         Press("確認");
-        string code = backend.State.LastCodeSentTo("ann@example.com");
+        string code = Backend.State.LastCodeSentTo("ann@example.com");
         verify.ver_code.text = code;
         verify.verify_btn.onClick.Invoke();
         Assert.Contains(code, BoxText());
@@ -351,8 +261,8 @@ public class SignInTests : IDisposable
     [Fact]
     public void LoginQrCodeSignsIn()
     {
-        MemberRecord m = Member(email: "ann@example.com");
-        backend.State.RegisterLoginCode("LOGIN-1", m.m_id);
+        MemberRecord m = Member();
+        Backend.State.RegisterLoginCode("LOGIN-1", m.m_id);
         StartApp();
         LoginPage();
 
@@ -361,7 +271,7 @@ public class SignInTests : IDisposable
         Assert.True(Until(MainPage));
         Engine.RunFrames(60);
         Assert.Equal("qrcode", (string)m.LoginRecords.Single()["login_mode"]);
-        Assert.Equal(m.m_id, Proxy.GetMember().m_id);
+        Assert.Equal(m.m_id, Data.GetMember().m_id);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -369,9 +279,9 @@ public class SignInTests : IDisposable
     [Fact]
     public void QrCodesThatDoNotSignIn()
     {
-        MemberRecord m = Member(email: "ann@example.com");
-        backend.State.RegisterGiftCode("GIFT-1", 30, "1 month", "100");
-        backend.State.RegisterLoginCode("OLD-1", m.m_id, expired: true);
+        MemberRecord m = Member();
+        Backend.State.RegisterGiftCode("GIFT-1", 30, "1 month", "100");
+        Backend.State.RegisterLoginCode("OLD-1", m.m_id, expired: true);
         StartApp();
         LoginPage();
 
@@ -395,12 +305,11 @@ public class SignInTests : IDisposable
         Assert.Empty(Engine.Exceptions);
     }
 
-    // A8: an expired code of an account with no e-mail, phone or Facebook leads to the link page; a verified e-mail signs in.
-    [Fact]
-    public void ExpiredQrCodeLinksAnEmailThenSignsIn()
+    // A8: an expired code of an account with no e-mail, phone or Facebook: two boxes, then the link page; the account.
+    MemberRecord ExpiredQrCodeToLinkPage()
     {
-        MemberRecord m = Member(username: "eddie1");
-        backend.State.RegisterLoginCode("OLD-2", m.m_id, expired: true);
+        MemberRecord m = Member(null, username: "eddie1");
+        Backend.State.RegisterLoginCode("OLD-2", m.m_id, expired: true);
         StartApp();
         LoginPage();
         Scan("<mv>OLD-2</mv>");
@@ -408,21 +317,27 @@ public class SignInTests : IDisposable
         Press("確認");
         Assert.Equal("請以Facebook，電郵或手機方式同步帳戶，然後登入。", BoxText());
         Press("確認");
-        Assert.True(Until(() => Shown<LinkPageView>() != null));
-        Shown<LinkPageView>().btnEmail.onClick.Invoke();
-        Assert.True(Until(() => Shown<LinkVerifyView>() != null));
-        VerifyComponent verify = Shown<LinkVerifyView>().verifyComponent;
+        return m;
+    }
+
+    // A8: from the link page, a verified e-mail signs in.
+    [Fact]
+    public void ExpiredQrCodeLinksAnEmailThenSignsIn()
+    {
+        MemberRecord m = ExpiredQrCodeToLinkPage();
+        WaitFor<LinkPageView>().btnEmail.onClick.Invoke();
+        VerifyComponent verify = WaitFor<LinkVerifyView>().verifyComponent;
         verify.inputField.text = "eddie@example.com";
         verify.confirmButton.onClick.Invoke();
         Assert.Equal("我們已發送認證碼至你的電郵", BoxText());
         Press("確定");
-        verify.inputField.text = backend.State.LastCodeSentTo("eddie@example.com");
+        verify.inputField.text = Backend.State.LastCodeSentTo("eddie@example.com");
         verify.confirmButton.onClick.Invoke();
 
         Assert.Equal("你的電郵地址已成功連結智活無限。", BoxText());
         Assert.True(Until(MainPage));
         Assert.Equal("eddie@example.com", m.email);
-        Assert.Equal("eddie@example.com", Proxy.GetMember().email);
+        Assert.Equal("eddie@example.com", Data.GetMember().email);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -430,22 +345,12 @@ public class SignInTests : IDisposable
     [Fact]
     public void LinkPageBackResetsToLoginPage()
     {
-        MemberRecord m = Member(username: "eddie1");
-        backend.State.RegisterLoginCode("OLD-2", m.m_id, expired: true);
-        StartApp();
-        LoginPage();
-        Scan("<mv>OLD-2</mv>");
-        Assert.StartsWith("您的QR Code已到期", BoxText());
-        Press("確認");
-        BoxText();
-        Press("確認");
-        Assert.True(Until(() => Shown<LinkPageView>() != null));
-
-        Shown<LinkPageView>().btnBack.onClick.Invoke();
+        ExpiredQrCodeToLinkPage();
+        WaitFor<LinkPageView>().btnBack.onClick.Invoke();
 
         Assert.True(Until(() => !Facade.HasMediator(LinkPageMediator.NAME) && Shown<LinkPageView>() == null));
         Assert.True(Facade.HasMediator(LoginMediator.NAME));
-        Assert.Null(Proxy.gameData);
+        Assert.Null(Data.gameData);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -455,17 +360,14 @@ public class SignInTests : IDisposable
     [Fact]
     public void SignInPopUpsComeInTurnOnce()
     {
-        MemberRecord m = backend.State.AddMember(username: "carlwong", password: "secret123");
+        MemberRecord m = Backend.State.AddMember(username: "carlwong", password: "secret123");
         m.premium_expiry = DateTime.Now.AddDays(-3);
         StartApp();
         LoginPage().loginUsernameButton.onClick.Invoke();
-        Assert.True(Until(() => Shown<OldLoginView>() != null));
-        SignIn(Shown<OldLoginView>(), "carlwong", "secret123");
+        Login(WaitFor<OldLoginView>(), "carlwong");
 
-        Assert.True(Until(() => Shown<AgreementView>() != null));
-        Shown<AgreementView>().btnAgree.onClick.Invoke();
-        Assert.True(Until(() => Shown<PresonalInfoView>() != null));
-        PresonalInfoView profile = Shown<PresonalInfoView>();
+        WaitFor<AgreementView>().btnAgree.onClick.Invoke();
+        PresonalInfoView profile = WaitFor<PresonalInfoView>();
         profile.btnConfirm.onClick.Invoke();
         Assert.Equal("請輸入所有資料", BoxText());
         Press("確定");
@@ -492,15 +394,13 @@ public class SignInTests : IDisposable
     [Fact]
     public void DecliningTermsLogsOut()
     {
-        backend.State.AddMember(email: "gus@example.com", password: "secret123");
+        Backend.State.AddMember(email: "gus@example.com", password: "secret123");
         StartApp();
-        SignIn(LoginPage(), "gus@example.com", "secret123");
-        Assert.True(Until(() => Shown<AgreementView>() != null));
-
-        Shown<AgreementView>().btnDisagress.onClick.Invoke();
+        Login(LoginPage(), "gus@example.com");
+        WaitFor<AgreementView>().btnDisagress.onClick.Invoke();
 
         Assert.True(Until(() => AppHost.FirstScreen() == "init page"));
-        Assert.Null(Proxy.gameData);
+        Assert.Null(Data.gameData);
         Restart();
         Assert.Equal("init page", AppHost.FirstScreen());
         Assert.Empty(Engine.Exceptions);
@@ -512,15 +412,12 @@ public class SignInTests : IDisposable
     [Fact]
     public void DemoAccountLogsOutWithItsPassword()
     {
-        MemberRecord m = Member(email: "ann@example.com");
+        MemberRecord m = Member();
         m.is_demo = true;
-        StartApp();
-        SignIn(LoginPage(), "ann@example.com", "secret123");
-        Assert.True(Until(MainPage));
+        SignIn();
 
         Shown<AcountView>().settingView.btnLogout.onClick.Invoke();
-        Assert.True(Until(() => Shown<MessageBoxWithPasswordView>() != null));
-        MessageBoxWithPasswordView box = Shown<MessageBoxWithPasswordView>();
+        MessageBoxWithPasswordView box = WaitFor<MessageBoxWithPasswordView>();
         Assert.Equal("是否確定登出?", box.txtMessage.text);
         box.inputField.text = "secret999";
         Press("是", box);
@@ -542,24 +439,20 @@ public class SignInTests : IDisposable
     [Fact]
     public void OtStaffCreatesSwitchesAndOpensClients()
     {
-        MemberRecord staff = Member(email: "ot@example.com", username: "otstaff1");
-        backend.State.MakeOtStaff(staff.m_id, 7);
+        MemberRecord staff = Member("ot@example.com", username: "otstaff1");
+        Backend.State.MakeOtStaff(staff.m_id, 7);
         StartApp();
-        SignIn(LoginPage(), "ot@example.com", "secret123");
-        Assert.True(Until(() => Shown<EnterRefNoPageView>() != null));
-
-        Shown<EnterRefNoPageView>().btnNewUser.onClick.Invoke();
-        Assert.True(Until(() => Shown<PresonalInfoView>() != null));
-        PresonalInfoView profile = Shown<PresonalInfoView>();
+        Login(LoginPage(), "ot@example.com");
+        WaitFor<EnterRefNoPageView>().btnNewUser.onClick.Invoke();
+        PresonalInfoView profile = WaitFor<PresonalInfoView>();
         profile.firstNameField.text = "Kit"; profile.lastNameField.text = "Lam";
         profile.yearField.text = "1940"; profile.monthField.text = "5"; profile.dayField.text = "6";
         profile.femaleButton.onClick.Invoke();
         profile.educationLeveDropdown.value = 1;
         profile.btnConfirm.onClick.Invoke();
-        Assert.True(Until(() => Shown<EditGameSettingPopUp>() != null));
-        Press("確定", Shown<EditGameSettingPopUp>());
+        Press("確定", WaitFor<EditGameSettingPopUp>());
         Assert.True(Until(MainPage));
-        MemberRecord client = backend.State.Members.Single(x => x.u_type == "ot_member");
+        MemberRecord client = Backend.State.Members.Single(x => x.u_type == "ot_member");
         Assert.Equal((7, "Kit"), (client.unit_id, client.firstname));
         Assert.Contains(client.ref_code, BoxText());
         Press("確定");
@@ -567,8 +460,7 @@ public class SignInTests : IDisposable
         Shown<UserInfomationView>().btnChangeRefNo.onClick.Invoke();
         Assert.Equal("是否確認切換個案並退出至輸入編號頁面？", BoxText());
         Press("是");
-        Assert.True(Until(() => Shown<EnterRefNoPageView>() != null));
-        EnterRefNoPageView page = Shown<EnterRefNoPageView>();
+        EnterRefNoPageView page = WaitFor<EnterRefNoPageView>();
         page.inputField.text = staff.m_id + "-9-9";
         page.btnOldUser.onClick.Invoke();
         Assert.Equal("參考編號錯誤", BoxText());
@@ -577,8 +469,8 @@ public class SignInTests : IDisposable
         page.btnOldUser.onClick.Invoke();
 
         Assert.True(Until(() => MainPage() && !Facade.HasMediator(EnterRefNoPageMediator.NAME)));
-        Assert.Equal(client.m_id, Proxy.GetMember().m_id);
-        Assert.True(Proxy.IsOTMember);
+        Assert.Equal(client.m_id, Data.GetMember().m_id);
+        Assert.True(Data.IsOTMember);
         Assert.Empty(Engine.Exceptions);
     }
 }

@@ -3,29 +3,28 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using StandIn;
 using StandIn.Backend;
-using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 // Today's training on the training page: the questionnaires (A16), the four games chosen for the day, each game's
 // splash and the return to the page, the end and level-up animations and the report (A15, A17) (issue 7).
-public class TrainingTests : AppJobSession
+public class TrainingTests : AppSession
 {
     static TrainingPageView Page { get { return Shown<TrainingPageView>(); } }
 
     // The games on the training page's progress points, in order.
     static TrainingProgressPoint[] Points { get { return Page.progressPointParent.GetComponentsInChildren<TrainingProgressPoint>(); } }
 
-    static m013_clickbyorder.GameGM GM { get { return m013_clickbyorder.GameGM.instance; } }
-
-    static string Today { get { return DateTime.Now.ToString("yyyy-MM-dd"); } }
-
     // Today's questionnaire before training, answered on another device.
-    static void AnsweredToday(MemberRecord m)
+    static void AnsweredToday(MemberRecord m) { Answered(m, DateTime.Now, "happy", "8"); }
+
+    // Answers the questionnaire on screen (each question's choice-th option) and confirms it.
+    static void Answer(int choice)
     {
-        m.Questionnaires.Add(new JObject { ["m_id"] = m.m_id, ["oncreate_datetime"] = Today, ["questions"] = new JArray(
-            new JObject { ["question"] = "你現在的心情如何？", ["choices"] = new JArray(PublicString.EmotionString), ["response"] = "happy" },
-            new JObject { ["question"] = "你每晚睡多久？(小時)", ["choices"] = new JArray(PublicString.SleepHourString), ["response"] = "8" }) });
+        QuestionaireView q = WaitFor<QuestionaireView>(300);
+        Engine.RunFrames(60);
+        foreach (QuestionGroup g in q.GetComponentsInChildren<QuestionGroup>())
+            Tap(g.GetComponentsInChildren<QuestionnaireOption>()[choice].btnAns, 30);
+        Tap(q.btnConfirm, 600);
     }
 
     // The splash of today's current game, from the training page's button.
@@ -40,8 +39,7 @@ public class TrainingTests : AppJobSession
     public void FirstTrainingOfTheDayAsksTheQuestionnaireThenChoosesAGameOfEachWeakScope()
     {
         MemberRecord m = Member();
-        SignIn();
-        Tap(Shown<WelcomePageView>().btnClose, 300);
+        SignIn(closeWelcome: true);
         Assert.Equal("開始訓練", Page.txtSubmit.text);
 
         Tap(Page.btnSubmit, 300);

@@ -81,6 +81,7 @@ namespace a003_conveyorbelt
             }
 
             Debug.Log("Record = " + PelraVio.JsonHandler.Serialize<GameRecord>(record));
+            SetupCommonUI();
 
 
             //End of Init

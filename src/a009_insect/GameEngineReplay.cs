@@ -89,6 +89,7 @@ namespace a009_insect
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
             
             // Listeners are told the engine is ready only after the timing lists are filled.
             if (onEngineReady != null)
@@ -156,7 +157,7 @@ namespace a009_insect
         public IEnumerator GameStart(bool startFromStart2 = false)
         {
             // The base GameStart runs to completion before any start animation plays.
-            yield return StartCoroutine(GameStart());
+            yield return StartCoroutine(base.GameStart());
             if (startFromStart2)
             {
                 backgroundPresenter.PlayStart2Anim();

@@ -77,6 +77,7 @@ namespace a013_dropcard
             }
             
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
 
             // onEngineReady fires only after the record and lists are ready, so listeners can read
             // them.

@@ -78,6 +78,7 @@ namespace a016_quickeye
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
 
             // Raised only after the record lists exist, so listeners can rely on them.
             onEngineReady?.Invoke();

@@ -80,6 +80,7 @@ namespace e002_ice
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
 
             if (this.onEngineReady != null)
                 this.onEngineReady.Invoke();

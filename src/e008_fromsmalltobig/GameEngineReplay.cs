@@ -70,6 +70,7 @@ namespace e008_fromsmalltobig {
 				}
 			}
 			Debug.Log ("Record = " + PelraVio.JsonHandler.Serialize (record));
+			SetupCommonUI ();
 
 			if (onEngineReady != null)
 				onEngineReady.Invoke ();

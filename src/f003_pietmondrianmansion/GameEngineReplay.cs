@@ -98,6 +98,7 @@ namespace f003_pietmondrianmansion
 			}
 
 			Debug.Log("Record = " + JsonHandler.Serialize(record));
+			SetupCommonUI();
 
 			if(onEngineReady != null)
 			{

@@ -83,6 +83,7 @@ namespace f008_colorshape
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
             if (onEngineReady != null)
                 onEngineReady.Invoke();
         }

@@ -81,6 +81,7 @@ namespace f009_darumaotoshi
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(this.record));
+            this.SetupCommonUI();
 
             if (this.onEngineReady != null)
             {

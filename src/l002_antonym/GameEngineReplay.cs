@@ -75,6 +75,7 @@ namespace l002_antonym {
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize<GameRecord>(record));
+            SetupCommonUI();
 
             if (onEngineReady != null)
                 onEngineReady.Invoke();

@@ -82,6 +82,7 @@ namespace l003_sailboat
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
 
             if (onEngineReady != null)
                 onEngineReady.Invoke();

@@ -67,6 +67,7 @@ namespace m010_hiking {
 			}
 
 			Debug.Log("Record = " + JsonHandler.Serialize(record));
+			SetupCommonUI ();
 
 			if (onEngineReady != null) {
 				onEngineReady.Invoke ();

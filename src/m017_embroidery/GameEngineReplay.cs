@@ -78,6 +78,7 @@ namespace m017_embroidery
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
             // Callers are told the engine is ready only after the question lists exist.
             if (onEngineReady != null)
             {

@@ -82,6 +82,7 @@ namespace v006_set
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
 
             if (onEngineReady != null)
                 onEngineReady.Invoke();

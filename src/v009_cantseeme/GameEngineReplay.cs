@@ -70,6 +70,7 @@ namespace v009_cantseeme
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize<GameRecord>(record));
+            SetupCommonUI();
             // Fires only after the record and the question lists are ready, so listeners can
             // replay from them.
             onEngineReady?.Invoke();

@@ -84,6 +84,7 @@ namespace v011_mostcolor
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            SetupCommonUI();
 
             onEngineReady?.Invoke();
         }

@@ -1,12 +1,7 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using a003_conveyorbelt;
 using StandIn;
-using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // a003: boxes leave the start point on the conveyor; the player taps the bridges so that each box reaches an entrance of
@@ -16,67 +11,6 @@ public class a003_conveyorbeltTests
     const string Game = "a003_conveyorbelt";
 
     static GameGM GM => GameGM.instance;
-
-    static a003_conveyorbeltTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("BoxViewPresenter.boxPrefab", 2), ("EndPointViewPresenter.baseImage", 2), ("EndPointViewPresenter.frontImage", 2), ("LevelSelectViewPresenter.listOfButtons", 30) },
-            parts: new[] { ("BoxView", typeof(Rigidbody2D), false), ("LevelSelectButtonView", typeof(Button), false), ("LevelSelectButtonView", typeof(Image), false), ("LevelSelectBackButtonView", typeof(Button), false) },
-            clips: new[] { ("BoxView", "destroy>DestroyGameObjectTrigger"), ("LevelSelectButtonView", "") });
-        GameSceneSetup.Add(Game, gm =>
-        {
-            var game = gm.GetComponent<GameGM>();
-            // The level prefabs' presenter is an object of the scene (only its name looks like a prefab's).
-            game.levelPrefabPresenter = Engine.Placeholder(typeof(LevelPrefabViewPresenter), "levelPrefabPresenter").GetComponent<LevelPrefabViewPresenter>();
-            game.levelPrefabPresenter.transform.SetParent(gm.transform, false);
-            List<LevelSelectButtonView> buttons = game.levelSelectPresenter.listOfButtons;
-            for (int i = 0; i < buttons.Count; i++) buttons[i].level = i + 1;
-            game.levelPrefabPresenter.allLevelPrefabs = buttons.ConvertAll(b => Level(int.Parse(GameLocalData.levelSetting[b.level.ToString()]["BridgeNum"])));
-        });
-    }
-
-    // A level's prefab as the editor lays it out: the start point, then the bridges in a row; bridge i turns to entrance i
-    // below it or on to the next bridge, the last bridge to the last two entrances. Each road runs from its in to its out point.
-    static LevelPrefabView Level(int bridges)
-    {
-        var level = Engine.Placeholder<LevelPrefabView>();
-        T Road<T>(string name, Vector3 from, Vector3 to) where T : RoadViewBase
-        {
-            var road = Engine.Placeholder(typeof(T), name).GetComponent<T>();
-            road.transform.SetParent(level.transform, false);
-            road.transform.position = from;
-            road.inRoad.position = from;
-            road.outRoad.position = to;
-            return road;
-        }
-        var start = Road<StartPointView>("Start", Vector3.zero, Vector3.right);
-        var exits = new List<EndPointView>();
-        var switches = new List<SwitchView>();
-        for (int i = 0; i < bridges; i++)
-        {
-            switches.Add(Road<SwitchView>("Bridge" + i, new Vector3(2 + 2 * i, 0), new Vector3(3 + 2 * i, 0)));
-            exits.Add(Road<EndPointView>("Entrance" + i, new Vector3(3 + 2 * i, -1), new Vector3(3 + 2 * i, -2)));
-        }
-        exits.Add(Road<EndPointView>("Entrance" + bridges, new Vector3(2 + 2 * bridges, 0), new Vector3(3 + 2 * bridges, 0)));
-        start.nextRoad = new RoadViewBase[] { switches[0] };
-        for (int i = 0; i < bridges; i++)
-            switches[i].nextRoad = new RoadViewBase[] { exits[i], i + 1 < bridges ? switches[i + 1] : exits[bridges] };
-        foreach (EndPointView exit in exits)
-            exit.end = new[] { "bottom", "top" }.Select(part =>
-            {
-                var image = Engine.Placeholder(typeof(Image), part).GetComponent<Image>();
-                image.transform.SetParent(exit.transform, false);
-                return image;
-            }).ToArray();
-        return level;
-    }
-
-    // The game with its level select: the server's level is also the highest level unlocked.
-    static GamePlay Start(int level, int[] progress, int? trainingTarget = null)
-    {
-        var play = new GamePlay(Game, level, progress, trainingTarget: trainingTarget);
-        GamePlay.Get<EnterGameVO>(play.controller, "enterGameVO").gameSplashVO.gameInfoGroupVO.serverGameInfo.CreateNonUploadGameLevel(level, level);
-        return play;
-    }
 
     static bool Fits(BoxView box, EndPointView exit)
         => exit.isActive && exit.attr.boxAttr.type == box.attr.type && exit.attr.boxAttr.topColor == box.attr.topColor && exit.attr.boxAttr.bottomColor == box.attr.bottomColor;
@@ -121,7 +55,7 @@ public class a003_conveyorbeltTests
     [Fact]
     public void NormalGameFromTheLevelSelectWithOneBoxAstrayGoesUp()
     {
-        var play = Start(3, new[] { 1 });
+        var play = new GamePlay(Game, 3, new[] { 1 });
         ChooseLevel(play, 1);
         Play(play, astray: 2);
         TrainingGameRecord record = Assert.Single(play.records);
@@ -138,7 +72,7 @@ public class a003_conveyorbeltTests
     [Fact]
     public void TrainingWithExpressGoodsAndALimitedEntranceAllRight()
     {
-        var play = Start(22, new[] { 1, 1, 1 }, 100);
+        var play = new GamePlay(Game, 22, new[] { 1, 1, 1 }, trainingTarget: 100);
         Play(play);
         TrainingGameRecord record = Assert.Single(play.records);
         Assert.True(record.isTraining);
@@ -154,7 +88,7 @@ public class a003_conveyorbeltTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheLevelSelect()
     {
-        var play = Start(1, new[] { -1 });
+        var play = new GamePlay(Game, 1, new[] { -1 });
         Assert.True(Engine.RunUntil(() => GM != null && GM.currentGameEngine != 0, 120));
         Assert.Equal(GameController.GameEngine.interactiveTutorial, GM.currentGameEngine);
         play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null
@@ -164,29 +98,5 @@ public class a003_conveyorbeltTests
         Play(play);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
-    }
-}
-
-// What the editor gives a scene's objects beyond their prefabs (GameScenes' setup), and the common UI's life icons, in the
-// harness's tables until they list them.
-static class GameSceneSetup
-{
-    const BindingFlags Table = BindingFlags.NonPublic | BindingFlags.Static;
-
-    internal static void Add(string game, Action<GameObject> setup)
-    {
-        object scene = ((IDictionary)typeof(GameScenes).GetField("Games", Table).GetValue(null))[game];
-        FieldInfo field = scene.GetType().GetField("setup");
-        if (field.GetValue(scene) == null) field.SetValue(scene, setup);
-    }
-
-    // The HUD's lives (LifeView.lifePrefab: a Life icon).
-    internal static void AddLifeIcon()
-    {
-        object common = typeof(GameScenes).GetField("Common", Table).GetValue(null);
-        FieldInfo field = common.GetType().GetField("parts");
-        var parts = ((ValueTuple<string, Type, bool>[])field.GetValue(common)).ToList();
-        if (!parts.Exists(p => p.Item1 == "LifeView.lifePrefab")) parts.Add(("LifeView.lifePrefab", typeof(GameCommonUI.Life), false));
-        field.SetValue(common, parts.ToArray());
     }
 }

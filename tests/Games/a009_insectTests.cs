@@ -11,12 +11,6 @@ public class a009_insectTests
 {
     const string Game = "a009_insect";
 
-    static a009_insectTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("InsectViewPresenter.insectsPrefab", 10) }, parts: new[] { ("InsectViewPresenter.horiGroup", typeof(HorizontalLayoutGroup), false) },
-            clips: new[] { ("InsectView", "") }, background: GameSceneNeeds.AnimatedBackground);
-    }
-
     static string Look(InsectAttr a) => $"{a.colorId} {a.patternId} {a.shapeId} {a.directionId} {a.rotationId}";
 
     // Taps the insect without a twin (another one where wrong(question)) until the record is handed over.

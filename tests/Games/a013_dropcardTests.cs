@@ -11,13 +11,6 @@ public class a013_dropcardTests
 {
     const string Game = "a013_dropcard";
 
-    static a013_dropcardTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("SharedGameViewPresenter._patternPool", 5), ("LineViewPresenter.lineViewTotalArray", 5) },
-            clips: new[] { ("LineView", ""), ("CardView", "") });
-        GameSceneSetup.AddLifeIcon();
-    }
-
     static bool Matches(CardAttr card)
     {
         GameDataModel data = GameGM.instance.gameDataModel;

@@ -10,11 +10,6 @@ public class a016_quickeyeTests
 {
     const string Game = "a016_quickeye";
 
-    static a016_quickeyeTests()
-    {
-        GameSceneNeeds.Add(Game, clips: new[] { ("CellView.baseCell", "") });
-    }
-
     static string Asked => GamePlay.Get<Text>(GameGM.instance.beeHouseViewPresenter.beeHouseView, "questionText").text;
 
     // Answers each question with a tap on the asked cell (the first wrong times on another numbered cell) until the end.

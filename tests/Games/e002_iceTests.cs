@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -14,19 +13,6 @@ public class e002_iceTests
 {
     const string Game = "e002_ice";
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-    static e002_iceTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("IceViewPresenter.iceFrontSprites", 10), ("IceViewPresenter.iceBGSprites", 10) },
-            parts: new[] { ("IceView", typeof(Image), false), ("IceView.bgNum", typeof(Image), false), ("IceView.frontNum", typeof(Image), false),
-                           ("SmokeView", typeof(Rigidbody2D), false), ("SmokeView", typeof(Image), false),
-                           ("QuestionTagView.reset", typeof(Button), false), ("QuestionTagView.question", typeof(Text), false), ("QuestionTagView.answer", typeof(Text), false) },
-            clips: new[] { ("IceView", "destroy>DestroyIce"), ("QuestionTagView", "") });
-        // The smoke a bomb spreads is a prefab, though its field's name does not say so.
-        object scene = ((IDictionary)typeof(GameScenes).GetField("Games", Any | BindingFlags.Static).GetValue(null))[Game];
-        FieldInfo prefabs = scene.GetType().GetField("prefabs");
-        if (((string[])prefabs.GetValue(scene)).Length == 0) prefabs.SetValue(scene, new[] { "IceViewPresenter.smoke" });
-    }
 
     // A tap on a block reaches it as the mouse-down message Unity sends to the collider under the finger.
     static void Tap(IceView ice) => typeof(IceView).GetMethod("OnMouseDown", Any).Invoke(ice, null);

@@ -11,14 +11,6 @@ public class e008_fromsmalltobigTests
 {
     const string Game = "e008_fromsmalltobig";
 
-    static e008_fromsmalltobigTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("LabelViewPresenter.dices", 9) },
-            parts: new[] { ("LabelViewPresenter.rowsPrefab", typeof(HorizontalLayoutGroup), false), ("LabelViewPresenter.verticalGroup", typeof(VerticalLayoutGroup), false),
-                           ("LabelView", typeof(Image), false), ("LabelView.texts", typeof(Text), false), ("LabelView.discount", typeof(Text), true) },
-            clips: new[] { ("LabelView", "") });
-    }
-
     // Taps each question's labels from the smallest value up; in the questions listed as wrong, the largest first.
     static void Play(GamePlay play, params int[] wrong)
     {

@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Linq;
-using System.Reflection;
 using f003_pietmondrianmansion;
 using StandIn;
 using UnityEngine;
@@ -13,21 +11,6 @@ using Xunit;
 public class f003_pietmondrianmansionTests
 {
     const string Game = "f003_pietmondrianmansion";
-
-    static f003_pietmondrianmansionTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("FloorView.windows", 4) },
-            clips: new[] { ("BackgroundViewPresenter.gamePlayAreaTransform", ""), ("BackgroundViewPresenter.hintObject", ""), ("LiftView", ""), ("ButtonView", "") },
-            background: GameSceneNeeds.AnimatedBackground);
-        // The building, the clouds and the ground; each window has two frames and two panes.
-        object scene = ((IDictionary)typeof(GameScenes).GetField("Games", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[Game];
-        scene.GetType().GetField("backgrounds").SetValue(scene, 3);
-        scene.GetType().GetField("setup").SetValue(scene, (Action<GameObject>)(gm =>
-        {
-            foreach (GameObject window in gm.GetComponentInChildren<FloorViewPresenter>(true).floorPrefab.windows)
-                for (int i = 0; i < 4; i++) new GameObject("pane" + i).AddComponent<Image>().transform.SetParent(window.transform, false);
-        }));
-    }
 
     // Answers every question as the player sees it (wrong where wrong(question), not at all where idle(question)).
     static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle)

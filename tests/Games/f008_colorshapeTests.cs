@@ -11,27 +11,6 @@ public class f008_colorshapeTests
 {
     const string Game = "f008_colorshape";
 
-    static f008_colorshapeTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("SharedGameViewPresenter._lines", 4), ("SharedGameViewPresenter._back", 4), ("SharedGameViewPresenter._img", 4),
-                ("SignalViewPresenter.startPositionPrefab", 4), ("TargetViewPresenter.listOfTargets", 2), ("LineViewPresenter.listOfLines", 4), ("LineViewPresenter.hints", 4) },
-            parts: new[] { ("SignalView", typeof(BoxCollider2D), false), ("TargetView", typeof(BoxCollider2D), false), ("LeakageView", typeof(BoxCollider2D), false) },
-            clips: new[] { ("SignalView", "correct>SelfDisable; incorrect>SelfDisable; combo>SelfDisable"), ("TargetView", ""), ("LineView", ""), ("LeakageView", "") });
-        // The wires: upper (0, 1) and lower (2, 3), from the left and the right, to the pole's upper and lower part.
-        GameSceneSetup.Add(Game, gm =>
-        {
-            var game = gm.GetComponent<GameGM>();
-            for (int i = 0; i < 4; i++)
-            {
-                var start = new Vector3(i % 2 == 0 ? -10f : 10f, i < 2 ? 1f : -1f, 0f);
-                game.signalPresenter.startPositionPrefab[i].transform.position = start;
-                game.linePresenter.listOfLines[i].transform.position = start;
-            }
-            game.targetPresenter.listOfTargets[0].transform.position = new Vector3(0f, 1f, 0f);
-            game.targetPresenter.listOfTargets[1].transform.position = new Vector3(0f, -1f, 0f);
-        });
-    }
-
     static GameGM GM => GameGM.instance;
 
     static bool Near(float a, float b) => System.Math.Abs(a - b) < 0.001f;
@@ -62,29 +41,6 @@ public class f008_colorshapeTests
         return true;
     }
 
-    // The detector takes a touch only in the frame the finger goes down (Input.GetMouseButtonDown), so the tap is
-    // delivered inside the next frame, as the event system does.
-    static void TapScreen()
-    {
-        Engine.PressMouse();
-        Finger finger = GM.detectorView.GetComponent<Finger>() ?? GM.detectorView.gameObject.AddComponent<Finger>();
-        finger.down = true;
-        Engine.Step();
-    }
-
-    sealed class Finger : MonoBehaviour
-    {
-        public bool down;
-
-        void Update()
-        {
-            if (!down) return;
-            down = false;
-            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = transform.position, pressPosition = transform.position };
-            GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerDown(data);
-        }
-    }
-
     // Plays until the game has ended: before the next signal reaches the pole, a tap puts up the pattern it needs (not
     // for the signal numbered miss).
     internal static void Play(GamePlay play, int miss = -1)
@@ -103,7 +59,7 @@ public class f008_colorshapeTests
             DiffCondition rule = GamePlay.Get<Dictionary<int, DiffCondition>>(engine, "flyingSignals")[next.attr.objectId];
             int needed = rule == DiffCondition.Color ? (patterns[0].colorId == next.attr.colorId ? 0 : 1) : (patterns[0].typeId == next.attr.typeId ? 0 : 1);
             if ((TargetOf(next).currentTypeNum == needed) == (next.attr.objectId == miss))
-                TapScreen();
+                GameScenes.Tap(GM.detectorView);
         }
     }
 
@@ -149,7 +105,7 @@ public class f008_colorshapeTests
         var touched = new HashSet<Component>();
         play.Tutorial(Game, engine =>
         {
-            if (GamePlay.Accepts(engine)) return TapScreen;
+            if (GamePlay.Accepts(engine)) return () => GameScenes.Tap(GM.detectorView);
             SignalView arrived = GM.signalPresenter.listOfSignals.FirstOrDefault(s => !touched.Contains(s) && Near(s.transform.position.x, 0f));
             return arrived == null ? null : () => TouchPole(arrived, touched);
         });

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using f009_darumaotoshi;
 using StandIn;
 using UnityEngine;
@@ -12,16 +11,6 @@ using Xunit;
 public class f009_darumaotoshiTests
 {
     const string Game = "f009_darumaotoshi";
-
-    static f009_darumaotoshiTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("PictureViewPresenter._pictureViewList", 2), ("BoardView.arrows", 2) },
-            parts: new[] { ("BoardView", typeof(BoxCollider2D), false) },
-            clips: new[] { ("PictureView", "change>ChangeQuestion"), ("BoardView.element", ""), ("DarumaView", "") });
-        // The pictures' art: a board, a rhombus and an arrow.
-        GameSceneSetup.Add(Game, gm => typeof(PictureViewPresenter).GetField("_objectPool", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(gm.GetComponent<GameGM>().pictureViewPresenter, new[] { new PictureObject(), new PictureObject(), new PictureObject() }));
-    }
 
     static GameGM GM => GameGM.instance;
 

@@ -2,18 +2,12 @@ using System.Linq;
 using System.Reflection;
 using l002_antonym;
 using StandIn;
-using UnityEngine;
 using Xunit;
 
 // l002: word bubbles float up; the player pairs a blue and an orange bubble of opposite meaning.
 public class l002_antonymTests
 {
     const string Game = "l002_antonym";
-
-    static l002_antonymTests()
-    {
-        GameSceneNeeds.Add(Game, parts: new[] { ("BubbleView", typeof(Rigidbody2D), false) }, clips: new[] { ("BubbleView", "") });
-    }
 
     // A tap on a bubble reaches it as the mouse-down message Unity sends to the collider under the finger.
     static void Tap(BubbleView bubble) => typeof(BubbleView).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bubble, null);

@@ -11,12 +11,6 @@ public class l003_sailboatTests
 {
     const string Game = "l003_sailboat";
 
-    static l003_sailboatTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("ButtonViewPresenter.choicesButtons", 2), ("ShipViewPresenter.shipPrefabs", 2) },
-            clips: new[] { ("ButtonView", ""), ("ContinueButtonView", ""), ("ShipView", "destroy>Destroy"), ("WaveElement", "") });
-    }
-
     // Taps the correctly written word (the other one where wrong(question), none where idle(question), then Continue),
     // after delay(question) frames.
     static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle, Func<int, int> delay)

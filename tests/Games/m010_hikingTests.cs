@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using m010_hiking;
 using StandIn;
-using UnityEngine.UI;
 using Xunit;
 
 // m010: a page of hiking items to remember; each next page keeps all but one and adds one, and the player taps the new
@@ -11,13 +10,6 @@ using Xunit;
 public class m010_hikingTests
 {
     const string Game = "m010_hiking";
-
-    static m010_hikingTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("GridViewPresenter.itemSprites", 34) },
-            parts: new[] { ("GridView", typeof(Image), false), ("MapView.textGameobj", typeof(Text), false) },
-            clips: new[] { ("GridView", ""), ("MapView", ""), ("MapView.textGameobj", "") });
-    }
 
     static List<GridView> Items() => GameGM.instance.gridViewPresenter.listOfItems.Where(g => g.itemId >= 0).ToList();
 

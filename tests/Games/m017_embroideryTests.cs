@@ -12,12 +12,6 @@ public class m017_embroideryTests
 {
     const string Game = "m017_embroidery";
 
-    static m017_embroideryTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("EmbroideryViewPresenter.fgList", 5), ("EmbroideryViewPresenter.mgList", 5), ("EmbroideryViewPresenter.bgList", 5) },
-            clips: new[] { ("EmbroideryView", ""), ("ButtonView", "") });
-    }
-
     // What the player sees of the embroidery: the cloth's colour and the three layers.
     static string Look(EmbroideryViewPresenter p)
         => $"{p.embroItem.bg.color} {p.bgList.IndexOf(p.embroItem.bg.sprite)} {p.mgList.IndexOf(p.embroItem.mg.sprite)} {p.fgList.IndexOf(p.embroItem.fg.sprite)}";

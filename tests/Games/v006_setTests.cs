@@ -9,13 +9,6 @@ public class v006_setTests
 {
     const string Game = "v006_set";
 
-    static v006_setTests()
-    {
-        GameSceneNeeds.Add(Game, entries: new[] { ("MushroomViewPresenter.littlePrefab", 3), ("MushroomViewPresenter.tallPrefab", 3), ("MushroomViewPresenter.treePrefab", 3),
-                                                  ("MushroomViewPresenter.containerObjects", 12), ("MushroomViewPresenter.patterns", 3) },
-            clips: new[] { ("MushroomView", "") });
-    }
-
     static int[] Features(MushroomView m) => new[] { (int)m.attr.mushroomColor, (int)m.attr.mushroomShape, (int)m.attr.mushroomPattern, m.attr.mushroomNum };
 
     static bool IsSet(IEnumerable<MushroomView> three) => Enumerable.Range(0, 4).All(f => three.Sum(m => Features(m)[f]) % 3 == 0);

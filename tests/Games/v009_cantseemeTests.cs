@@ -12,16 +12,6 @@ public class v009_cantseemeTests
 {
     const string Game = "v009_cantseeme";
 
-    static v009_cantseemeTests()
-    {
-        GameSceneNeeds.Add(Game,
-            entries: new[] { ("topPool", 3), ("shapePool", 9), ("secondShapePool", 9), ("patternPool", 6), ("hintTopPool", 3), ("hintShapePool", 9), ("hintRotatePool", 3), ("hintPatternPool", 6) }
-                .Select(e => ("SharedGameViewPresenter." + e.Item1, e.Item2)).ToArray(),
-            parts: new[] { ("UmbrellaView", typeof(CircleCollider2D), false), ("UmbrellaView", typeof(Rigidbody2D), false), ("HintViewPresenter.hintsParents", typeof(HorizontalLayoutGroup), false) },
-            clips: new[] { ("UmbrellaView", ""), ("HintView", "correct>DestroyGameObject; incorrect>DestroyGameObject") },
-            background: GameSceneNeeds.AnimatedBackground);
-    }
-
     // What the hints of a look show, in the hint bar's order: colours, shape, top, turn, pattern.
     static List<object> Hints(UmbrellaAttr a)
     {

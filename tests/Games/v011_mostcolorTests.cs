@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using StandIn;
-using UnityEngine;
 using UnityEngine.UI;
 using v011_mostcolor;
 using Xunit;
@@ -13,12 +10,6 @@ using Xunit;
 public class v011_mostcolorTests
 {
     const string Game = "v011_mostcolor";
-
-    static v011_mostcolorTests()
-    {
-        GameSceneNeeds.Add(Game, parts: new[] { ("GridLayoutViewPresenter.squarePrefab", typeof(GridView), false), ("GridLayoutViewPresenter.squarePrefab", typeof(Image), false) },
-            clips: new[] { ("GridLayoutViewPresenter.squarePrefab", "") });
-    }
 
     // Taps a cell of the colour with the most cells (another colour where wrong(question)) until the record is handed over.
     static void Play(GamePlay play, Func<int, bool> wrong)
@@ -86,27 +77,5 @@ public class v011_mostcolorTests
         GamePlay.Press(result, "btnLeft");
         Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 120));
         Assert.Empty(Engine.Exceptions);
-    }
-}
-
-// A game's scene needs (presenters' prefabs and entries) in the harness's table, example/GameScenes.cs, until it lists the game.
-static class GameSceneNeeds
-{
-    internal static void Add(string game, (string, int)[] entries = null, (string, Type, bool)[] parts = null, (string, string)[] clips = null, Func<int, GameObject> background = null)
-    {
-        Type type = typeof(GameScenes).GetNestedType("Scene", BindingFlags.NonPublic);
-        object scene = Activator.CreateInstance(type, true);
-        foreach ((string field, object value) in new (string, object)[] { ("entries", entries), ("parts", parts), ("clips", clips), ("background", background) })
-            if (value != null) type.GetField(field).SetValue(scene, value);
-        var games = (IDictionary)typeof(GameScenes).GetField("Games", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        if (!games.Contains(game)) games[game] = scene;
-    }
-
-    // A background with the Animator the game's background presenter plays.
-    internal static GameObject AnimatedBackground(int i)
-    {
-        var go = new GameObject("Background" + i);
-        go.AddComponent<Animator>();
-        return go;
     }
 }
