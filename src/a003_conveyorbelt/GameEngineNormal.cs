@@ -10,17 +10,11 @@ namespace a003_conveyorbelt
     /// Boxes of a colour and shape leave the start point one by one on the level's conveyor roads;
     /// the player taps the bridges (switches) so that each box reaches an entrance of the same
     /// kind. Each box is one question; the game ends when the last box has reached an entrance.
+    /// The flow around the questions (start, pause, end, result) is GameNormalEngineBase's.
     /// </summary>
-    public class GameEngineNormal : GameEngineBase
+    public class GameEngineNormal : GameNormalEngineBase<GameGM, GameDataModel>
     {
-        public OnRecordReadyEvent onRecordReady;
-        public OnGameEndEvent onGameEnd;
-        public OnGameEndDataFromAppToGameEvent onGameEndDataFromAppToGame;
         public OnDisableLevelSelectEvent onDisableLevelSelect;
-        protected bool receivedGameEndDataFromApp;
-        protected TrainingGameEndData endData;
-        protected IEnumerator resultViewAnim;
-        List<InputGroupType> inputEnableList = new List<InputGroupType>();
         float lastReactTime;
 
         // Short Cut
@@ -32,7 +26,6 @@ namespace a003_conveyorbelt
         LevelPrefabViewPresenter levelPrefabPresenter;
         BoxViewPresenter boxPresenter;
         protected GameRecordModel recordModel;
-        protected GameDataModel dataModel;
 
         // A kind is the box shape, its colour index and its second colour index (-1 for one colour).
         List<(BoxType type, int c1, int c2)> exitKinds;
@@ -44,14 +37,9 @@ namespace a003_conveyorbelt
         float beltSpeed;
         int answeredBoxes;
 
-        protected virtual void OnDestroy()
+        protected override void OnDestroy()
         {
-            onEngineReady.RemoveAllListeners();
-            onRecordReady.RemoveAllListeners();
-            onEngineRestart.RemoveAllListeners();
-            onEngineExit.RemoveAllListeners();
-            onGameEnd.RemoveAllListeners();
-            onGameEndDataFromAppToGame.RemoveAllListeners();
+            base.OnDestroy();
             onDisableLevelSelect.RemoveAllListeners();
         }
 
@@ -66,10 +54,8 @@ namespace a003_conveyorbelt
         }
 
         //------Init----------
-        public IEnumerator Init(List<GameObject> background)
+        protected override void InitGame(List<GameObject> background)
         {
-            yield return StartCoroutine(base.Init());
-
             sharePresenter = GameGM.instance.sharePresenter;
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
             switchPresenter = GameGM.instance.switchPresenter;
@@ -90,17 +76,10 @@ namespace a003_conveyorbelt
             // The level is chosen by now, so the level select page goes away.
             onDisableLevelSelect.Invoke();
 
-            receivedGameEndDataFromApp = false;
-            endData = null;
-            inputEnableList = new List<InputGroupType>();
             spawning = false;
 
             AssignEvents();
-            SetupCommonUI();
             SetupLevel();
-
-            yield return null;
-            onEngineReady.Invoke();
         }
 
         void AssignEvents()
@@ -112,14 +91,9 @@ namespace a003_conveyorbelt
 
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.RemoveAllListeners();
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
-            GameGM.instance.uiCanvasInput.onCanvasPointerDown.RemoveAllListeners();
-            GameGM.instance.uiCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
-
-            onGameEndDataFromAppToGame.RemoveAllListeners();
-            onGameEndDataFromAppToGame.AddListener(GameEndDataProcessDone);
         }
 
-        protected virtual void SetupCommonUI()
+        protected override HUDDataClass HUDData()
         {
             HUDDataClass hudData = new HUDDataClass();
             hudData.hudType = HUDTypeName.Type1;
@@ -129,19 +103,13 @@ namespace a003_conveyorbelt
             hudData.secondStarScore = dataModel.twoStarScore;
             hudData.thirdStarScore = dataModel.threeStarScore;
             hudData.maxScore = dataModel.maxScore;
+            return hudData;
+        }
 
-            PauseMenuDataClass pauseData = new PauseMenuDataClass();
-            pauseData.chineseName = dataModel.gameChineseName;
+        protected override void QuickRecapData(PauseMenuDataClass pauseData)
+        {
             pauseData.quickRecapPrefab = GameGM.instance.tutorialDataModel.quickRecapPrefab;
             pauseData.quickRecapString = GameGM.instance.tutorialDataModel.GetQuickRecapString();
-            pauseData.recapToMenuAction = QuickRecapBackToMenu;
-            pauseData.recapToGameAction = QuickRecapBackToGame;
-            GameGM.instance.commonUI.onQuickRecapDrag.RemoveAllListeners();
-            GameGM.instance.commonUI.onQuickRecapDrag.AddListener(OnCheckQuickRecapCanDrag);
-            GameGM.instance.commonUI.onPauseBtnClick.RemoveAllListeners();
-            GameGM.instance.commonUI.onPauseBtnClick.AddListener(PauseGame);
-
-            GameGM.instance.commonUI.SetupCommonUI(hudData, pauseData);
         }
 
         /// <summary>
@@ -230,10 +198,8 @@ namespace a003_conveyorbelt
         }
 
         //------Game----------
-        public IEnumerator GameStart(bool startFromStart2 = false)
+        protected override IEnumerator PlayStartAnim(bool startFromStart2)
         {
-            yield return StartCoroutine(base.GameStart());
-
             if (startFromStart2)
             {
                 backgroundPresenter.PlayStart2Anim();
@@ -245,20 +211,11 @@ namespace a003_conveyorbelt
                 backgroundPresenter.PlayStartAnim();
                 yield return new WaitForSeconds(1f);
             }
+        }
 
-            if (GameGM.instance.currentGameEngine != GameController.GameEngine.training || dataModel.currentTrainingProgress.progress == 0)
-            {
-                TargetPopUpType type = GameGM.instance.currentGameEngine == GameController.GameEngine.training ? TargetPopUpType.scoreTarget : TargetPopUpType.levelUpScoreTarget;
-                yield return StartCoroutine(WaitEvent(GameGM.instance.commonUI.onTargetPopupEnd, () => GameGM.instance.commonUI.ShowTargetScorePopup(dataModel.targetScore, type)));
-                yield return new WaitForSeconds(0.5f);
-            }
-
-            yield return StartCoroutine(WaitEvent(GameGM.instance.commonUI.on321CountEnd, GameGM.instance.commonUI.Show321));
-            // The record and the game clock start when the countdown ends, so the intro is not
-            // part of the game time.
+        protected override IEnumerator PlayStart()
+        {
             recordModel.CreateRecord(dataModel.gameScope, dataModel.tId, dataModel.tName, dataModel.currentLevel);
-            GameGM.instance.StartGameTimer();
-            dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
             recordModel.SaveStartGameTime(dataModel.gameStartTime);
             backgroundPresenter.ParticlesActive(true);
 
@@ -279,18 +236,7 @@ namespace a003_conveyorbelt
             spawning = true;
             EnableInput(InputGroupType.game);
             EnableInput(InputGroupType.hud);
-        }
-
-        /// <summary>
-        /// Shows something, waits for the common UI event that says it has ended.
-        /// </summary>
-        IEnumerator WaitEvent(OnBasicAnimEndEvent animEnd, System.Action show)
-        {
-            bool ended = false;
-            animEnd.RemoveAllListeners();
-            animEnd.AddListener(() => ended = true);
-            show();
-            yield return new WaitUntil(() => ended);
+            yield break;
         }
 
         /// <summary>
@@ -433,383 +379,58 @@ namespace a003_conveyorbelt
             GameEnd(GameEndState.complete);
         }
 
-        string[] StatContents()
+        protected override void RecordGameEnd(int starNum, bool active, int endLevel)
         {
+            recordModel.SaveEndGameResult(starNum, active, endLevel);
+            recordModel.SaveEndGameTime(dataModel.gameEndTime, GameGM.instance.GetScaledGameTime());
             int accuracy = Mathf.RoundToInt(dataModel.correctQuestion * 100f / dataModel.totalQuestion);
             dataModel.stats[0].value = dataModel.correctQuestion.ToString();
             dataModel.stats[1].value = dataModel.highestCombo.ToString();
             dataModel.stats[2].value = accuracy.ToString();
-            return new string[]
-            {
-                dataModel.correctQuestion + "/" + dataModel.totalQuestion + dataModel.stats[0].unit,
-                dataModel.highestCombo + dataModel.stats[1].unit,
-                accuracy + dataModel.stats[2].unit
-            };
+            recordModel.SaveStats(dataModel.stats);
         }
 
-        void StopPlay()
+        protected override void StopPlay()
         {
             spawning = false;
         }
 
-        void SceneClear()
+        protected override void SceneClear()
         {
             StopPlay();
             switchPresenter.StopAllSwitch();
             levelPrefabPresenter.DestroyGameObject();
         }
 
-        //------End----------
-        public void IdleCheckerForcedFinish()
+        protected override void PlayEndAnim(int starNum)
         {
-            GameEnd(GameEndState.idleOvertime);
-        }
-
-        void GameEnd(GameEndState state)
-        {
-            StopAllCoroutines();
-            StopPlay();
-            StartCoroutine(_GameEnd(state));
-        }
-
-        IEnumerator _GameEnd(GameEndState state)
-        {
-            DisableInput(InputGroupType.game);
-            DisableInput(InputGroupType.hud);
-            int startLevel = dataModel.currentLevel;
-            int endLevel = startLevel;
-            GameGM.instance.StopGameTimer();
-
-            // The level goes up from the two-star score and down below the one-star score.
-            if (dataModel.currentScore >= dataModel.twoStarScore)
-            {
-                endLevel = Mathf.Clamp(startLevel + 1, 1, 30);
-            }
-            else if (dataModel.currentScore < dataModel.oneStarScore)
-            {
-                endLevel = Mathf.Clamp(startLevel - 1, 1, 30);
-            }
-            int starNum = DetermineStarNum(dataModel.currentScore);
-            bool activeRecord = state != GameEndState.idleOvertime && state != GameEndState.none;
-            recordModel.SaveEndGameResult(starNum, activeRecord, endLevel);
-            dataModel.gameEndTime = GameGM.instance.GetUnscaledGameTime();
-            recordModel.SaveEndGameTime(dataModel.gameEndTime, GameGM.instance.GetScaledGameTime());
-            string[] statContent = StatContents();
-            recordModel.SaveStats(dataModel.stats);
-
             backgroundPresenter.PlayEndAnim();
-            yield return new WaitForSeconds(1f);
-            onGameEnd.Invoke();
-
-            yield return StartCoroutine(WaitEvent(GameGM.instance.commonUI.onGameEndStatePopUpFinishShow, () => GameGM.instance.commonUI.CallGameEndStatePopup(state)));
-            onRecordReady.Invoke();
-            // The result screen needs the app's end data (history and progress).
-            yield return new WaitUntil(() => receivedGameEndDataFromApp);
-            yield return StartCoroutine(WaitEvent(GameGM.instance.commonUI.onGameEndStatePopUpFinishClose, GameGM.instance.commonUI.CloseGameEndStatePopup));
-
-            ResultMenuDataClass data = new ResultMenuDataClass();
-            data.chineseName = dataModel.gameChineseName;
-            data.startLevel = startLevel;
-            data.endLevel = endLevel;
-            data.targetScore = dataModel.targetScore.ToString();
-            data.score = dataModel.currentScore.ToString();
-            data.isNewHighScore = dataModel.currentScore > dataModel.highestSelfScore;
-            Color scopeColor;
-            ColorUtility.TryParseHtmlString(GameGM.instance.commonUI.scopeColorCode[dataModel.gameScope], out scopeColor);
-            data.scopeColor = scopeColor;
-            data.infoStatTitle = new string[] { dataModel.stats[0].type, dataModel.stats[1].type, dataModel.stats[2].type };
-            data.infoStatContent = statContent;
-            SetupResultData(data);
-
-            GameGM.instance.commonUI.onResultDrag.RemoveAllListeners();
-            GameGM.instance.commonUI.onResultDrag.AddListener(OnCheckResultViewCanDrag);
-            GameGM.instance.commonUI.ResultViewSetup(data);
-            SetupLineChart();
-
-            resultViewAnim = PlayGameEndResultAnim(starNum);
-            StartCoroutine(resultViewAnim);
-            yield return new WaitForSeconds(2f);
-            EnableInput(InputGroupType.commonUI);
         }
 
-        protected virtual void SetupResultData(ResultMenuDataClass data)
-        {
-            data.engineType = GameController.GameEngine.normal;
-            data.btnLeftAction = ResultViewRestartGame;
-            data.btnRightAction = ResultViewExitEngine;
-        }
-
-        void GameEndDataProcessDone(TrainingGameEndData trainingData)
-        {
-            endData = trainingData;
-            receivedGameEndDataFromApp = true;
-        }
-
-        /// <summary>
-        /// Ten points: the last ten records' marks over the best score, padded with zeros in front.
-        /// </summary>
-        void SetupLineChart()
-        {
-            List<float> rates = new List<float>();
-            List<bool> isReal = new List<bool>();
-            List<TrainingGameRecord> records = endData.lastTrainings;
-            if (records != null)
-            {
-                for (int i = records.Count; i < 10; i++)
-                {
-                    rates.Add(0);
-                    isReal.Add(false);
-                }
-                for (int i = Mathf.Min(records.Count, 10) - 1; i >= 0; i--)
-                {
-                    rates.Add(Mathf.Clamp01((float)records[i].marks.Value / dataModel.highestSelfScore));
-                    isReal.Add(true);
-                }
-            }
-            GameGM.instance.commonUI.SetupLineChart(rates, new List<Vector2>(), isReal, dataModel.highestSelfScore.ToString());
-        }
-
-        IEnumerator PlayGameEndResultAnim(int star)
-        {
-            GameGM.instance.commonUI.CanShine(star >= 2);
-            GameGM.instance.commonUI.ShowResultView();
-            yield return new WaitForSeconds(1f);
-            OnResultViewShown();
-            yield return StartCoroutine(GameGM.instance.commonUI.ResultAnimShowName());
-            yield return StartCoroutine(GameGM.instance.commonUI.ResultAnimShowStar(star));
-            yield return StartCoroutine(GameGM.instance.commonUI.ResultAnimShowStat());
-            yield return StartCoroutine(GameGM.instance.commonUI.ResultAnimShowDetail());
-            yield return StartCoroutine(ResultAnimEnd());
-        }
-
-        protected virtual void OnResultViewShown()
-        {
-        }
-
-        protected virtual IEnumerator ResultAnimEnd()
-        {
-            yield break;
-        }
-
-        int DetermineStarNum(int score)
-        {
-            if (score >= dataModel.threeStarScore) return 3;
-            if (score >= dataModel.twoStarScore) return 2;
-            if (score >= dataModel.oneStarScore) return 1;
-            return 0;
-        }
-
-        void OnCheckResultViewCanDrag(PointerEventData data)
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                GameGM.instance.commonUI.ResultViewCanDrag(data);
-            }
-        }
-
-        protected void ResultViewRestartGame()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                DisableInput(InputGroupType.commonUI);
-                StopCoroutine(resultViewAnim);
-                GameGM.instance.commonUI.ResultViewRestartGame();
-                StartCoroutine(_ResultViewRestartGame());
-            }
-        }
-
-        protected virtual IEnumerator _ResultViewRestartGame()
-        {
-            yield return new WaitForSeconds(0.8f);
-            onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false);
-        }
-
-        protected void ResultViewExitEngine()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnExit();
-                StartCoroutine(ResultViewLeave(GameGM.instance.commonUI.ResultViewExit, onEngineExit.Invoke));
-            }
-        }
-
-        /// <summary>
-        /// Leaves the result screen: the page-out animation, 0.8 s, then where to go.
-        /// </summary>
-        protected IEnumerator ResultViewLeave(System.Action pageOut, System.Action then)
-        {
-            DisableInput(InputGroupType.commonUI);
-            StopCoroutine(resultViewAnim);
-            pageOut();
-            yield return new WaitForSeconds(0.8f);
-            then();
-        }
-
-        //------Input----------
-        public void EnableInput(InputGroupType theType)
-        {
-            if (!inputEnableList.Contains(theType))
-            {
-                inputEnableList.Add(theType);
-            }
-            SetGroupInput(theType, true);
-        }
-
-        public void DisableInput(InputGroupType theType)
-        {
-            inputEnableList.Remove(theType);
-            SetGroupInput(theType, false);
-        }
-
-        void SetGroupInput(InputGroupType theType, bool canInput)
-        {
-            if (theType == InputGroupType.hud)
-            {
-                GameGM.instance.commonUI.hud.SetInteractable(canInput);
-            }
-            if (theType == InputGroupType.commonUI)
-            {
-                GameGM.instance.commonUI.uiBlocker.blocksRaycasts = canInput;
-            }
-        }
-
-        protected bool CheckInputEnabled(InputGroupType theType)
-        {
-            return inputEnableList.Contains(theType);
-        }
-
-        void InvalidInputReceive(PointerEventData data)
+        protected override void InvalidInputReceive(PointerEventData data)
         {
             recordModel.SaveAssortedInput(dataModel.currentStage, dataModel.currentQuestion, AssortedInput.invalid, GameGM.instance.GetUnscaledGameTime(), Camera.main.ScreenToWorldPoint(data.pressPosition));
         }
 
         //------Pause----------
-        void PauseGame()
+        protected override void OnPause()
         {
-            if (CheckInputEnabled(InputGroupType.hud))
-            {
-                OnPause();
-                TimeScaleControl(0);
-                DisableInput(InputGroupType.hud);
-                DisableInput(InputGroupType.game);
-                backgroundPresenter.PlayPauseAnim();
-                GameGM.instance.commonUI.hud.PlayHUDAnim("out");
-
-                HUDDataClass hudData = new HUDDataClass();
-                hudData.gameIcon = dataModel.gameIcon;
-                hudData.currentScore = dataModel.currentScore;
-                hudData.firstStarScore = dataModel.oneStarScore;
-                hudData.secondStarScore = dataModel.twoStarScore;
-                hudData.thirdStarScore = dataModel.threeStarScore;
-
-                PauseMenuDataClass pauseMenuData = new PauseMenuDataClass();
-                pauseMenuData.chineseName = dataModel.gameChineseName;
-                pauseMenuData.scope = dataModel.gameScopeChinese;
-                pauseMenuData.currentLevel = dataModel.currentLevel;
-                pauseMenuData.pageInEndAction = () => EnableInput(InputGroupType.commonUI);
-                pauseMenuData.resumeAction = () => ResumeFromMenu(GameGM.instance.PauseMenuResumeGame);
-                pauseMenuData.restartAction = PauseViewRestartGame;
-                pauseMenuData.exitAction = PauseMenuExitEngine;
-                pauseMenuData.quickRecapAction = QuickRecap;
-                GameGM.instance.ShowPauseMenu(hudData, pauseMenuData);
-            }
+            backgroundPresenter.PlayPauseAnim();
         }
 
-        void QuickRecapBackToGame()
+        protected override void ResumePlay()
         {
-            ResumeFromMenu(GameGM.instance.commonUI.QuickRecapBackToGame);
-        }
-
-        void ResumeFromMenu(System.Action pageOut)
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnResume();
-                DisableInput(InputGroupType.commonUI);
-                StartCoroutine(_ResumeGame(pageOut));
-            }
-        }
-
-        IEnumerator _ResumeGame(System.Action pageOut)
-        {
-            pageOut();
-            yield return new WaitForSecondsRealtime(0.5f);
-            yield return StartCoroutine(WaitEvent(GameGM.instance.commonUI.on321CountEnd, GameGM.instance.commonUI.GameResumeEvent));
             backgroundPresenter.PlayResumeAnim();
-            TimeScaleControl(1);
-            EnableInput(InputGroupType.game);
-            // The HUD timer tween needs a moment before the pause button works again.
-            yield return new WaitForSeconds(0.5f);
-            EnableInput(InputGroupType.hud);
         }
 
-        void PauseViewRestartGame()
+        protected override void ShowPauseMenu(HUDDataClass hudData, PauseMenuDataClass pauseData)
         {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                DisableInput(InputGroupType.commonUI);
-                StartCoroutine(_PauseViewRestartGame());
-            }
+            GameGM.instance.ShowPauseMenu(hudData, pauseData);
         }
 
-        IEnumerator _PauseViewRestartGame()
+        protected override void PauseMenuResumeGame()
         {
-            GameGM.instance.StopGameTimer();
-            GameGM.instance.commonUI.PauseMenuRestartGame();
-            yield return new WaitForSecondsRealtime(0.5f);
-            yield return StartCoroutine(WaitEvent(GameGM.instance.commonUI.onRestartPopupEnd, GameGM.instance.commonUI.ShowRestartPopup));
-            SceneClear();
-            StopAllCoroutines();
-            // The next run must not start frozen from the pause.
-            TimeScaleControl(1);
-            onEngineRestart.Invoke(GameGM.instance.currentGameEngine, true);
-        }
-
-        void PauseMenuExitEngine()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnExit();
-                DisableInput(InputGroupType.commonUI);
-                StartCoroutine(_PauseMenuExitEngine());
-            }
-        }
-
-        IEnumerator _PauseMenuExitEngine()
-        {
-            GameGM.instance.commonUI.PauseMenuExitGame();
-            yield return new WaitForSecondsRealtime(0.5f);
-            TimeScaleControl(1);
-            onEngineExit.Invoke();
-        }
-
-        void QuickRecap()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnQuickRecap();
-                DisableInput(InputGroupType.commonUI);
-                GameGM.instance.commonUI.ShowQuickRecap(() => EnableInput(InputGroupType.commonUI));
-            }
-        }
-
-        void OnCheckQuickRecapCanDrag(PointerEventData data)
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                GameGM.instance.commonUI.QuickRecapCanDrag(data);
-            }
-        }
-
-        void QuickRecapBackToMenu()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                DisableInput(InputGroupType.commonUI);
-                GameGM.instance.commonUI.QuickRecapBackToMenu(() => EnableInput(InputGroupType.commonUI));
-            }
+            GameGM.instance.PauseMenuResumeGame();
         }
     }
 }

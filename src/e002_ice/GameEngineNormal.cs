@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using GameCommonUI;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace e002_ice
@@ -13,17 +12,10 @@ namespace e002_ice
     /// right answer breaks those blocks (bombs break their neighbours too) and earns baseScore, a
     /// combo bonus and a time bonus. The game ends after totalQuestion questions or when the ice
     /// reaches the warning line.
+    /// The flow around the questions (start, pause, end, result) is GameNormalEngineBase's.
     /// </summary>
-    public class GameEngineNormal : GameEngineBase
+    public class GameEngineNormal : GameNormalEngineBase<GameGM, GameDataModel>
     {
-        public OnRecordReadyEvent onRecordReady;
-        public OnGameEndEvent onGameEnd;
-        public OnGameEndDataFromAppToGameEvent onGameEndDataFromAppToGame;
-        protected bool receivedGameEndDataFromApp;
-        protected TrainingGameEndData endData;
-        protected IEnumerator resultViewAnim;
-        protected List<InputGroupType> inputEnableList = new List<InputGroupType>();
-
         float lastReactTime;
         bool startQuestionTimer;
         float questionEndTime;
@@ -41,34 +33,19 @@ namespace e002_ice
         IceViewPresenter icePresenter;
         QuestionTagViewPresenter questionPresenter;
         GameRecordModel recordModel;
-        protected GameDataModel dataModel;
-        protected CommonUI ui;
 
         int Stage { get { return dataModel.currentStage; } }
         int Question { get { return dataModel.currentQuestion; } }
         float Now { get { return GameGM.instance.GetUnscaledGameTime(); } }
 
-        protected virtual void OnDestroy()
-        {
-            onEngineReady.RemoveAllListeners();
-            onRecordReady.RemoveAllListeners();
-            onEngineRestart.RemoveAllListeners();
-            onEngineExit.RemoveAllListeners();
-            onGameEnd.RemoveAllListeners();
-            onGameEndDataFromAppToGame.RemoveAllListeners();
-        }
-
         //------Init----------
-        public IEnumerator Init(List<GameObject> background)
+        protected override void InitGame(List<GameObject> background)
         {
-            yield return StartCoroutine(base.Init());
-
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
             icePresenter = GameGM.instance.iceViewPresenter;
             questionPresenter = GameGM.instance.questionViewPresenter;
             recordModel = GameGM.instance.gameRecordModel;
             dataModel = GameGM.instance.gameDataModel;
-            ui = GameGM.instance.commonUI;
 
             GameGM.instance.sharePresenter.Init();
             backgroundPresenter.Init();
@@ -80,9 +57,6 @@ namespace e002_ice
                 backgroundPresenter.SetupBackground(background);
             }
 
-            receivedGameEndDataFromApp = false;
-            endData = null;
-            inputEnableList = new List<InputGroupType>();
             startQuestionTimer = false;
             playing = false;
             questionOpen = false;
@@ -97,17 +71,9 @@ namespace e002_ice
             backgroundPresenter.onDeadlineTriggered.AddListener(StackReachedLine);
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.RemoveAllListeners();
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
-            GameGM.instance.uiCanvasInput.onCanvasPointerDown.RemoveAllListeners();
-            GameGM.instance.uiCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
-            onGameEndDataFromAppToGame.RemoveAllListeners();
-            onGameEndDataFromAppToGame.AddListener(GameEndDataProcessDone);
-
-            SetupCommonUI();
-            yield return null;
-            onEngineReady.Invoke();
         }
 
-        protected virtual void SetupCommonUI()
+        protected override HUDDataClass HUDData()
         {
             HUDDataClass hudData = new HUDDataClass();
             hudData.hudType = HUDTypeName.Type3;
@@ -117,26 +83,18 @@ namespace e002_ice
             hudData.secondStarScore = dataModel.twoStarScore;
             hudData.thirdStarScore = dataModel.threeStarScore;
             hudData.maxScore = dataModel.maxScore;
+            return hudData;
+        }
 
-            PauseMenuDataClass pauseData = new PauseMenuDataClass();
-            pauseData.chineseName = dataModel.gameChineseName;
+        protected override void QuickRecapData(PauseMenuDataClass pauseData)
+        {
             pauseData.quickRecapPrefab = GameGM.instance.tutorialDataModel.quickRecapPrefab;
             pauseData.quickRecapString = GameGM.instance.tutorialDataModel.GetQuickRecapString();
-            pauseData.recapToMenuAction = QuickRecapBackToMenu;
-            pauseData.recapToGameAction = QuickRecapBackToGame;
-            ui.onQuickRecapDrag.RemoveAllListeners();
-            ui.onQuickRecapDrag.AddListener(OnCheckQuickRecapCanDrag);
-            ui.onPauseBtnClick.RemoveAllListeners();
-            ui.onPauseBtnClick.AddListener(PauseGame);
-
-            ui.SetupCommonUI(hudData, pauseData);
         }
 
         //------Game----------
-        public IEnumerator GameStart(bool startFromStart2 = false)
+        protected override IEnumerator PlayStartAnim(bool startFromStart2)
         {
-            yield return StartCoroutine(base.GameStart());
-
             if (startFromStart2)
             {
                 backgroundPresenter.PlayStart2Anim();
@@ -148,41 +106,14 @@ namespace e002_ice
                 backgroundPresenter.PlayStartAnim();
                 yield return new WaitForSeconds(1f);
             }
-
-            // Training shows the score target only at progress 0; the other modes always show the
-            // level-up target.
-            if (GameGM.instance.currentGameEngine != GameController.GameEngine.training)
-            {
-                yield return StartCoroutine(ShowTarget(TargetPopUpType.levelUpScoreTarget));
-            }
-            else if (dataModel.currentTrainingProgress.progress == 0)
-            {
-                yield return StartCoroutine(ShowTarget(TargetPopUpType.scoreTarget));
-            }
-
-            ui.on321CountEnd.RemoveAllListeners();
-            // The record and the game timer start when the countdown ends, so the intro is not
-            // part of the game time.
-            ui.on321CountEnd.AddListener(() =>
-            {
-                recordModel.CreateRecord(dataModel.gameScope, dataModel.tId, dataModel.tName, dataModel.currentLevel);
-                GameGM.instance.StartGameTimer();
-                dataModel.gameStartTime = Now;
-                recordModel.SaveStartGameTime(dataModel.gameStartTime);
-                GameGM.instance.GameStartEnd();
-                StartCoroutine(QuestionSetup(true));
-            });
-            ui.Show321();
         }
 
-        IEnumerator ShowTarget(TargetPopUpType type)
+        protected override IEnumerator PlayStart()
         {
-            bool popupFinished = false;
-            ui.onTargetPopupEnd.RemoveAllListeners();
-            ui.onTargetPopupEnd.AddListener(() => { popupFinished = true; });
-            ui.ShowTargetScorePopup(dataModel.targetScore, type);
-            yield return new WaitUntil(() => popupFinished);
-            yield return new WaitForSeconds(0.5f);
+            recordModel.CreateRecord(dataModel.gameScope, dataModel.tId, dataModel.tName, dataModel.currentLevel);
+            recordModel.SaveStartGameTime(dataModel.gameStartTime);
+            GameGM.instance.GameStartEnd();
+            return QuestionSetup(true);
         }
 
         /// <summary>
@@ -573,404 +504,56 @@ namespace e002_ice
             }
         }
 
-        void SceneClear()
+        protected override void SceneClear()
         {
             icePresenter.ResetList();
         }
 
-        public void IdleCheckerForcedFinish()
-        {
-            GameEnd(GameEndState.idleOvertime);
-        }
-
-        void GameEnd(GameEndState state)
+        protected override void StopPlay()
         {
             playing = false;
             startQuestionTimer = false;
-            StopAllCoroutines();
-            StartCoroutine(_GameEnd(state));
         }
 
-        IEnumerator _GameEnd(GameEndState state)
+        protected override void RecordGameEnd(int starNum, bool active, int endLevel)
         {
-            bool popupDone = false;
-            int startLevel = dataModel.currentLevel;
-            int endLevel = startLevel;
-            GameGM.instance.StopGameTimer();
-            DisableInput(InputGroupType.game);
-            DisableInput(InputGroupType.hud);
-
-            // Up one level at two stars, down one below one star, within 1..30.
-            if (dataModel.currentScore >= dataModel.twoStarScore)
-            {
-                endLevel = Mathf.Clamp(startLevel + 1, 1, 30);
-            }
-            else if (dataModel.currentScore < dataModel.oneStarScore)
-            {
-                endLevel = Mathf.Clamp(startLevel - 1, 1, 30);
-            }
-            int starNum = DetermineStarNum(dataModel.currentScore);
-            bool activeRecord = state != GameEndState.idleOvertime && state != GameEndState.none;
-            recordModel.SaveEndGameResult(starNum, activeRecord, endLevel);
-            dataModel.gameEndTime = Now;
+            recordModel.SaveEndGameResult(starNum, active, endLevel);
             recordModel.SaveEndGameTime(dataModel.gameEndTime, GameGM.instance.GetScaledGameTime());
-
             dataModel.stats[0].value = dataModel.correctQuestion.ToString();
             dataModel.stats[1].value = (dataModel.totalReactionTime / Mathf.Max(1, dataModel.totalReactionCount)).ToString("0.00");
             dataModel.stats[2].value = (dataModel.correctQuestion * 100 / Mathf.Max(1, dataModel.totalReactionCount)).ToString();
             recordModel.SaveStats(dataModel.stats);
+        }
 
+        protected override void PlayEndAnim(int starNum)
+        {
             backgroundPresenter.PlayEndAnim();
-            yield return new WaitForSeconds(1f);
-            onGameEnd.Invoke();
-
-            ui.onGameEndStatePopUpFinishShow.RemoveAllListeners();
-            ui.onGameEndStatePopUpFinishShow.AddListener(() => { popupDone = true; });
-            ui.CallGameEndStatePopup(state);
-            yield return new WaitUntil(() => popupDone);
-
-            onRecordReady.Invoke();
-            // The result screen needs the app's end data (line chart, training progress).
-            yield return new WaitUntil(() => receivedGameEndDataFromApp);
-
-            popupDone = false;
-            ui.onGameEndStatePopUpFinishClose.RemoveAllListeners();
-            ui.onGameEndStatePopUpFinishClose.AddListener(() => { popupDone = true; });
-            ui.CloseGameEndStatePopup();
-            yield return new WaitUntil(() => popupDone);
-
-            ResultMenuDataClass data = new ResultMenuDataClass();
-            data.engineType = GameController.GameEngine.normal;
-            data.chineseName = dataModel.gameChineseName;
-            data.startLevel = startLevel;
-            data.endLevel = endLevel;
-            data.targetScore = dataModel.targetScore.ToString();
-            data.score = dataModel.currentScore.ToString();
-            data.isNewHighScore = dataModel.currentScore > dataModel.highestSelfScore;
-            Color scopeColor;
-            ColorUtility.TryParseHtmlString(ui.scopeColorCode[dataModel.gameScope], out scopeColor);
-            data.scopeColor = scopeColor;
-            data.infoStatTitle = new string[3];
-            data.infoStatContent = new string[3];
-            for (int i = 0; i < 3; i++)
-            {
-                data.infoStatTitle[i] = dataModel.stats[i].type;
-                data.infoStatContent[i] = dataModel.stats[i].value + dataModel.stats[i].unit;
-            }
-            data.infoStatContent[0] = dataModel.correctQuestion + "/" + dataModel.totalQuestion + dataModel.stats[0].unit;
-            data.btnLeftAction = ResultViewRestartGame;
-            data.btnRightAction = ResultViewExitEngine;
-            SetupResultButtons(data);
-
-            ui.onResultDrag.RemoveAllListeners();
-            ui.onResultDrag.AddListener(OnCheckResultViewCanDrag);
-            ui.ResultViewSetup(data);
-            SetupLineChart();
-
-            resultViewAnim = PlayGameEndResultAnim(starNum);
-            StartCoroutine(resultViewAnim);
-            yield return new WaitForSeconds(2f);
-            EnableInput(InputGroupType.commonUI);
         }
 
-        /// <summary>
-        /// Normal keeps restart and exit; training replaces the buttons from the app's progress.
-        /// </summary>
-        protected virtual void SetupResultButtons(ResultMenuDataClass data)
-        {
-        }
-
-        void GameEndDataProcessDone(TrainingGameEndData trainingData)
-        {
-            endData = trainingData;
-            receivedGameEndDataFromApp = true;
-        }
-
-        /// <summary>
-        /// Ten points: zeros in front for missing games, then the last games' marks over the best
-        /// score, oldest first.
-        /// </summary>
-        void SetupLineChart()
-        {
-            List<float> rateData = new List<float>();
-            List<bool> hasRecord = new List<bool>();
-            List<TrainingGameRecord> records = endData.lastTrainings;
-            if (records != null)
-            {
-                for (int i = 0; i < 10 - Mathf.Min(records.Count, 10); i++)
-                {
-                    rateData.Add(0);
-                    hasRecord.Add(false);
-                }
-                for (int i = Mathf.Min(records.Count, 10) - 1; i >= 0; i--)
-                {
-                    rateData.Add(Mathf.Clamp01((float)records[i].marks.Value / (float)dataModel.highestSelfScore));
-                    hasRecord.Add(true);
-                }
-            }
-            ui.SetupLineChart(rateData, new List<Vector2>(), hasRecord, dataModel.highestSelfScore.ToString());
-        }
-
-        void OnCheckResultViewCanDrag(PointerEventData data)
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                ui.ResultViewCanDrag(data);
-            }
-        }
-
-        protected virtual void ResultViewRestartGame()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                StartCoroutine(LeaveResultView(ui.ResultViewRestartGame, () => onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false)));
-            }
-        }
-
-        public void ResultViewTestReplay()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                StartCoroutine(LeaveResultView(ui.ResultViewExit, () => GameGM.instance.Init(GameController.GameEngine.replay)));
-            }
-        }
-
-        protected void ResultViewExitEngine()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnExit();
-                StartCoroutine(LeaveResultView(ui.ResultViewExit, onEngineExit.Invoke));
-            }
-        }
-
-        /// <summary>
-        /// Every result button: input off, the result animation stopped, the page-out call, then
-        /// the engine event 0.8 s later.
-        /// </summary>
-        protected IEnumerator LeaveResultView(UnityAction pageOut, UnityAction after)
-        {
-            DisableInput(InputGroupType.commonUI);
-            if (resultViewAnim != null)
-            {
-                StopCoroutine(resultViewAnim);
-            }
-            pageOut();
-            yield return new WaitForSeconds(0.8f);
-            after();
-        }
-
-        protected virtual IEnumerator PlayGameEndResultAnim(int star)
-        {
-            ui.CanShine(star >= 2);
-            ui.ShowResultView();
-            yield return new WaitForSeconds(1f);
-            yield return StartCoroutine(ResultAnimSteps(star));
-        }
-
-        protected IEnumerator ResultAnimSteps(int star)
-        {
-            yield return StartCoroutine(ui.ResultAnimShowName());
-            yield return StartCoroutine(ui.ResultAnimShowStar(star));
-            yield return StartCoroutine(ui.ResultAnimShowStat());
-            yield return StartCoroutine(ui.ResultAnimShowDetail());
-        }
-
-        int DetermineStarNum(int score)
-        {
-            if (score >= dataModel.threeStarScore) return 3;
-            if (score >= dataModel.twoStarScore) return 2;
-            if (score >= dataModel.oneStarScore) return 1;
-            return 0;
-        }
-
-        //------Input----------
-        public void EnableInput(InputGroupType theType)
-        {
-            if (!inputEnableList.Contains(theType))
-            {
-                inputEnableList.Add(theType);
-            }
-            SetGroupInteractable(theType, true);
-        }
-
-        public void DisableInput(InputGroupType theType)
-        {
-            inputEnableList.Remove(theType);
-            SetGroupInteractable(theType, false);
-        }
-
-        void SetGroupInteractable(InputGroupType theType, bool on)
-        {
-            if (theType == InputGroupType.hud)
-            {
-                ui.hud.SetInteractable(on);
-            }
-            else if (theType == InputGroupType.commonUI)
-            {
-                ui.uiBlocker.blocksRaycasts = on;
-            }
-        }
-
-        protected bool CheckInputEnabled(InputGroupType theType)
-        {
-            return inputEnableList.Contains(theType);
-        }
-
-        void InvalidInputReceive(PointerEventData data)
+        protected override void InvalidInputReceive(PointerEventData data)
         {
             recordModel.SaveAssortedInput(Stage, Question, AssortedInput.invalid, Now, (Vector2)Camera.main.ScreenToWorldPoint(data.pressPosition));
         }
 
         //------Pause----------
-        void PauseGame()
+        protected override void OnPause()
         {
-            if (!CheckInputEnabled(InputGroupType.hud))
-            {
-                return;
-            }
-            OnPause();
-            TimeScaleControl(0);
-            DisableInput(InputGroupType.hud);
-            DisableInput(InputGroupType.game);
             backgroundPresenter.PlayPauseAnim();
-            ui.hud.PlayHUDAnim("out");
+        }
 
-            HUDDataClass hudData = new HUDDataClass();
-            hudData.gameIcon = dataModel.gameIcon;
-            hudData.currentScore = dataModel.currentScore;
-            hudData.firstStarScore = dataModel.oneStarScore;
-            hudData.secondStarScore = dataModel.twoStarScore;
-            hudData.thirdStarScore = dataModel.threeStarScore;
+        protected override void ResumePlay()
+        {
+            backgroundPresenter.PlayResumeAnim();
+        }
 
-            PauseMenuDataClass pauseData = new PauseMenuDataClass();
-            pauseData.chineseName = dataModel.gameChineseName;
-            pauseData.scope = dataModel.gameScopeChinese;
-            pauseData.currentLevel = dataModel.currentLevel;
-            pauseData.pageInEndAction = () => { EnableInput(InputGroupType.commonUI); };
-            pauseData.resumeAction = ResumeGame;
-            pauseData.restartAction = PauseViewRestartGame;
-            pauseData.exitAction = PauseMenuExitEngine;
-            pauseData.quickRecapAction = QuickRecap;
+        protected override void ShowPauseMenu(HUDDataClass hudData, PauseMenuDataClass pauseData)
+        {
             GameGM.instance.ShowPauseMenu(hudData, pauseData);
         }
 
-        void ResumeGame()
+        protected override void PauseMenuResumeGame()
         {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnResume();
-                DisableInput(InputGroupType.commonUI);
-                StartCoroutine(_ResumeGame(GameGM.instance.PauseMenuResumeGame));
-            }
-        }
-
-        /// <summary>
-        /// Shared by resume and quick recap's back-to-game: page out, 321, then time and input back.
-        /// </summary>
-        IEnumerator _ResumeGame(UnityAction pageOut)
-        {
-            bool after321Count = false;
-            pageOut();
-            yield return new WaitForSecondsRealtime(0.5f);
-            ui.on321CountEnd.RemoveAllListeners();
-            ui.on321CountEnd.AddListener(() => { after321Count = true; });
-            ui.GameResumeEvent();
-            yield return new WaitUntil(() => after321Count);
-
-            backgroundPresenter.PlayResumeAnim();
-            TimeScaleControl(1);
-            EnableInput(InputGroupType.game);
-            yield return new WaitForSeconds(0.5f);
-            EnableInput(InputGroupType.hud);
-        }
-
-        void PauseViewRestartGame()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnRestart();
-                DisableInput(InputGroupType.commonUI);
-                StartCoroutine(_PauseViewRestartGame());
-            }
-        }
-
-        IEnumerator _PauseViewRestartGame()
-        {
-            bool popupShown = false;
-            GameGM.instance.StopGameTimer();
-            ui.PauseMenuRestartGame();
-            yield return new WaitForSecondsRealtime(0.5f);
-            ui.onRestartPopupEnd.RemoveAllListeners();
-            ui.onRestartPopupEnd.AddListener(() => { popupShown = true; });
-            ui.ShowRestartPopup();
-            yield return new WaitUntil(() => popupShown);
-
-            playing = false;
-            startQuestionTimer = false;
-            SceneClear();
-            // Coroutines are stopped before the restart re-runs Init on this engine; this one runs
-            // on to its end. Time goes back to 1, or the next run would start frozen.
-            StopAllCoroutines();
-            TimeScaleControl(1);
-            onEngineRestart.Invoke(GameGM.instance.currentGameEngine, true);
-        }
-
-        void PauseMenuExitEngine()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnExit();
-                DisableInput(InputGroupType.commonUI);
-                StartCoroutine(_PauseMenuExitEngine());
-            }
-        }
-
-        IEnumerator _PauseMenuExitEngine()
-        {
-            ui.PauseMenuExitGame();
-            yield return new WaitForSecondsRealtime(0.5f);
-            TimeScaleControl(1);
-            onEngineExit.Invoke();
-        }
-
-        void QuickRecap()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnQuickRecap();
-                DisableInput(InputGroupType.commonUI);
-                ui.ShowQuickRecap(() => { EnableInput(InputGroupType.commonUI); });
-            }
-        }
-
-        void OnCheckQuickRecapCanDrag(PointerEventData data)
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                ui.QuickRecapCanDrag(data);
-            }
-        }
-
-        void QuickRecapBackToMenu()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                DisableInput(InputGroupType.commonUI);
-                ui.QuickRecapBackToMenu(() => { EnableInput(InputGroupType.commonUI); });
-            }
-        }
-
-        void QuickRecapBackToGame()
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                OnResume();
-                DisableInput(InputGroupType.commonUI);
-                StartCoroutine(_ResumeGame(ui.QuickRecapBackToGame));
-            }
+            GameGM.instance.PauseMenuResumeGame();
         }
     }
 }

@@ -12,18 +12,11 @@ namespace l003_sailboat
     /// "correct,miswritten" pair per entry), and the player taps the correctly written one. While
     /// the question runs the ship drifts back towards the wave; a right answer boosts it to the
     /// front. If questionTime runs out the wave sinks the ship, and the Continue button brings a
-    /// new one. The game ends after totalQuestion questions.
+    /// new one. The game ends after totalQuestion questions. The flow around the questions (start,
+    /// pause, end, result) is GameNormalEngineBase's.
     /// </summary>
-    public class GameEngineNormal : GameEngineBase
+    public class GameEngineNormal : GameNormalEngineBase<GameGM, GameDataModel>
     {
-        public OnRecordReadyEvent onRecordReady;
-        public OnGameEndEvent onGameEnd;
-        public OnGameEndDataFromAppToGameEvent onGameEndDataFromAppToGame;
-        bool receivedGameEndDataFromApp;
-        protected TrainingGameEndData endData;
-        protected IEnumerator resultViewAnim;
-        List<InputGroupType> inputEnableList;
-
         float lastReactTime, totalReactTime;
         int answerCount;
 
@@ -42,8 +35,6 @@ namespace l003_sailboat
         SharedGameViewPresenter sharePresenter;
         WaveView waveView;
         GameRecordModel recordModel;
-        protected GameDataModel dataModel;
-        protected CommonUI ui;
 
         // Timer
         bool startQuestionTimer, timerPaused;
@@ -56,21 +47,9 @@ namespace l003_sailboat
             QuestionTimerControl();
         }
 
-        protected virtual void OnDestroy()
-        {
-            onEngineReady.RemoveAllListeners();
-            onRecordReady.RemoveAllListeners();
-            onEngineRestart.RemoveAllListeners();
-            onEngineExit.RemoveAllListeners();
-            onGameEnd.RemoveAllListeners();
-            onGameEndDataFromAppToGame.RemoveAllListeners();
-        }
-
         //------Init----------
-        public IEnumerator Init(List<GameObject> background)
+        protected override void InitGame(List<GameObject> background)
         {
-            yield return StartCoroutine(base.Init());
-
             SetupShortCut();
             sharePresenter.Init();
             buttonPresenter.Init();
@@ -83,9 +62,6 @@ namespace l003_sailboat
                 backgroundPresenter.SetupBackground(background);
             }
 
-            receivedGameEndDataFromApp = false;
-            endData = null;
-            inputEnableList = new List<InputGroupType>();
             startQuestionTimer = false;
             lastReactTime = totalReactTime = 0;
             answerCount = shipsLost = 0;
@@ -94,10 +70,6 @@ namespace l003_sailboat
             unusedWords = new List<int>();
 
             AssignEvents();
-            SetupCommonUI();
-
-            yield return null;
-            onEngineReady.Invoke();
         }
 
         void SetupShortCut()
@@ -109,7 +81,6 @@ namespace l003_sailboat
             waveView = GameGM.instance.waveView;
             recordModel = GameGM.instance.gameRecordModel;
             dataModel = GameGM.instance.gameDataModel;
-            ui = GameGM.instance.commonUI;
         }
 
         void AssignEvents()
@@ -122,44 +93,30 @@ namespace l003_sailboat
 
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.RemoveAllListeners();
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
-            GameGM.instance.uiCanvasInput.onCanvasPointerDown.RemoveAllListeners();
-            GameGM.instance.uiCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
-
-            onGameEndDataFromAppToGame.RemoveAllListeners();
-            onGameEndDataFromAppToGame.AddListener(GameEndDataProcessDone);
         }
 
         /// <summary>
         /// HUD Type3, the layout of a game with a combo bonus and a question timer.
         /// </summary>
-        protected virtual void SetupCommonUI()
+        protected override HUDDataClass HUDData()
         {
-            ui.onQuickRecapDrag.RemoveAllListeners();
-            ui.onQuickRecapDrag.AddListener(OnCheckQuickRecapCanDrag);
-            ui.onPauseBtnClick.RemoveAllListeners();
-            ui.onPauseBtnClick.AddListener(PauseGame);
-            ui.SetupCommonUI(
-                new HUDDataClass
-                {
-                    hudType = HUDTypeName.Type3, hudIcon = dataModel.hudIcon, totalQuestion = dataModel.totalQuestion, questionTimer = 1,
-                    firstStarScore = dataModel.oneStarScore, secondStarScore = dataModel.twoStarScore, thirdStarScore = dataModel.threeStarScore,
-                    maxScore = dataModel.maxScore
-                },
-                new PauseMenuDataClass
-                {
-                    chineseName = dataModel.gameChineseName,
-                    quickRecapPrefab = GameGM.instance.tutorialDataModel.quickRecapPrefab,
-                    quickRecapString = GameGM.instance.tutorialDataModel.GetQuickRecapString(),
-                    recapToMenuAction = QuickRecapBackToMenu,
-                    recapToGameAction = QuickRecapBackToGame
-                });
+            return new HUDDataClass
+            {
+                hudType = HUDTypeName.Type3, hudIcon = dataModel.hudIcon, totalQuestion = dataModel.totalQuestion, questionTimer = 1,
+                firstStarScore = dataModel.oneStarScore, secondStarScore = dataModel.twoStarScore, thirdStarScore = dataModel.threeStarScore,
+                maxScore = dataModel.maxScore
+            };
+        }
+
+        protected override void QuickRecapData(PauseMenuDataClass pauseData)
+        {
+            pauseData.quickRecapPrefab = GameGM.instance.tutorialDataModel.quickRecapPrefab;
+            pauseData.quickRecapString = GameGM.instance.tutorialDataModel.GetQuickRecapString();
         }
 
         //------Game----------
-        public IEnumerator GameStart(bool startFromStart2 = false)
+        protected override IEnumerator PlayStartAnim(bool startFromStart2)
         {
-            yield return StartCoroutine(base.GameStart());
-
             if (startFromStart2)
             {
                 backgroundPresenter.PlayStart2Anim();
@@ -172,42 +129,19 @@ namespace l003_sailboat
                 yield return new WaitForSeconds(1f);
             }
             backgroundPresenter.BGMoving(true);
-
-            // Training shows its score target only at progress 0; normal shows the level-up target.
-            if (GameGM.instance.currentGameEngine != GameController.GameEngine.training)
-            {
-                yield return StartCoroutine(ShowTarget(TargetPopUpType.levelUpScoreTarget));
-            }
-            else if (dataModel.currentTrainingProgress.progress == 0)
-            {
-                yield return StartCoroutine(ShowTarget(TargetPopUpType.scoreTarget));
-            }
-
-            yield return StartCoroutine(NewShip());
-
-            ui.on321CountEnd.RemoveAllListeners();
-            // The record and the game timer start when the countdown ends, so the intro is not
-            // game time.
-            ui.on321CountEnd.AddListener(() =>
-            {
-                recordModel.CreateRecord(dataModel.gameScope, dataModel.tId, dataModel.tName, dataModel.currentLevel);
-                GameGM.instance.StartGameTimer();
-                dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
-                recordModel.SaveStartGameTime(dataModel.gameStartTime);
-                GameGM.instance.GameStartEnd();
-                StartCoroutine(QuestionSetup(true));
-            });
-            ui.Show321();
         }
 
-        IEnumerator ShowTarget(TargetPopUpType type)
+        protected override IEnumerator BeforeCountdown()
         {
-            bool popupFinished = false;
-            ui.onTargetPopupEnd.RemoveAllListeners();
-            ui.onTargetPopupEnd.AddListener(() => popupFinished = true);
-            ui.ShowTargetScorePopup(dataModel.targetScore, type);
-            yield return new WaitUntil(() => popupFinished);
-            yield return new WaitForSeconds(0.5f);
+            yield return StartCoroutine(NewShip());
+        }
+
+        protected override IEnumerator PlayStart()
+        {
+            recordModel.CreateRecord(dataModel.gameScope, dataModel.tId, dataModel.tName, dataModel.currentLevel);
+            recordModel.SaveStartGameTime(dataModel.gameStartTime);
+            GameGM.instance.GameStartEnd();
+            return QuestionSetup(true);
         }
 
         IEnumerator QuestionSetup(bool stageUpdate = false)
@@ -458,7 +392,7 @@ namespace l003_sailboat
             return Mathf.FloorToInt((dataModel.maxTime - t) / dataModel.timeGap) * dataModel.timeGapBonus;
         }
 
-        void SceneClear()
+        protected override void SceneClear()
         {
             buttonPresenter.ResetTexts();
             shipPresenter.DestroyCurrentShip();
@@ -466,228 +400,45 @@ namespace l003_sailboat
             backgroundPresenter.BGMoving(false);
         }
 
-        public void IdleCheckerForcedFinish()
+        protected override void StopPlay()
         {
-            GameEnd(GameEndState.idleOvertime);
-        }
-
-        void GameEnd(GameEndState state)
-        {
-            // Stops a running question, so only the end sequence goes on.
-            StopAllCoroutines();
-            StartCoroutine(_GameEnd(state));
-        }
-
-        IEnumerator _GameEnd(GameEndState state)
-        {
-            bool gameEndStateShown = false;
-            bool gameEndStateClosed = false;
-            int startLevel = dataModel.currentLevel;
             StopQuestionTimer();
-            GameGM.instance.StopGameTimer();
+        }
 
-            // Up a level at two stars, down below one star, within 1..30.
-            int endLevel = dataModel.currentScore >= dataModel.twoStarScore ? startLevel + 1 : dataModel.currentScore < dataModel.oneStarScore ? startLevel - 1 : startLevel;
-            endLevel = Mathf.Clamp(endLevel, 1, 30);
-            int starNum = DetermineStarNum(dataModel.currentScore);
-
-            recordModel.SaveEndGameResult(starNum, state != GameEndState.idleOvertime && state != GameEndState.none, endLevel);
-            dataModel.gameEndTime = GameGM.instance.GetUnscaledGameTime();
+        protected override void RecordGameEnd(int starNum, bool active, int endLevel)
+        {
+            recordModel.SaveEndGameResult(starNum, active, endLevel);
             recordModel.SaveEndGameTime(dataModel.gameEndTime, GameGM.instance.GetScaledGameTime());
-
             dataModel.stats[0].value = dataModel.correctQuestion.ToString();
             dataModel.stats[1].value = dataModel.highestCombo.ToString();
             dataModel.stats[2].value = (answerCount > 0 ? totalReactTime / answerCount : 0).ToString("0.00");
             recordModel.SaveStats(dataModel.stats);
+        }
 
+        protected override void PlayEndAnim(int starNum)
+        {
             backgroundPresenter.PlayEndAnim();
-            yield return new WaitForSeconds(1f);
-            onGameEnd.Invoke();
-
-            ui.onGameEndStatePopUpFinishShow.RemoveAllListeners();
-            ui.onGameEndStatePopUpFinishShow.AddListener(() => gameEndStateShown = true);
-            ui.CallGameEndStatePopup(state);
-            yield return new WaitUntil(() => gameEndStateShown);
-
-            // The app answers the record with its end data (GameEndDataProcessDone); the result
-            // screen needs it.
-            onRecordReady.Invoke();
-            yield return new WaitUntil(() => receivedGameEndDataFromApp);
-
-            ui.onGameEndStatePopUpFinishClose.RemoveAllListeners();
-            ui.onGameEndStatePopUpFinishClose.AddListener(() => gameEndStateClosed = true);
-            ui.CloseGameEndStatePopup();
-            yield return new WaitUntil(() => gameEndStateClosed);
-
-            Color scopeColor;
-            ColorUtility.TryParseHtmlString(ui.scopeColorCode[dataModel.gameScope], out scopeColor);
-            ResultMenuDataClass data = new ResultMenuDataClass
-            {
-                chineseName = dataModel.gameChineseName,
-                startLevel = startLevel,
-                endLevel = endLevel,
-                targetScore = dataModel.targetScore.ToString(),
-                score = dataModel.currentScore.ToString(),
-                isNewHighScore = dataModel.currentScore > dataModel.highestSelfScore,
-                scopeColor = scopeColor,
-                infoStatTitle = new string[] { dataModel.stats[0].type, dataModel.stats[1].type, dataModel.stats[2].type },
-                infoStatContent = new string[] {
-                    dataModel.correctQuestion + "/" + dataModel.totalQuestion + dataModel.stats[0].unit,
-                    dataModel.stats[1].value + dataModel.stats[1].unit,
-                    answerCount > 0 ? dataModel.stats[2].value + dataModel.stats[2].unit : "---" }
-            };
-            SetupResultButtons(data);
-
-            ui.onResultDrag.RemoveAllListeners();
-            ui.onResultDrag.AddListener(OnCheckResultViewCanDrag);
-            ui.ResultViewSetup(data);
-            SetupLineChart();
-
-            resultViewAnim = PlayGameEndResultAnim(starNum);
-            StartCoroutine(resultViewAnim);
-
-            yield return new WaitForSeconds(2f);
-            EnableInput(InputGroupType.commonUI);
-        }
-
-        protected virtual void SetupResultButtons(ResultMenuDataClass data)
-        {
-            data.engineType = GameController.GameEngine.normal;
-            data.btnLeftAction = ResultViewRestartGame;
-            data.btnRightAction = ResultViewExitEngine;
-        }
-
-        void GameEndDataProcessDone(TrainingGameEndData trainingData)
-        {
-            endData = trainingData;
-            receivedGameEndDataFromApp = true;
         }
 
         /// <summary>
-        /// Ten points: the last trainings' marks over the best score, oldest first, padded with
-        /// zeros at the front.
+        /// No answer at all leaves the reaction time empty.
         /// </summary>
-        void SetupLineChart()
+        protected override string[] StatContents()
         {
-            List<float> rates = new List<float>();
-            List<bool> hasRecord = new List<bool>();
-            List<TrainingGameRecord> lastTrainings = endData.lastTrainings;
-            if (lastTrainings != null)
+            string[] contents = base.StatContents();
+            if (answerCount == 0)
             {
-                for (int i = lastTrainings.Count; i < 10; i++)
-                {
-                    rates.Add(0);
-                    hasRecord.Add(false);
-                }
-                for (int i = Mathf.Min(lastTrainings.Count, 10) - 1; i >= 0; i--)
-                {
-                    rates.Add(Mathf.Clamp01((float)lastTrainings[i].marks.Value / dataModel.highestSelfScore));
-                    hasRecord.Add(true);
-                }
+                contents[2] = "---";
             }
-            ui.SetupLineChart(rates, new List<Vector2>(), hasRecord, dataModel.highestSelfScore.ToString());
+            return contents;
         }
 
-        void OnCheckResultViewCanDrag(PointerEventData data)
+        protected override void ResultViewLeft()
         {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                ui.ResultViewCanDrag(data);
-            }
-        }
-
-        protected virtual void ResultViewRestartGame()
-        {
-            LeaveResultView(ui.ResultViewRestartGame, () => onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false));
-        }
-
-        public void ResultViewTestReplay()
-        {
-            LeaveResultView(ui.ResultViewExit, () => GameGM.instance.Init(GameController.GameEngine.replay));
-        }
-
-        protected void ResultViewExitEngine()
-        {
-            LeaveResultView(ui.ResultViewExit, onEngineExit.Invoke);
-        }
-
-        /// <summary>
-        /// A result button: once commonUI input is on, the result view pages out, and 0.8 s later
-        /// the game scene is cleared and the action follows.
-        /// </summary>
-        protected void LeaveResultView(UnityAction pageOut, UnityAction then)
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                DisableInput(InputGroupType.commonUI);
-                StartCoroutine(_LeaveResultView(pageOut, then));
-            }
-        }
-
-        IEnumerator _LeaveResultView(UnityAction pageOut, UnityAction then)
-        {
-            StopCoroutine(resultViewAnim);
-            pageOut();
-            yield return new WaitForSeconds(0.8f);
             SceneClear();
-            then();
         }
 
-        protected virtual IEnumerator PlayGameEndResultAnim(int star)
-        {
-            ui.CanShine(star >= 2);
-            ui.ShowResultView();
-            yield return new WaitForSeconds(1f);
-            yield return StartCoroutine(ui.ResultAnimShowName());
-            yield return StartCoroutine(ui.ResultAnimShowStar(star));
-            yield return StartCoroutine(ui.ResultAnimShowStat());
-            yield return StartCoroutine(ui.ResultAnimShowDetail());
-        }
-
-        int DetermineStarNum(int currentScore)
-        {
-            if (currentScore >= dataModel.threeStarScore) return 3;
-            if (currentScore >= dataModel.twoStarScore) return 2;
-            if (currentScore >= dataModel.oneStarScore) return 1;
-            return 0;
-        }
-
-        /// <summary>
-        /// The hud group also switches the HUD buttons, the commonUI group the UI raycast blocker.
-        /// </summary>
-        public void EnableInput(InputGroupType theType)
-        {
-            if (!inputEnableList.Contains(theType))
-            {
-                inputEnableList.Add(theType);
-            }
-            SetInputSideEffect(theType, true);
-        }
-
-        public void DisableInput(InputGroupType theType)
-        {
-            inputEnableList.Remove(theType);
-            SetInputSideEffect(theType, false);
-        }
-
-        void SetInputSideEffect(InputGroupType theType, bool enable)
-        {
-            if (theType == InputGroupType.hud)
-            {
-                ui.hud.SetInteractable(enable);
-            }
-            if (theType == InputGroupType.commonUI)
-            {
-                ui.uiBlocker.blocksRaycasts = enable;
-            }
-        }
-
-        protected bool CheckInputEnabled(InputGroupType theType)
-        {
-            return inputEnableList.Contains(theType);
-        }
-
-        void InvalidInputReceive(PointerEventData data)
+        protected override void InvalidInputReceive(PointerEventData data)
         {
             recordModel.SaveAssortedInput(dataModel.currentStage, dataModel.currentQuestion, AssortedInput.invalid,
                 GameGM.instance.GetUnscaledGameTime(), Camera.main.ScreenToWorldPoint(data.pressPosition));
@@ -722,154 +473,27 @@ namespace l003_sailboat
         }
 
         //------Pause Menu----------
-        void PauseGame()
+        protected override void OnPause()
         {
-            if (CheckInputEnabled(InputGroupType.hud))
-            {
-                timerPaused = startQuestionTimer;
-                StopQuestionTimer();
-                TimeScaleControl(0);
-                DisableInput(InputGroupType.hud);
-                DisableInput(InputGroupType.game);
-                backgroundPresenter.PlayPauseAnim();
-                ui.hud.PlayHUDAnim("out");
-
-                GameGM.instance.ShowPauseMenu(
-                    new HUDDataClass
-                    {
-                        gameIcon = dataModel.gameIcon, currentScore = dataModel.currentScore, firstStarScore = dataModel.oneStarScore,
-                        secondStarScore = dataModel.twoStarScore, thirdStarScore = dataModel.threeStarScore
-                    },
-                    new PauseMenuDataClass
-                    {
-                        chineseName = dataModel.gameChineseName, scope = dataModel.gameScopeChinese, currentLevel = dataModel.currentLevel,
-                        pageInEndAction = () => EnableInput(InputGroupType.commonUI),
-                        resumeAction = ResumeGame,
-                        restartAction = PauseViewRestartGame,
-                        exitAction = PauseMenuExitEngine,
-                        quickRecapAction = QuickRecap
-                    });
-            }
+            timerPaused = startQuestionTimer;
+            StopQuestionTimer();
+            backgroundPresenter.PlayPauseAnim();
         }
 
-        /// <summary>
-        /// Takes the commonUI input for one pause-menu action, so a second tap does nothing.
-        /// </summary>
-        bool UseCommonUIInput()
+        protected override void ResumePlay()
         {
-            if (!CheckInputEnabled(InputGroupType.commonUI))
-            {
-                return false;
-            }
-            DisableInput(InputGroupType.commonUI);
-            return true;
-        }
-
-        void ResumeGame()
-        {
-            if (UseCommonUIInput())
-            {
-                GameGM.instance.PauseMenuResumeGame();
-                StartCoroutine(ResumeAfterCountdown());
-            }
-        }
-
-        void QuickRecapBackToGame()
-        {
-            if (UseCommonUIInput())
-            {
-                ui.QuickRecapBackToGame();
-                StartCoroutine(ResumeAfterCountdown());
-            }
-        }
-
-        /// <summary>
-        /// After the menu pages out, a 3-2-1 runs; then time, the question timer and input resume.
-        /// </summary>
-        IEnumerator ResumeAfterCountdown()
-        {
-            bool after321Count = false;
-            yield return new WaitForSecondsRealtime(0.5f);
-            ui.on321CountEnd.RemoveAllListeners();
-            ui.on321CountEnd.AddListener(() => after321Count = true);
-            ui.GameResumeEvent();
-            yield return new WaitUntil(() => after321Count);
-
             backgroundPresenter.PlayResumeAnim();
-            TimeScaleControl(1);
             startQuestionTimer = timerPaused;
-            EnableInput(InputGroupType.game);
-            // The HUD timer tweens back in first.
-            yield return new WaitForSeconds(0.5f);
-            EnableInput(InputGroupType.hud);
         }
 
-        void PauseViewRestartGame()
+        protected override void ShowPauseMenu(HUDDataClass hudData, PauseMenuDataClass pauseData)
         {
-            if (UseCommonUIInput())
-            {
-                StartCoroutine(_PauseViewRestartGame());
-            }
+            GameGM.instance.ShowPauseMenu(hudData, pauseData);
         }
 
-        IEnumerator _PauseViewRestartGame()
+        protected override void PauseMenuResumeGame()
         {
-            bool afterRestartPopupShown = false;
-            GameGM.instance.StopGameTimer();
-            ui.PauseMenuRestartGame();
-            yield return new WaitForSecondsRealtime(0.5f);
-
-            ui.onRestartPopupEnd.RemoveAllListeners();
-            ui.onRestartPopupEnd.AddListener(() => afterRestartPopupShown = true);
-            ui.ShowRestartPopup();
-            yield return new WaitUntil(() => afterRestartPopupShown);
-
-            SceneClear();
-            // Stops the question flow; this coroutine runs on to its end, as it does not yield
-            // again.
-            StopAllCoroutines();
-            TimeScaleControl(1);
-            onEngineRestart.Invoke(GameGM.instance.currentGameEngine, true);
-        }
-
-        void PauseMenuExitEngine()
-        {
-            if (UseCommonUIInput())
-            {
-                StartCoroutine(_PauseMenuExitEngine());
-            }
-        }
-
-        IEnumerator _PauseMenuExitEngine()
-        {
-            ui.PauseMenuExitGame();
-            yield return new WaitForSecondsRealtime(0.5f);
-            TimeScaleControl(1);
-            onEngineExit.Invoke();
-        }
-
-        void QuickRecap()
-        {
-            if (UseCommonUIInput())
-            {
-                ui.ShowQuickRecap(() => EnableInput(InputGroupType.commonUI));
-            }
-        }
-
-        void OnCheckQuickRecapCanDrag(PointerEventData data)
-        {
-            if (CheckInputEnabled(InputGroupType.commonUI))
-            {
-                ui.QuickRecapCanDrag(data);
-            }
-        }
-
-        void QuickRecapBackToMenu()
-        {
-            if (UseCommonUIInput())
-            {
-                ui.QuickRecapBackToMenu(() => EnableInput(InputGroupType.commonUI));
-            }
+            GameGM.instance.PauseMenuResumeGame();
         }
     }
 }

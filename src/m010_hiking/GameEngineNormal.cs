@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using GameCommonUI;
 
@@ -14,19 +13,10 @@ namespace m010_hiking
     /// it (the page is then the one to remember). correctToLevelUp correct answers in a row put
     /// one more item on the pages, wrongToLevelDown wrong ones in a row one fewer. The game ends
     /// after totalQuestion answered pages.
+    /// The flow around the questions (start, pause, end, result) is GameNormalEngineBase's.
     /// </summary>
-    public class GameEngineNormal : GameEngineBase
+    public class GameEngineNormal : GameNormalEngineBase<GameGM, GameDataModel>
     {
-        public OnRecordReadyEvent onRecordReady;
-        public OnGameEndEvent onGameEnd;
-        public OnGameEndDataFromAppToGameEvent onGameEndDataFromAppToGame;
-
-        protected bool receivedGameEndDataFromApp;
-        protected TrainingGameEndData endData;
-        protected IEnumerator resultViewAnim;
-        List<InputGroupType> inputEnableList;
-        bool resumeGameInput;
-
         // Question: items are sprite ids, a page holds one per place (-1 for an empty place).
         int choiceNum;
         List<int> previousItems;
@@ -40,29 +30,14 @@ namespace m010_hiking
         GridViewPresenter gridPresenter;
         MapView mapView;
         protected GameRecordModel recordModel;
-        protected GameDataModel dataModel;
-        protected CommonUI ui;
-
-        protected virtual void OnDestroy()
-        {
-            onEngineReady.RemoveAllListeners();
-            onRecordReady.RemoveAllListeners();
-            onEngineRestart.RemoveAllListeners();
-            onEngineExit.RemoveAllListeners();
-            onGameEnd.RemoveAllListeners();
-            onGameEndDataFromAppToGame.RemoveAllListeners();
-        }
 
         //------Init----------
-        public IEnumerator Init(List<GameObject> background)
+        protected override void InitGame(List<GameObject> background)
         {
-            yield return StartCoroutine(base.Init());
-
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
             gridPresenter = GameGM.instance.gridViewPresenter;
             recordModel = GameGM.instance.gameRecordModel;
             dataModel = GameGM.instance.gameDataModel;
-            ui = GameGM.instance.commonUI;
             mapView = GameGM.instance.mapView;
 
             backgroundPresenter.Init();
@@ -74,18 +49,11 @@ namespace m010_hiking
                 backgroundPresenter.SetupBackground(background);
             }
 
-            receivedGameEndDataFromApp = false;
-            endData = null;
-            inputEnableList = new List<InputGroupType>();
             answeredCount = 0;
             choiceNum = dataModel.choiceNum;
             previousItems = null;
 
             AssignEvents();
-            SetupCommonUI();
-
-            yield return null;
-            onEngineReady.Invoke();
         }
 
         void AssignEvents()
@@ -96,16 +64,11 @@ namespace m010_hiking
 
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.RemoveAllListeners();
             GameGM.instance.gameCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
-            GameGM.instance.uiCanvasInput.onCanvasPointerDown.RemoveAllListeners();
-            GameGM.instance.uiCanvasInput.onCanvasPointerDown.AddListener(InvalidInputReceive);
-
-            onGameEndDataFromAppToGame.RemoveAllListeners();
-            onGameEndDataFromAppToGame.AddListener(GameEndDataProcessDone);
         }
 
-        protected virtual void SetupCommonUI()
+        protected override HUDDataClass HUDData()
         {
-            HUDDataClass hudData = new HUDDataClass
+            return new HUDDataClass
             {
                 hudType = HUDTypeName.Type1,
                 hudIcon = dataModel.hudIcon,
@@ -115,29 +78,17 @@ namespace m010_hiking
                 thirdStarScore = dataModel.threeStarScore,
                 maxScore = dataModel.maxScore
             };
+        }
 
-            PauseMenuDataClass pauseData = new PauseMenuDataClass
-            {
-                chineseName = dataModel.gameChineseName,
-                quickRecapPrefab = GameGM.instance.tutorialDataModel.quickRecapPrefab,
-                quickRecapString = GameGM.instance.tutorialDataModel.GetQuickRecapString(),
-                recapToMenuAction = QuickRecapBackToMenu,
-                recapToGameAction = QuickRecapBackToGame
-            };
-
-            ui.onQuickRecapDrag.RemoveAllListeners();
-            ui.onQuickRecapDrag.AddListener(data => { if (CheckInputEnabled(InputGroupType.commonUI)) ui.QuickRecapCanDrag(data); });
-            ui.onPauseBtnClick.RemoveAllListeners();
-            ui.onPauseBtnClick.AddListener(PauseGame);
-
-            ui.SetupCommonUI(hudData, pauseData);
+        protected override void QuickRecapData(PauseMenuDataClass pauseData)
+        {
+            pauseData.quickRecapPrefab = GameGM.instance.tutorialDataModel.quickRecapPrefab;
+            pauseData.quickRecapString = GameGM.instance.tutorialDataModel.GetQuickRecapString();
         }
 
         //------Game----------
-        public IEnumerator GameStart(bool startFromStart2 = false)
+        protected override IEnumerator PlayStartAnim(bool startFromStart2)
         {
-            yield return StartCoroutine(base.GameStart());
-
             if (startFromStart2)
             {
                 backgroundPresenter.PlayStart2Anim();
@@ -151,53 +102,18 @@ namespace m010_hiking
             }
             mapView.MapStart();
             ui.PlaySFX(mapView.flipPages);
-
-            // Training shows its score target only at progress 0; normal always shows the
-            // level-up target.
-            if (GameGM.instance.currentGameEngine != GameController.GameEngine.training)
-            {
-                yield return StartCoroutine(ShowTarget(TargetPopUpType.levelUpScoreTarget));
-            }
-            else if (dataModel.currentTrainingProgress.progress == 0)
-            {
-                yield return StartCoroutine(ShowTarget(TargetPopUpType.scoreTarget));
-            }
-
-            ui.Show321();
-            ui.on321CountEnd.RemoveAllListeners();
-            // The record and the game timer start when the countdown ends, so the intro is not
-            // game time.
-            ui.on321CountEnd.AddListener(() =>
-            {
-                recordModel.CreateRecord(dataModel.gameScope, dataModel.tId, dataModel.tName, dataModel.currentLevel);
-                GameGM.instance.StartGameTimer();
-                dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
-                recordModel.SaveStartGameTime(dataModel.gameStartTime);
-                GameGM.instance.GameStartEnd();
-
-                dataModel.stageScore = 0;
-                dataModel.stageScoreLimit = 0;
-                recordModel.CreateStartStageData(dataModel.currentStage, dataModel.gameStartTime);
-                StartCoroutine(QuestionSetup());
-            });
         }
 
-        IEnumerator ShowTarget(TargetPopUpType type)
+        protected override IEnumerator PlayStart()
         {
-            yield return StartCoroutine(WaitForUI(ui.onTargetPopupEnd, () => ui.ShowTargetScorePopup(dataModel.targetScore, type)));
-            yield return new WaitForSeconds(0.5f);
-        }
+            recordModel.CreateRecord(dataModel.gameScope, dataModel.tId, dataModel.tName, dataModel.currentLevel);
+            recordModel.SaveStartGameTime(dataModel.gameStartTime);
+            GameGM.instance.GameStartEnd();
 
-        /// <summary>
-        /// Calls the common UI and waits until it reports the end of that animation.
-        /// </summary>
-        IEnumerator WaitForUI(OnBasicAnimEndEvent uiEvent, UnityAction call)
-        {
-            bool ended = false;
-            uiEvent.RemoveAllListeners();
-            uiEvent.AddListener(() => ended = true);
-            call();
-            yield return new WaitUntil(() => ended);
+            dataModel.stageScore = 0;
+            dataModel.stageScoreLimit = 0;
+            recordModel.CreateStartStageData(dataModel.currentStage, dataModel.gameStartTime);
+            return QuestionSetup();
         }
 
         IEnumerator QuestionSetup()
@@ -422,367 +338,55 @@ namespace m010_hiking
             }
         }
 
-        void InvalidInputReceive(PointerEventData data)
+        protected override void InvalidInputReceive(PointerEventData data)
         {
             recordModel.SaveAssortedInput(dataModel.currentStage, dataModel.currentDataQ, AssortedInput.invalid,
                 GameGM.instance.GetUnscaledGameTime(), (Vector2)Camera.main.ScreenToWorldPoint(data.pressPosition));
         }
 
+        protected override void SceneClear()
+        {
+            gridPresenter.ResetLabel();
+        }
+
         //------Game End----------
-        public void IdleCheckerForcedFinish()
+        protected override void RecordGameEnd(int starNum, bool active, int endLevel)
         {
-            GameEnd(GameEndState.idleOvertime);
-        }
-
-        void GameEnd(GameEndState state)
-        {
-            // Stops the question flow, so only the end sequence runs.
-            StopAllCoroutines();
-            StartCoroutine(_GameEnd(state));
-        }
-
-        IEnumerator _GameEnd(GameEndState state)
-        {
-            GameGM.instance.StopGameTimer();
-
-            // One level up from the two-star score, one down below the one-star score.
-            int startLevel = dataModel.currentLevel;
-            int endLevel = startLevel;
-            if (dataModel.currentScore >= dataModel.twoStarScore)
-            {
-                endLevel = Mathf.Clamp(startLevel + 1, 1, 30);
-            }
-            else if (dataModel.currentScore < dataModel.oneStarScore)
-            {
-                endLevel = Mathf.Clamp(startLevel - 1, 1, 30);
-            }
-            int starNum = DetermineStarNum(dataModel.currentScore);
-
-            recordModel.SaveEndGameResult(starNum, state != GameEndState.idleOvertime && state != GameEndState.none, endLevel);
-            dataModel.gameEndTime = GameGM.instance.GetUnscaledGameTime();
+            recordModel.SaveEndGameResult(starNum, active, endLevel);
             recordModel.SaveEndGameTime(dataModel.gameEndTime, GameGM.instance.GetScaledGameTime());
-
             dataModel.stats[0].value = dataModel.correctQuestion.ToString();
             dataModel.stats[1].value = dataModel.highestCombo.ToString();
             dataModel.stats[2].value = (answeredCount > 0 ? dataModel.correctQuestion * 100 / answeredCount : 0).ToString();
             recordModel.SaveStats(dataModel.stats);
-            string[] statContent =
-            {
-                dataModel.correctQuestion + "/" + dataModel.totalQuestion + dataModel.stats[0].unit,
-                dataModel.stats[1].value + dataModel.stats[1].unit,
-                dataModel.stats[2].value + dataModel.stats[2].unit
-            };
+        }
 
+        protected override void PlayEndAnim(int starNum)
+        {
             backgroundPresenter.PlayEndAnim();
             mapView.MapEndGame();
-            yield return new WaitForSeconds(1f);
-            onGameEnd.Invoke();
-
-            yield return StartCoroutine(WaitForUI(ui.onGameEndStatePopUpFinishShow, () => ui.CallGameEndStatePopup(state)));
-            onRecordReady.Invoke();
-            // The result screen needs the app's end data (progress, last trainings).
-            yield return new WaitUntil(() => receivedGameEndDataFromApp);
-            yield return StartCoroutine(WaitForUI(ui.onGameEndStatePopUpFinishClose, ui.CloseGameEndStatePopup));
-
-            Color scopeColor;
-            ColorUtility.TryParseHtmlString(ui.scopeColorCode[dataModel.gameScope], out scopeColor);
-            ResultMenuDataClass data = new ResultMenuDataClass
-            {
-                chineseName = dataModel.gameChineseName,
-                startLevel = startLevel,
-                endLevel = endLevel,
-                targetScore = dataModel.targetScore.ToString(),
-                score = dataModel.currentScore.ToString(),
-                isNewHighScore = dataModel.currentScore > dataModel.highestSelfScore,
-                scopeColor = scopeColor,
-                infoStatTitle = dataModel.stats.Select(s => s.type).ToArray(),
-                infoStatContent = statContent
-            };
-            SetupResultData(data);
-
-            ui.onResultDrag.RemoveAllListeners();
-            ui.onResultDrag.AddListener(drag => { if (CheckInputEnabled(InputGroupType.commonUI)) ui.ResultViewCanDrag(drag); });
-            ui.ResultViewSetup(data);
-            SetupLineChart();
-
-            resultViewAnim = PlayGameEndResultAnim(starNum);
-            StartCoroutine(resultViewAnim);
-            yield return new WaitForSeconds(2f);
-            EnableInput(InputGroupType.commonUI);
-        }
-
-        /// <summary>
-        /// The engine's part of the result screen: its type and buttons.
-        /// </summary>
-        protected virtual void SetupResultData(ResultMenuDataClass data)
-        {
-            data.engineType = GameController.GameEngine.normal;
-            data.btnLeftAction = ResultViewRestartGame;
-            data.btnRightAction = ResultViewExitEngine;
-        }
-
-        void GameEndDataProcessDone(TrainingGameEndData trainingData)
-        {
-            endData = trainingData;
-            receivedGameEndDataFromApp = true;
-        }
-
-        /// <summary>
-        /// Ten points: the last trainings' marks over the best score, oldest first, padded at the
-        /// front with zeros.
-        /// </summary>
-        void SetupLineChart()
-        {
-            List<float> rates = new List<float>();
-            List<bool> hasRecord = new List<bool>();
-            List<TrainingGameRecord> lastTrainings = endData.lastTrainings;
-            if (lastTrainings != null)
-            {
-                int count = Mathf.Min(lastTrainings.Count, 10);
-                for (int i = count; i < 10; i++)
-                {
-                    rates.Add(0);
-                    hasRecord.Add(false);
-                }
-                for (int i = count - 1; i >= 0; i--)
-                {
-                    rates.Add(Mathf.Clamp01((float)lastTrainings[i].marks.Value / dataModel.highestSelfScore));
-                    hasRecord.Add(true);
-                }
-            }
-            ui.SetupLineChart(rates, new List<Vector2>(), hasRecord, dataModel.highestSelfScore.ToString());
-        }
-
-        protected virtual IEnumerator PlayGameEndResultAnim(int star)
-        {
-            ui.CanShine(star >= 2);
-            ui.ShowResultView();
-            yield return new WaitForSeconds(1f);
-            yield return StartCoroutine(ui.ResultAnimShowName());
-            yield return StartCoroutine(ui.ResultAnimShowStar(star));
-            yield return StartCoroutine(ui.ResultAnimShowStat());
-            yield return StartCoroutine(ui.ResultAnimShowDetail());
-        }
-
-        int DetermineStarNum(int score)
-        {
-            return score >= dataModel.threeStarScore ? 3 : score >= dataModel.twoStarScore ? 2 : score >= dataModel.oneStarScore ? 1 : 0;
-        }
-
-        protected virtual void ResultViewRestartGame()
-        {
-            LeaveResultView(OnRestart, ui.ResultViewRestartGame, () => onEngineRestart.Invoke(GameGM.instance.currentGameEngine, false));
-        }
-
-        protected void ResultViewExitEngine()
-        {
-            LeaveResultView(OnExit, ui.ResultViewExit, onEngineExit.Invoke);
-        }
-
-        /// <summary>
-        /// A result-screen button: runs once, stops the result animation, plays the screen's exit
-        /// and hands over after 0.8 s.
-        /// </summary>
-        protected void LeaveResultView(UnityAction hook, UnityAction uiCall, UnityAction next)
-        {
-            if (TakeUIInput())
-            {
-                hook();
-                StopCoroutine(resultViewAnim);
-                uiCall();
-                StartCoroutine(InvokeAfter(0.8f, next));
-            }
-        }
-
-        IEnumerator InvokeAfter(float seconds, UnityAction action)
-        {
-            yield return new WaitForSeconds(seconds);
-            action();
-        }
-
-        //------Input----------
-        public void EnableInput(InputGroupType theType)
-        {
-            SetInput(theType, true);
-        }
-
-        public void DisableInput(InputGroupType theType)
-        {
-            SetInput(theType, false);
-        }
-
-        /// <summary>
-        /// The hud group also switches the HUD buttons, the commonUI group the UI raycast blocker.
-        /// </summary>
-        void SetInput(InputGroupType theType, bool enable)
-        {
-            inputEnableList.Remove(theType);
-            if (enable)
-            {
-                inputEnableList.Add(theType);
-            }
-
-            if (theType == InputGroupType.hud)
-            {
-                ui.hud.SetInteractable(enable);
-            }
-            else if (theType == InputGroupType.commonUI)
-            {
-                ui.uiBlocker.blocksRaycasts = enable;
-            }
-        }
-
-        protected bool CheckInputEnabled(InputGroupType theType)
-        {
-            return inputEnableList.Contains(theType);
-        }
-
-        /// <summary>
-        /// A common-UI action runs once: it needs the commonUI group, which it turns off.
-        /// </summary>
-        protected bool TakeUIInput()
-        {
-            if (!CheckInputEnabled(InputGroupType.commonUI))
-            {
-                return false;
-            }
-            DisableInput(InputGroupType.commonUI);
-            return true;
         }
 
         //------Pause----------
-        void PauseGame()
+        protected override void OnPause()
         {
-            if (!CheckInputEnabled(InputGroupType.hud))
-            {
-                return;
-            }
-            OnPause();
-            TimeScaleControl(0);
-            resumeGameInput = CheckInputEnabled(InputGroupType.game);
-            DisableInput(InputGroupType.hud);
-            DisableInput(InputGroupType.game);
-
             backgroundPresenter.PlayPauseAnim();
             mapView.MapPause();
-            ui.hud.PlayHUDAnim("out");
+        }
 
-            HUDDataClass hudData = new HUDDataClass
-            {
-                gameIcon = dataModel.gameIcon,
-                currentScore = dataModel.currentScore,
-                firstStarScore = dataModel.oneStarScore,
-                secondStarScore = dataModel.twoStarScore,
-                thirdStarScore = dataModel.threeStarScore
-            };
-            PauseMenuDataClass pauseData = new PauseMenuDataClass
-            {
-                chineseName = dataModel.gameChineseName,
-                scope = dataModel.gameScopeChinese,
-                currentLevel = dataModel.currentLevel,
-                pageInEndAction = () => EnableInput(InputGroupType.commonUI),
-                resumeAction = ResumeGame,
-                restartAction = PauseViewRestartGame,
-                exitAction = PauseMenuExitEngine,
-                quickRecapAction = QuickRecap
-            };
+        protected override void ResumePlay()
+        {
+            backgroundPresenter.PlayResumeAnim();
+            mapView.MapResume();
+        }
+
+        protected override void ShowPauseMenu(HUDDataClass hudData, PauseMenuDataClass pauseData)
+        {
             GameGM.instance.ShowPauseMenu(hudData, pauseData);
         }
 
-        void ResumeGame()
+        protected override void PauseMenuResumeGame()
         {
-            if (TakeUIInput())
-            {
-                OnResume();
-                StartCoroutine(_ResumeGame(GameGM.instance.PauseMenuResumeGame));
-            }
-        }
-
-        void QuickRecapBackToGame()
-        {
-            if (TakeUIInput())
-            {
-                OnResume();
-                StartCoroutine(_ResumeGame(ui.QuickRecapBackToGame));
-            }
-        }
-
-        /// <summary>
-        /// The page goes out, a 3-2-1 runs, then time and input come back (the board only if it
-        /// was taking taps when paused).
-        /// </summary>
-        IEnumerator _ResumeGame(UnityAction pageOut)
-        {
-            pageOut();
-            yield return new WaitForSecondsRealtime(0.5f);
-            yield return StartCoroutine(WaitForUI(ui.on321CountEnd, ui.GameResumeEvent));
-
-            backgroundPresenter.PlayResumeAnim();
-            mapView.MapResume();
-            TimeScaleControl(1);
-            if (resumeGameInput)
-            {
-                EnableInput(InputGroupType.game);
-            }
-            yield return new WaitForSeconds(0.5f);
-            EnableInput(InputGroupType.hud);
-        }
-
-        void PauseViewRestartGame()
-        {
-            if (TakeUIInput())
-            {
-                OnRestart();
-                StartCoroutine(_PauseViewRestartGame());
-            }
-        }
-
-        IEnumerator _PauseViewRestartGame()
-        {
-            GameGM.instance.StopGameTimer();
-            ui.PauseMenuRestartGame();
-            yield return new WaitForSecondsRealtime(0.5f);
-            yield return StartCoroutine(WaitForUI(ui.onRestartPopupEnd, ui.ShowRestartPopup));
-
-            gridPresenter.ResetLabel();
-            // Stopped before the restart, which starts Init on this engine again.
-            StopAllCoroutines();
-            TimeScaleControl(1);
-            onEngineRestart.Invoke(GameGM.instance.currentGameEngine, true);
-        }
-
-        void PauseMenuExitEngine()
-        {
-            if (TakeUIInput())
-            {
-                OnExit();
-                StartCoroutine(_PauseMenuExitEngine());
-            }
-        }
-
-        IEnumerator _PauseMenuExitEngine()
-        {
-            ui.PauseMenuExitGame();
-            yield return new WaitForSecondsRealtime(0.5f);
-            TimeScaleControl(1);
-            onEngineExit.Invoke();
-        }
-
-        void QuickRecap()
-        {
-            if (TakeUIInput())
-            {
-                OnQuickRecap();
-                ui.ShowQuickRecap(() => EnableInput(InputGroupType.commonUI));
-            }
-        }
-
-        void QuickRecapBackToMenu()
-        {
-            if (TakeUIInput())
-            {
-                ui.QuickRecapBackToMenu(() => EnableInput(InputGroupType.commonUI));
-            }
+            GameGM.instance.PauseMenuResumeGame();
         }
     }
 }
