@@ -297,6 +297,7 @@ public static class GameScenes
         Type gm = App_.GetType(game + ".GameGM", true);
         Engine.RegisterScene(game, () =>
         {
+            UnityEngine.Random.InitState(0);   // entering the game: the same questions every run
             GameObject prefab = Prefab(gm, scene);
             scene.setup?.Invoke(prefab);
             Object.Instantiate(prefab).name = game;

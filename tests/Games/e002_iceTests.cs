@@ -58,9 +58,12 @@ public class e002_iceTests
                     GamePlay.Press(GameGM.instance.questionViewPresenter.tagView, "resetButton");
                     Assert.Equal("", GameGM.instance.questionViewPresenter.tagView.answer.GetComponent<Text>().text);
                 }
-                used.Add(GameGM.instance.iceViewPresenter.listOfIce.SelectMany(c => c).First(i => i.value != answer[0] - '0'));
+                // A wrong first digit, from a block the rest of the answer can spare.
+                List<IceView> field = GameGM.instance.iceViewPresenter.listOfIce.SelectMany(c => c).ToList();
+                string rest = answer.Substring(1);
+                used.Add(field.First(i => i.value != answer[0] - '0' && field.Count(f => f.value == i.value) > rest.Count(d => d - '0' == i.value)));
                 Tap(used[0]);
-                answer = answer.Substring(1);
+                answer = rest;
             }
             Spell(answer, used);
             Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(GamePlay.Engine_(Game)), 10));

@@ -62,8 +62,7 @@ public class v006_setTests
     public void TrainingWrongTripleKeepsTheQuestionButBreaksTheCombo()
     {
         var play = new GamePlay(Game, 1, new[] { 1, 1, 1, 1 }, trainingTarget: 1000);
-        UnityEngine.Random.InitState(3);
-        Play(play, wrong: 3);
+        Play(play, wrong: 3);   // under the harness's seed, question 3 holds a triple that is no set
         TrainingGameRecord record = Assert.Single(play.records);
         Assert.True(record.isTraining);
         // 42, 44, 46, then the wrong pick: 42, 44, 46, 48, 50.
