@@ -109,6 +109,18 @@ sealed class GamePlay
             Engine.Step();
         }
     }
+
+    // A first play (no tutorial done): the game starts in its interactive tutorial, played through to the normal game.
+    public static GamePlay FirstPlay(string game, int level, Func<MonoBehaviour, Action> tap)
+    {
+        var play = new GamePlay(game, level, new[] { -1 });
+        GameController.GameEngine Mode() => Get<GameController.GameEngine>(GM(game), "currentGameEngine");
+        Assert.True(Engine.RunUntil(() => GM(game) != null && Mode() != 0, 120));
+        Assert.Equal(GameController.GameEngine.interactiveTutorial, Mode());
+        play.Tutorial(game, tap);
+        Assert.Equal(GameController.GameEngine.normal, Mode());
+        return play;
+    }
 }
 
 // The hand-off between the app and a game, through GameController and the stand-in's scene loading (m013's scene).

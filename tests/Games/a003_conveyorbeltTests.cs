@@ -88,12 +88,8 @@ public class a003_conveyorbeltTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheLevelSelect()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GM != null && GM.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GM.currentGameEngine);
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null
+        var play = GamePlay.FirstPlay(Game, 1, engine => !GamePlay.Accepts(engine) ? null
             : () => GameScenes.Tap(GM.switchPresenter.listOfCurrentSwitch[GamePlay.Get<int>(engine, "tutStepNum") - 4]));
-        Assert.Equal(GameController.GameEngine.normal, GM.currentGameEngine);
         ChooseLevel(play, 1);
         Play(play);
         Assert.Equal(1, Assert.Single(play.records).start_level);

@@ -69,16 +69,12 @@ public class a016_quickeyeTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
-        play.Tutorial(Game, engine =>
+        var play = GamePlay.FirstPlay(Game, 1, engine =>
         {
             CellView cell = GamePlay.Accepts(engine) ? GameGM.instance.cellViewPresenter.listOfEmptyCells.FirstOrDefault(c => c.attr.ans == 2) : null;
             return cell == null ? null : () => GameScenes.Tap(cell);
         });
         Assert.Equal(new List<int> { 1, -1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

@@ -91,14 +91,10 @@ public class e002_iceTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
         // Both goals (4+6, then 7+5) ask for the answer's blocks one digit a step: its first digit at step 3, the second at step 4.
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () => GameScenes.Tap(
+        var play = GamePlay.FirstPlay(Game, 1, engine => !GamePlay.Accepts(engine) ? null : () => GameScenes.Tap(
             GameGM.instance.iceViewPresenter.listOfIce.SelectMany(c => c).Single(i => i.value == Answer()[GamePlay.Get<int>(engine, "tutStepNum") - 3] - '0')));
         Assert.Equal(new List<int> { 2 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

@@ -47,14 +47,10 @@ public class e008_fromsmalltobigTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
         // Each tapping step makes only the label under the hint hand clickable.
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        var play = GamePlay.FirstPlay(Game, 1, engine => !GamePlay.Accepts(engine) ? null : () =>
             GameScenes.Tap(GameGM.instance.labelViewPresenter.listOfLabels.Single(l => l.canClick)));
         Assert.Equal(new List<int> { 1, -1, -1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

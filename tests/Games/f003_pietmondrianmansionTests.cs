@@ -83,17 +83,13 @@ public class f003_pietmondrianmansionTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
         // Each goal asks for ✓ on a matching lift word, then X on one that does not match.
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        var play = GamePlay.FirstPlay(Game, 1, engine => !GamePlay.Accepts(engine) ? null : () =>
         {
             bool match = GamePlay.Get<int>(engine, "tutStepNum") == 3 - GamePlay.Get<int>(engine, "tutGoalNum");
             GameScenes.Tap(match ? GameGM.instance.buttonPresenter.leftButton : GameGM.instance.buttonPresenter.rightButton);
         });
         Assert.Equal(new System.Collections.Generic.List<int> { 2 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play, q => false, q => false);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

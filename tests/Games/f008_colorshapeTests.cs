@@ -99,17 +99,13 @@ public class f008_colorshapeTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GM != null && GM.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GM.currentGameEngine);
         var touched = new HashSet<Component>();
-        play.Tutorial(Game, engine =>
+        var play = GamePlay.FirstPlay(Game, 1, engine =>
         {
             if (GamePlay.Accepts(engine)) return () => GameScenes.Tap(GM.detectorView);
             SignalView arrived = GM.signalPresenter.listOfSignals.FirstOrDefault(s => !touched.Contains(s) && Near(s.transform.position.x, 0f));
             return arrived == null ? null : () => TouchPole(arrived, touched);
         });
-        Assert.Equal(GameController.GameEngine.normal, GM.currentGameEngine);
         Play(play);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

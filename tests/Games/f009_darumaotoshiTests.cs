@@ -104,12 +104,8 @@ public class f009_darumaotoshiTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GM != null && GM.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GM.currentGameEngine);
-        play.Tutorial(Game, engine => GamePlay.Accepts(engine)
+        var play = GamePlay.FirstPlay(Game, 1, engine => GamePlay.Accepts(engine)
             ? () => Act(GM.boardViewPresenter.totalBoardList[GamePlay.Get<int>(engine, "boardIndex")].attr.correctAction) : null);
-        Assert.Equal(GameController.GameEngine.normal, GM.currentGameEngine);
         Play(play);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

@@ -75,14 +75,10 @@ public class l002_antonymTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
         // Step 3 waits for a tap on the "大" bubble, step 4 on its opposite "小" (the other bubble, "天", is ignored).
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        var play = GamePlay.FirstPlay(Game, 1, engine => !GamePlay.Accepts(engine) ? null : () =>
             GameScenes.Tap(GameGM.instance.bubblePresenter.bubbleList.Single(b => b.attr.word == (GamePlay.Get<int>(engine, "tutStepNum") == 3 ? "大" : "小"))));
         Assert.Equal(new System.Collections.Generic.List<int> { 1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play, 2);
         Assert.Empty(play.records);
         Assert.Empty(Engine.Exceptions);

@@ -79,13 +79,9 @@ public class l003_sailboatTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        var play = GamePlay.FirstPlay(Game, 1, engine => !GamePlay.Accepts(engine) ? null : () =>
             GameScenes.Tap(GameGM.instance.buttonPresenter.choicesButtons.Single(b => b.word == "豪氣")));
         Assert.Equal(new System.Collections.Generic.List<int> { 1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play, q => false, q => false, q => 0);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

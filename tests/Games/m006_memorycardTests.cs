@@ -54,10 +54,7 @@ public class m006_memorycardTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 5, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
-        play.Tutorial(Game, engine =>
+        var play = GamePlay.FirstPlay(Game, 5, engine =>
         {
             int step = GamePlay.Get<int>(engine, "tutStepNum");
             if (step == 3 && GameGM.instance.flipButtonView.flipInstantly.activeSelf) return () => GameScenes.Tap(GameGM.instance.flipButtonView);
@@ -65,7 +62,6 @@ public class m006_memorycardTests
             return () => GameScenes.Tap(GameGM.instance.cardViewPresenter.listOfCards[new[] { 0, 3, 1, 4 }[step - 4]]);
         });
         Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play);
         Assert.Equal(5, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

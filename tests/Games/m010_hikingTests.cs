@@ -56,13 +56,9 @@ public class m010_hikingTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
         // The tutorial's second page swaps the matches (item 5) for the knife (item 6).
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () => GameScenes.Tap(Items().Single(g => g.itemId == 6)));
+        var play = GamePlay.FirstPlay(Game, 1, engine => !GamePlay.Accepts(engine) ? null : () => GameScenes.Tap(Items().Single(g => g.itemId == 6)));
         Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play, q => false);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

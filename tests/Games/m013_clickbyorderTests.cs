@@ -59,17 +59,13 @@ public class m013_clickbyorderTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 3, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        var play = GamePlay.FirstPlay(Game, 3, engine => !GamePlay.Accepts(engine) ? null : () =>
         {
             int step = GamePlay.Get<int>(engine, "tutStepNum");
             int id = GamePlay.Get<List<int>>(engine, "ansIndexList")[step <= 4 ? step - 2 : 8 - step];
             GameScenes.Tap(GameGM.instance.starViewPresenter.listOfExistStars.Last(s => s.id == id));
         });
         Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play);
         Assert.Equal(3, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

@@ -68,16 +68,12 @@ public class m014_sushimiTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 5, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        var play = GamePlay.FirstPlay(Game, 5, engine => !GamePlay.Accepts(engine) ? null : () =>
         {
             int step = GamePlay.Get<int>(engine, "tutStepNum");
             GameScenes.Tap(GameGM.instance.sushiPresenter.allSushisInBelt[0][step == 2 ? 0 : step == 3 ? 1 : 3]);
         });
         Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play);
         Assert.Equal(5, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

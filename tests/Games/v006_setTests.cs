@@ -61,17 +61,13 @@ public class v006_setTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
         // Steps 6-8 ask for the first three yellow mushrooms (list 0, 1, 2), steps 12-14 for red, blue, yellow (list 3, 2, 1).
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () =>
+        var play = GamePlay.FirstPlay(Game, 1, engine => !GamePlay.Accepts(engine) ? null : () =>
         {
             int step = GamePlay.Get<int>(engine, "tutStepNum");
             GameScenes.Tap(GameGM.instance.mushroomPresenter.listOfMushroom[step < 9 ? step - 6 : 15 - step]);
         });
         Assert.Equal(new List<int> { 1, -1, -1, -1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

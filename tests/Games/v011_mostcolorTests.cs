@@ -52,13 +52,9 @@ public class v011_mostcolorTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var play = new GamePlay(Game, 1, new[] { -1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
-        Assert.Equal(GameController.GameEngine.interactiveTutorial, GameGM.instance.currentGameEngine);
         // The tutorial's grid: more orange (colour 2) cells than blue.
-        play.Tutorial(Game, engine => !GamePlay.Accepts(engine) ? null : () => GameScenes.Tap(GameGM.instance.gridViewPresenter.existGrids.First(c => c.colorId == 2)));
+        var play = GamePlay.FirstPlay(Game, 1, engine => !GamePlay.Accepts(engine) ? null : () => GameScenes.Tap(GameGM.instance.gridViewPresenter.existGrids.First(c => c.colorId == 2)));
         Assert.Equal(new List<int> { 1 }, play.tutorialProgress);
-        Assert.Equal(GameController.GameEngine.normal, GameGM.instance.currentGameEngine);
         Play(play, q => false);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
