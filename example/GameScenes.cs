@@ -234,6 +234,12 @@ public static class GameScenes
                       .Select(e => ("SharedGameViewPresenter." + e.Item1, e.Item2)).ToArray(),
             parts = new[] { ("UmbrellaView", typeof(CircleCollider2D), false), ("UmbrellaView", typeof(Rigidbody2D), false), ("HintViewPresenter.hintsParents", typeof(HorizontalLayoutGroup), false) },
             clips = new[] { ("UmbrellaView", ""), ("HintView", "correct>DestroyGameObject; incorrect>DestroyGameObject") },
+            setup = gm =>   // the umbrellas' field: its top-left and bottom-right corners
+            {
+                var umbrellas = gm.GetComponentInChildren<v009_cantseeme.UmbrellaViewPresenter>(true);
+                umbrellas.leftTop.position = new Vector3(-5f, 5f, 0f);
+                umbrellas.rightBottom.position = new Vector3(5f, -5f, 0f);
+            },
         },
         ["v011_mostcolor"] = new Scene
         {

@@ -75,6 +75,27 @@ public class v009_cantseemeTests
     }
 
     [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        var play = GamePlay.FirstPlay(Game, 1, engine =>
+        {
+            List<UmbrellaView> umbrellas = GameGM.instance.umbrellaPresenter.listOfUmbrellas;
+            // No physics here: the umbrellas still falling are put below the bottom bound, where the tutorial stops them.
+            foreach (UmbrellaView u in umbrellas.Where(u => u.canClick)) u.transform.localPosition = new Vector3(u.transform.localPosition.x, -10000, 0);
+            if (!GamePlay.Accepts(engine)) return null;
+            // The one hint shows a colour (green) or a shape (hexagon): tap the umbrella that has it.
+            HintViewPresenter hints = GameGM.instance.hintPresenter;
+            Image hint = hints.listOfHints.Single().hintImage;
+            return () => GameScenes.Tap(umbrellas.Single(u =>
+                hint.sprite == null ? hint.color == hints.listOfColors[(int)u.attr.firstColor] : hint.sprite == hints.shapePool[(int)u.attr.shape]));
+        });
+        Assert.Equal(new List<int> { 1, -1, -1, -1, -1 }, play.tutorialProgress);
+        Play(play, q => false, q => false);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void TrainingWithEveryFeatureReachesItsTarget()
     {
         var play = new GamePlay(Game, 26, new[] { 1, 1, 1, 1, 1 }, trainingTarget: 100);
