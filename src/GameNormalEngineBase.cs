@@ -11,9 +11,9 @@ using UnityEngine.EventSystems;
 /// 3-2-1, and runs pause, resume, quick recap, restart and exit. It ends the game on the last
 /// question or when the player is idle (level rule on the star scores, stars, end popup, the app's
 /// end data), and shows the result screen (data, line chart, animations, buttons). It also keeps
-/// the input groups. The game supplies its own part through the abstract and virtual hooks. A
-/// training engine turns on isTraining: the mini progress bar, the training result with its
-/// buttons and bar, and Continue (onContinueTraining) where normal restarts.
+/// the input groups and the question timer. The game supplies its own part through the abstract
+/// and virtual hooks. A training engine turns on isTraining: the mini progress bar, the training
+/// result with its buttons and bar, and Continue (onContinueTraining) where normal restarts.
 /// </summary>
 public abstract class GameNormalEngineBase<TGM, TData> : GameEngineBase
     where TGM : GameGMBase<TGM>
@@ -35,6 +35,11 @@ public abstract class GameNormalEngineBase<TGM, TData> : GameEngineBase
 
     protected TData dataModel;
     protected CommonUI ui;
+
+    // The question timer (StartQuestionTimer): on while a question waits for its answer.
+    protected bool startQuestionTimer;
+    protected float questionEndTime;
+    float questionTimeLimit;
 
     static TGM GM
     {
@@ -162,6 +167,40 @@ public abstract class GameNormalEngineBase<TGM, TData> : GameEngineBase
         onGameEndDataFromAppToGame.RemoveAllListeners();
         onNextTraining.RemoveAllListeners();
         onContinueTraining.RemoveAllListeners();
+    }
+
+    //------Question Timer----------
+    /// <summary>
+    /// Gives the question timeLimit seconds. The timer runs on scaled game time, so it stands still
+    /// while the game is paused; each frame the HUD's question bar shows the time left.
+    /// </summary>
+    protected void StartQuestionTimer(float timeLimit)
+    {
+        questionTimeLimit = timeLimit;
+        questionEndTime = GM.GetScaledGameTime() + timeLimit;
+        startQuestionTimer = true;
+    }
+
+    /// <summary>
+    /// The question's time has run out (the timer is off by then).
+    /// </summary>
+    protected virtual void QuestionTimeUp()
+    {
+    }
+
+    protected override void Update()
+    {
+        base.Update();
+        if (startQuestionTimer)
+        {
+            float timeLeft = Mathf.Clamp(questionEndTime - GM.GetScaledGameTime(), 0, questionTimeLimit);
+            ui.hud.UpdateQuestionTimer(timeLeft / questionTimeLimit);
+            if (timeLeft <= 0)
+            {
+                startQuestionTimer = false;
+                QuestionTimeUp();
+            }
+        }
     }
 
     //------Init----------

@@ -17,8 +17,6 @@ namespace e002_ice
     public class GameEngineNormal : GameNormalEngineBase<GameGM, GameDataModel>
     {
         float lastReactTime;
-        bool startQuestionTimer;
-        float questionEndTime;
         bool playing;
         bool questionOpen;
         Coroutine dropRoutine;
@@ -254,25 +252,15 @@ namespace e002_ice
             questionOpen = true;
 
             ui.hud.ResetQuestionTimer();
-            questionEndTime = GameGM.instance.GetScaledGameTime() + dataModel.questionTime;
-            startQuestionTimer = true;
+            StartQuestionTimer(dataModel.questionTime);
             lastReactTime = Now;
             EnableInput(InputGroupType.game);
             EnableInput(InputGroupType.hud);
         }
 
-        protected override void Update()
+        protected override void QuestionTimeUp()
         {
-            base.Update();
-            if (startQuestionTimer)
-            {
-                float timeLeft = Mathf.Clamp(questionEndTime - GameGM.instance.GetScaledGameTime(), 0, dataModel.questionTime);
-                ui.hud.UpdateQuestionTimer(timeLeft / dataModel.questionTime);
-                if (timeLeft <= 0)
-                {
-                    StartCoroutine(QuestionEnd(false, true));
-                }
-            }
+            StartCoroutine(QuestionEnd(false, true));
         }
 
         string Typed()

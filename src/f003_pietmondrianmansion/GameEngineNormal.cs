@@ -33,17 +33,6 @@ namespace f003_pietmondrianmansion
         SharedGameViewPresenter sharePresenter;
         GameRecordModel recordModel;
 
-        // Timer
-        bool startQuestionTimer, timerPaused;
-        float questionTimer, questionEndTime, timeLimit;
-
-        //------UnityDefault----------
-        protected override void Update()
-        {
-            base.Update();
-            QuestionTimerControl();
-        }
-
         //------Init----------
         protected override void InitGame(List<GameObject> background)
         {
@@ -216,7 +205,7 @@ namespace f003_pietmondrianmansion
             backgroundPresenter.SetHintText(isInkMode ? 0 : 1);
 
             lastReactTime = GameGM.instance.GetScaledGameTime();
-            StartQuestionTimer();
+            StartQuestionTimer(dataModel.questionTime);
             EnableInput(InputGroupType.game);
             EnableInput(InputGroupType.hud);
         }
@@ -226,7 +215,7 @@ namespace f003_pietmondrianmansion
             if (CheckInputEnabled(InputGroupType.game))
             {
                 DisableInput(InputGroupType.game);
-                StopQuestionTimer();
+                startQuestionTimer = false;
 
                 float reactTime = GameGM.instance.GetScaledGameTime() - lastReactTime;
                 bool isCorrect = isLeft == isMatch;
@@ -245,10 +234,10 @@ namespace f003_pietmondrianmansion
         /// <summary>
         /// A question left unanswered counts as wrong.
         /// </summary>
-        void TimesUp()
+        protected override void QuestionTimeUp()
         {
             DisableInput(InputGroupType.game);
-            StartCoroutine(QuestionEnd(false, null, timeLimit));
+            StartCoroutine(QuestionEnd(false, null, dataModel.questionTime));
         }
 
         IEnumerator QuestionEnd(bool isCorrect, bool? playerAns, float reactTime)
@@ -353,7 +342,7 @@ namespace f003_pietmondrianmansion
 
         protected override void StopPlay()
         {
-            StopQuestionTimer();
+            startQuestionTimer = false;
         }
 
         protected override void RecordGameEnd(int starNum, bool active, int endLevel)
@@ -395,45 +384,15 @@ namespace f003_pietmondrianmansion
                 GameGM.instance.GetUnscaledGameTime(), Camera.main.ScreenToWorldPoint(data.pressPosition));
         }
 
-        //------Question Timer----------
-        void StartQuestionTimer()
-        {
-            timeLimit = dataModel.questionTime;
-            questionEndTime = GameGM.instance.GetScaledGameTime() + timeLimit;
-            startQuestionTimer = true;
-        }
-
-        void StopQuestionTimer()
-        {
-            startQuestionTimer = false;
-        }
-
-        void QuestionTimerControl()
-        {
-            if (startQuestionTimer)
-            {
-                questionTimer = Mathf.Clamp(questionEndTime - GameGM.instance.GetScaledGameTime(), 0, timeLimit);
-                ui.hud.UpdateQuestionTimer(questionTimer / timeLimit);
-                if (questionTimer <= 0)
-                {
-                    StopQuestionTimer();
-                    TimesUp();
-                }
-            }
-        }
-
         //------Pause Menu----------
         protected override void OnPause()
         {
-            timerPaused = startQuestionTimer;
-            StopQuestionTimer();
             backgroundPresenter.PlayPauseAnim();
         }
 
         protected override void ResumePlay()
         {
             backgroundPresenter.PlayResumeAnim();
-            startQuestionTimer = timerPaused;
         }
 
         protected override void ShowPauseMenu(HUDDataClass hudData, PauseMenuDataClass pauseData)

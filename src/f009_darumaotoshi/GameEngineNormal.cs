@@ -28,10 +28,6 @@ namespace f009_darumaotoshi
         DetectorView detector;
         protected GameRecordModel recordModel;
 
-        // Timer
-        bool startQuestionTimer;
-        float questionEndTime;
-
         // The picture pairs in turn; a bomb moves the shown pair (activeSet) to the next one.
         List<PictureAttr[]> pictureSets;
         int activeSet;
@@ -45,19 +41,9 @@ namespace f009_darumaotoshi
         int inputRecId;
         float reactionTotal;
 
-        protected override void Update()
+        protected override void QuestionTimeUp()
         {
-            base.Update();
-            if (startQuestionTimer)
-            {
-                float left = Mathf.Clamp(questionEndTime - GameGM.instance.GetScaledGameTime(), 0, dataModel.questionTime);
-                GameGM.instance.commonUI.hud.UpdateQuestionTimer(left / dataModel.questionTime);
-                if (left <= 0)
-                {
-                    startQuestionTimer = false;
-                    Answer(CorrectAction.none);
-                }
-            }
+            Answer(CorrectAction.none);
         }
 
         //------Init----------
@@ -309,8 +295,7 @@ namespace f009_darumaotoshi
             }
             else
             {
-                questionEndTime = GameGM.instance.GetScaledGameTime() + dataModel.questionTime;
-                startQuestionTimer = true;
+                StartQuestionTimer(dataModel.questionTime);
                 EnableInput(InputGroupType.game);
                 EnableInput(InputGroupType.hud);
             }

@@ -36,15 +36,14 @@ namespace l003_sailboat
         WaveView waveView;
         GameRecordModel recordModel;
 
-        // Timer
-        bool startQuestionTimer, timerPaused;
-        float questionTimer, questionEndTime, timeLimit;
-
         //------UnityDefault----------
         protected override void Update()
         {
+            if (startQuestionTimer)
+            {
+                SetShipPosition(Mathf.Clamp01((questionEndTime - GameGM.instance.GetScaledGameTime()) / dataModel.questionTime));
+            }
             base.Update();
-            QuestionTimerControl();
         }
 
         //------Init----------
@@ -244,7 +243,7 @@ namespace l003_sailboat
             buttonPresenter.SetTexts(words);
 
             lastReactTime = GameGM.instance.GetScaledGameTime();
-            StartQuestionTimer();
+            StartQuestionTimer(dataModel.questionTime);
             EnableInput(InputGroupType.game);
             EnableInput(InputGroupType.hud);
         }
@@ -255,7 +254,7 @@ namespace l003_sailboat
             if (CheckInputEnabled(InputGroupType.game) && bv.canClick)
             {
                 DisableInput(InputGroupType.game);
-                StopQuestionTimer();
+                startQuestionTimer = false;
                 buttonPresenter.CantClick();
 
                 float reactTime = GameGM.instance.GetScaledGameTime() - lastReactTime;
@@ -275,7 +274,7 @@ namespace l003_sailboat
         /// Time is up: the wave sinks the ship and the buttons show the right word. The question
         /// counts as wrong.
         /// </summary>
-        void TimesUp()
+        protected override void QuestionTimeUp()
         {
             DisableInput(InputGroupType.game);
             buttonPresenter.CantClick();
@@ -284,7 +283,7 @@ namespace l003_sailboat
             waveView.LostAnim();
             shipPresenter.DestroyAnim();
             ui.PlaySFX(waveView.waveSFX);
-            StartCoroutine(QuestionEnd(false, null, timeLimit));
+            StartCoroutine(QuestionEnd(false, null, dataModel.questionTime));
         }
 
         void ContinueClicked(PointerEventData data)
@@ -402,7 +401,7 @@ namespace l003_sailboat
 
         protected override void StopPlay()
         {
-            StopQuestionTimer();
+            startQuestionTimer = false;
         }
 
         protected override void RecordGameEnd(int starNum, bool active, int endLevel)
@@ -444,46 +443,15 @@ namespace l003_sailboat
                 GameGM.instance.GetUnscaledGameTime(), Camera.main.ScreenToWorldPoint(data.pressPosition));
         }
 
-        //------Question Timer----------
-        void StartQuestionTimer()
-        {
-            timeLimit = dataModel.questionTime;
-            questionEndTime = GameGM.instance.GetScaledGameTime() + timeLimit;
-            startQuestionTimer = true;
-        }
-
-        void StopQuestionTimer()
-        {
-            startQuestionTimer = false;
-        }
-
-        void QuestionTimerControl()
-        {
-            if (startQuestionTimer)
-            {
-                questionTimer = Mathf.Clamp(questionEndTime - GameGM.instance.GetScaledGameTime(), 0, timeLimit);
-                ui.hud.UpdateQuestionTimer(questionTimer / timeLimit);
-                SetShipPosition(questionTimer / timeLimit);
-                if (questionTimer <= 0)
-                {
-                    StopQuestionTimer();
-                    TimesUp();
-                }
-            }
-        }
-
         //------Pause Menu----------
         protected override void OnPause()
         {
-            timerPaused = startQuestionTimer;
-            StopQuestionTimer();
             backgroundPresenter.PlayPauseAnim();
         }
 
         protected override void ResumePlay()
         {
             backgroundPresenter.PlayResumeAnim();
-            startQuestionTimer = timerPaused;
         }
 
         protected override void ShowPauseMenu(HUDDataClass hudData, PauseMenuDataClass pauseData)

@@ -30,17 +30,6 @@ namespace m017_embroidery
         SharedGameViewPresenter sharedPresenter;
         GameRecordModel recordModel;
 
-        // Timer
-        bool startQuestionTimer, timerPaused;
-        float questionTimer, questionEndTime, timeLimit;
-
-        //------UnityDefault----------
-        protected override void Update()
-        {
-            base.Update();
-            QuestionTimerControl();
-        }
-
         //------Init----------
         protected override void InitGame(List<GameObject> background)
         {
@@ -209,7 +198,7 @@ namespace m017_embroidery
             ShowEmbroidery(current);
 
             lastReactTime = GameGM.instance.GetScaledGameTime();
-            StartQuestionTimer();
+            StartQuestionTimer(dataModel.questionTime);
             EnableInput(InputGroupType.game);
             EnableInput(InputGroupType.hud);
         }
@@ -219,7 +208,7 @@ namespace m017_embroidery
             if (CheckInputEnabled(InputGroupType.game))
             {
                 DisableInput(InputGroupType.game);
-                StopQuestionTimer();
+                startQuestionTimer = false;
 
                 float reactTime = GameGM.instance.GetScaledGameTime() - lastReactTime;
                 bool isCorrect = isLeft == isSame;
@@ -239,12 +228,12 @@ namespace m017_embroidery
         /// <summary>
         /// A question left unanswered counts as wrong; its embroidery goes down.
         /// </summary>
-        void TimesUp()
+        protected override void QuestionTimeUp()
         {
             DisableInput(InputGroupType.game);
             inputRecId = -1;
             embroPresenter.MoveDown();
-            StartCoroutine(QuestionEnd(false, null, timeLimit));
+            StartCoroutine(QuestionEnd(false, null, dataModel.questionTime));
         }
 
         IEnumerator QuestionEnd(bool isCorrect, bool? playerAns, float reactTime)
@@ -333,7 +322,7 @@ namespace m017_embroidery
 
         protected override void StopPlay()
         {
-            StopQuestionTimer();
+            startQuestionTimer = false;
         }
 
         protected override void RecordGameEnd(int starNum, bool active, int endLevel)
@@ -375,45 +364,15 @@ namespace m017_embroidery
                 GameGM.instance.GetUnscaledGameTime(), Camera.main.ScreenToWorldPoint(data.pressPosition));
         }
 
-        //------Question Timer----------
-        void StartQuestionTimer()
-        {
-            timeLimit = dataModel.questionTime;
-            questionEndTime = GameGM.instance.GetScaledGameTime() + timeLimit;
-            startQuestionTimer = true;
-        }
-
-        void StopQuestionTimer()
-        {
-            startQuestionTimer = false;
-        }
-
-        void QuestionTimerControl()
-        {
-            if (startQuestionTimer)
-            {
-                questionTimer = Mathf.Clamp(questionEndTime - GameGM.instance.GetScaledGameTime(), 0, timeLimit);
-                ui.hud.UpdateQuestionTimer(questionTimer / timeLimit);
-                if (questionTimer <= 0)
-                {
-                    StopQuestionTimer();
-                    TimesUp();
-                }
-            }
-        }
-
         //------Pause Menu----------
         protected override void OnPause()
         {
-            timerPaused = startQuestionTimer;
-            StopQuestionTimer();
             backgroundPresenter.PlayPauseAnim();
         }
 
         protected override void ResumePlay()
         {
             backgroundPresenter.PlayResumeAnim();
-            startQuestionTimer = timerPaused;
         }
 
         protected override void ShowPauseMenu(HUDDataClass hudData, PauseMenuDataClass pauseData)

@@ -16,8 +16,6 @@ namespace v006_set
     public class GameEngineNormal : GameNormalEngineBase<GameGM, GameDataModel>
     {
         float lastReactTime;
-        bool startQuestionTimer;
-        float questionEndTime;
         List<MushroomView> selected;
         int mushroomCount;
         bool fieldGrows;
@@ -216,25 +214,15 @@ namespace v006_set
             yield return new WaitForSeconds(0.5f);
 
             ui.hud.ResetQuestionTimer();
-            questionEndTime = GameGM.instance.GetScaledGameTime() + dataModel.timeLimit;
-            startQuestionTimer = true;
+            StartQuestionTimer(dataModel.timeLimit);
             lastReactTime = Now;
             EnableInput(InputGroupType.game);
             EnableInput(InputGroupType.hud);
         }
 
-        protected override void Update()
+        protected override void QuestionTimeUp()
         {
-            base.Update();
-            if (startQuestionTimer)
-            {
-                float timeLeft = Mathf.Clamp(questionEndTime - GameGM.instance.GetScaledGameTime(), 0, dataModel.timeLimit);
-                ui.hud.UpdateQuestionTimer(timeLeft / dataModel.timeLimit);
-                if (timeLeft <= 0)
-                {
-                    StartCoroutine(QuestionEnd(false));
-                }
-            }
+            StartCoroutine(QuestionEnd(false));
         }
 
         List<int> SelectedIndexes()

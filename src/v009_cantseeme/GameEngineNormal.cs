@@ -21,8 +21,6 @@ namespace v009_cantseeme
         UmbrellaAttr targetAttr;
         int hintsIn;
         int nextUmbrellaId;
-        bool startQuestionTimer;
-        float questionEndTime;
         float lastReactTime;
         float totalReactionTime;
         int tapCount;
@@ -122,12 +120,6 @@ namespace v009_cantseeme
             backgroundPresenter.ParticlesActive(true);
             GameGM.instance.GameStartEnd();
             return StageStart();
-        }
-
-        protected override void Update()
-        {
-            base.Update();
-            QuestionTimerControl();
         }
 
         /// <summary>
@@ -241,9 +233,8 @@ namespace v009_cantseeme
             yield return new WaitForSeconds(0.2f);
 
             lastReactTime = GameGM.instance.GetScaledGameTime();
-            questionEndTime = lastReactTime + dataModel.questionTime;
             ui.hud.ResetQuestionTimer();
-            startQuestionTimer = true;
+            StartQuestionTimer(dataModel.questionTime);
             EnableInput(InputGroupType.game);
             EnableInput(InputGroupType.hud);
         }
@@ -254,25 +245,8 @@ namespace v009_cantseeme
             ui.PlaySFX(hintIn ? hintPresenter.hintInSFX : hintPresenter.hintOutSFX);
         }
 
-        /// <summary>
-        /// The timer runs on scaled game time, so it stands still while the game is paused.
-        /// </summary>
-        void QuestionTimerControl()
+        protected override void QuestionTimeUp()
         {
-            if (startQuestionTimer)
-            {
-                float timeLeft = Mathf.Clamp(questionEndTime - GameGM.instance.GetScaledGameTime(), 0, dataModel.questionTime);
-                ui.hud.UpdateQuestionTimer(timeLeft / dataModel.questionTime);
-                if (timeLeft <= 0)
-                {
-                    TimesUp();
-                }
-            }
-        }
-
-        void TimesUp()
-        {
-            startQuestionTimer = false;
             DisableInput(InputGroupType.game);
             DisableInput(InputGroupType.hud);
             int marksLimit;
