@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
@@ -15,6 +16,7 @@ namespace m013_clickbyorder {
 
         //Shortcut
         private BackgroundViewPresenter backgroundPresenter;
+        private StarViewPresenter starPresenter;
         private GameDataModel dataModel;
 
         //GameData
@@ -41,8 +43,63 @@ namespace m013_clickbyorder {
             ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the next recorded input once its question shows and its time has come; else
+        /// the next question at its recorded start, once the one before it shows; else, with all
+        /// played, the end.
+        /// </summary>
         void ReplayActions() {
+            if (!gameStarted || finishAllRecord) {
+                return;
+            }
+            float time = GameGM.instance.GetUnscaledGameTime();
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count) {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t) {
+                    PlayInput(input);
+                    inputDetailNum++;
+                    return;
+                }
+                if (next < 0 || inputQuestion < next) {
+                    return;
+                }
+            }
+            if (next >= 0) {
+                if (time >= questionStartTimeList[next] && questionReadyList[next - 1]) {
+                    StartCoroutine(QuestionSetup(questions[next].stage_index != questions[next - 1].stage_index));
+                }
+            } else if (questionReadyList.All(ready => ready)) {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd());
+            }
+        }
 
+        /// <summary>
+        /// A recorded tap: the star it hit, with the feedback the game gave and the score it left.
+        /// </summary>
+        void PlayInput(GameInputRecord input) {
+            StarView sv = starPresenter.listOfExistStars.Find(star => star.id.ToString() == input.element);
+            if (input.is_correct == true) {
+                sv.CorrectAnim();
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.correct, 0);
+            } else {
+                GameGM.instance.commonUI.AnswerWrong(true);
+                sv.IncorrectShakeAnim();
+                starPresenter.LostGameDisappearAnimTrigger();
+            }
+            GameGM.instance.commonUI.hud.SetGameScore(input.marks_cumulative.Value);
+        }
+
+        IEnumerator ReplayEnd() {
+            yield return new WaitForSeconds(1f);
+            starPresenter.RemoveStars();
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(questionReadyList.Count);
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
 
         public IEnumerator Init(List<GameObject> background) {
@@ -51,6 +108,7 @@ namespace m013_clickbyorder {
             yield return StartCoroutine(base.Init());
             SetupShortCut();
             backgroundPresenter.Init();
+            starPresenter.Init();
             // The background is set up only when none is current, so a restart keeps the one
             // already shown.
             if (!backgroundPresenter.GetCurrentBackground()) {
@@ -80,6 +138,7 @@ namespace m013_clickbyorder {
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
 
             
@@ -94,10 +153,13 @@ namespace m013_clickbyorder {
 
         void SetupShortCut() {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            starPresenter = GameGM.instance.starViewPresenter;
             dataModel = GameGM.instance.gameDataModel;
         }
 
+        // No live input: a tap on a star answers nothing.
         void AssignViewEvents() {
+            starPresenter.onStarClicked.RemoveAllListeners();
         }
 
         void SetupCommonUI() {
@@ -143,6 +205,7 @@ namespace m013_clickbyorder {
             GameGM.instance.commonUI.on321CountEnd.RemoveAllListeners();
             GameGM.instance.commonUI.on321CountEnd.AddListener(()=> {
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 // The start time uses unscaled time, so it is unaffected by changes to
                 // Time.timeScale such as a pause.
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -166,9 +229,34 @@ namespace m013_clickbyorder {
         #endregion
 
         #region Question Setup
+        /// <summary>
+        /// Shows the next recorded question: its level's timing, its stars in the order the game
+        /// showed them (reversed questions last to first), then the start of the question.
+        /// </summary>
         IEnumerator QuestionSetup(bool stageUpdate = false) {
-            yield return null;
-        }       
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            yield return StartCoroutine(base.QuestionSetup());
+            starPresenter.RemoveStars();
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k);
+            dataModel.UpdateStageLevelData(question.level.Value);
+            if (k == dataModel.questionToHideHint) {
+                backgroundPresenter.SetHintObject(false);
+            }
+            List<int> shown = new List<int>(question.correct_ans);
+            if (question.is_reversed == true) {
+                shown.Reverse();
+            }
+            foreach (int answer in shown) {
+                GameGM.instance.commonUI.PlaySFX(starPresenter.starCreated);
+                yield return StartCoroutine(starPresenter.CreateStarsInTheParent(question.is_reversed.Value, 0, answer, 0));
+            }
+            yield return new WaitForSeconds(dataModel.changeColorWaitTime);
+            starPresenter.StartAnimTrigger();
+            GameGM.instance.commonUI.PlaySFX(backgroundPresenter.questionStartSound);
+            questionReadyList[k] = true;
+        }
 
         #endregion
     }

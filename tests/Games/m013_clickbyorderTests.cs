@@ -70,4 +70,29 @@ public class m013_clickbyorderTests
         Assert.Equal(3, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong first question: each question's stars as recorded, the taps in
+    // order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        GameScenes.Tap(GameGM.instance.starViewPresenter.listOfExistStars.First(s => s.id == GamePlay.Get<List<int>>(GamePlay.Engine_(Game), "answerOrder")[1]));
+        Play(play);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            Assert.Equal(questions[k].correct_ans.OrderBy(a => a), GameGM.instance.starViewPresenter.listOfExistStars.Select(s => s.id).OrderBy(a => a));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
