@@ -24,10 +24,16 @@ public class AppSession : IDisposable
 
     public AppSession()
     {
+        Reinstall();
+        Facebook.Unity.FacebookStandIn.SignOut();
+    }
+
+    // The app removed and installed again: nothing left under persistentDataPath, the engine fresh.
+    public static void Reinstall()
+    {
         foreach (string path in Directory.GetFileSystemEntries(Application.persistentDataPath))
             if (Directory.Exists(path)) Directory.Delete(path, true); else File.Delete(path);
         Engine.Reset();
-        Facebook.Unity.FacebookStandIn.SignOut();
     }
 
     public void Dispose() { Facebook.Unity.FacebookStandIn.SignOut(); Backend.Stop(); }

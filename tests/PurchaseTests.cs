@@ -52,15 +52,19 @@ public class PurchaseTests : AppSession
         Assert.Empty(Engine.Exceptions);
     }
 
-    // A purchase the store confirms while the server is down for maintenance: the error box, closed; the server back.
-    void BuyWhileServerIsDown(AcountView page, Func<PurchaseBoxView, IAPButton> product)
+    // A purchase the store confirms while the server is down for maintenance: the app keeps resending the receipt and
+    // warns not to remove the app, but it is removed and installed again before the server is back; Ann signs in again.
+    AcountView BuyWhileServerIsDownThenReinstall(AcountView page, Func<PurchaseBoxView, IAPButton> product)
     {
         Backend.State.SetMaintenance(true);
         StoreStandIn.ConfirmNextPurchase();
-        Buy(page, product);
-        Assert.Equal("發生錯誤，請重新嘗試。", BoxText());
-        Press("確認");
+        page.btnPurchase.onClick.Invoke();
+        product(WaitFor<PurchaseBoxView>()).button.onClick.Invoke();
+        Assert.StartsWith("為了保障您的利益，請不要退出或移除程式", BoxText());
+        Reinstall();
         Backend.State.SetMaintenance(false);
+        SignIn();
+        return AccountPage();
     }
 
     // A purchase the store confirmed but the server did not count (it was down for maintenance): the restore button
@@ -69,8 +73,7 @@ public class PurchaseTests : AppSession
     [Fact]
     public void RestoreCountsAPurchaseTheServerMissed()
     {
-        AcountView page = SignInToAccountPage();
-        BuyWhileServerIsDown(page, box => box.monthButton);
+        AcountView page = BuyWhileServerIsDownThenReinstall(SignInToAccountPage(), box => box.monthButton);
         Assert.Null(Account.premium_expiry);
         Assert.Equal("一般會員", page.txtUserType.text);
 
@@ -90,9 +93,8 @@ public class PurchaseTests : AppSession
     [Fact]
     public void RestoreEndsWhenTheDeviceGoesOffline()
     {
-        AcountView page = SignInToAccountPage();
-        BuyWhileServerIsDown(page, box => box.monthButton);
-        BuyWhileServerIsDown(page, box => box.sixMonthButton);
+        AcountView page = BuyWhileServerIsDownThenReinstall(SignInToAccountPage(), box => box.monthButton);
+        page = BuyWhileServerIsDownThenReinstall(page, box => box.sixMonthButton);
 
         page.OnClickRestorePurchase();
         Engine.Offline = true;

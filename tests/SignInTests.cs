@@ -69,7 +69,9 @@ public class SignInTests : AppSession
         Press("進入離線模式");
 
         Assert.True(Until(MainPage));
+        Engine.RunFrames(300);   // the sync's answer
         Assert.Equal("ann@example.com", Data.GetMember().email);
+        Assert.Empty(Engine.Exceptions);
     }
 
     // Without a save, the maintenance box stays until the retried version check finds the server back.

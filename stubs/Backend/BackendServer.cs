@@ -75,9 +75,15 @@ namespace StandIn.Backend
                     body = ms.ToArray();
                 }
                 while (State.Unresponsive && running) Thread.Sleep(5);
+                // Down for maintenance: the version check says so, every other request gets no answer.
+                bool down = State.Maintenance && context.Request.HttpMethod != "GET";
 
                 byte[] reply;
-                if (context.Request.HttpMethod == "GET")
+                if (down)
+                {
+                    reply = new byte[0];
+                }
+                else if (context.Request.HttpMethod == "GET")
                 {
                     reply = Encoding.UTF8.GetBytes(Get(path));
                 }
@@ -100,7 +106,7 @@ namespace StandIn.Backend
                     answer["now"] = DateTime.Now + State.Clock;
                     reply = BodyCipher.Encrypt(answer.ToString(Formatting.None));
                 }
-                context.Response.StatusCode = 200;
+                context.Response.StatusCode = down ? 503 : 200;
                 context.Response.OutputStream.Write(reply, 0, reply.Length);
                 context.Response.Close();
             }
@@ -124,7 +130,6 @@ namespace StandIn.Backend
             lock (State.Gate)
             {
                 if (request == null) return Api.Error("invalid_input");
-                if (State.Maintenance) return Api.Error("maintenance");
                 switch (path)
                 {
                     case "account/login": return AccountApi.Login(State, request);

@@ -17,7 +17,7 @@ namespace StandIn.Backend
         public readonly List<VerificationRecord> Verifications = new List<VerificationRecord>();
         public readonly List<QrCodeRecord> QrCodes = new List<QrCodeRecord>();
         public string LatestVersion;     // GET MVX/android; older apps get "app_version_obsoleted" at login
-        public bool Maintenance;         // the version check answers "maintenance", requests get error "maintenance"
+        public bool Maintenance;         // the version check answers "maintenance", other requests get no answer
         public bool Unresponsive;        // requests are held unanswered (the app's timeout path)
         public TimeSpan Clock;           // how far the server's clock ("now" in every answer) is ahead of this machine's
 
