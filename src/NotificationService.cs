@@ -104,9 +104,13 @@ public class NotificationService : MonoBehaviour
                             tempDateTime = System.DateTime.Now;
                             // Days to the next such weekday, 0 to 6: today Wednesday (3), target
                             // Monday (1) gives (1 - 3 + 7) % 7 = 5. Today's weekday gives 0, so
-                            // once its hour has passed that day gets nothing.
+                            // once its hour has passed the reminder goes to the same weekday next week.
                             tempDateTime = tempDateTime.AddDays(((int)WeekDay[i] - (int)DateTime.Today.DayOfWeek + 7) % 7);
                             tempDateTime = new DateTime(tempDateTime.Year, tempDateTime.Month, tempDateTime.Day, time, 0, 0);
+                            if (tempDateTime <= DateTime.Now)
+                            {
+                                tempDateTime = tempDateTime.AddDays(7);
+                            }
 
                             NotificationMessage("你的訓練遊戲已經準備好，回來提升你的能力吧！", tempDateTime);
                         }
@@ -120,6 +124,10 @@ public class NotificationService : MonoBehaviour
                         tempDateTime = System.DateTime.Now;
                         tempDateTime = tempDateTime.AddDays(((int)WeekDay[i] - (int)DateTime.Today.DayOfWeek + 7) % 7);
                         tempDateTime = new DateTime(tempDateTime.Year, tempDateTime.Month, tempDateTime.Day, 13, 0, 0);
+                        if (tempDateTime <= DateTime.Now)
+                        {
+                            tempDateTime = tempDateTime.AddDays(7);
+                        }
 
                         NotificationMessage("你的訓練遊戲已經準備好，回來提升你的能力吧！", tempDateTime);
                     }

@@ -16,8 +16,8 @@ public class SettingsTests : AppSession
         return page.settingView;
     }
 
-    // Reminders on Monday and Wednesday at 08:00: the server keeps them, and when the app goes to the background the
-    // local notifications are scheduled for those days at that hour.
+    // A reminder on today's weekday at 06:00: the server keeps it, and when the app goes to the background the local
+    // notification is scheduled for that weekday at that hour: today before 06:00, else the same weekday next week.
     [Fact]
     public void RemindersAreScheduled()
     {
@@ -25,27 +25,23 @@ public class SettingsTests : AppSession
         Settings(page).btnNotice.onClick.Invoke();
         Engine.RunFrames(60);
         NotificationView notice = page.notificationView;
+        int today = (int)DateTime.Today.DayOfWeek;
         for (int day = 0; day < 7; day++)
-            if (notice.weekDayButton[day].isOn != (day == 1 || day == 3)) notice.weekDayButton[day].button.onClick.Invoke();
-        notice.timeDropdown.value = notice.timeDropdown.options.FindIndex(o => o.text == "08:00");
+            if (notice.weekDayButton[day].isOn != (day == today)) notice.weekDayButton[day].button.onClick.Invoke();
+        notice.timeDropdown.value = notice.timeDropdown.options.FindIndex(o => o.text == "06:00");
         notice.btnComfirm.onClick.Invoke();
         UntilLoaded();
 
+        string days = "0000000".Remove(today, 1).Insert(today, "1");
         Assert.Equal("已成功變更訓練提醒設定。", BoxText());
-        Assert.Equal("0101000", (string)Account.NotiSetting["days"]);
-        Assert.Equal("08:00", (string)Account.NotiSetting["time"]);
-        Assert.Equal("0101000", Data.GetNotificationSetting().days);
+        Assert.Equal(days, (string)Account.NotiSetting["days"]);
+        Assert.Equal("06:00", (string)Account.NotiSetting["time"]);
+        Assert.Equal(days, Data.GetNotificationSetting().days);
 
         NotificationManager.Calls.Clear();
         Engine.SendPause(true);
-        var scheduled = NotificationManager.Calls.Where(c => c.Method == "SendWithAppIcon").Select(c => DateTime.Now + c.Delay).ToList();
-        Assert.NotEmpty(scheduled);
-        Assert.All(scheduled, at =>
-        {
-            Assert.Contains(at.DayOfWeek, new[] { DayOfWeek.Monday, DayOfWeek.Wednesday });
-            Assert.Equal((8, 0), (at.Hour, at.Minute));
-        });
-        Assert.Equal(scheduled.Count, scheduled.Select(at => at.DayOfWeek).Distinct().Count());
+        DateTime at = DateTime.Now + Assert.Single(NotificationManager.Calls, c => c.Method == "SendWithAppIcon").Delay;
+        Assert.InRange(at - DateTime.Today.AddDays(DateTime.Now.Hour < 6 ? 0 : 7).AddHours(6), TimeSpan.Zero, TimeSpan.FromMinutes(1));
         Assert.Empty(Engine.Exceptions);
     }
 
