@@ -1,6 +1,7 @@
 using PelraVio;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace m006_memorycard
@@ -12,6 +13,8 @@ namespace m006_memorycard
 	public class GameEngineReplay : GameEngineBase
 	{
 		private BackgroundViewPresenter backgroundPresenter;
+
+		private CardViewPresenter cardViewPresenter;
 
 		private GameDataModel dataModel;
 
@@ -33,6 +36,8 @@ namespace m006_memorycard
 
 		private List<Vector2> finalStep = new List<Vector2>();
 
+		private bool screenClicked;
+
 		private void Start()
 		{
 			gameStarted = false;
@@ -45,8 +50,108 @@ namespace m006_memorycard
 			ReplayActions();
 		}
 
+		/// <summary>
+		/// Each frame: the next recorded input once its question shows and its time has come; else
+		/// the next question at its recorded start, once the one before it shows; else, with all
+		/// played, the end. The game recorded its times on the scaled game clock.
+		/// </summary>
 		private void ReplayActions()
 		{
+			if (!gameStarted || finishAllRecord)
+			{
+				return;
+			}
+			float time = GameGM.instance.GetScaledGameTime();
+			List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+			int next = questionStartedList.IndexOf(false);
+			if (inputDetailNum < record.inputRecords.Count)
+			{
+				GameInputRecord input = record.inputRecords[inputDetailNum];
+				int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+				if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t)
+				{
+					StartCoroutine(PlayInput(input, questions[inputQuestion], inputQuestion));
+					inputDetailNum++;
+					return;
+				}
+				if (next < 0 || inputQuestion < next)
+				{
+					return;
+				}
+			}
+			if (next >= 0)
+			{
+				if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+				{
+					StartCoroutine(QuestionSetup());
+				}
+			}
+			else if (questionReadyList.All(ready => ready))
+			{
+				finishAllRecord = true;
+				StartCoroutine(ReplayEnd());
+			}
+		}
+
+		/// <summary>
+		/// A recorded input: a tap on the screen closes the shown cards; a tap on a card turns it
+		/// over with the feedback the game gave, and a fire card or the question's last card ends
+		/// the question.
+		/// </summary>
+		private IEnumerator PlayInput(GameInputRecord input, GameQuestionRecord question, int k)
+		{
+			if (input.action == InputActions.fast_start.ToString())
+			{
+				screenClicked = true;
+				yield break;
+			}
+			CardView cv = cardViewPresenter.listOfCards.Find(card => card.attr.pos_index.ToString() == input.element);
+			GameGM.instance.commonUI.PlaySFX(cardViewPresenter.flipSound);
+			cv.FlipOpenAnimation();
+			List<GameInputRecord> rightCards = record.inputRecords.Take(inputDetailNum + 1).Where(i => i.stage_index == input.stage_index && i.question_index == input.question_index && i.is_correct == true).ToList();
+			if (input.is_correct != true)
+			{
+				GameGM.instance.flipButtonView.flipInstantly.SetActive(true);
+				GameGM.instance.commonUI.AnswerWrong(true);
+			}
+			else
+			{
+				GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.correct, Mathf.Clamp(rightCards.Count - 1, 0, 9));
+				cv.CorrectAnimation();
+				GameGM.instance.commonUI.hud.SetGameScore(input.marks_cumulative.Value);
+				if (input.is_combo == true)
+				{
+					yield return new WaitUntil(() => cv.correctAnimFinished);
+					cardViewPresenter.ComboAllCards(cv.attr.type);
+					GameGM.instance.commonUI.PlaySFX(cardViewPresenter.groupCorrectSound);
+				}
+			}
+			if (input.is_correct != true || rightCards.Count == question.questionDetailRecords.Count(card => card.card_attr.type != 0))
+			{
+				bool isCorrect = input.is_correct == true;
+				GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+				yield return new WaitForSeconds(isCorrect ? 0f : 0.25f);
+				cardViewPresenter.OpenAllCards();
+				yield return new WaitForSeconds(0.5f);
+				GameGM.instance.commonUI.PlaySFX(isCorrect ? cardViewPresenter.leafSound : cardViewPresenter.fireSound);
+				yield return StartCoroutine(isCorrect ? cardViewPresenter.LeafAllCards() : cardViewPresenter.BurnAllCards());
+				yield return new WaitForSeconds(0.5f);
+				cardViewPresenter.ResetLabel();
+			}
+		}
+
+		/// <summary>
+		/// At the recorded end of the game: the game timer stops, the recorded score, the end state.
+		/// </summary>
+		private IEnumerator ReplayEnd()
+		{
+			yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= record.end_time);
+			GameGM.instance.StopGameTimer();
+			GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+			backgroundPresenter.PlayEndAnim();
+			yield return new WaitForSeconds(1f);
+			cardViewPresenter.ResetLabel();
+			GameGM.instance.commonUI.CallGameEndStatePopup(record.active ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
 		}
 
 		public new IEnumerator Init(List<GameObject> background)
@@ -54,6 +159,7 @@ namespace m006_memorycard
 			yield return StartCoroutine(base.Init());
 			SetupShortCut();
 			backgroundPresenter.Init();
+			cardViewPresenter.Init();
 			// Only builds the background when none is active, so a restart keeps the existing one.
 			if (!((bool)backgroundPresenter.GetCurrentBackground()))
 			{
@@ -82,6 +188,7 @@ namespace m006_memorycard
 				}
 			}
 			UnityEngine.Debug.Log("Record = " + JsonHandler.Serialize(record));
+			AssignViewEvents();
 			SetupCommonUI();
 			if (this.onEngineReady != null)
 			{
@@ -92,11 +199,15 @@ namespace m006_memorycard
 		private void SetupShortCut()
 		{
 			backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+			cardViewPresenter = GameGM.instance.cardViewPresenter;
 			dataModel = GameGM.instance.gameDataModel;
 		}
 
+		// No live input: a tap on a card or on the screen answers nothing.
 		private void AssignViewEvents()
 		{
+			cardViewPresenter.onCardClickedListener.RemoveAllListeners();
+			GameGM.instance.flipButtonView.onScreenClickedListener.RemoveAllListeners();
 		}
 
 		private void SetupCommonUI()
@@ -145,6 +256,7 @@ namespace m006_memorycard
 			GameGM.instance.commonUI.on321CountEnd.AddListener(delegate
 			{
 				GameGM.instance.StartGameTimer();
+				gameStarted = true;
 				// Start time is taken once the countdown ends, after the timer starts, so intro
 				// and popup time are not counted.
 				dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -167,9 +279,39 @@ namespace m006_memorycard
 			yield return new WaitForSeconds(0.5f);
 		}
 
+		/// <summary>
+		/// Shows the next recorded question: its cards in their places, in rows as square as their
+		/// number allows, shown open until the recorded tap on the screen or the memorising time
+		/// has passed, then turned over.
+		/// </summary>
 		private IEnumerator QuestionSetup(bool stageUpdate = false)
 		{
-			yield return null;
+			int k = questionStartedList.IndexOf(false);
+			questionStartedList[k] = true;
+			GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+			yield return StartCoroutine(base.QuestionSetup());
+			int cardNum = question.questionDetailRecords.Count;
+			int rowNum = (int)Mathf.Sqrt(cardNum);
+			while (cardNum % rowNum != 0)
+			{
+				rowNum--;
+			}
+			cardViewPresenter.LayoutSetup(rowNum);
+			foreach (GameQuestionDetailRecord card in question.questionDetailRecords)
+			{
+				cardViewPresenter.CreateCard(card.card_attr, card.card_attr.pos_index / (cardNum / rowNum));
+			}
+			screenClicked = false;
+			GameGM.instance.flipButtonView.CreateButton();
+			GameGM.instance.flipButtonView.flipInstantly.SetActive(true);
+			cardViewPresenter.InitOpenAllCards();
+			yield return new WaitForSeconds(0.2f);
+			questionReadyList[k] = true;
+			float timer = GameGM.instance.GetScaledGameTime() + dataModel.waitTime;
+			yield return new WaitUntil(() => screenClicked || timer <= GameGM.instance.GetScaledGameTime());
+			cardViewPresenter.CloseAllCards();
+			yield return new WaitForSeconds(0.2f);
+			GameGM.instance.flipButtonView.flipInstantly.SetActive(false);
 		}
 	}
 }

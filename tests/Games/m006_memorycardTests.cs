@@ -66,4 +66,32 @@ public class m006_memorycardTests
         Assert.Equal(5, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a fire card turned over in its first question: each question's cards as
+    // recorded, the taps in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        GameScenes.Tap(GameGM.instance.flipButtonView);
+        CardView fire = GameGM.instance.cardViewPresenter.listOfCards.First(c => c.attr.type == 0);
+        GameScenes.Tap(fire);
+        Assert.True(Engine.RunUntil(() => fire.opened, 10));
+        Play(play);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            Assert.Equal(questions[k].questionDetailRecords.Select(d => (d.card_attr.type, d.card_attr.pos_index)), GameGM.instance.cardViewPresenter.listOfCards.Select(c => (c.attr.type, c.attr.pos_index)));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
