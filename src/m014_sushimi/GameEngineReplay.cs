@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
@@ -14,6 +15,9 @@ namespace m014_sushimi
   public class GameEngineReplay : GameEngineBase
   {
     private BackgroundViewPresenter backgroundPresenter;
+    private ResultViewPresenter resultPresenter;
+    private SushiViewPresenter sushiPresenter;
+    private BeltViewPresenter beltPresenter;
     private GameDataModel dataModel;
     private bool gameStarted;
     private bool finishAllRecord;
@@ -25,6 +29,8 @@ namespace m014_sushimi
 
   private int inputDetailNum = 0;
   private int inputActionDetailNum = 0;
+    private int sushiDetailNum = 0;
+    private float beltSpeed = 0f;
 
     public GameEngineReplay() { }
 
@@ -42,10 +48,164 @@ namespace m014_sushimi
       ReplayActions();
     }
 
+    /// <summary>
+    /// Each frame: the round's dishes that come and go on the belts by now; the next recorded tap
+    /// once its round shows and its time has come; else the next round at its recorded start, once
+    /// the one before it shows; else, with all played, the end. The game recorded its times on the
+    /// scaled game clock.
+    /// </summary>
     private void ReplayActions()
     {
-      
+      if (!gameStarted || finishAllRecord)
+        return;
+      float time = GameGM.instance.GetScaledGameTime();
+      List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+      int next = questionStartedList.IndexOf(false);
+      int shown = (next < 0 ? questions.Count : next) - 1;
+      if (questionReadyList[shown])
+        ShowSushi(questions[shown], time);
+      if (inputDetailNum < record.inputRecords.Count)
+      {
+        GameInputRecord input = record.inputRecords[inputDetailNum];
+        int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+        if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t)
+        {
+          PlayInput(input, questions[inputQuestion]);
+          inputDetailNum++;
+          return;
+        }
+        if (next < 0 || inputQuestion < next)
+          return;
+      }
+      if (next >= 0)
+      {
+        if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+          StartCoroutine(QuestionSetup());
+      }
+      else if (questionReadyList.All(ready => ready))
+      {
+        finishAllRecord = true;
+        StartCoroutine(ReplayEnd());
+      }
+    }
 
+    /// <summary>
+    /// The round's dishes as recorded: each one put on its belt behind the last dish there once
+    /// its time has come, and taken off the belt where it rode off untapped (a dish still on the
+    /// belt when the round ended has the round's end time).
+    /// </summary>
+    private void ShowSushi(GameQuestionRecord question, float time)
+    {
+      for (; sushiDetailNum < question.questionDetailRecords.Count && question.questionDetailRecords[sushiDetailNum].start_time <= time; sushiDetailNum++)
+      {
+        GameQuestionDetailRecord detail = question.questionDetailRecords[sushiDetailNum];
+        BeltView belt = beltPresenter.listOfUsingBelts[detail.belt_index.Value];
+        List<SushiView> onBelt = sushiPresenter.allSushisInBelt[detail.belt_index.Value];
+        Vector2 position = belt.startPos.GetComponent<RectTransform>().anchoredPosition;
+        if (onBelt.Count > 0)
+        {
+          position = onBelt[onBelt.Count - 1].GetComponent<RectTransform>().anchoredPosition;
+          position.x += belt.displacement;
+        }
+        sushiPresenter.CreateSushi(int.Parse(detail.element_index), question.stage_index.Value, detail.belt_index.Value, new SushiAttr(detail.sushi_attr.type[0] - 'a', detail.sushi_attr.type[1] - '1'),
+                                   position, belt.parentForSushi, belt.startPos.position, belt.endPos.position, belt.time);
+        sushiPresenter.SpeedControl(beltSpeed);
+      }
+      foreach (SushiView sv in sushiPresenter.allSushisInBelt.SelectMany(b => b).ToList())
+      {
+        GameQuestionDetailRecord detail = question.questionDetailRecords[sv.sushiIndex];
+        if (detail.is_correct == null && detail.end_time <= time && !(detail.end_time >= question.end_time))
+          sushiPresenter.DestroyOneSushi(sv, sv.beltNum);
+      }
+    }
+
+    /// <summary>
+    /// A recorded tap on a dish: a kind not taken yet flies to the dish, a kind taken again ends
+    /// the round, with the feedback the game gave and the score it left.
+    /// </summary>
+    private void PlayInput(GameInputRecord input, GameQuestionRecord question)
+    {
+      SushiView sv = sushiPresenter.allSushisInBelt.SelectMany(b => b).First(sushi => sushi.sushiIndex.ToString() == input.element);
+      sv.clicked = true;
+      int combo = record.inputRecords.Take(inputDetailNum + 1).Count(i => i.stage_index == input.stage_index && i.is_correct == true);
+      GameGM.instance.commonUI.hud.SetGameScore(input.marks_cumulative.Value);
+      if (input.is_correct != true)
+      {
+        GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.incorrect);
+        StartCoroutine(RoundEnd(sv, false, question));
+        return;
+      }
+      GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.correct, combo - 1);
+      GameGM.instance.commonUI.hud.UpdateCurrentQuestion(combo);
+      sv.transform.SetParent(backgroundPresenter.dishContainer.transform);
+      if (combo == 1)
+      {
+        sv.onSushiReachTheDish = new OnSushiReachTheDishEvent();
+        sv.onSushiReachTheDish.AddListener(() => backgroundPresenter.ActiveDish(true));
+      }
+      sushiPresenter.MoveToDish(sv, backgroundPresenter.dish.transform.position, 0.5f);
+      if (combo < dataModel.totalQuestion)
+        sushiPresenter.allSushisInBelt[sv.beltNum].Remove(sv);
+      else
+        StartCoroutine(RoundEnd(sv, true, question));
+    }
+
+    /// <summary>
+    /// The end of a round: the belts stop, then the result page shows the kinds taken (a kind taken
+    /// twice on the wrong dish colour) until the next round starts.
+    /// </summary>
+    private IEnumerator RoundEnd(SushiView last, bool isCorrect, GameQuestionRecord question)
+    {
+      beltSpeed = 0f;
+      sushiPresenter.SpeedControl(0);
+      last.SpeedSetup(0);
+      if (!isCorrect)
+        last.WrongAnim();
+      List<GameInputRecord> taps = record.inputRecords.Where(i => i.stage_index == question.stage_index).ToList();
+      List<SushiAttr> taken = taps.Select(i => question.questionDetailRecords[int.Parse(i.element)].sushi_attr.type).Select(type => new SushiAttr(type[0] - 'a', type[1] - '1')).ToList();
+      yield return new WaitForSeconds(2f);
+      if (isCorrect)
+        StartCoroutine(backgroundPresenter.WinParticle());
+      resultPresenter.RefreshScene();
+      resultPresenter.SetAnswerText(dataModel.totalQuestion, taps.Count(i => i.is_correct == true));
+      yield return StartCoroutine(resultPresenter.FadeInAnim());
+      resultPresenter.CanSkip();
+      if (!isCorrect)
+        resultPresenter.WrongDishSetup(last);
+      foreach (SushiView sv in sushiPresenter.ReturnSushi(taken))
+      {
+        bool repeated = !isCorrect && sv.attr.typeId == last.attr.typeId && sv.attr.numberId == last.attr.numberId;
+        GameGM.instance.commonUI.PlaySFX(repeated ? GameCommonUI.CommonGameSoundType.incorrect : GameCommonUI.CommonGameSoundType.correct);
+        resultPresenter.ShowSushi(sv, sushiPresenter.dishColor[repeated ? 2 : question.stage_index.Value]);
+        yield return new WaitForSeconds(0.25f);
+      }
+    }
+
+    /// <summary>
+    /// At the recorded end of the game: the game timer stops, the recorded score, the end state.
+    /// </summary>
+    private IEnumerator ReplayEnd()
+    {
+      yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= record.end_time);
+      GameGM.instance.StopGameTimer();
+      GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+      resultPresenter.OffButton();
+      if (record.active)
+      {
+        resultPresenter.ResultEndAnim();
+        StartCoroutine(backgroundPresenter.ChangeBGColor(0));
+        yield return new WaitForSeconds(1f);
+        backgroundPresenter.PlayEndAnim();
+      }
+      else
+      {
+        backgroundPresenter.PlayPauseAnim();
+        GameGM.instance.commonUI.hud.PlayHUDAnim("out");
+      }
+      yield return new WaitForSeconds(1f);
+      resultPresenter.RefreshScene();
+      sushiPresenter.DestroyAllSushi();
+      GameGM.instance.commonUI.CallGameEndStatePopup(record.active ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
     }
 
     public IEnumerator Init(List<GameObject> background)
@@ -56,7 +216,11 @@ namespace m014_sushimi
       yield return StartCoroutine(base.Init());
 
       SetupShortCut();
+      GameGM.instance.sharePresenter.Init();
+      resultPresenter.Init();
       backgroundPresenter.Init(dataModel.beltCount, GameGM.instance.sharePresenter.dishColor);
+      sushiPresenter.Init(dataModel.beltCount, GameGM.instance.sharePresenter.dishColor);
+      beltPresenter.Init(dataModel.beltCount);
       // The background is set up only when none is current, so a replay that re-enters Init keeps
       // the existing one.
       if (!backgroundPresenter.GetCurrentBackground())
@@ -85,6 +249,7 @@ namespace m014_sushimi
       }
 
       Debug.Log("Record = " + PelraVio.JsonHandler.Serialize<GameRecord>(record));
+      AssignViewEvents();
       SetupCommonUI();
 
       if (onEngineReady != null)
@@ -96,12 +261,19 @@ namespace m014_sushimi
     private void SetupShortCut()
     {
       backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+      resultPresenter = GameGM.instance.resultPresenter;
+      sushiPresenter = GameGM.instance.sushiPresenter;
+      beltPresenter = GameGM.instance.beltPresenter;
       dataModel = GameGM.instance.gameDataModel;
-      
     }
 
+    // No live input: a tap on a dish or on the result page answers nothing, and the dishes leave
+    // the belts at their recorded times.
     private void AssignViewEvents()
     {
+      sushiPresenter.onSushiClicked.RemoveAllListeners();
+      sushiPresenter.onSushiReachEnd.RemoveAllListeners();
+      resultPresenter.onScreenClicked.RemoveAllListeners();
     } 
 
     private void SetupCommonUI()
@@ -156,6 +328,8 @@ namespace m014_sushimi
       // start the timer twice.
       GameGM.instance.commonUI.on321CountEnd.AddListener(delegate{
         GameGM.instance.StartGameTimer();
+        gameStarted = true;
+        backgroundPresenter.ParticlesActive(true);
         dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
         StartCoroutine(QuestionSetup(true));
       });
@@ -177,10 +351,34 @@ namespace m014_sushimi
       yield return new WaitForSeconds(0.5f);
     }
 
+    /// <summary>
+    /// Starts the next recorded round: the last round's result page and dishes cleared, the
+    /// round's first dishes on the belts, the round's colours, the belts fast for a moment.
+    /// </summary>
     private IEnumerator QuestionSetup(bool stageUpdate = false)
     {
-      yield return null;
-
+      int k = questionStartedList.IndexOf(false);
+      questionStartedList[k] = true;
+      GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+      yield return StartCoroutine(base.QuestionSetup());
+      resultPresenter.OffButton();
+      sushiPresenter.DestroyAllSushi();
+      GameGM.instance.commonUI.hud.UpdateCurrentQuestion(0);
+      sushiDetailNum = 0;
+      beltSpeed = 5f;
+      ShowSushi(question, question.start_time.Value);
+      questionReadyList[k] = true;
+      if (question.stage_index > 0)
+      {
+        backgroundPresenter.ActiveDish(false);
+        resultPresenter.FadeOutAnim();
+        backgroundPresenter.ColorSetup(question.stage_index.Value);
+        yield return new WaitForSeconds(0.5f);
+        StartCoroutine(backgroundPresenter.ChangeBGColor(question.stage_index.Value));
+      }
+      yield return new WaitForSeconds(1.7f);
+      beltSpeed = 1f;
+      sushiPresenter.SpeedControl(beltSpeed);
     }
   }
 }

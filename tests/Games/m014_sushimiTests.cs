@@ -78,4 +78,29 @@ public class m014_sushimiTests
         Assert.Equal(5, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game whose rounds each end on a kind taken again: each round's first dishes on their
+    // belts as recorded, the taps in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        Play(new GamePlay(Game, 5, new[] { 1 }), right: false);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            Assert.Equal(questions[k].questionDetailRecords.Where(d => d.start_time <= questions[k].start_time).Select(d => (d.element_index, d.belt_index.Value, d.sushi_attr.type)),
+                         GameGM.instance.sushiPresenter.allSushisInBelt.SelectMany(b => b).Select(s => (s.sushiIndex.ToString(), s.beltNum, GameGM.instance.sushiPresenter.TypeReturn(s.attr.typeId, s.attr.numberId))));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Contains(record.inputRecords, i => i.is_correct == true);
+        Assert.Contains(record.inputRecords, i => i.is_correct == false);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
