@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -13,6 +14,9 @@ namespace v001_pairing
         public GameEngineReplay() : base() { }
 
         private BackgroundViewPresenter backgroundPresenter;
+        private BlockGroupViewPresenter blockGroupViewPresenter;
+        private MapViewPresenter mapViewPresenter;
+        private TipsViewPresenter tipsViewPresenter;
         private GameDataModel dataModel;
 
         private bool gameStarted;
@@ -40,9 +44,158 @@ namespace v001_pairing
             ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the next touch of the next recorded input once its question shows and its
+        /// time has come; else the next question at its recorded start, once the one before it
+        /// shows; else, with all played, the end. The game recorded its times on the unscaled game
+        /// clock.
+        /// </summary>
         private void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+            {
+                return;
+            }
+            float time = GameGMBase<GameGM>.instance.GetUnscaledGameTime();
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count)
+            {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t)
+                {
+                    PlayTouch(input, questions[inputQuestion], inputQuestion);
+                    if (++inputActionDetailNum == input.action_detail.Count)
+                    {
+                        inputActionDetailNum = 0;
+                        inputDetailNum++;
+                    }
+                    return;
+                }
+                if (next < 0 || inputQuestion < next)
+                {
+                    return;
+                }
+            }
+            if (next >= 0)
+            {
+                if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+                {
+                    StartCoroutine(QuestionSetup());
+                }
+            }
+            else if (questionReadyList.All(ready => ready))
+            {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd());
+            }
+        }
 
+        /// <summary>
+        /// One touch of a recorded input: a tap on the hints shows the next hint, a tap on reset
+        /// sends the pieces on the wall back to the panel; a drag picks its piece up on its first
+        /// touch, moves it with the next and on its last drops it as the record says: on the wall
+        /// (at its cell, or where it was for an unchanged drop), or back to the panel where it did
+        /// not fit. The question's last drop fills the wall.
+        /// </summary>
+        private void PlayTouch(GameInputRecord input, GameQuestionRecord question, int k)
+        {
+            if (input.action == "hint")
+            {
+                if (dataModel.currentHintIndex < dataModel.hint.Count)
+                {
+                    foreach (Vector2 cell in dataModel.GetCurrentBlockWorldPosition())
+                    {
+                        mapViewPresenter.AddHint(cell, dataModel.hintColor[dataModel.currentHintIndex % dataModel.hintColor.Length]);
+                    }
+                    dataModel.currentHintIndex++;
+                    tipsViewPresenter.SetTips(dataModel.currentHintIndex.ToString() + " / " + dataModel.hint.Count);
+                }
+                return;
+            }
+            if (input.action == "reset")
+            {
+                while (dataModel.blockDragViewsInMap.Count > 0)
+                {
+                    BackToUnfilledPanel(dataModel.blockDragViewsInMap[dataModel.blockDragViewsInMap.Count - 1]);
+                }
+                return;
+            }
+            BlockDragView piece = blockGroupViewPresenter.blockGroupGrid.GetComponentsInChildren<BlockDragView>(true).Concat(mapViewPresenter.dragParent.GetComponentsInChildren<BlockDragView>(true))
+                .First(view => view.blockQuestion.blockGroupIndex.ToString() == input.element);
+            ELLEVO.Vector2 touch = input.action_detail[inputActionDetailNum].p;
+            if (inputActionDetailNum == 0)
+            {
+                GameGMBase<GameGM>.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.selectDeselect, 0);
+                if (blockGroupViewPresenter.HasBlockGroup(piece))
+                {
+                    blockGroupViewPresenter.RemoveBlockGroup(piece);
+                    piece.SetSize(dataModel.unitBlockSize, dataModel.unitBlockSpace);
+                    piece.transform.SetParent(mapViewPresenter.dragParent);
+                }
+                dataModel.blockDragViewsInMap.Remove(piece);
+                piece.transform.SetAsLastSibling();
+            }
+            else if (inputActionDetailNum < input.action_detail.Count - 1)
+            {
+                piece.SetPos(new Vector2(touch.x, touch.y));
+            }
+            else if (input.action == "drag_out")
+            {
+                GameGMBase<GameGM>.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.incorrect, 0);
+                BackToUnfilledPanel(piece);
+            }
+            else
+            {
+                GameGMBase<GameGM>.instance.commonUI.PlaySFX(mapViewPresenter.blockPlaceSFX);
+                Vector2 cell = input.grid_pos.HasValue ? new Vector2(input.grid_pos.Value.x, input.grid_pos.Value.y) : piece.currentAnsPos.Value;
+                float blockTotalSize = dataModel.unitBlockSpace + dataModel.unitBlockSize;
+                float mapSize = blockTotalSize * dataModel.mapLength;
+                piece.SetLocalPos((cell + new Vector2(0.5F, 0.5F)) * blockTotalSize + new Vector2(mapViewPresenter.rtMapGrid.sizeDelta.x - mapSize, mapViewPresenter.rtMapGrid.sizeDelta.y - mapSize) / 2);
+                piece.SetAnsPos(cell);
+                dataModel.blockDragViewsInMap.Add(piece);
+                if (question.is_correct == true && record.inputRecords.FindLastIndex(i => i.stage_index == input.stage_index && i.question_index == input.question_index) == inputDetailNum)
+                {
+                    GameGMBase<GameGM>.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+                    GameGMBase<GameGM>.instance.commonUI.hud.SetGameScore(question.marks_cumulative.Value);
+                    StartCoroutine(QuestionEnd());
+                }
+            }
+        }
+
+        private void BackToUnfilledPanel(BlockDragView piece)
+        {
+            dataModel.blockDragViewsInMap.Remove(piece);
+            piece.ResetAnsPos();
+            piece.SetSize(dataModel.unfilledPanelBlockSize, dataModel.unfilledPanelBlockSpace);
+            blockGroupViewPresenter.AddBlockGroup(piece);
+        }
+
+        private IEnumerator QuestionEnd()
+        {
+            blockGroupViewPresenter.QuestionEnd();
+            mapViewPresenter.QuestionEnd();
+            tipsViewPresenter.Disactive();
+            yield return new WaitForSeconds(0.5F);
+            blockGroupViewPresenter.Clear();
+            mapViewPresenter.Clear();
+            tipsViewPresenter.Clear();
+        }
+
+        /// <summary>
+        /// At the recorded end of the game: the game timer stops, the recorded score, the end state.
+        /// </summary>
+        private IEnumerator ReplayEnd()
+        {
+            yield return new WaitUntil(() => GameGMBase<GameGM>.instance.GetUnscaledGameTime() >= record.end_time);
+            GameGMBase<GameGM>.instance.StopGameTimer();
+            GameGMBase<GameGM>.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            yield return new WaitForSeconds(1F);
+            blockGroupViewPresenter.Clear();
+            mapViewPresenter.Clear();
+            tipsViewPresenter.Clear();
+            GameGMBase<GameGM>.instance.commonUI.CallGameEndStatePopup(record.active ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
 
         #endregion
@@ -83,6 +236,7 @@ namespace v001_pairing
                 }
             }
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
 
             // Raised only after the record is loaded and the lists are built, so listeners can
@@ -92,12 +246,16 @@ namespace v001_pairing
         private void SetupShortCut()
         {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            blockGroupViewPresenter = GameGM.instance.blockGroupViewPresenter;
+            mapViewPresenter = GameGM.instance.mapViewPresenter;
+            tipsViewPresenter = GameGM.instance.tipsViewPresenter;
             dataModel = GameGM.instance.gameDataModel;
         }
 
+        // No live input: a drag of a piece answers nothing.
         private void AssignViewEvents()
         {
-
+            blockGroupViewPresenter.AssignEvents(null, null, null, null, null);
         }
 
         private void SetupCommonUI()
@@ -158,6 +316,7 @@ namespace v001_pairing
             GameGM.instance.commonUI.on321CountEnd.AddListener(() =>
             {
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 // Stored in unscaled time, so it is not affected by Time.timeScale while the game
                 // is paused.
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -185,9 +344,51 @@ namespace v001_pairing
 
         }
 
+        /// <summary>
+        /// Shows the next recorded question: the wall's layout, the hints in their order and the
+        /// pieces (kind, colour, the image of each part) as the game made them; the hints open half
+        /// a second later, as in the game. The record keeps a question once it is won.
+        /// </summary>
         IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            yield return StartCoroutine(base.QuestionSetup());
+            dataModel.QuestionSetup();
+            dataModel.layout = question.layout;
+            dataModel.hint = question.questionDetailRecords.Where(d => d.hint_attr != null)
+                .Select(d => new BlockGroupHint() { type = d.hint_attr.type.Value, mapPos = new Vector2(d.hint_attr.grid_pos.x, d.hint_attr.grid_pos.y) }).ToList();
+            dataModel.blockQuestions = question.questionDetailRecords.Where(d => d.block_attr != null).Select(d => Piece(d.block_attr)).ToList();
+            dataModel.totemCount = dataModel.blockQuestions.GroupBy(piece => piece.type).ToDictionary(kind => kind.Key, kind => kind.Count());
+            dataModel.CalUnitSpaceAndSize(mapViewPresenter.rtMapGrid.sizeDelta.x);
+            mapViewPresenter.Init(dataModel.layout, dataModel.unitBlockSpace, dataModel.unitBlockSize);
+            tipsViewPresenter.Init("0 / " + dataModel.hint.Count, null);
+            blockGroupViewPresenter.SetupUnfilledPanel();
+            blockGroupViewPresenter.SetUpResetButton(data => { });
+            dataModel.CalUnfilledPanelSize(blockGroupViewPresenter.unfilledBlocksPanelRectTransform.rect.height);
+            blockGroupViewPresenter.SetupBlock(dataModel.totemCount.Keys.OrderBy(type => type).ToList(), dataModel.blockQuestions, dataModel.availableGenblockGroup,
+                                               dataModel.blocksColor, dataModel.unfilledPanelBlockSpace, dataModel.unfilledPanelBlockSize);
+            yield return new WaitForSeconds(0.5F);
+            tipsViewPresenter.Active();
+            questionReadyList[k] = true;
+        }
+
+        // A piece as the record keeps it: its kind's shape, its colour and the image of each part.
+        private BlockQuestion Piece(BlockAttrRecord block)
+        {
+            BlockQuestion piece = new BlockQuestion();
+            piece.blockGroupIndex = block.block_index.Value;
+            piece.type = block.type.Value;
+            piece.colorIndex = block.color_index.Value;
+            piece.blockGroupGenData = dataModel.GetBlockGroupGenDataById(piece.type);
+            piece.blockDatas = piece.blockGroupGenData.blockDatas.Select((part, i) =>
+            {
+                BlockData shown = part.Clone();
+                shown.imageIndex = block.image_types[i] - '0';
+                return shown;
+            }).ToArray();
+            return piece;
         }
 
         #endregion public functions

@@ -89,4 +89,38 @@ public class v001_pairingTests
         Assert.Equal(5, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a piece first dropped off the wall and a hint taken: each question's wall,
+    // hints and pieces as recorded, the inputs in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        GameDataModel data = GameGM.instance.gameDataModel;
+        GameScenes.Drag(Piece(data.hint[0].type), Cell(new Vector2(-5, -5), data.mapLength));
+        GameScenes.Tap(GamePlay.Get<TipsView>(GameGM.instance.tipsViewPresenter, "tipsView"));
+        Engine.RunFrames(30);
+        Play(play);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            Assert.Equal(questions[k].layout, GameGM.instance.gameDataModel.layout);
+            Assert.Equal(questions[k].questionDetailRecords.Where(d => d.hint_attr != null).Select(d => (d.hint_attr.type.Value, d.hint_attr.grid_pos.x, d.hint_attr.grid_pos.y)),
+                         GameGM.instance.gameDataModel.hint.Select(h => (h.type, h.mapPos.x, h.mapPos.y)));
+            Assert.Equal(questions[k].questionDetailRecords.Where(d => d.block_attr != null).Select(d => (d.block_attr.block_index.Value, d.block_attr.type.Value, d.block_attr.color_index.Value)),
+                         GameGM.instance.blockGroupViewPresenter.blockGroupGrid.GetComponentsInChildren<BlockDragView>(true).Select(p => p.blockQuestion)
+                             .Select(b => (b.blockGroupIndex, b.type, b.colorIndex)).OrderBy(b => b.blockGroupIndex));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Contains(record.inputRecords, i => i.action == "drag_out");
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
