@@ -1,8 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using PelraVio;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using DG.Tweening;
 
 
@@ -15,7 +17,14 @@ namespace e012_otherhalf
     public class GameEngineReplay : GameEngineBase
     {
         private BackgroundViewPresenter backgroundPresenter;
+        private GridViewPresenter gridPresenter;
+        private FishGroupViewPresenter fishGroupPresenter;
+        private FishViewPresenter fishPresenter;
         private GameDataModel dataModel;
+
+        // Unity Components
+        [SerializeField]
+        private GridLayoutGroup gridLayout;
 
         private bool gameStarted;
         private bool finishAllRecord;
@@ -54,8 +63,157 @@ namespace e012_otherhalf
             ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the next touch of the next recorded input once its question shows and its
+        /// time has come; else the next question at its recorded start, once the one before it
+        /// shows; else, with all played, the end. The game recorded its times on the unscaled game
+        /// clock.
+        /// </summary>
         void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+            {
+                return;
+            }
+            float time = GameGM.instance.GetUnscaledGameTime();
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count)
+            {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t)
+                {
+                    PlayTouch(input, questions[inputQuestion], inputQuestion);
+                    if (++inputActionDetailNum == input.action_detail.Count)
+                    {
+                        inputActionDetailNum = 0;
+                        inputDetailNum++;
+                    }
+                    return;
+                }
+                if (next < 0 || inputQuestion < next)
+                {
+                    return;
+                }
+            }
+            if (next >= 0)
+            {
+                if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+                {
+                    StartCoroutine(QuestionSetup());
+                }
+            }
+            else if (questionReadyList.All(ready => ready))
+            {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd());
+            }
+        }
+
+        /// <summary>
+        /// One touch of a recorded input on a fish group: a tap turns a group that turns (or shakes
+        /// one that does not) when the finger lifts; a drag lifts a group that moves on its first
+        /// touch (or shakes one that does not), follows the finger and on its last touch swaps with
+        /// the group at its end cell, or goes back to its own cell (shaking a group it cannot swap
+        /// with). The solved question's last input solves it.
+        /// </summary>
+        void PlayTouch(GameInputRecord input, GameQuestionRecord question, int k)
+        {
+            FishGroupView fishGroup = fishGroupPresenter.totalFishGroupList.First(g => g.attr.fishGroupIndex.ToString() == input.element);
+            bool last = inputActionDetailNum == input.action_detail.Count - 1;
+            bool drag = (fishGroup.GetFishGroupType() == FishGroupType.shift || fishGroup.GetFishGroupType() == FishGroupType.free)
+                        && input.action != InputActions.click.ToString() && input.action != InputActions.click_error.ToString();
+            if (drag && inputActionDetailNum == 0)
+            {
+                fishGroup.BeginDragAnim();
+                gridLayout.enabled = false;
+                fishGroup.transform.SetParent(gridLayout.transform);
+                fishGroup.transform.SetAsLastSibling();
+            }
+            else if (drag && !last)
+            {
+                ELLEVO.Vector2 touch = input.action_detail[inputActionDetailNum].p;
+                fishGroup.Drag(new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(new Vector3(touch.x, touch.y, 0)) });
+            }
+            else if (drag)
+            {
+                gridLayout.enabled = true;
+                GridView from = gridPresenter.totalGridList[fishGroup.GetBelongingGridIndex()];
+                GridView to = gridPresenter.totalGridList[input.end_grid_index.Value];
+                if (input.action == InputActions.drag.ToString() && to != from)
+                {
+                    from.FishGroupUpdate(to.fishGroupView);
+                    to.fishGroupView.Shift(from, false);
+                    to.FishGroupUpdate(fishGroup);
+                    from = to;
+                }
+                else if (to != from)
+                {
+                    to.fishGroupView.WrongActionAnim();
+                }
+                fishGroup.Shift(from, true);
+                fishGroup.DropAnim();
+                GameGM.instance.commonUI.PlaySFX(fishGroupPresenter.dragEndSound);
+            }
+            else if (last && input.action == InputActions.click.ToString())
+            {
+                fishGroup.DropAnim();
+                fishGroup.Rotate();
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.selectDeselect);
+                GameGM.instance.commonUI.PlaySFX(fishGroupPresenter.pressObjectSound);
+            }
+            else if (last)
+            {
+                fishGroup.WrongActionAnim();
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.incorrect);
+            }
+            if (last && question.is_correct == true && record.inputRecords.FindLastIndex(i => i.stage_index == input.stage_index && i.question_index == input.question_index) == inputDetailNum)
+            {
+                StartCoroutine(QuestionEnd(question, k));
+            }
+        }
+
+        /// <summary>
+        /// The end of a question, solved or run out of time: the score it left, then its fish
+        /// groups go.
+        /// </summary>
+        IEnumerator QuestionEnd(GameQuestionRecord question, int k)
+        {
+            bool isCorrect = question.is_correct == true;
+            if (isCorrect)
+            {
+                GameGM.instance.commonUI.AnswerCorrect();
+            }
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+            GameGM.instance.commonUI.hud.SetGameScore(question.marks_cumulative.Value);
+            yield return new WaitForSeconds(1.5f);
+            bool fishGroupsGone = false;
+            bool fishGone = false;
+            fishGroupPresenter.onFishGroupsDisappearEnd.RemoveAllListeners();
+            fishGroupPresenter.onFishGroupsDisappearEnd.AddListener(() => fishGroupsGone = true);
+            fishGroupPresenter.onFishDisappearEnd.RemoveAllListeners();
+            fishGroupPresenter.onFishDisappearEnd.AddListener(() => fishGone = true);
+            fishGroupPresenter.DisappearAllFishGroups(isCorrect);
+            GameGM.instance.commonUI.PlaySFX(fishGroupPresenter.fishDisappearSound);
+            yield return new WaitUntil(() => fishGroupsGone && fishGone);
+            foreach (Transform cell in gridLayout.transform)
+            {
+                Destroy(cell.gameObject);
+            }
+        }
+
+        /// <summary>
+        /// At the recorded end of the game: the game timer stops, the recorded score, the end state.
+        /// </summary>
+        IEnumerator ReplayEnd()
+        {
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= record.end_time);
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            backgroundPresenter.PlayEndAnim();
+            yield return new WaitForSeconds(1f);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
 
 
@@ -69,7 +227,12 @@ namespace e012_otherhalf
 
             SetupShortCut();
 
+            GameGM.instance.sharedViewPresenter.Init();
+            gridPresenter.Init();
+            fishGroupPresenter.Init();
+            fishPresenter.Init();
             backgroundPresenter.Init();
+            gridLayout.cellSize = new Vector2(325, 325);
 
             // The background is set up only when the presenter has none yet, so a background that
             // is already set is kept.
@@ -102,6 +265,7 @@ namespace e012_otherhalf
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
 
             onEngineReady?.Invoke();
@@ -114,12 +278,21 @@ namespace e012_otherhalf
         void SetupShortCut()
         {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            gridPresenter = GameGM.instance.gridViewPresenter;
+            fishGroupPresenter = GameGM.instance.fishGroupViewPresenter;
+            fishPresenter = GameGM.instance.fishViewPresenter;
             dataModel = GameGM.instance.gameDataModel;
         }
 
 
+        // No live input: a tap or a drag on a fish group answers nothing.
         void AssignViewEvents()
         {
+            fishGroupPresenter.onFishGroupPointerDown.RemoveAllListeners();
+            fishGroupPresenter.onFishGroupPointerUp.RemoveAllListeners();
+            fishGroupPresenter.onFishGroupBeginDrag.RemoveAllListeners();
+            fishGroupPresenter.onFishGroupDrag.RemoveAllListeners();
+            fishGroupPresenter.onFishGroupEndDrag.RemoveAllListeners();
         }
 
         void SetupCommonUI()
@@ -180,6 +353,7 @@ namespace e012_otherhalf
             GameGM.instance.commonUI.on321CountEnd.AddListener(() =>
             {
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 // gameStartTime is stamped in unscaled time right after the timer starts, so
                 // pausing does not shift it.
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -204,9 +378,64 @@ namespace e012_otherhalf
             yield return new WaitForSeconds(0.5f);
         }
 
+        /// <summary>
+        /// Shows the next recorded question: its grid, each fish group of its kind in its cell with
+        /// its fish as recorded, the cells without a group hidden, all scaled to the grid's rows.
+        /// A question not solved ends when its time runs out.
+        /// </summary>
         IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            List<FishGroupAttrRecord> fishGroups = question.questionDetailRecords.Select(d => d.fishgroup_attr).ToList();
+            yield return StartCoroutine(base.QuestionSetup());
+            gridPresenter.Init();
+            fishGroupPresenter.Init();
+            fishPresenter.Init();
+            gridLayout.enabled = true;
+
+            int rows = question.grid_row.Value;
+            int columns = question.grid_column.Value;
+            gridPresenter.InitGridList();
+            gridPresenter.CreateGridPosArray(rows, columns);
+            gridLayout.constraintCount = columns;
+            for (int i = 0; i < rows * columns; i++)
+            {
+                gridPresenter.CreateGrid(new GridAttr() { gridIndex = i, gridRowPosIndex = i / columns, gridColumnPosIndex = i % columns }, gridLayout.transform);
+                gridPresenter.totalGridList.Add(gridPresenter.gridPosArray[i / columns, i % columns]);
+            }
+            fishGroupPresenter.SetupFishGroupArrays(fishGroups.Count(g => g.type == (int)FishGroupType.rotate), fishGroups.Count(g => g.type == (int)FishGroupType.shift),
+                                                    fishGroups.Count(g => g.type == (int)FishGroupType.free), fishGroups.Count(g => g.type == (int)FishGroupType.locked));
+            foreach (FishGroupAttrRecord fishGroup in fishGroups)
+            {
+                GridView targetGrid = gridPresenter.totalGridList[fishGroup.grid_index];
+                fishGroupPresenter.CreateFishGroup(new FishGroupAttr() { fishGroupTypeIndex = fishGroup.type, belongingGridIndex = fishGroup.grid_index, fishGroupIndex = fishGroup.group_index }, targetGrid);
+                gridPresenter.usedGridList.Add(targetGrid);
+                for (int j = 0; j < fishGroup.fishes.Count; j++)
+                {
+                    fishPresenter.SetupFish(targetGrid.fishGroupView.fish[j], new FishAttr() { colorId = fishGroup.fishes[j].color_index, patternId = fishGroup.fishes[j].pattern_index });
+                }
+            }
+            gridPresenter.unusedGridList = gridPresenter.totalGridList.Except(gridPresenter.usedGridList).ToList();
+            foreach (GridView unused in gridPresenter.unusedGridList)
+            {
+                unused.transform.GetChild(0).GetComponent<Image>().enabled = false;
+            }
+            // From the fourth row on, each row makes the cells and groups 0.15 smaller, down to 0.55.
+            float targetScale = 1 - 0.15f * Mathf.Clamp(rows - 3, 0, 3);
+            gridLayout.cellSize = new Vector2(325 * targetScale, 325 * targetScale);
+            foreach (GridView used in gridPresenter.usedGridList)
+            {
+                used.fishGroupView.GetComponent<RectTransform>().localScale = new Vector3(targetScale, targetScale, 1);
+            }
+            questionReadyList[k] = true;
+
+            if (question.is_correct != true)
+            {
+                yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= question.start_time + dataModel.questionTime);
+                StartCoroutine(QuestionEnd(question, k));
+            }
         }
     }
 }

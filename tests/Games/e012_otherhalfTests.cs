@@ -128,4 +128,35 @@ public class e012_otherhalfTests
         Assert.Equal(5, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game whose first question gets a wrong move and runs out of time: each question's
+    // fish groups in their cells with their fish as recorded, the moves in order, the recorded score at the end,
+    // nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1, -1, -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        List<FishGroupView> groups = GameGM.instance.fishGroupViewPresenter.totalFishGroupList;
+        if (groups.Any(g => !Turns(g))) GameScenes.Tap(groups.First(g => !Turns(g)));
+        else GameScenes.Drag(groups.First(g => !Moves(g)), Over(GameGM.instance.gridViewPresenter.totalGridList[groups.First(Moves).GetBelongingGridIndex()]));
+        Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        Play(play);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            Assert.Equal(questions[k].questionDetailRecords.Select(d => (d.fishgroup_attr.type, d.fishgroup_attr.grid_index, string.Join(",", d.fishgroup_attr.fishes.Select(f => (f.color_index, f.pattern_index))))),
+                         GameGM.instance.fishGroupViewPresenter.totalFishGroupList.Select(g => (g.attr.fishGroupTypeIndex, g.GetBelongingGridIndex(), string.Join(",", g.fish.Select(f => (f.attr.colorId, f.attr.patternId))))));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Contains(record.inputRecords, i => i.action.EndsWith("error"));
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
