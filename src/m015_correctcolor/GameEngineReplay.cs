@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using DG.Tweening;
 using PelraVio;
@@ -12,6 +13,8 @@ namespace m015_correctcolor {
     /// </summary>
     public class GameEngineReplay : GameEngineBase {
         BackgroundViewPresenter backgroundPresenter;
+        GridViewPresenter gridPresenter;
+        BulbViewPresenter bulbPresenter;
         GameDataModel dataModel;
         bool gameStarted = false;
         bool finishAllRecord = false;
@@ -34,9 +37,97 @@ namespace m015_correctcolor {
             ReplayActions();
         }
         
+        /// <summary>
+        /// Each frame: the next recorded tap once its question shows and its time has come; else
+        /// the next question at its recorded start, once the one before it shows; else, with all
+        /// played, the end. The game recorded its times on the unscaled game clock.
+        /// </summary>
         void ReplayActions()
         {
-            
+            if(!gameStarted || finishAllRecord) {
+                return;
+            }
+            float time = GameGM.instance.GetUnscaledGameTime();
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if(inputDetailNum < record.inputRecords.Count) {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if(questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t) {
+                    PlayInput(input, questions[inputQuestion], inputQuestion);
+                    inputDetailNum++;
+                    return;
+                }
+                if(next < 0 || inputQuestion < next) {
+                    return;
+                }
+            }
+            if(next >= 0) {
+                if(time >= questionStartTimeList[next] && questionReadyList[next - 1]) {
+                    StartCoroutine(QuestionSetup());
+                }
+            } else if(questionReadyList.All(ready => ready)) {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd());
+            }
+        }
+
+        /// <summary>
+        /// A recorded tap on a bulb, with the feedback the game gave and the score it left: a bulb
+        /// of the colour lights its ring, the last one of them ends the question; any other bulb
+        /// ends it wrong.
+        /// </summary>
+        void PlayInput(GameInputRecord input, GameQuestionRecord question, int k) {
+            BulbView view = bulbPresenter.bulbActiveList.Find(bulb => bulb.attr.posID.ToString() == input.element);
+            view.BulbAnswered(true);
+            GameGM.instance.commonUI.hud.SetGameScore(input.marks_cumulative.Value);
+            if(input.is_correct != true) {
+                GameGM.instance.commonUI.AnswerWrong(view.transform.position, Vector3.one, true);
+                view.IncorrectAnim();
+                StartCoroutine(QuestionEnd(new List<BulbView> { view }, false, k));
+                return;
+            }
+            view.MoreAnsOn();
+            if(record.inputRecords.Take(inputDetailNum + 1).Count(i => i.stage_index == input.stage_index && i.question_index == input.question_index && i.is_correct == true) < question.correct_count) {
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.correct);
+            } else {
+                GameGM.instance.commonUI.AnswerCorrect(0, true);
+                StartCoroutine(QuestionEnd(bulbPresenter.bulbAnsList, true, k));
+            }
+        }
+
+        /// <summary>
+        /// The end of a question: the answer bulbs glow when it was right; the answer bulbs (or
+        /// the wrong one) fly up, then the others.
+        /// </summary>
+        IEnumerator QuestionEnd(List<BulbView> first, bool isCorrect, int k) {
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+            if(isCorrect) {
+                first.ForEach(bulb => bulb.CorrectAnim());
+                yield return new WaitForSeconds(0.5f);
+            }
+            first.ForEach(bulb => bulb.MoveUpBulb());
+            yield return new WaitForSeconds(0.5f);
+            GameGM.instance.commonUI.PlaySFX(bulbPresenter.bulbInOut);
+            yield return new WaitForSeconds(0.5f);
+            bulbPresenter.bulbActiveList.Except(first).ToList().ForEach(bulb => bulb.MoveUpBulb());
+            yield return new WaitForSeconds(0.5f);
+            GameGM.instance.commonUI.PlaySFX(bulbPresenter.bulbInOut);
+            yield return new WaitForSeconds(1.5f);
+            bulbPresenter.Reset();
+        }
+
+        /// <summary>
+        /// At the recorded end of the game: the game timer stops, the recorded score, the end state.
+        /// </summary>
+        IEnumerator ReplayEnd() {
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= record.end_time);
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            backgroundPresenter.PlayEndAnim();
+            yield return new WaitForSeconds(1f);
+            bulbPresenter.Reset();
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
         
 
@@ -46,6 +137,10 @@ namespace m015_correctcolor {
             // the shortcuts and background are touched.
             yield return StartCoroutine(base.Init());
             SetupShortCut();
+            GameGM.instance.sharedViewPresenter.Init();
+            gridPresenter.Init();
+            bulbPresenter.Init();
+            GameGM.instance.rowViewPresenter.Init();
             backgroundPresenter.Init();
             // A background already on screen is kept; the passed list is used only when none is
             // set.
@@ -83,16 +178,27 @@ namespace m015_correctcolor {
             
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
             if(this.onEngineReady != null) this.onEngineReady.Invoke();
         }
 
         void SetupShortCut() {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            gridPresenter = GameGM.instance.gridViewPresenter;
+            bulbPresenter = GameGM.instance.bulbViewPresenter;
             dataModel = GameGM.instance.gameDataModel;
         }
 
-        void AssignViewEvents() {}
+        // No live input: a tap on a bulb answers nothing. A glowing answer bulb shows the particles
+        // of a run of right questions from the third on, as in the game.
+        void AssignViewEvents() {
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            bulbPresenter.onAnsCheck.RemoveAllListeners();
+            bulbPresenter.onCheckWhichCorrectParticles.RemoveAllListeners();
+            bulbPresenter.onCheckWhichCorrectParticles.AddListener(view =>
+                view.CorrectParticles(questions.Take(questionStartedList.LastIndexOf(true) + 1).Reverse().TakeWhile(q => q.is_correct == true).Count() > 1));
+        }
 
         void SetupCommonUI() {
 			HUDDataClass hudData = new HUDDataClass();
@@ -145,6 +251,7 @@ namespace m015_correctcolor {
             GameGM.instance.commonUI.on321CountEnd.RemoveAllListeners();
             GameGM.instance.commonUI.on321CountEnd.AddListener(()=>{
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 // The start time is taken on the same callback as the timer start, so both share
                 // one reference point.
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -166,8 +273,29 @@ namespace m015_correctcolor {
             yield return new WaitForSeconds(0.5f);
         }
 
+        /// <summary>
+        /// Shows the next recorded question: its bulbs in their places in their colours, dropped in;
+        /// after the memorising time they go dark, then all take the question's colour.
+        /// </summary>
         IEnumerator QuestionSetup(bool stageUpdate = false) {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            yield return StartCoroutine(base.QuestionSetup());
+            gridPresenter.Reset();
+            bulbPresenter.Reset();
+            foreach(GameQuestionDetailRecord bulb in question.questionDetailRecords) {
+                gridPresenter.AddViewToActiveList(gridPresenter.gridTotalList.Find(grid => grid.gridId == bulb.bulb_attr.pos_index));
+                bulbPresenter.SetupBulb(new BulbAttr { posID = bulb.bulb_attr.pos_index.Value, colorID = bulb.bulb_attr.color_index.Value }, question.correct_ans.Contains(bulb.bulb_attr.pos_index.Value));
+            }
+            bulbPresenter.DropAllActiveBulbs();
+            questionReadyList[k] = true;
+            GameGM.instance.commonUI.PlaySFX(bulbPresenter.bulbInOut);
+            yield return new WaitForSeconds(dataModel.memoryTime);
+            bulbPresenter.LightOffAllActiveBulbs();
+            yield return new WaitForSeconds(dataModel.waitingTime);
+            bulbPresenter.ChangeAllActiveBulbsColor(question.correct_color_index.Value);
+            GameGM.instance.commonUI.PlaySFX(bulbPresenter.bulbQuestionStart);
         }
 
     }

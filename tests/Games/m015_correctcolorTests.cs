@@ -64,4 +64,32 @@ public class m015_correctcolorTests
         Assert.Equal(5, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong first question: each question's bulbs in their places and colours
+    // and its answer bulbs as recorded, the taps in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 5, new[] { 1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        GameScenes.Tap(GameGM.instance.bulbViewPresenter.bulbActiveList.Except(GameGM.instance.bulbViewPresenter.bulbAnsList).First());
+        Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(GamePlay.Engine_(Game)), 10));
+        Play(play);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            BulbViewPresenter bulbs = GameGM.instance.bulbViewPresenter;
+            Assert.Equal(questions[k].questionDetailRecords.Select(d => (d.bulb_attr.pos_index.Value, d.bulb_attr.color_index.Value)), bulbs.bulbActiveList.Select(b => (b.attr.posID, b.attr.colorID)));
+            Assert.Equal(questions[k].correct_ans, bulbs.bulbAnsList.Select(b => b.attr.posID));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
