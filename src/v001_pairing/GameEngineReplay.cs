@@ -101,6 +101,10 @@ namespace v001_pairing
         /// </summary>
         private void PlayTouch(GameInputRecord input, GameQuestionRecord question, int k)
         {
+            if (question.layout == null)
+            {
+                return;
+            }
             if (input.action == "hint")
             {
                 if (dataModel.currentHintIndex < dataModel.hint.Count)
@@ -347,7 +351,7 @@ namespace v001_pairing
         /// <summary>
         /// Shows the next recorded question: the wall's layout, the hints in their order and the
         /// pieces (kind, colour, the image of each part) as the game made them; the hints open half
-        /// a second later, as in the game. The record keeps a question once it is won.
+        /// a second later, as in the game. The record keeps them once the question is won.
         /// </summary>
         IEnumerator QuestionSetup(bool stageUpdate = false)
         {
@@ -355,6 +359,12 @@ namespace v001_pairing
             questionStartedList[k] = true;
             GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
             yield return StartCoroutine(base.QuestionSetup());
+            if (question.layout == null)
+            {
+                // A question left unfinished: shows nothing, and its inputs have nothing to move.
+                questionReadyList[k] = true;
+                yield break;
+            }
             dataModel.QuestionSetup();
             dataModel.layout = question.layout;
             dataModel.hint = question.questionDetailRecords.Where(d => d.hint_attr != null)
