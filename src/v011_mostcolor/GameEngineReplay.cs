@@ -2,6 +2,7 @@ using DG.Tweening;
 using PelraVio;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using GameCommonUI;
 
@@ -14,6 +15,7 @@ namespace v011_mostcolor
     public class GameEngineReplay : GameEngineBase
     {
         private BackgroundViewPresenter backgroundPresenter;
+        private GridLayoutViewPresenter gridPresenter;
         private GameDataModel dataModel;
         private bool gameStarted;
         private bool finishAllRecord;
@@ -25,6 +27,7 @@ namespace v011_mostcolor
 
         private int inputDetailNum;
         private int inputActionDetailNum;
+        private int combo;
 
         private void Start()
         {
@@ -40,9 +43,97 @@ namespace v011_mostcolor
             ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the next recorded input once its question shows and its time has come; else
+        /// the next question at its recorded start, once the one before it shows; else, with all
+        /// played, the end.
+        /// </summary>
         private void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+            {
+                return;
+            }
+            float time = GameGM.instance.GetUnscaledGameTime();
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count)
+            {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t)
+                {
+                    PlayInput(input, inputQuestion == questions.Count - 1);
+                    GameGM.instance.commonUI.hud.UpdateCurrentQuestion(inputQuestion + 1);
+                    inputDetailNum++;
+                    return;
+                }
+                if (next < 0 || inputQuestion < next)
+                {
+                    return;
+                }
+            }
+            if (next >= 0)
+            {
+                if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+                {
+                    StartCoroutine(QuestionSetup());
+                }
+            }
+            else if (questionReadyList.All(ready => ready))
+            {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd(questions.Last()));
+            }
+        }
 
+        /// <summary>
+        /// A recorded tap: the cell it hit, with the feedback the game gave and the score it left;
+        /// a second later the grid fades out, unless it was the last question.
+        /// </summary>
+        private void PlayInput(GameInputRecord input, bool last)
+        {
+            GridView gv = gridPresenter.existGrids.Find(grid => grid.posId.ToString() == input.element);
+            combo = input.is_correct == true ? combo + 1 : 0;
+            if (input.is_correct == true)
+            {
+                GameGM.instance.commonUI.AnswerCorrect(gv.transform.position, Vector3.one, Mathf.Clamp(combo - 1, 0, 9), true);
+                gridPresenter.PlayWinParticle();
+            }
+            else
+            {
+                gv.GridWrong();
+                GameGM.instance.commonUI.AnswerWrong(gv.transform.position, Vector3.one, true);
+                gridPresenter.PlayLoseParticle();
+            }
+            GameGM.instance.commonUI.hud.SetGameScore(input.marks_cumulative.Value);
+            if (!last)
+            {
+                StartCoroutine(LayoutOut());
+            }
+        }
+
+        private IEnumerator LayoutOut()
+        {
+            yield return new WaitForSeconds(1f);
+            gridPresenter.LayoutOut();
+        }
+
+        /// <summary>
+        /// The last grid turns into the first end picture drawn for its size, if any; then the
+        /// recorded score and the end state.
+        /// </summary>
+        private IEnumerator ReplayEnd(GameQuestionRecord last)
+        {
+            yield return new WaitForSeconds(1f);
+            GameDataModel.EndGameAnim picture = dataModel.endGameAnim.Find(a => a.endGameAni.Count == last.layout.Count);
+            if (picture != null)
+            {
+                yield return StartCoroutine(gridPresenter.ChangeGridColors(picture.endGameAni));
+            }
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameEndState.complete : GameEndState.idleOvertime);
         }
 
         #region Init
@@ -54,6 +145,7 @@ namespace v011_mostcolor
             SetupShortCut();
 
             backgroundPresenter.Init();
+            gridPresenter.Init();
             // An existing background is kept, so the passed-in objects are only used when none is
             // set up yet.
             if (!backgroundPresenter.GetCurrentBackground())
@@ -84,6 +176,7 @@ namespace v011_mostcolor
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
 
             onEngineReady?.Invoke();
@@ -92,12 +185,14 @@ namespace v011_mostcolor
         private void SetupShortCut()
         {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            gridPresenter = GameGM.instance.gridViewPresenter;
             dataModel = GameGM.instance.gameDataModel;
         }
 
+        // No live input: a tap on a cell answers nothing.
         private void AssignViewEvents()
         {
-
+            gridPresenter.onGridClicked.RemoveAllListeners();
         }
 
         private void SetupCommonUI()
@@ -163,6 +258,7 @@ namespace v011_mostcolor
             {
                 // set up timer of the game
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
 
                 // Taken right after the timer starts, so recorded question start times can be
                 // measured from this point.
@@ -185,9 +281,26 @@ namespace v011_mostcolor
             yield return new WaitForSeconds(0.5f);
         }
 
+        /// <summary>
+        /// Shows the next recorded question: the grid of its level's size, its cells coloured as
+        /// recorded, laid in.
+        /// </summary>
         private IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            yield return StartCoroutine(base.QuestionSetup());
+            gridPresenter.ResetGrid();
+            dataModel.UpdateStageLevelData(question.level.Value);
+            yield return StartCoroutine(base.QuestionStart());
+            gridPresenter.SetCellSize(dataModel.width, dataModel.height);
+            for (int i = 0; i < question.layout.Count; i++)
+            {
+                gridPresenter.CreateGrid(question.layout[i], i);
+            }
+            gridPresenter.LayoutIn();
+            questionReadyList[k] = true;
         }
 
         #endregion Game Start

@@ -74,4 +74,27 @@ public class v011_mostcolorTests
         Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 120));
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with two wrong answers: each question's grid as recorded, the taps in order, the
+    // recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Play(play, q => q == 1 || q == 4);
+        var record = (v011_mostcolor.GameRecord)Assert.Single(play.records);
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            Assert.Equal(questions[k].layout, GameGM.instance.gridViewPresenter.existGrids.OrderBy(c => c.posId).Select(c => c.colorId));
+            Assert.Equal(k, replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
