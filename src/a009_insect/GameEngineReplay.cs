@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine; 
 using UnityEngine.UI;
 using PelraVio;
@@ -15,6 +16,7 @@ namespace a009_insect
     public class GameEngineReplay : GameEngineBase
     {
         private BackgroundViewPresenter backgroundPresenter;
+        private InsectViewPresenter insectPresenter;
         private GameDataModel dataModel;
         private bool gameStarted;
         private bool finishAllRecord;
@@ -31,6 +33,7 @@ namespace a009_insect
         private List<bool> questionReadyList;
         private int inputDetailNum;
         private int inputActionDetailNum;
+        private int combo;
 
         private void Start()
         {
@@ -45,9 +48,95 @@ namespace a009_insect
             base.Update();
             ReplayActions();
         }
+        /// <summary>
+        /// Each frame: the next recorded input once its question shows and its time has come; else
+        /// the next question at its recorded start, once the one before it shows; else, with all
+        /// played, the end.
+        /// </summary>
         private void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+            {
+                return;
+            }
+            float time = GameGM.instance.GetUnscaledGameTime();
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count)
+            {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t)
+                {
+                    PlayInput(input, questions[inputQuestion]);
+                    GameGM.instance.commonUI.hud.UpdateCurrentQuestion(inputQuestion + 1);
+                    inputDetailNum++;
+                    return;
+                }
+                if (next < 0 || inputQuestion < next)
+                {
+                    return;
+                }
+            }
+            if (next >= 0)
+            {
+                if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+                {
+                    StartCoroutine(QuestionSetup(questions[next].stage_index != questions[next - 1].stage_index));
+                }
+            }
+            else if (questionReadyList.All(ready => ready))
+            {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd());
+            }
         }
+
+        /// <summary>
+        /// A recorded tap: the insect it hit, with the feedback the game gave (a wrong one shows
+        /// the unique insect) and the score it left; a second later the leaves close.
+        /// </summary>
+        private void PlayInput(GameInputRecord input, GameQuestionRecord question)
+        {
+            InsectView iv = insectPresenter.listOfInsects.Find(insect => insect.attr.insectIndex.ToString() == input.element);
+            combo = input.is_correct == true ? combo + 1 : 0;
+            if (input.is_correct == true)
+            {
+                if (combo > 1)
+                {
+                    iv.ComboAnim();
+                }
+                else
+                {
+                    iv.CorrectAnim();
+                }
+                GameGM.instance.commonUI.AnswerCorrect(iv.transform.position, Vector3.one, Mathf.Clamp(combo - 1, 0, 9), true);
+            }
+            else
+            {
+                iv.WrongAnim();
+                GameGM.instance.commonUI.AnswerWrong(iv.transform.position, Vector3.one, true);
+                insectPresenter.listOfInsects.Find(insect => insect.attr.insectIndex.ToString() == question.correct_ans).CorrectAnim();
+            }
+            GameGM.instance.commonUI.hud.SetGameScore(input.marks_cumulative.Value);
+            StartCoroutine(CloseLeaves());
+        }
+
+        private IEnumerator CloseLeaves()
+        {
+            yield return new WaitForSeconds(1f);
+            backgroundPresenter.CloseLeaves();
+        }
+
+        private IEnumerator ReplayEnd()
+        {
+            yield return new WaitForSeconds(2f);
+            insectPresenter.RemoveAllInsect();
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
+        }
+
         /// <summary>
         /// Initiation 初始化 Enumerator
         /// </summary>
@@ -58,6 +147,8 @@ namespace a009_insect
             yield return StartCoroutine(Init());
             SetupShortCut();
             backgroundPresenter.Init();
+            GameGM.instance.sharePresenter.Init();
+            insectPresenter.Init(GameGM.instance.sharePresenter.colorStrings);
             // Background is only set up when none is present, so re-entering Init keeps the
             // existing one instead of building a second.
             if (!backgroundPresenter.GetCurrentBackground())
@@ -89,6 +180,7 @@ namespace a009_insect
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
             
             // Listeners are told the engine is ready only after the timing lists are filled.
@@ -102,6 +194,7 @@ namespace a009_insect
         private void SetupShortCut()
         {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            insectPresenter = GameGM.instance.insectPresenter;
             dataModel=GameGM.instance.gameDataModel;
             
         }
@@ -109,11 +202,11 @@ namespace a009_insect
       
 
         /// <summary>
-        /// 訂閱事件
+        /// 訂閱事件: no live input, a tap on an insect answers nothing.
         /// </summary>
         private void AssignViewEvents()
         {
-   
+            insectPresenter.onInsectClicked.RemoveAllListeners();
         }
 
     
@@ -180,6 +273,7 @@ namespace a009_insect
             GameGM.instance.commonUI.on321CountEnd.AddListener(() =>
             {
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 // Start time is taken when the countdown ends, not when GameStart is called, so
                 // the intro and popup are not counted.
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -220,8 +314,33 @@ namespace a009_insect
         /// <param name="stageUpdate">是否要 更新物品 </param>
         private IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
-        
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            if (stageUpdate)
+            {
+                // The stage's columns, shifted as recorded.
+                insectPresenter.RemoveAllColumns();
+                insectPresenter.InstantiateColumns(dataModel.currentMaxRow);
+                yield return null;
+                insectPresenter.RandomShiftColumns(record.stageRecords.First(s => s.questionRecords.Contains(question)).column_pos);
+            }
+            yield return StartCoroutine(base.QuestionSetup());
+            insectPresenter.RemoveAllInsect();
+            yield return StartCoroutine(base.QuestionStart());
+            foreach (GameQuestionDetailRecord detail in question.questionDetailRecords)
+            {
+                InsectAttrRecord r = detail.insect_attr;
+                InsectAttr attr = new InsectAttr(r.color_index, r.pattern_index, (int)System.Enum.Parse(typeof(Shape), r.shape),
+                    r.direction == -90 ? Direction.east : r.direction == 90 ? Direction.west : r.direction == 180 ? Direction.south : Direction.north,
+                    r.rotation == 1 ? Rotation.clockwise : r.rotation == -1 ? Rotation.anticlockwise : Rotation.stationary);
+                attr.insectIndex = r.insect_index;
+                attr.x = (int)r.pos_index.x;
+                attr.y = (int)r.pos_index.y;
+                insectPresenter.InstantiateInsect(attr);
+            }
+            backgroundPresenter.OpenLeaves();
+            questionReadyList[k] = true;
         }
         
     }

@@ -89,4 +89,29 @@ public class a009_insectTests
         Assert.Equal(0, GameGM.instance.gameDataModel.currentScore);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game (level 24: insects that face other ways and turn) with two wrong answers: each
+    // question's insects as recorded, the taps in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 24, new[] { 1, 1, 1 });
+        Play(play, q => q == 1 || q == 4);
+        var record = (a009_insect.GameRecord)Assert.Single(play.records);
+        List<GameQuestionRecord> questions = record.stageRecords.Single().questionRecords;
+        string Key(InsectAttrRecord a) => $"{a.insect_index} {a.pos_index.x} {a.pos_index.y} {a.color_index} {a.pattern_index} {a.shape} {a.direction} {a.rotation}";
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            Assert.Equal(questions[k].questionDetailRecords.Select(d => Key(d.insect_attr)),
+                         GameGM.instance.insectPresenter.listOfInsects.Select(i => Key(new InsectAttrRecord(i.attr))));
+            Assert.Equal(k, replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
