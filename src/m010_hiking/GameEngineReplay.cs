@@ -2,12 +2,15 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using PelraVio;
 
 namespace m010_hiking {
 	public class GameEngineReplay : GameEngineBase {
 
 		BackgroundViewPresenter backgroundPresenter;
+		GridViewPresenter gridPresenter;
+		MapView mapView;
 		GameDataModel dataModel;
 
 		bool gameStarted;
@@ -22,6 +25,7 @@ namespace m010_hiking {
 
 		int inputDetailNum;
 		int inputActionDetailNum;
+		int combo;
 
 		void Start()
 		{
@@ -34,8 +38,82 @@ namespace m010_hiking {
 			ReplayActions ();
 		}
 
+		/// <summary>
+		/// Each frame: the next recorded input once its page shows and its time has come; else
+		/// the next page at its recorded start, once the one before it shows; else, with all
+		/// played, the end.
+		/// </summary>
 		void ReplayActions()
 		{
+			if (!gameStarted || finishAllRecord) {
+				return;
+			}
+			float time = GameGM.instance.GetUnscaledGameTime ();
+			List<GameQuestionRecord> questions = record.stageRecords.SelectMany (s => s.questionRecords).ToList ();
+			int next = questionStartedList.IndexOf (false);
+			if (inputDetailNum < record.inputRecords.Count) {
+				GameInputRecord input = record.inputRecords [inputDetailNum];
+				int inputQuestion = questions.FindIndex (q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+				if (questionReadyList [inputQuestion] && time >= input.action_detail [inputActionDetailNum].t) {
+					PlayInput (input, questions [inputQuestion], inputQuestion == questions.Count - 1);
+					inputDetailNum++;
+					GameGM.instance.commonUI.hud.UpdateCurrentQuestion (inputDetailNum);
+					return;
+				}
+				if (next < 0 || inputQuestion < next) {
+					return;
+				}
+			}
+			if (next >= 0) {
+				if (time >= questionStartTimeList [next] && questionReadyList [next - 1]) {
+					StartCoroutine (QuestionSetup ());
+				}
+			} else if (questionReadyList.All (ready => ready)) {
+				finishAllRecord = true;
+				StartCoroutine (ReplayEnd ());
+			}
+		}
+
+		/// <summary>
+		/// A recorded tap: the item it hit, with the feedback the game gave (a wrong one circles
+		/// the new item) and the score it left; a second later the page turns, unless it was the last.
+		/// </summary>
+		void PlayInput(GameInputRecord input, GameQuestionRecord question, bool last)
+		{
+			GridView gv = gridPresenter.listOfItems.Find (item => item.positionId.ToString () == input.element);
+			gridPresenter.listOfItems.ForEach (item => item.OffButton ());
+			combo = input.is_correct == true ? combo + 1 : 0;
+			if (input.is_correct == true) {
+				gv.AfterCorrect ();
+				GameGM.instance.commonUI.AnswerCorrect (gv.transform.position, Vector3.one, Mathf.Clamp (combo - 1, 0, 9), true);
+			} else {
+				gv.WrongClickedAnim ();
+				GameGM.instance.commonUI.AnswerWrong (gv.transform.position, Vector3.one, true);
+				gridPresenter.listOfItems.Find (item => item.positionId == question.correct_ans).Circled ();
+			}
+			GameGM.instance.commonUI.hud.SetGameScore (input.marks_cumulative.Value);
+			if (!last) {
+				StartCoroutine (TurnPage (1f));
+			}
+		}
+
+		IEnumerator TurnPage(float wait)
+		{
+			yield return new WaitForSeconds (wait);
+			mapView.DisappearText ();
+			gridPresenter.ResetLabel ();
+			mapView.MapNextSet ();
+			GameGM.instance.commonUI.PlaySFX (mapView.flipPages);
+			yield return new WaitForSeconds (0.5f);
+			mapView.MapContinue ();
+		}
+
+		IEnumerator ReplayEnd()
+		{
+			yield return new WaitForSeconds (1f);
+			GameGM.instance.StopGameTimer ();
+			GameGM.instance.commonUI.hud.SetGameScore (record.marks.Value);
+			GameGM.instance.commonUI.CallGameEndStatePopup (record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
 		}
 
 		public IEnumerator Init(List<GameObject> background) {
@@ -43,6 +121,8 @@ namespace m010_hiking {
 
 			SetupShortCut ();
 			backgroundPresenter.Init ();
+			gridPresenter.Init ();
+			mapView.Init ();
 			if (!backgroundPresenter.GetCurrentBackground ()) {
 				backgroundPresenter.SetupBackground (background);
 			}
@@ -67,6 +147,7 @@ namespace m010_hiking {
 			}
 
 			Debug.Log("Record = " + JsonHandler.Serialize(record));
+			AssignViewEvents ();
 			SetupCommonUI ();
 
 			if (onEngineReady != null) {
@@ -77,11 +158,15 @@ namespace m010_hiking {
 		void SetupShortCut()
 		{
 			backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+			gridPresenter = GameGM.instance.gridViewPresenter;
+			mapView = GameGM.instance.mapView;
 			dataModel = GameGM.instance.gameDataModel;
 		}
 
+		// No live input: a tap on an item answers nothing.
 		void AssignViewEvents()
 		{
+			gridPresenter.onGridClickedListener.RemoveAllListeners ();
 		}
 
 		#region COMMON UI
@@ -128,6 +213,8 @@ namespace m010_hiking {
 				backgroundPresenter.PlayStartAnim ();
 				yield return new WaitForSeconds (1);
 			}
+			mapView.MapStart ();
+			GameGM.instance.commonUI.PlaySFX (mapView.flipPages);
 
 			yield return StartCoroutine (ShowTarget (GameCommonUI.TargetPopUpType.levelUpScoreTarget));
 			
@@ -137,6 +224,7 @@ namespace m010_hiking {
 			GameGM.instance.commonUI.on321CountEnd.RemoveAllListeners ();
 			GameGM.instance.commonUI.on321CountEnd.AddListener (() => {
 				GameGM.instance.StartGameTimer();
+				gameStarted = true;
 				// The start time is taken only after the countdown ends, so the intro, target
 				// popup and countdown are not counted as play time.
 				dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -158,9 +246,34 @@ namespace m010_hiking {
 			yield return new WaitForSeconds (0.5f);
 		}
 
+		/// <summary>
+		/// Shows the next recorded page: its items in their recorded places, the others empty,
+		/// dropped in. The page to remember turns after a second an item.
+		/// </summary>
 		IEnumerator QuestionSetup(bool stageUpdate = false)
 		{
-			yield return null;
+			int k = questionStartedList.IndexOf (false);
+			questionStartedList [k] = true;
+			GameQuestionRecord question = record.stageRecords.SelectMany (s => s.questionRecords).ElementAt (k);
+			yield return StartCoroutine (base.QuestionSetup ());
+			yield return StartCoroutine (base.QuestionStart ());
+			for (int place = 0; place < dataModel.maxChoiceNum; place++) {
+				GameQuestionDetailRecord detail = question.questionDetailRecords.Find (d => d.item_attr.pos_index == place);
+				if (detail == null) {
+					gridPresenter.CreateSpace (place);
+				} else {
+					gridPresenter.CreateItem (place, detail.item_attr.type.Value);
+				}
+			}
+			mapView.SetText (dataModel.wordsToBeUsed [question.is_memorization ? 0 : 1]);
+			if (question.is_memorization) {
+				gridPresenter.listOfItems.ForEach (gv => gv.OffButton ());
+			}
+			yield return StartCoroutine (gridPresenter.DropDownAnimation ());
+			questionReadyList [k] = true;
+			if (question.is_memorization) {
+				StartCoroutine (TurnPage (question.questionDetailRecords.Count));
+			}
 		}
 	}
 }

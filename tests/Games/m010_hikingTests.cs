@@ -77,4 +77,28 @@ public class m010_hikingTests
         Assert.True(Engine.RunUntil(() => play.calls.Contains("back"), 120));
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with two wrong answers: each page's items in their places as recorded, the taps
+    // in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Play(play, q => q == 1 || q == 5);
+        var record = (m010_hiking.GameRecord)Assert.Single(play.records);
+        List<GameQuestionRecord> pages = record.stageRecords.Single().questionRecords;
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < pages.Count; k++)
+        {
+            replay.Question(k);
+            Assert.Equal(pages[k].questionDetailRecords.Select(d => (d.item_attr.pos_index, d.item_attr.type)).OrderBy(i => i.pos_index),
+                         Items().Select(g => ((int?)g.positionId, (int?)g.itemId)).OrderBy(i => i.Item1));
+            Assert.Equal(Math.Max(k - 1, 0), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
