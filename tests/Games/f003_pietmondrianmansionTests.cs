@@ -94,4 +94,33 @@ public class f003_pietmondrianmansionTests
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong answer and a missed question: each lift word, its ink and lights as
+    // recorded, the answers in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 5, new[] { 2 });
+        Play(play, q => q == 4, q => q == 6);
+        var record = (GameRecord)Assert.Single(play.records);
+        var questions = record.stageRecords.Single().questionRecords;
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            LiftAttrRecord lift = questions[k].questionDetailRecords.Single().lift_attr;
+            LiftView shown = GameGM.instance.liftPresenter.lift;
+            Assert.Equal((lift.lift_char, GameGM.instance.sharePresenter.CC.First(c => c.name == lift.lift_color).wall, lift.is_light_on), (shown.text.text, shown.text.color, (bool?)shown.lightsOn));
+            // The lift is on the recorded floor, built with its recorded window and colour.
+            FloorAttr floor = GameGM.instance.floorPresenter.listOfFloor[GamePlay.Get<int>(replay.engine, "currentFloor")].attr;
+            Assert.Equal((questions[k].floor_index, questions[k].floor_attr.window_index, questions[k].floor_attr.floor_color),
+                         (floor.floorNum, floor.windowType, GameGM.instance.sharePresenter.CC[floor.floorColorId].name));
+            Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
