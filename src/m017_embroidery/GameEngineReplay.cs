@@ -1,6 +1,7 @@
 using PelraVio;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace m017_embroidery
@@ -8,6 +9,7 @@ namespace m017_embroidery
     public class GameEngineReplay : GameEngineBase
     {
         private BackgroundViewPresenter backgroundPresenter;
+        private EmbroideryViewPresenter embroPresenter;
         private GameDataModel dataModel;
         private bool gameStarted;
         private bool finishAllRecord;
@@ -21,6 +23,9 @@ namespace m017_embroidery
 
         private int inputDetailNum;
         private int inputActionDetailNum;
+        // Questions whose answer or miss has been played; right answers in a row.
+        private int questionEndNum;
+        private int combo;
 
         private void Start()
         {
@@ -34,8 +39,77 @@ namespace m017_embroidery
             ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the shown question's recorded answer at its time (a miss, without an input,
+        /// at the question's recorded end); else the next question at its recorded start.
+        /// </summary>
         private void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+            {
+                return;
+            }
+            float time = GameGMBase<GameGM>.instance.GetUnscaledGameTime();
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (questionEndNum < questionStartedList.Count(started => started))
+            {
+                GameQuestionRecord question = questions[questionEndNum];
+                GameInputRecord input = record.inputRecords.ElementAtOrDefault(inputDetailNum);
+                if (input != null && (input.stage_index != question.stage_index || input.question_index != question.question_index))
+                {
+                    input = null;   // missed: the next input belongs to a later question
+                }
+                if (questionReadyList[questionEndNum] && time >= (input != null ? input.action_detail[inputActionDetailNum].t : question.end_time))
+                {
+                    StartCoroutine(QuestionEnd(question, input, questionEndNum == questions.Count - 1));
+                    inputDetailNum += input != null ? 1 : 0;
+                    questionEndNum++;
+                }
+            }
+            else if (next >= 0 && time >= questionStartTimeList[next])
+            {
+                StartCoroutine(QuestionSetup());
+            }
+        }
+
+        /// <summary>
+        /// A recorded answer (Same left, Different right) moves the embroidery to its side, a miss
+        /// moves it down; the feedback the game gave and the score it left; after the last
+        /// question, the end.
+        /// </summary>
+        private IEnumerator QuestionEnd(GameQuestionRecord question, GameInputRecord input, bool last)
+        {
+            bool isCorrect = question.is_correct == true;
+            if (input != null)
+            {
+                bool isLeft = input.element == "0";
+                if (isCorrect) embroPresenter.PlayCorrect(isLeft); else embroPresenter.PlayWrong(isLeft);
+                if (isLeft) embroPresenter.MoveLeft(); else embroPresenter.MoveRight();
+            }
+            else
+            {
+                embroPresenter.MoveDown();
+            }
+            GameGMBase<GameGM>.instance.commonUI.hud.SetGameScore(question.marks_cumulative.Value);
+            GameGMBase<GameGM>.instance.commonUI.hud.UpdateCurrentQuestion(questionEndNum + 1);
+            combo = isCorrect ? combo + 1 : 0;
+            if (isCorrect)
+            {
+                GameGMBase<GameGM>.instance.commonUI.AnswerCorrect(Mathf.Clamp(combo - 1, 0, 9));
+            }
+            else
+            {
+                GameGMBase<GameGM>.instance.commonUI.AnswerWrong();
+            }
+            yield return new WaitForSeconds(1f);
+            if (last)
+            {
+                finishAllRecord = true;
+                GameGMBase<GameGM>.instance.StopGameTimer();
+                GameGMBase<GameGM>.instance.commonUI.hud.SetGameScore(record.marks.Value);
+                GameGMBase<GameGM>.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
+            }
         }
 
         public IEnumerator Init(List<GameObject> background)
@@ -45,12 +119,15 @@ namespace m017_embroidery
             yield return StartCoroutine(base.Init());
             SetupShortCut();
 
+            GameGMBase<GameGM>.instance.sharedViewPresenter.Init();
+            embroPresenter.Init();
             backgroundPresenter.Init();
             // Don't reinitialize the background if it has been set
             if (!backgroundPresenter.GetCurrentBackground())
             {
                 backgroundPresenter.SetupBackground(background);
             }
+            backgroundPresenter.ParticlesActive(false);
 
             // Setup record
             if (GameGMBase<GameGM>.instance.gameRecordModel.record != null)
@@ -78,6 +155,7 @@ namespace m017_embroidery
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
             // Callers are told the engine is ready only after the question lists exist.
             if (onEngineReady != null)
@@ -89,13 +167,15 @@ namespace m017_embroidery
         private void SetupShortCut()
         {
             backgroundPresenter = GameGMBase<GameGM>.instance.backgroundViewPresenter;
+            embroPresenter = GameGMBase<GameGM>.instance.embroideryViewPresenter;
 
             dataModel = GameGMBase<GameGM>.instance.gameDataModel;
         }
 
+        // No live input: Same and Different answer nothing.
         private void AssignViewEvents()
         {
-
+            embroPresenter.onButtonClicked.RemoveAllListeners();
         }
 
         private void SetupCommonUI()
@@ -155,6 +235,8 @@ namespace m017_embroidery
             GameGMBase<GameGM>.instance.commonUI.on321CountEnd.AddListener(() =>
             {
                 GameGMBase<GameGM>.instance.StartGameTimer();
+                gameStarted = true;
+                backgroundPresenter.ParticlesActive(true);
                 // The start time is taken from unscaled game time, so changes to the time scale do
                 // not shift it.
                 dataModel.gameStartTime = GameGMBase<GameGM>.instance.GetUnscaledGameTime();
@@ -174,9 +256,36 @@ namespace m017_embroidery
             yield return new WaitForSeconds(.5f);
         }
 
+        /// <summary>
+        /// Shows the next recorded embroidery. At the stage's start the one to remember comes
+        /// first for one answer time: the record keeps it only through the first question, the same
+        /// or, where different, taken as that one with its first varying layer one id back.
+        /// </summary>
         private IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            EmbroideryAttrRecord attr = question.questionDetailRecords[0].embroidery_attr;
+            int[] current = { attr.color_index.Value, attr.btm_index.Value, attr.mid_index.Value, attr.top_index ?? -1 };
+            yield return StartCoroutine(base.QuestionSetup());
+            if (stageUpdate)
+            {
+                int[] first = (int[])current.Clone();
+                if (question.correct_ans == 1)
+                {
+                    int[] pools = { dataModel.colorPool, dataModel.bottomPool, dataModel.middlePool, dataModel.topPool };
+                    int layer = System.Array.FindIndex(pools, pool => pool > 1);
+                    first[layer] = (first[layer] + pools[layer] - 1) % pools[layer];
+                }
+                embroPresenter.CreateEmbro(first[0], first[1], first[2], first[3]);
+                yield return new WaitForSeconds(dataModel.questionTime);
+                embroPresenter.MoveDown();
+                yield return new WaitForSeconds(0.5f);
+            }
+            yield return StartCoroutine(base.QuestionStart());
+            embroPresenter.CreateEmbro(current[0], current[1], current[2], current[3]);
+            questionReadyList[k] = true;
         }
     }
 }

@@ -114,4 +114,30 @@ public class m017_embroideryTests
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong answer and a missed question: each embroidery as recorded, the
+    // answers in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 12, new[] { 1, 1 });
+        Play(play, q => q == 3, q => q == 5);
+        var record = (GameRecord)Assert.Single(play.records);
+        var questions = record.stageRecords.Single().questionRecords;
+
+        var replay = new Replay(Game);
+        EmbroideryViewPresenter embro = GameGM.instance.embroideryViewPresenter;
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            EmbroideryAttrRecord a = questions[k].questionDetailRecords.Single().embroidery_attr;
+            Assert.Equal((GamePlay.Get<Color[]>(embro, "colorList")[a.color_index.Value], a.btm_index, a.mid_index, a.top_index ?? -1),
+                         (embro.embroItem.bg.color, embro.bgList.IndexOf(embro.embroItem.bg.sprite), embro.mgList.IndexOf(embro.embroItem.mg.sprite), embro.fgList.IndexOf(embro.embroItem.fg.sprite)));
+            Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
