@@ -108,6 +108,7 @@ public class a009_insectTests
             Assert.Equal(questions[k].questionDetailRecords.Select(d => Key(d.insect_attr)),
                          GameGM.instance.insectPresenter.listOfInsects.Select(i => Key(new InsectAttrRecord(i.attr))));
             Assert.Equal(k, replay.Inputs);
+            Assert.Equal((k == 0 ? 0 : questions[k - 1].marks_cumulative).ToString(), Replay.Score);   // the score the earlier answers left
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -95,6 +95,7 @@ public class m010_hikingTests
             Assert.Equal(pages[k].questionDetailRecords.Select(d => (d.item_attr.pos_index, d.item_attr.type)).OrderBy(i => i.pos_index),
                          Items().Select(g => ((int?)g.positionId, (int?)g.itemId)).OrderBy(i => i.Item1));
             Assert.Equal(Math.Max(k - 1, 0), replay.Inputs);
+            Assert.Equal((record.inputRecords.Take(replay.Inputs).LastOrDefault()?.marks_cumulative ?? 0).ToString(), Replay.Score);   // the score the earlier taps left
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);
