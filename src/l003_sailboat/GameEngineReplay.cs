@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
@@ -15,6 +16,9 @@ namespace l003_sailboat
         List<Vector2> finalStep = new List<Vector2>();
 
         BackgroundViewPresenter backgroundPresenter;
+        ButtonViewPresenter buttonPresenter;
+        ShipViewPresenter shipPresenter;
+        WaveView waveView;
         GameDataModel dataModel;
 
         bool gameStarted;
@@ -26,6 +30,11 @@ namespace l003_sailboat
 
         int inputDetailNum;
         int inputActionDetailNum;
+
+        // The ship as the game moved it: lost ships, its place, and its drift back while a question waits.
+        int shipsLost, combo;
+        float shipPosition = 1, questionEndTime;
+        bool shipDrifting;
 
         // Start is called before the first frame update
         void Start()
@@ -39,12 +48,154 @@ namespace l003_sailboat
         {
             // Base per-frame logic runs before replayed actions for that frame.
             base.Update();
+            if (shipDrifting)
+                SetShipPosition(Mathf.Clamp01((questionEndTime - GameGM.instance.GetScaledGameTime()) / dataModel.questionTime));
             ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the next recorded input once its question shows and its time has come; else
+        /// the next question at its recorded start, once the one before it shows; else, with all
+        /// played, the end.
+        /// </summary>
         void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+                return;
+            float time = GameGM.instance.GetUnscaledGameTime();
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count)
+            {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t)
+                {
+                    PlayInput(input, inputQuestion);
+                    inputDetailNum++;
+                    return;
+                }
+                if (next < 0 || inputQuestion < next)
+                    return;
+            }
+            if (next >= 0)
+            {
+                if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+                    StartCoroutine(QuestionSetup());
+            }
+            else if (questionReadyList.All(ready => ready))
+            {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd());
+            }
+        }
 
+        /// <summary>
+        /// A recorded tap: Continue brings the next ship; a word gets the game's right or wrong
+        /// feedback (a right one boosts the ship) and the score it left.
+        /// </summary>
+        void PlayInput(GameInputRecord input, int k)
+        {
+            if (input.action == InputActions.Continue.ToString().ToLower())
+            {
+                buttonPresenter.InactiveContinueButton();
+                shipsLost++;
+                StartCoroutine(NewShip());
+                return;
+            }
+            shipDrifting = false;
+            buttonPresenter.CantClick();
+            ButtonView bv = buttonPresenter.choicesButtons[int.Parse(input.element)];
+            combo = input.is_correct == true ? combo + 1 : 0;
+            if (input.is_correct == true)
+            {
+                bv.CorrectAnim();
+                GameGM.instance.commonUI.AnswerCorrect(Mathf.Clamp(combo - 1, 0, 9));
+                StartCoroutine(MoveShip(shipPosition, true, SetShipPosition));
+            }
+            else
+            {
+                bv.WrongAnim();
+                GameGM.instance.commonUI.AnswerWrong();
+            }
+            GameGM.instance.commonUI.hud.SetGameScore(input.marks_cumulative.Value);
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+        }
+
+        /// <summary>
+        /// The recorded time-up of an unanswered question: the wave sinks the ship and the buttons
+        /// show the right word; Continue follows unless it was the last question.
+        /// </summary>
+        IEnumerator TimeUp(GameQuestionRecord question, int k)
+        {
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= question.end_time);
+            shipDrifting = false;
+            combo = 0;
+            buttonPresenter.CantClick();
+            buttonPresenter.CorrectButtonView(question.correct_ans).TimesUpCorrectAnim();
+            buttonPresenter.WrongButtonView(question.correct_ans).TimesUpWrongAnim();
+            waveView.LostAnim();
+            shipPresenter.DestroyAnim();
+            GameGM.instance.commonUI.PlaySFX(waveView.waveSFX);
+            GameGM.instance.commonUI.AnswerWrong();
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+            yield return new WaitForSeconds(1f);
+            if (k < questionReadyList.Count - 1)
+                buttonPresenter.ActiveContinueButton();
+        }
+
+        IEnumerator NewShip()
+        {
+            shipPresenter.DestroyCurrentShip();
+            shipPresenter.CreateShip(shipsLost);
+            shipPresenter.IdleAnim(0.25f);
+            waveView.MoveWave(1f);
+            shipPosition = 1;
+            yield return StartCoroutine(MoveShip(0, true, shipPresenter.SetBoostPosition));
+            StartCoroutine(waveView.Starts());
+        }
+
+        /// <summary>
+        /// Moves the ship to the front in 0.5 s, boosting as the game does if boost is set.
+        /// </summary>
+        IEnumerator MoveShip(float from, bool boost, DG.Tweening.Core.DOSetter<float> setPosition)
+        {
+            if (boost)
+            {
+                GameGM.instance.commonUI.PlaySFX(shipPresenter.boostSFX);
+                shipPresenter.PlayParticle(true);
+                shipPresenter.BoostAnim(0.25f);
+            }
+            DOTween.To(() => from, setPosition, 1f, 0.5f);
+            yield return new WaitForSeconds(0.5f);
+            if (boost)
+            {
+                shipPresenter.PlayParticle(false);
+                shipPresenter.IdleAnim(0.25f);
+            }
+        }
+
+        void SetShipPosition(float position)
+        {
+            shipPosition = position;
+            shipPresenter.SetPosition(position);
+            waveView.MoveWave(position);
+        }
+
+        /// <summary>
+        /// The island comes in at the recorded end, then the end state with the recorded score.
+        /// </summary>
+        IEnumerator ReplayEnd()
+        {
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= record.end_time - 1f);
+            buttonPresenter.ResetTexts();
+            backgroundPresenter.EndIslandEnterAnim();
+            yield return new WaitForSeconds(1f);
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            backgroundPresenter.PlayEndAnim();
+            yield return new WaitForSeconds(1f);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
 
         public IEnumerator Init(List<GameObject> background)
@@ -54,6 +205,9 @@ namespace l003_sailboat
             yield return StartCoroutine(base.Init());
             SetupShortCut();
             backgroundPresenter.Init();
+            buttonPresenter.Init();
+            shipPresenter.Init();
+            waveView.Init();
 
             // The background is only built when none is present, so a repeated Init keeps the
             // existing scenery.
@@ -82,6 +236,7 @@ namespace l003_sailboat
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
 
             if (onEngineReady != null)
@@ -93,13 +248,18 @@ namespace l003_sailboat
         {
 
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            buttonPresenter = GameGM.instance.buttonPresenter;
+            shipPresenter = GameGM.instance.shipPresenter;
+            waveView = GameGM.instance.waveView;
             dataModel = GameGM.instance.gameDataModel;
 
         }
 
+        // No live input: a tap on a word or on Continue answers nothing.
         void AssignViewEvents()
         {
-
+            buttonPresenter.onButtonClicked.RemoveAllListeners();
+            buttonPresenter.onContinueButtonClicked.RemoveAllListeners();
         }
 
         void SetupCommonUI()
@@ -148,8 +308,10 @@ namespace l003_sailboat
 
                 yield return new WaitForSeconds(1f);
             }
+            backgroundPresenter.BGMoving(true);
 
             yield return StartCoroutine(ShowTarget(GameCommonUI.TargetPopUpType.levelUpScoreTarget));
+            yield return StartCoroutine(NewShip());
 
             GameGM.instance.commonUI.Show321();
             // Listeners are cleared before adding, so a repeated GameStart does not start the
@@ -158,6 +320,7 @@ namespace l003_sailboat
             GameGM.instance.commonUI.on321CountEnd.AddListener(() =>
             {
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 // The start time is taken when the countdown ends, after the opening animation and
                 // target popup, not when GameStart was called.
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -183,10 +346,25 @@ namespace l003_sailboat
             yield return new WaitForSeconds(0.5f);
         }
 
+        /// <summary>
+        /// Shows the next recorded question: the ship back to the front, its two words on the
+        /// buttons where they were, then the ship drifts until the answer or the recorded time-up.
+        /// </summary>
         IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            buttonPresenter.ResetTexts();
+            if (shipPosition < 1)
+                yield return StartCoroutine(MoveShip(shipPosition, false, SetShipPosition));
+            buttonPresenter.ChangeAnim();
+            buttonPresenter.SetTexts(question.questionDetailRecords.OrderBy(d => d.element_index).Select(d => d.value).ToList());
+            questionEndTime = GameGM.instance.GetScaledGameTime() + dataModel.questionTime;
+            shipDrifting = true;
+            questionReadyList[k] = true;
+            if (question.player_ans == null)
+                StartCoroutine(TimeUp(question, k));
         }
     }
 }

@@ -86,4 +86,31 @@ public class l003_sailboatTests
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong word and a ship sunk by the wave: each question's two words where they
+    // were, the taps and Continue in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 3, new[] { 1 });
+        Play(play, q => q == 3, q => q == 7, q => 0);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        var questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
+        var replay = new Replay(Game);
+        ShipView first = null;
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            first ??= GameGM.instance.shipPresenter.currentShip;
+            Assert.Equal(questions[k].questionDetailRecords.Select(d => d.value), GameGM.instance.buttonPresenter.choicesButtons.Select(b => b.word));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.False(first);
+        Assert.True(GameGM.instance.shipPresenter.currentShip);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
