@@ -1,11 +1,13 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 
 namespace e008_fromsmalltobig {
 	public class GameEngineReplay : GameEngineBase {
 		private BackgroundViewPresenter backgroundPresenter;
+		private LabelViewPresenter labelPresenter;
 		private GameDataModel dataModel;
 		private List<Vector2> finalStep = new List<Vector2>();
 
@@ -18,6 +20,8 @@ namespace e008_fromsmalltobig {
 
 		private int inputDetailNum;
 		private int inputActionDetailNum;
+		// Taps played on the question shown.
+		private int questionTaps;
 		
 		#region Override Functions
 		
@@ -33,9 +37,84 @@ namespace e008_fromsmalltobig {
 		}
 
 		private void ReplayActions () {
-			if (!gameStarted) {
+			if (!gameStarted || finishAllRecord) {
 				return;
 			}
+			float time = GameGM.instance.GetUnscaledGameTime ();
+			List<GameQuestionRecord> questions = record.stageRecords.SelectMany (s => s.questionRecords).ToList ();
+			int next = questionStartedList.IndexOf (false);
+			if (inputDetailNum < record.inputRecords.Count) {
+				GameInputRecord input = record.inputRecords[inputDetailNum];
+				int inputQuestion = questions.FindIndex (q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+				if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t) {
+					PlayInput (input, questions[inputQuestion], inputQuestion);
+					inputDetailNum++;
+					return;
+				}
+				if (next < 0 || inputQuestion < next) {
+					return;
+				}
+			}
+			if (next >= 0) {
+				if (time >= questionStartTimeList[next] && questionReadyList[next - 1]) {
+					StartCoroutine (QuestionSetup (questions[next].stage_index != questions[next - 1].stage_index));
+				}
+			} else if (questionReadyList.All (ready => ready)) {
+				finishAllRecord = true;
+				StartCoroutine (ReplayEnd ());
+			}
+		}
+
+		/// <summary>
+		/// A recorded tap on a card, with the game's right or wrong feedback and the score it left;
+		/// a wrong tap or the last right one ends the question.
+		/// </summary>
+		private void PlayInput (GameInputRecord input, GameQuestionRecord question, int k) {
+			LabelView lv = labelPresenter.listOfLabels.Find (label => label.attr.posIndex.ToString () == input.element);
+			lv.AfterClick ();
+			questionTaps++;
+			if (input.is_correct == true) {
+				lv.CorrectClickedAnim (labelPresenter.correctOrWrongColor[0]);
+				lv.CorrectParticle ();
+				GameGM.instance.commonUI.PlaySFX (GameCommonUI.CommonGameSoundType.correct, questionTaps - 1);
+			} else {
+				lv.WrongClickedAnim (labelPresenter.correctOrWrongColor[1]);
+				lv.WrongParticle ();
+			}
+			GameGM.instance.commonUI.hud.SetGameScore (input.marks_cumulative.Value);
+			if (input.is_correct != true || questionTaps == question.correct_ans.Count) {
+				StartCoroutine (QuestionEnd (input.is_correct == true, k));
+			}
+		}
+
+		private IEnumerator QuestionEnd (bool isCorrect, int k) {
+			GameGM.instance.commonUI.hud.UpdateCurrentQuestion (k + 1);
+			if (isCorrect) {
+				GameGM.instance.commonUI.AnswerCorrect (0, false);
+			} else {
+				GameGM.instance.commonUI.AnswerWrong (true);
+			}
+			yield return new WaitForSeconds (0.5f);
+			StartCoroutine (labelPresenter.PlayEndAnim ());
+		}
+
+		// The cards go as the next question (or the end) comes, as in the game.
+		private void SceneClear () {
+			labelPresenter.ResetLabel ();
+			labelPresenter.ResetRow ();
+		}
+
+		/// <summary>
+		/// At the recorded end: the end state with the recorded score.
+		/// </summary>
+		private IEnumerator ReplayEnd () {
+			yield return new WaitUntil (() => GameGM.instance.GetUnscaledGameTime () >= record.end_time);
+			SceneClear ();
+			GameGM.instance.StopGameTimer ();
+			GameGM.instance.commonUI.hud.SetGameScore (record.marks.Value);
+			backgroundPresenter.PlayEndAnim ();
+			yield return new WaitForSeconds (1f);
+			GameGM.instance.commonUI.CallGameEndStatePopup (record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
 		}
 
 		public System.Collections.IEnumerator Init (List<GameObject> background) {
@@ -44,6 +123,7 @@ namespace e008_fromsmalltobig {
 			yield return StartCoroutine (base.Init ());
 			SetupShortCut ();
 			backgroundPresenter.Init ();
+			labelPresenter.Init ();
 			// The supplied background is only set up when none is showing yet, so an existing one
 			// stays in place.
 			if (!backgroundPresenter.GetCurrentBackground ())
@@ -70,6 +150,7 @@ namespace e008_fromsmalltobig {
 				}
 			}
 			Debug.Log ("Record = " + PelraVio.JsonHandler.Serialize (record));
+			AssignViewEvents ();
 			SetupCommonUI ();
 
 			if (onEngineReady != null)
@@ -78,11 +159,13 @@ namespace e008_fromsmalltobig {
 
 		private void SetupShortCut () {
 			backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+			labelPresenter = GameGM.instance.labelViewPresenter;
 			dataModel = GameGM.instance.gameDataModel;
 		}
 
+		// No live input: a tap on a card answers nothing.
 		void AssignViewEvents () {
-
+			labelPresenter.onLabelClickedListener.RemoveAllListeners ();
 		}
 
 		void SetupCommonUI () {
@@ -130,6 +213,7 @@ namespace e008_fromsmalltobig {
 			GameGM.instance.commonUI.on321CountEnd.RemoveAllListeners ();
 			GameGM.instance.commonUI.on321CountEnd.AddListener (delegate {
 				GameGM.instance.StartGameTimer ();
+				gameStarted = true;
 
 				// The start time is read when the countdown ends, not when the intro begins.
 				dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime ();
@@ -154,8 +238,31 @@ namespace e008_fromsmalltobig {
 			yield return new WaitForSeconds (0.5f);
 		}
 
+		/// <summary>
+		/// Shows the next recorded question: its cards in their rows and places, with the text
+		/// (a discount's price and tag split where the digits end), kind and colour they had, then
+		/// their drop.
+		/// </summary>
 		IEnumerator QuestionSetup (bool stageUpdate = false) {
-			yield return null;
+			int k = questionStartedList.IndexOf (false);
+			questionStartedList[k] = true;
+			GameQuestionRecord question = record.stageRecords.SelectMany (s => s.questionRecords).ElementAt (k);
+			questionTaps = 0;
+			List<CardAttrRecord> cards = question.questionDetailRecords.Select (d => d.card_attr).ToList ();
+			int perRow = cards.Count <= 4 ? 2 : 3;
+			SceneClear ();
+			labelPresenter.CreateRow ((cards.Count + perRow - 1) / perRow, perRow);
+			labelPresenter.EnableLayouts ();
+			foreach (CardAttrRecord card in cards) {
+				int price = card.type == 4 ? card.display_value.TakeWhile (char.IsDigit).Count () : card.display_value.Length;
+				LabelAttr attr = new LabelAttr (card.display_value.Substring (0, price), card.value, card.type == 4 ? card.display_value.Substring (price) : null);
+				attr.typeIndex = card.type;
+				attr.posIndex = card.pos_index;
+				labelPresenter.InitLabel (attr, attr.posIndex / perRow, labelPresenter.genColorPool[card.color_index / 2, card.color_index % 2]);
+			}
+			labelPresenter.PlayStartAnim ();
+			yield return new WaitForSeconds (0.5f);
+			questionReadyList[k] = true;
 		}
 
 		#endregion

@@ -70,4 +70,30 @@ public class e008_fromsmalltobigTests
         Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 120));
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with two wrong questions, at a level with discounts: each question's
+    // labels in their places with their values, kinds and texts as recorded, the taps in order, the recorded score at
+    // the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 24, new[] { 1, 1, 1 });
+        Play(play, 1, 4);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+        Assert.Contains(questions.SelectMany(q => q.questionDetailRecords), d => d.card_attr.type == 4);   // discounts: a price and a tag
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            Assert.Equal(questions[k].questionDetailRecords.Select(d => (d.card_attr.pos_index, d.card_attr.value, d.card_attr.type, d.card_attr.display_value.Replace("dice", ""))),
+                         GameGM.instance.labelViewPresenter.listOfLabels.Select(l => (l.attr.posIndex, l.attr.actualValue, l.attr.typeIndex, l.txt.text + l.attr.discountText)));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
