@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using PelraVio;
 
 namespace v006_set
@@ -9,6 +10,7 @@ namespace v006_set
     public class GameEngineReplay : GameEngineBase
     {
         BackgroundViewPresenter backgroundPresenter;
+        MushroomViewPresenter mushroomPresenter;
         GameDataModel dataModel;
 
 
@@ -24,6 +26,11 @@ namespace v006_set
         int inputDetailNum;
         int inputActionDetailNum;
 
+        // The mushrooms grown so far in the stage, the ones picked, and the streak of sets.
+        int mushroomsGrown;
+        List<MushroomView> selected = new List<MushroomView>();
+        int combo;
+
         private void Start()
         {
             gameStarted = false;
@@ -38,9 +45,122 @@ namespace v006_set
 
         #region Replay
 
+        /// <summary>
+        /// Each frame: the next recorded input once its question shows and its time has come; else
+        /// the next question at its recorded start, once the one before it shows; else, with all
+        /// played, the end.
+        /// </summary>
         private void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+                return;
+            float time = GameGM.instance.GetUnscaledGameTime();
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count)
+            {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t)
+                {
+                    PlayInput(input, questions[inputQuestion], inputQuestion);
+                    inputDetailNum++;
+                    return;
+                }
+                if (next < 0 || inputQuestion < next)
+                    return;
+            }
+            if (next >= 0)
+            {
+                if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+                    StartCoroutine(QuestionSetup(questions[next].stage_index != questions[next - 1].stage_index));
+            }
+            else if (questionReadyList.All(ready => ready))
+            {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd());
+            }
+        }
 
+        /// <summary>
+        /// A recorded tap: the mushroom is picked or put back; a third pick is judged as the record
+        /// says, a set with the recorded score.
+        /// </summary>
+        void PlayInput(GameInputRecord input, GameQuestionRecord question, int k)
+        {
+            MushroomView mv = mushroomPresenter.listOfMushroom.Find(m => m.attr.mushroomIndex.ToString() == input.element);
+            if (selected.Remove(mv))
+            {
+                mv.IdleAnim();
+            }
+            else
+            {
+                selected.Add(mv);
+                mv.SelectAnim();
+            }
+            if (input.is_correct == null)
+            {
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.selectDeselect);
+            }
+            else if (input.is_correct == true)
+            {
+                combo++;
+                GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+                GameGM.instance.commonUI.hud.SetGameScore(question.marks_cumulative.Value);
+                GameGM.instance.commonUI.AnswerCorrect(combo - 1, true);
+                selected.ForEach(m => { if (combo >= 2) m.ComboAnim(); else m.CorrectAnim(); });
+            }
+            else
+            {
+                combo = 0;
+                GameGM.instance.commonUI.AnswerWrong(true);
+                selected.ForEach(m => m.IncorrectAnim());
+                selected = new List<MushroomView>();
+            }
+        }
+
+        /// <summary>
+        /// The recorded time-up of a question with no set: the streak ends, the picks drop.
+        /// </summary>
+        IEnumerator TimeUp(GameQuestionRecord question, int k)
+        {
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= question.end_time);
+            combo = 0;
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+            GameGM.instance.commonUI.AnswerWrong(true);
+            selected.ForEach(m => m.IdleAnim());
+        }
+
+        /// <summary>
+        /// The field as recorded at a time: the mushrooms grown by then, without those gone by then.
+        /// </summary>
+        void GrowField(GameStageRecord stage, float time)
+        {
+            List<GameStageDetailRecord> details = stage.stageDetailRecords;
+            for (; mushroomsGrown < details.Count && details[mushroomsGrown].start_time <= time; mushroomsGrown++)
+            {
+                MushroomAttrRecord m = details[mushroomsGrown].mushroom_attr;
+                MushroomAttr attr = new MushroomAttr((ColorPool)m.color_index.Value, (ShapePool)System.Enum.Parse(typeof(ShapePool), m.shape),
+                    (PatternPool)System.Enum.Parse(typeof(PatternPool), m.pattern), m.size.Value - 1, m.pos_index.Value);
+                attr.mushroomIndex = m.index;
+                mushroomPresenter.CreateMushroom(attr);
+            }
+            mushroomPresenter.RemoveListOfMushroom(mushroomPresenter.listOfMushroom.FindAll(mv =>
+                details.Find(d => d.mushroom_attr.index == mv.attr.mushroomIndex).end_time <= time));
+        }
+
+        /// <summary>
+        /// At the recorded end: the field cleared, the end state with the recorded score.
+        /// </summary>
+        IEnumerator ReplayEnd()
+        {
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= record.end_time);
+            mushroomPresenter.RemoveAllMushroom();
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            backgroundPresenter.PlayEndAnim();
+            yield return new WaitForSeconds(1f);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
         #endregion
 
@@ -54,6 +174,7 @@ namespace v006_set
             SetupShortCut();
 
             backgroundPresenter.Init();
+            mushroomPresenter.Init();
             // An existing background is kept, so only the first Init builds one from the passed
             // objects.
             if (!backgroundPresenter.GetCurrentBackground())
@@ -82,6 +203,7 @@ namespace v006_set
             }
 
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
 
             if (onEngineReady != null)
@@ -91,11 +213,14 @@ namespace v006_set
         void SetupShortCut()
         {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            mushroomPresenter = GameGM.instance.mushroomPresenter;
             dataModel = GameGM.instance.gameDataModel;
         }
 
+        // No live input: a tap on a mushroom picks nothing.
         void AssignViewEvents()
         {
+            mushroomPresenter.onMushroomClicked.RemoveAllListeners();
         }
 
         void SetupCommonUI()
@@ -154,6 +279,7 @@ namespace v006_set
                 // The game timer and the recorded start time are taken only when the countdown
                 // ends, not when it begins.
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
                 StartCoroutine(QuestionSetup(true));
             });
@@ -178,9 +304,22 @@ namespace v006_set
         }
 
 
+        /// <summary>
+        /// Shows the next recorded question: the field as it was when the question started, no
+        /// mushroom picked; a question with no set ends at its recorded time-up.
+        /// </summary>
         IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            if (stageUpdate)
+                mushroomsGrown = 0;
+            selected = new List<MushroomView>();
+            GrowField(record.stageRecords.Find(s => s.stage_index == question.stage_index), question.start_time.Value);
+            questionReadyList[k] = true;
+            if (question.is_correct != true)
+                yield return StartCoroutine(TimeUp(question, k));
         }
         #endregion
     }

@@ -86,4 +86,33 @@ public class v006_setTests
         Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong triple and a missed question: each question's field as it was when it
+    // started (the mushrooms grown by then and not yet gone), the taps in order, the recorded score at the end, nothing
+    // to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1, 1, 1, 1 });
+        Play(play, wrong: 3, miss: 1);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+        List<GameStageDetailRecord> grown = record.stageRecords.Single().stageDetailRecords;
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            replay.Question(k);
+            float start = questions[k].start_time.Value;
+            Assert.Equal(grown.Where(d => d.start_time <= start && !(d.end_time <= start)).Select(d => d.mushroom_attr)
+                             .Select(m => (m.index, m.color_index.Value, m.shape, m.pattern, m.size.Value - 1, m.pos_index.Value)).OrderBy(m => m.index),
+                         GameGM.instance.mushroomPresenter.listOfMushroom.Select(mv => mv.attr)
+                             .Select(a => (a.mushroomIndex, (int)a.mushroomColor, a.mushroomShape.ToString(), a.mushroomPattern.ToString(), a.mushroomNum, a.positionId)).OrderBy(m => m.mushroomIndex));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
