@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using PelraVio;
 using UnityEngine;
@@ -13,6 +14,10 @@ namespace a016_quickeye
     public class GameEngineReplay : GameEngineBase
     {
         private BackgroundViewPresenter backgroundPresenter;
+        private CellViewPresenter cellPresenter;
+        private BeeHouseViewPresenter beeHousePresenter;
+        private BirdViewPresenter birdPresenter;
+        private HoneyBarView honeyBarView;
         private GameDataModel dataModel;
         private bool gameStarted = false;
         private bool finishAllRecord;
@@ -24,6 +29,10 @@ namespace a016_quickeye
         private List<bool> questionReadyList;
         private int inputDetailNum = 0;
         private int inputActionDetailNum = 0;
+        // The questions, and the numbers and birds as they appeared, in record order.
+        private List<GameQuestionRecord> questions;
+        private List<GameStageDetailRecord> elements;
+        private int elementNum = 0;
 
         private void Start()
         {
@@ -37,8 +46,137 @@ namespace a016_quickeye
             ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the next recorded tap (once its question shows) or number or bird, whichever
+        /// came first, when its time has come; else the next question at its recorded start,
+        /// once the one before it shows; else, with all played, the end at the last question's end.
+        /// </summary>
         private void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+            {
+                return;
+            }
+            float time = GameGM.instance.GetUnscaledGameTime();
+            int next = questionStartedList.IndexOf(false);
+            int inputQuestion = -1;
+            float inputTime = float.MaxValue;
+            if (inputDetailNum < record.inputRecords.Count)
+            {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                inputTime = input.action_detail[inputActionDetailNum].t;
+            }
+            // Taps and elements in the order of their times; a number that a right tap brings comes
+            // after the tap.
+            float elementTime = elementNum < elements.Count ? elements[elementNum].start_time.Value : float.MaxValue;
+            if (inputTime <= elementTime)
+            {
+                if (inputQuestion >= 0 && questionReadyList[inputQuestion] && time >= inputTime)
+                {
+                    PlayInput(record.inputRecords[inputDetailNum], inputQuestion);
+                    inputDetailNum++;
+                    return;
+                }
+            }
+            else if (time >= elementTime)
+            {
+                ShowElement(elements[elementNum++]);
+                return;
+            }
+            GameQuestionRecord last = questions[questions.Count - 1];
+            if (next >= 0)
+            {
+                if ((inputQuestion < 0 || inputQuestion >= next) && time >= questionStartTimeList[next] && questionReadyList[next - 1])
+                {
+                    StartCoroutine(QuestionSetup(questions[next].stage_index != questions[next - 1].stage_index));
+                }
+            }
+            else if (inputQuestion < 0 && questionReadyList.All(ready => ready) && time >= (last.end_time ?? record.end_time))
+            {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd(last.is_correct != null));
+            }
+        }
+
+        /// <summary>
+        /// A recorded tap: the bird it sent away, or the cell it hit with the feedback the game gave;
+        /// the honey and the score it left.
+        /// </summary>
+        private void PlayInput(GameInputRecord input, int k)
+        {
+            honeyBarView.SetBarValue(input.honey_remaining.Value);
+            if (input.action == InputActions.click_bird.ToString())
+            {
+                birdPresenter.listOfBird.Find(b => b.index.ToString() == input.element).OutAnim();
+                GameGM.instance.commonUI.PlaySFX(birdPresenter.birdClickedSound);
+                return;
+            }
+            CellView cv = cellPresenter.listOfExistCells.Find(c => c.attr.cellIndex.ToString() == input.element);
+            dataModel.combo = input.is_correct == true ? dataModel.combo + 1 : 0;
+            if (input.is_correct == true)
+            {
+                cv.CorrectAnim();
+                GameGM.instance.commonUI.AnswerCorrect(cv.transform.position, Vector3.one, dataModel.combo - 1, true);
+                cellPresenter.listOfExistCells.Remove(cv);
+                cellPresenter.listOfEmptyCells.Add(cv);
+                cv.SetNullAnswer();
+                cv.DisappearAnim();
+            }
+            else
+            {
+                beeHousePresenter.WrongAnim(false);
+                GameGM.instance.commonUI.AnswerWrong(cv.transform.position, Vector3.one, true);
+            }
+            // The question keeps the score after its tap (a tap's own marks go to the first tap on
+            // the same number).
+            GameGM.instance.commonUI.hud.SetGameScore(questions[k].marks_cumulative.Value);
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+        }
+
+        /// <summary>
+        /// A number put on its cell, or a hummingbird flying in from its side, with the honey then.
+        /// </summary>
+        private void ShowElement(GameStageDetailRecord element)
+        {
+            honeyBarView.SetBarValue(element.start_honey.Value);
+            if (element.cell_attr != null)
+            {
+                CellView cv = cellPresenter.listOfEmptyCells.Find(c => c.attr.posIndex == element.cell_attr.pos_index);
+                cellPresenter.listOfEmptyCells.Remove(cv);
+                cellPresenter.listOfExistCells.Add(cv);
+                cv.SetAnswer(element.cell_attr.value, element.cell_attr.cell_index);
+                return;
+            }
+            int index = birdPresenter.listOfBird.FindIndex(b => !b.inTheScreen);
+            if (index == -1)
+            {
+                birdPresenter.InstBird();
+                index = birdPresenter.listOfBird.Count - 1;
+            }
+            birdPresenter.BirdAppear((int)System.Enum.Parse(typeof(Direction), element.bird_attr.direction), index, element.bird_attr.bird_index);
+            GameGM.instance.commonUI.PlaySFX(birdPresenter.birdAppearedSound);
+        }
+
+        /// <summary>
+        /// The hive's win after the last answer, or its lose when the honey ran out; then the end.
+        /// </summary>
+        private IEnumerator ReplayEnd(bool isWin)
+        {
+            birdPresenter.AllBirdsOut();
+            if (isWin)
+            {
+                beeHousePresenter.BeforeWinAnim();
+                beeHousePresenter.WinAnim();
+            }
+            else
+            {
+                beeHousePresenter.LoseAnim();
+            }
+            yield return new WaitForSeconds(1f);
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
 
         public IEnumerator Init(List<GameObject> background)
@@ -46,6 +184,10 @@ namespace a016_quickeye
             yield return StartCoroutine(base.Init());
             SetupShortCut();
             backgroundPresenter.Init();
+            GameGM.instance.sharePresenter.Init();
+            cellPresenter.Init();
+            beeHousePresenter.Init();
+            birdPresenter.Init();
             // Keeps a background that is already present instead of building a second one from the
             // passed list.
             if (!backgroundPresenter.GetCurrentBackground())
@@ -77,7 +219,13 @@ namespace a016_quickeye
                 }
             }
 
+            questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            elements = record.stageRecords.SelectMany(s => s.stageDetailRecords).ToList();
+            honeyBarView.Active(true);
+            honeyBarView.SetBarValue(dataModel.startHoney);
+
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
 
             // Raised only after the record lists exist, so listeners can rely on them.
@@ -87,11 +235,18 @@ namespace a016_quickeye
         private void SetupShortCut()
         {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            cellPresenter = GameGM.instance.cellViewPresenter;
+            beeHousePresenter = GameGM.instance.beeHouseViewPresenter;
+            birdPresenter = GameGM.instance.birdViewPresenter;
+            honeyBarView = GameGM.instance.honeyBarView;
             dataModel = GameGM.instance.gameDataModel;
         }
 
+        // No live input: a tap on a cell or a bird answers nothing.
         private void AssignViewEvents()
         {
+            cellPresenter.onCellClicked.RemoveAllListeners();
+            birdPresenter.onBirdClicked.RemoveAllListeners();
         }
 
         private void SetupCommonUI()
@@ -150,6 +305,7 @@ namespace a016_quickeye
             GameGM.instance.commonUI.on321CountEnd.AddListener(() =>
             {
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 // Unscaled time keeps the start stamp independent of Time.timeScale, e.g. while
                 // paused.
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -173,9 +329,35 @@ namespace a016_quickeye
             yield return new WaitForSeconds(0.5f);
         }
 
+        /// <summary>
+        /// Shows the next recorded question: at a stage's start its honeycomb (the recorded holes;
+        /// the cells in the first colour), then, once the numbers shown before it are on the board,
+        /// the number the beehive asks for and the honey then.
+        /// </summary>
         private IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = questions[k];
+            if (stageUpdate)
+            {
+                List<int> layout = record.stageRecords.Find(s => s.stage_index == question.stage_index).layout;
+                List<CellAttr> attrs = new List<CellAttr>();
+                for (int y = 0; y < dataModel.height; y++)
+                {
+                    for (int j = 0; j < (y % 2 == 0 ? dataModel.width - 1 : dataModel.width); j++)
+                    {
+                        attrs.Add(new CellAttr(attrs.Count, 2 * j + y % 2, y, null, layout[attrs.Count] == 1, cellPresenter.cellColors[0]));
+                    }
+                }
+                cellPresenter.CreateRows(dataModel.height);
+                cellPresenter.CreateAllCells(attrs);
+            }
+            yield return new WaitUntil(() => elementNum == elements.Count || elements[elementNum].start_time > question.start_time);
+            beeHousePresenter._Reset();
+            yield return StartCoroutine(beeHousePresenter.SetAnswer(question.question));
+            honeyBarView.SetBarValue(question.start_honey.Value);
+            questionReadyList[k] = true;
         }
     }
 }

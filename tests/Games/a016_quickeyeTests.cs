@@ -79,4 +79,28 @@ public class a016_quickeyeTests
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong first tap: each question asks at its recorded time its recorded number,
+    // which shows on its recorded cell, the taps in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Play(play, wrong: 1);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            Assert.True(replay.Question(k) >= questions[k].start_time);
+            Assert.Equal(questions[k].question, Asked);
+            Assert.Equal(questions[k].correct_ans, GameGM.instance.cellViewPresenter.AnswerCell(int.Parse(Asked)).attr.posIndex);
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
