@@ -95,4 +95,31 @@ public class a003_conveyorbeltTests
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a box astray: the recorded entrances, each box of its recorded kind at its
+    // recorded time, the bridge taps in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 3, new[] { 1 });
+        ChooseLevel(play, 1);
+        Play(play, astray: 2);
+        GameRecord record = GM.gameRecordModel.record;
+        List<GameQuestionRecord> boxes = record.stageRecords[0].questionRecords;
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < boxes.Count; k++)
+        {
+            Assert.True(replay.Question(k) >= boxes[k].start_time);
+            BoxAttrRecord kind = boxes[k].questionDetailRecords[0].box_attr;
+            BoxView box = GM.boxPresenter.listOfBoxes.Single(b => b.boxId == k);
+            Assert.Equal((kind.type, GM.sharePresenter.boxColors[kind.color_index1.Value]), (box.attr.type.ToString(), box.attr.topColor));
+            Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
+        }
+        Assert.Equal(record.stageRecords[0].stageDetailRecords.Select(d => d.endpoint_attr.type), GM.endPointPresenter.listOfCurrentEndPoint.Select(e => e.attr.boxAttr.type.ToString()));
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
