@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using PelraVio;
 using UnityEngine.Events;
@@ -13,6 +14,10 @@ namespace f009_darumaotoshi
     public class GameEngineReplay : GameEngineBase
     {
         private BackgroundViewPresenter backgroundPresenter;
+        private SharedGameViewPresenter sharedPresenter;
+        private PictureViewPresenter picturePresenter;
+        private BoardViewPresenter boardPresenter;
+        private DarumaViewPresenter darumaPresenter;
         private GameDataModel dataModel;
 
         private bool gameStarted;
@@ -26,6 +31,12 @@ namespace f009_darumaotoshi
         private int inputDetailNum;
         private int inputActionDetailNum;
         private List<Vector2> finalStep = new List<Vector2>();
+        // The boards (one a question, bombs among them), how many are stacked, and the pictures a
+        // bomb changes to.
+        private List<GameQuestionRecord> questions;
+        private int createdBoards;
+        private bool darumaSpawned;
+        private List<PictureAttr> nextPictures;
 
 
         private void Start()
@@ -40,8 +51,167 @@ namespace f009_darumaotoshi
             this.ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the next touch of the next recorded input once its board is the question
+        /// and its time has come (the answer with its last touch); else the next board at its
+        /// recorded start, once the one before it shows; else, with all played, the end at the
+        /// last board's end.
+        /// </summary>
         private void ReplayActions()
         {
+            if (!this.gameStarted || this.finishAllRecord)
+            {
+                return;
+            }
+            float time = GameGM.instance.GetUnscaledGameTime();
+            int next = this.questionStartedList.IndexOf(false);
+            if (this.inputDetailNum < this.record.inputRecords.Count)
+            {
+                GameInputRecord input = this.record.inputRecords[this.inputDetailNum];
+                int inputQuestion = this.questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (this.questionReadyList[inputQuestion] && time >= input.action_detail[this.inputActionDetailNum].t)
+                {
+                    if (++this.inputActionDetailNum == input.action_detail.Count)
+                    {
+                        // A release after the time ran out answers nothing.
+                        if (input.action != null)
+                        {
+                            this.ShowAnswer(this.questions[inputQuestion]);
+                        }
+                        this.inputDetailNum++;
+                        this.inputActionDetailNum = 0;
+                    }
+                    return;
+                }
+                if (next < 0 || inputQuestion < next)
+                {
+                    return;
+                }
+            }
+            GameQuestionRecord last = this.questions[this.questions.Count - 1];
+            if (next >= 0)
+            {
+                if (time >= this.questionStartTimeList[next] && this.questionReadyList[next - 1])
+                {
+                    this.StartCoroutine(this.QuestionSetup());
+                }
+            }
+            else if (this.questionReadyList.All(ready => ready) && time >= (last.end_time ?? this.record.end_time))
+            {
+                this.finishAllRecord = true;
+                this.StartCoroutine(this.ReplayEnd(last));
+            }
+        }
+
+        /// <summary>
+        /// The board's answer as recorded (the player's action, or none when the time ran out),
+        /// with the game's feedback, the score it left and the question counter.
+        /// </summary>
+        private void ShowAnswer(GameQuestionRecord question)
+        {
+            BoardView view = this.boardPresenter.totalBoardList[question.question_index.Value];
+            CorrectAction action = (CorrectAction)System.Enum.Parse(typeof(CorrectAction), question.player_ans);
+            dataModel.combo = question.is_correct == true ? dataModel.combo + 1 : 0;
+            if (question.is_correct == true)
+            {
+                if (dataModel.combo > 1)
+                {
+                    view.PlayComboAnim(action);
+                }
+                else
+                {
+                    view.PlayCorrectAnim(action);
+                }
+                GameGM.instance.commonUI.AnswerCorrect(view.transform.position, Vector3.one, dataModel.combo - 1, true);
+            }
+            else
+            {
+                view.PlayWrongAnim();
+                GameGM.instance.commonUI.AnswerWrong(view.transform.position, Vector3.one, true);
+            }
+            GameGM.instance.commonUI.hud.SetGameScore(question.marks_cumulative.Value);
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(question.player_ans_index.Value + 1);
+        }
+
+        /// <summary>
+        /// A board whose time ran out; after the last one, the daruma's finish (a game that ended
+        /// idle has none), then the end.
+        /// </summary>
+        private IEnumerator ReplayEnd(GameQuestionRecord last)
+        {
+            this.TimeUp(last);
+            if (this.record.active == true)
+            {
+                yield return new WaitForSeconds(0.5f);
+                this.darumaPresenter.PlayDarumaFinishAnim();
+                yield return new WaitForSeconds(1.5f);
+            }
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(this.record.marks.Value);
+            GameGM.instance.commonUI.CallGameEndStatePopup(this.record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
+        }
+
+        private void TimeUp(GameQuestionRecord question)
+        {
+            if (question.player_ans == CorrectAction.none.ToString())
+            {
+                this.ShowAnswer(question);
+            }
+        }
+
+        /// <summary>
+        /// The next recorded board on top of the stack.
+        /// </summary>
+        private void CreateNextBoard()
+        {
+            if (this.createdBoards < this.questions.Count)
+            {
+                GameQuestionRecord question = this.questions[this.createdBoards];
+                BoardAttrRecord board = question.questionDetailRecords[0].board_attr;
+                BoardAttr attr = new BoardAttr();
+                attr.boardId = this.createdBoards++;
+                attr.isBomb = board.is_bomb == true;
+                attr.boardColorId = board.board_color_index ?? -1;
+                attr.rhombusColorId = board.rhombus_color_index ?? -1;
+                attr.direction = (ArrowDirection)System.Enum.Parse(typeof(ArrowDirection), board.arrow_direction);
+                attr.correctAction = (CorrectAction)System.Enum.Parse(typeof(CorrectAction), question.correct_ans);
+                this.boardPresenter.CreateBoard(attr);
+            }
+        }
+
+        private IEnumerator DropFirstBoards()
+        {
+            for (int i = 0; i < this.dataModel.maxShowingBoards; i++)
+            {
+                this.CreateNextBoard();
+                yield return new WaitForSeconds(this.dataModel.spawnInterval);
+            }
+        }
+
+        /// <summary>
+        /// The two pictures a board was asked under (a colour picture keeps its colour index, an
+        /// arrow picture names its direction).
+        /// </summary>
+        private List<PictureAttr> Pictures(GameQuestionRecord question)
+        {
+            GameQuestionDetailRecord detail = question.questionDetailRecords[0];
+            return new List<ChoiceAttrRecord> { detail.left_choice_attr, detail.right_choice_attr }.ConvertAll(choice =>
+            {
+                PictureAttr pic = new PictureAttr();
+                pic.shapeType = choice.color_index == null ? ShapeType.arrow : (ShapeType)System.Enum.Parse(typeof(ShapeType), choice.choice_type);
+                pic.direction = choice.color_index == null ? (ArrowDirection)System.Enum.Parse(typeof(ArrowDirection), choice.choice_type) : ArrowDirection.none;
+                pic.colorId = choice.color_index ?? -1;
+                return pic;
+            });
+        }
+
+        /// <summary>
+        /// A changing picture takes its new look from the board after the bomb.
+        /// </summary>
+        private void PicChangeQuestion(PictureView pic)
+        {
+            int index = this.picturePresenter.pictureViewList.IndexOf(pic);
+            this.picturePresenter.SetupSinglePicture(index, this.nextPictures[index], this.sharedPresenter.colorData.boardColors);
         }
 
         public IEnumerator Init(List<GameObject> background)
@@ -51,6 +221,10 @@ namespace f009_darumaotoshi
             this.SetupShortCut();
 
             this.backgroundPresenter.Init();
+            this.sharedPresenter.Init();
+            this.picturePresenter.Init(this.dataModel.totalPossibleDirection, this.dataModel.arrowPool);
+            this.boardPresenter.Init(this.sharedPresenter.colorData);
+            this.darumaPresenter.Init();
 
             // Only builds the background when none is active yet, so re-entering Init keeps the
             // existing one.
@@ -80,6 +254,8 @@ namespace f009_darumaotoshi
                 }
             }
 
+            this.questions = this.record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+
             Debug.Log("Record = " + JsonHandler.Serialize(this.record));
             this.SetupCommonUI();
 
@@ -92,12 +268,21 @@ namespace f009_darumaotoshi
         private void SetupShortCut()
         {
             this.backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            this.sharedPresenter = GameGM.instance.sharedViewPresenter;
+            this.picturePresenter = GameGM.instance.pictureViewPresenter;
+            this.boardPresenter = GameGM.instance.boardViewPresenter;
+            this.darumaPresenter = GameGM.instance.darumaViewPresenter;
             this.dataModel = GameGM.instance.gameDataModel;
         }
 
+        /// <summary>
+        /// No live input: the detector's touches are wired to nothing. The pictures' change is
+        /// shown; their events exist from their Start, so this runs when the play begins.
+        /// </summary>
         void AssignViewEvents()
         {
-
+            this.picturePresenter.onChangePicQuestion.RemoveAllListeners();
+            this.picturePresenter.onChangePicQuestion.AddListener(this.PicChangeQuestion);
         }
 
         void SetupCommonUI()
@@ -154,6 +339,7 @@ namespace f009_darumaotoshi
             GameGM.instance.commonUI.on321CountEnd.RemoveAllListeners();
             GameGM.instance.commonUI.on321CountEnd.AddListener(() => {
                 GameGM.instance.StartGameTimer();
+                this.gameStarted = true;
 
                 // Taken with unscaled time so the recorded start stays correct while timeScale is
                 // changed, for example during pause.
@@ -180,9 +366,47 @@ namespace f009_darumaotoshi
             yield return new WaitForSeconds(0.5f);
         }
 
+        /// <summary>
+        /// The next recorded board becomes the question: at the stage's start the recorded
+        /// pictures open and the first boards drop; later the board before, if its time ran out,
+        /// shows so, and one more board drops on the stack. The daruma comes down on the last
+        /// boards; a bomb goes off and changes the pictures to those of the board after it.
+        /// </summary>
         private IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
+            int k = this.questionStartedList.IndexOf(false);
+            this.questionStartedList[k] = true;
+            GameQuestionRecord question = this.questions[k];
+            if (stageUpdate)
+            {
+                this.AssignViewEvents();
+                this.picturePresenter.SetupPictures(this.Pictures(question), this.sharedPresenter.colorData.boardColors);
+                this.picturePresenter.OpenAllPicturesAnim();
+                this.StartCoroutine(this.DropFirstBoards());
+            }
+            else
+            {
+                // After a bomb, once the pictures have changed.
+                yield return new WaitUntil(() => this.nextPictures == null || this.picturePresenter.pictureViewList.Select(p => p.attr).SequenceEqual(this.nextPictures));
+                this.TimeUp(this.questions[k - 1]);
+                this.CreateNextBoard();
+            }
+            if (!this.darumaSpawned && this.createdBoards == this.questions.Count && this.dataModel.totalQuestion - question.player_ans_index <= this.dataModel.remainBoardsToGenDaruma)
+            {
+                this.darumaSpawned = true;
+                this.darumaPresenter.SpawnDaruma(this.boardPresenter.boardParent, this.boardPresenter.createPos);
+            }
+            BoardView view = this.boardPresenter.totalBoardList[k];
+            view.RemoveShade();
+            if (question.questionDetailRecords[0].is_bomb == true)
+            {
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.boom);
+                view.PlayBombAnim();
+                this.nextPictures = this.Pictures(this.questions[k + 1]);
+                this.picturePresenter.ChangePictures();
+            }
+            this.questionReadyList[k] = true;
+            yield break;
         }
     }
 }

@@ -110,4 +110,34 @@ public class f009_darumaotoshiTests
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with bombs, a wrong and a late board: each board of its recorded look under its
+    // recorded pictures at its recorded time, the touches in order, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 3, new[] { 1, 1 });
+        Play(play, wrong: 1, timeOut: 1);
+        GameRecord record = GM.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords[0].questionRecords;
+        Assert.Contains(questions, q => q.questionDetailRecords[0].is_bomb == true);
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            Assert.True(replay.Question(k) >= questions[k].start_time);
+            GameQuestionDetailRecord detail = questions[k].questionDetailRecords[0];
+            BoardAttrRecord board = detail.board_attr;
+            BoardAttr shown = GM.boardViewPresenter.totalBoardList[k].attr;
+            Assert.Equal((board.is_bomb, board.board_color_index ?? -1, board.rhombus_color_index ?? -1, board.arrow_direction),
+                         (shown.isBomb, shown.boardColorId, shown.rhombusColorId, shown.direction.ToString()));
+            Assert.Equal(new int?[] { detail.left_choice_attr.color_index, detail.right_choice_attr.color_index },
+                         GM.pictureViewPresenter.pictureViewList.Select(p => p.attr.shapeType == ShapeType.arrow ? null : (int?)p.attr.colorId));
+            Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
