@@ -55,9 +55,9 @@ namespace a003_conveyorbelt
         }
 
         /// <summary>
-        /// Each frame: the next recorded bridge tap when its time has come; else the next box to
-        /// reach its entrance at its recorded time; else the next box at its recorded start; else,
-        /// with all played, the end.
+        /// Each frame: the next recorded bridge tap once its box is out and its time has come; else
+        /// the next box to reach its entrance at its recorded time; else the next box at its
+        /// recorded start; else, with all played, the end.
         /// </summary>
         void ReplayActions()
         {
@@ -67,7 +67,7 @@ namespace a003_conveyorbelt
             }
             float time = GameGM.instance.GetUnscaledGameTime();
             int next = questionStartedList.IndexOf(false);
-            if (inputDetailNum < record.inputRecords.Count && time >= record.inputRecords[inputDetailNum].action_detail[inputActionDetailNum].t)
+            if (inputDetailNum < record.inputRecords.Count && questionReadyList[record.inputRecords[inputDetailNum].question_index.Value] && time >= record.inputRecords[inputDetailNum].action_detail[inputActionDetailNum].t)
             {
                 switchPresenter.Switch(switchPresenter.listOfCurrentSwitch[int.Parse(record.inputRecords[inputDetailNum].element)]);
                 inputDetailNum++;
