@@ -382,6 +382,8 @@ namespace a003_conveyorbelt
         protected override void RecordGameEnd(int starNum, bool active, int endLevel)
         {
             recordModel.SaveEndGameResult(starNum, active, endLevel);
+            // The levels unlocked (serverLevel, the highest so far) stay unlocked; the app keeps them with the level.
+            recordModel.SaveUnlockInfo(Mathf.Max(GameGM.instance.serverLevel, endLevel), GameGM.instance.unlockFactor);
             recordModel.SaveEndGameTime(dataModel.gameEndTime, GameGM.instance.GetScaledGameTime());
             int accuracy = Mathf.RoundToInt(dataModel.correctQuestion * 100f / dataModel.totalQuestion);
             dataModel.stats[0].value = dataModel.correctQuestion.ToString();

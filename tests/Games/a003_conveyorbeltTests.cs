@@ -18,10 +18,12 @@ public class a003_conveyorbeltTests
     // Plays until the game has ended: whenever a box is on a bridge, the bridge is tapped if it does not point the way to
     // an open entrance of the box's kind, one without a limit if there is one (for the box numbered astray, to another
     // entrance).
-    internal static void Play(GamePlay play, int astray = -1)
+    internal static void Play(GamePlay play, int astray = -1) => Play(() => play.records.Count > 0, astray);
+
+    internal static void Play(System.Func<bool> ended, int astray = -1)
     {
         var goal = new Dictionary<BoxView, int>();
-        for (int frame = 0; play.records.Count == 0; frame++)
+        for (int frame = 0; !ended(); frame++)
         {
             Assert.True(frame < 60 * 60 * 5, "the game does not end");
             Engine.Step();
@@ -55,10 +57,10 @@ public class a003_conveyorbeltTests
     [Fact]
     public void NormalGameFromTheLevelSelectWithOneBoxAstrayGoesUp()
     {
-        var play = new GamePlay(Game, 3, new[] { 1 });
-        ChooseLevel(play, 1);
-        Play(play, astray: 2);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 3, new[] { 1 });
+        ChooseLevel(null, 1);
+        Play(app.Ended, astray: 2);
+        GameRecord record = GM.gameRecordModel.record;
         // Fifteen boxes, the third astray: 14 * 10 + combo 2 + (2 + 4 + 6 + 8 * 8).
         Assert.Equal(218, record.marks);
         Assert.Equal(3, record.star);
@@ -66,22 +68,26 @@ public class a003_conveyorbeltTests
         List<GameQuestionRecord> boxes = GM.gameRecordModel.record.stageRecords[0].questionRecords;
         Assert.Equal(new bool?[] { true, true, false, true }, boxes.Take(4).Select(b => b.questionDetailRecords.Single().is_correct));
         Assert.DoesNotContain(boxes[2].questionDetailRecords[0].player_ans.Value, boxes[2].questionDetailRecords[0].possible_correct_ans);
+        app.Leave();
+        Assert.Equal(3, (int)app.Uploaded.Single()["unlock_level"]);   // the levels unlocked stay
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingWithExpressGoodsAndALimitedEntranceAllRight()
+    public void TrainingWithExpressGoodsAndALimitedEntranceAllRightThenContinued()
     {
-        var play = new GamePlay(Game, 22, new[] { 1, 1, 1 }, trainingTarget: 100);
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 22, new[] { 1, 1, 1 }, trainingTarget: 1000);
+        Play(app.Ended);
+        GameRecord record = GM.gameRecordModel.record;
         Assert.True(record.isTraining);
         // Twenty-six boxes: 26 * 10 + combo 2 + 4 + 6 + 8 * 22.
         Assert.Equal(448, record.marks);
-        GameRecord game = GM.gameRecordModel.record;
-        Assert.Equal(4, game.stageRecords[0].questionRecords.Count(q => q.questionDetailRecords[0].box_attr.is_express == true));
-        Assert.Single(game.stageRecords[0].stageDetailRecords, d => d.endpoint_attr.box_count == 2);
-        Assert.Equal("下一個訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Equal(4, record.stageRecords[0].questionRecords.Count(q => q.questionDetailRecords[0].box_attr.is_express == true));
+        Assert.Single(record.stageRecords[0].stageDetailRecords, d => d.endpoint_attr.box_count == 2);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended, astray: 0);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 
