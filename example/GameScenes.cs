@@ -83,6 +83,7 @@ public static class GameScenes
         },
         ["a009_insect"] = new Scene
         {
+            backgrounds = 1,   // the leaves (the presenter puts the scene's own background before it)
             background = Animated,
             entries = new[] { ("InsectViewPresenter.insectsPrefab", 10) },
             parts = new[] { ("InsectViewPresenter.horiGroup", typeof(HorizontalLayoutGroup), false) },
@@ -93,7 +94,7 @@ public static class GameScenes
             entries = new[] { ("SharedGameViewPresenter._patternPool", 5), ("LineViewPresenter.lineViewTotalArray", 5) },
             clips = new[] { ("LineView", ""), ("CardView", "") },
         },
-        ["a016_quickeye"] = new Scene { clips = new[] { ("CellView.baseCell", "") } },
+        ["a016_quickeye"] = new Scene { backgrounds = 1, clips = new[] { ("CellView.baseCell", "") } },
         ["e002_ice"] = new Scene
         {
             entries = new[] { ("IceViewPresenter.iceFrontSprites", 10), ("IceViewPresenter.iceBGSprites", 10) },
@@ -173,6 +174,7 @@ public static class GameScenes
         },
         ["m014_sushimi"] = new Scene
         {
+            backgrounds = 1,
             background = i => Nested("Background" + i, typeof(Image), typeof(Image), typeof(Image)),
             entries = "ABCDEFGHIJ".Select(c => ("SushiViewPresenter.group" + c, 5)).Concat(new[] { ("BeltViewPresenter.listOfBelts", 3) })
                       .Concat(new[] { "chopstickRack", "beltBorder", "belt", "table", "background", "backgroundStraights" }.Select(c => ("BackgroundViewPresenter." + c + "Color", 3))).ToArray(),
@@ -229,6 +231,7 @@ public static class GameScenes
         },
         ["v009_cantseeme"] = new Scene
         {
+            backgrounds = 1,   // the building (the presenter adds the leaves after it)
             background = Animated,
             entries = new[] { ("topPool", 3), ("shapePool", 9), ("secondShapePool", 9), ("patternPool", 6), ("hintTopPool", 3), ("hintShapePool", 9), ("hintRotatePool", 3), ("hintPatternPool", 6) }
                       .Select(e => ("SharedGameViewPresenter." + e.Item1, e.Item2)).ToArray(),

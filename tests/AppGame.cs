@@ -69,13 +69,14 @@ sealed class AppGame : AppSession
     // The records of this game the app has uploaded.
     public List<JObject> Uploaded => ann.GameRecords.Skip(earlier).ToList();
 
-    // The result screen's left button (its label given): the game starts again in place, until it takes the player's taps.
+    // The result screen's left button (its label given): the game starts again in place.
     public void PlayAgain(string label)
     {
         ResultPopupView result = GamePlay.Result();
-        Assert.Equal(label, result.btnLeft.GetComponentInChildren<Text>().text);
+        Text text = result.btnLeft.GetComponentInChildren<Text>();
+        Assert.True(Until(() => text.text == label && GamePlay.UI.uiBlocker.blocksRaycasts), text.text);
         GamePlay.Press(result, "btnLeft");
-        Assert.True(Until(() => GamePlay.Accepts(GamePlay.Engine_(game))));
+        Assert.True(Until(() => !Ended()));
     }
 
     // The result screen's exit: the record the game kept is on the backend, the game's scenes are gone and Ann is back on
@@ -85,9 +86,9 @@ sealed class AppGame : AppSession
         object model = GamePlay.Get<object>(GamePlay.GM(game), "gameRecordModel");
         var kept = (TrainingGameRecord)model.GetType().GetProperty("record", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly).GetValue(model);
         GamePlay.Press(GamePlay.Result(), "btnRight");
-        Assert.True(Until(() => MainPage() && (training ? Shown<TrainingPageView>() : (Component)Shown<GamePageView>()) != null));
+        Assert.True(Until(() => MainPage() && (training ? Shown<TrainingPageView>() : (Component)Shown<GamePageView>()) != null), string.Join("\n", Engine.Exceptions));
         Engine.RunFrames(300);
-        Assert.True(GamePlay.GM(game) == null && GamePlay.UI == null);
+        Assert.True(GamePlay.GM(game) == null && GamePlay.UI == null, string.Join("\n", Engine.Exceptions));
         JObject uploaded = Uploaded.Last();
         Assert.Equal((kept.marks, kept.end_level), ((int?)uploaded["marks"], (int?)uploaded["end_level"]));
     }

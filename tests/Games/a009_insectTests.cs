@@ -14,13 +14,15 @@ public class a009_insectTests
     static string Look(InsectAttr a) => $"{a.colorId} {a.patternId} {a.shapeId} {a.directionId} {a.rotationId}";
 
     // Taps the insect without a twin (another one where wrong(question)) until the record is handed over.
-    static void Play(GamePlay play, Func<int, bool> wrong)
+    static void Play(GamePlay play, Func<int, bool> wrong) => Play(() => play.records.Count > 0, wrong);
+
+    static void Play(Func<bool> ended, Func<int, bool> wrong)
     {
-        for (int q = 0; play.records.Count == 0; q++)
+        for (int q = 0; !ended(); q++)
         {
             object engine = null;
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => ended() || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (ended()) break;
             List<InsectView> insects = GameGM.instance.insectPresenter.listOfInsects;
             InsectView unique = insects.GroupBy(i => Look(i.attr)).Single(g => g.Count() == 1).Single();
             GameScenes.Tap(wrong(q) ? insects.First(i => i != unique) : unique);
@@ -31,9 +33,9 @@ public class a009_insectTests
     [Fact]
     public void NormalGameScoresTheUniqueInsectsAndGoesUpALevel()
     {
-        var play = new GamePlay(Game, 1, new[] { 1, 1, 1 });
-        Play(play, q => q == 4);
-        var record = (a009_insect.GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1, 1, 1 });
+        Play(app.Ended, q => q == 4);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         List<GameQuestionRecord> questions = record.stageRecords.Single().questionRecords;
         Assert.Equal(10, questions.Count);
         foreach (GameQuestionRecord q in questions)
@@ -52,6 +54,7 @@ public class a009_insectTests
         Assert.Equal((3, 1, 2), (record.star, record.start_level, record.end_level));
         Assert.Equal(new[] { "9", "90" }, new[] { record.stats[0].value, record.stats[2].value });
         Assert.Equal(6, record.stageRecords[0].column_pos.Count);
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -73,20 +76,19 @@ public class a009_insectTests
     [Fact]
     public void TrainingBelowItsTargetContinuesTheSameTraining()
     {
-        var play = new GamePlay(Game, 24, new[] { 1, 1, 1 }, trainingTarget: 100000);
-        Play(play, q => q % 2 == 0);
-        var record = (a009_insect.GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 24, new[] { 1, 1, 1 }, trainingTarget: 100000);
+        Play(app.Ended, q => q % 2 == 0);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         // Level 24: insects turn (rotation) and face different ways (direction).
         var insects = record.stageRecords[0].questionRecords.SelectMany(q => q.questionDetailRecords).Select(d => d.insect_attr).ToList();
         Assert.Contains(insects, a => a.rotation != 0);
         Assert.Contains(insects, a => a.direction != 0);
-        ResultPopupView result = GamePlay.Result();
-        Assert.Equal("繼續訓練", result.btnLeft.GetComponentInChildren<Text>().text);
-        GamePlay.Press(result, "btnLeft");
-        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 20));
-        Assert.Contains("continue", play.calls);
+        app.PlayAgain("繼續訓練");
         Assert.Equal(0, GameGM.instance.gameDataModel.currentScore);
+        Play(app.Ended, q => false);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 }

@@ -13,12 +13,14 @@ public class a016_quickeyeTests
     static string Asked => GamePlay.Get<Text>(GameGM.instance.beeHouseViewPresenter.beeHouseView, "questionText").text;
 
     // Answers each question with a tap on the asked cell (the first wrong times on another numbered cell) until the end.
-    internal static void Play(GamePlay play, int wrong = 0)
+    internal static void Play(GamePlay play, int wrong = 0) => Play(() => play.records.Count > 0, wrong);
+
+    internal static void Play(System.Func<bool> ended, int wrong = 0)
     {
-        while (play.records.Count == 0)
+        while (!ended())
         {
             CellView cell = null;
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) && Asked != ""
+            Assert.True(Engine.RunUntil(() => ended() || GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) && Asked != ""
                 && (cell = GameGM.instance.cellViewPresenter.listOfExistCells.FirstOrDefault(c => c.GetComponent<UnityEngine.EventSystems.EventTrigger>() != null && (c.GetAns().ToString() == Asked) == (wrong == 0))) != null, 60 * 60));
             if (cell == null) break;
             GameScenes.Tap(cell);
@@ -30,39 +32,39 @@ public class a016_quickeyeTests
     [Fact]
     public void NormalGameWithOneWrongCellScoresTheRestAndGoesUp()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 });
-        Play(play, wrong: 1);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1 });
+        Play(app.Ended, wrong: 1);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         // Fifteen questions, the first answered wrong, the others at once (the fastest reaction bonus, 6):
         // 14 * (10 + 6) + combo 2 + 4 + 6 + 8 * 10.
         Assert.Equal(316, record.marks);
         Assert.Equal(3, record.star);
         Assert.Equal((1, 2), (record.start_level, record.end_level));
-        List<GameQuestionRecord> questions = GameGM.instance.gameRecordModel.record.stageRecords[0].questionRecords;
+        List<GameQuestionRecord> questions = record.stageRecords[0].questionRecords;
         Assert.Equal(15, questions.Count);
         Assert.False(questions[0].is_correct);
         Assert.NotEqual(questions[0].question, questions[0].player_ans.ToString());
         Assert.True(questions[1].is_correct);
         // Only the right cell refills the honey.
         Assert.Equal((0f, true), (questions[0].honey_added.Value, questions[1].honey_added > 0));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingEndsWhenTheHoneyRunsOutAndOffersToContinue()
+    public void TrainingEndsWhenTheHoneyRunsOutAndContinues()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 }, trainingTarget: 200);
-        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 60));
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1 }, trainingTarget: 200);
+        Assert.True(Engine.RunUntil(app.Ended, 60 * 60));
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         Assert.Equal((0, 0, 1), (record.marks, record.star, record.end_level));
         Assert.Equal(0f, GamePlay.Get<float>(GamePlay.Engine_(Game), "honey"));
-        ResultPopupView result = GamePlay.Result();
-        Assert.Equal("繼續訓練", result.btnLeft.GetComponentInChildren<Text>().text);
-        GamePlay.Press(result, "btnLeft");
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 20));
-        Assert.Contains("continue", play.calls);
+        app.PlayAgain("繼續訓練");
         Assert.Equal(1f, GamePlay.Get<float>(GamePlay.Engine_(Game), "honey"), 1);
+        Play(app.Ended);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

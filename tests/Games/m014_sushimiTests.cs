@@ -11,16 +11,18 @@ public class m014_sushimiTests
 
     // Takes a kind not taken yet (or, wrong, one already taken where the belt shows one) until the round ends, closes
     // each round's result page with a tap, until the record is handed over.
-    internal static void Play(GamePlay play, bool right = true)
+    internal static void Play(GamePlay play, bool right = true) => Play(() => play.records.Count > 0, right);
+
+    internal static void Play(System.Func<bool> ended, bool right = true)
     {
-        while (play.records.Count == 0)
+        while (!ended())
         {
             object engine = null;
             List<SushiAttr> taken = null;
             ResultView result = null;
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game))
+            Assert.True(Engine.RunUntil(() => ended() || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game))
                 && (GamePlay.Accepts(engine, "hud") || (result = GameGM.instance.resultPresenter.resultView).button.gameObject.activeSelf), 60 * 60));
-            if (play.records.Count > 0) break;
+            if (ended()) break;
             if (!GamePlay.Accepts(engine, "hud"))
             {
                 GamePlay.Press(result, "button");
@@ -38,30 +40,34 @@ public class m014_sushimiTests
     [Fact]
     public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 });
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 });
+        Play(app.Ended);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         GameDataModel data = GameGM.instance.gameDataModel;
         Assert.Equal(data.totalStage * data.totalQuestion, data.totalCorrectSushiClicked);
         Assert.Equal(record.marks, data.currentScore);
         Assert.Equal(3, record.star);
         Assert.Equal((5, 6), (record.start_level, record.end_level));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
     public void TrainingRoundsEndedByARepeatScoreOnTheLevelRule()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 240);
-        Play(play, right: false);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 }, trainingTarget: 240);
+        Play(app.Ended, right: false);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         GameDataModel data = GameGM.instance.gameDataModel;
         int marks = record.marks.Value;
         Assert.True(record.isTraining);
         Assert.True(data.totalCorrectSushiClicked < data.totalStage * data.totalQuestion);
         Assert.Equal(marks >= data.threeStarScore ? 3 : marks >= data.twoStarScore ? 2 : marks >= data.oneStarScore ? 1 : 0, record.star);
         Assert.Equal(marks >= data.twoStarScore ? 6 : marks < data.oneStarScore ? 4 : 5, record.end_level);
-        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 
