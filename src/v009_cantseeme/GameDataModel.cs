@@ -250,6 +250,7 @@ namespace v009_cantseeme
             combo = 0;
             highestCombo = 0;
 
+            currentQuestion = 0;
             currentStageQuestion = 0;
             currentStageScore = 0;
         }
