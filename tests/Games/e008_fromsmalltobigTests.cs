@@ -12,12 +12,14 @@ public class e008_fromsmalltobigTests
     const string Game = "e008_fromsmalltobig";
 
     // Taps each question's labels from the smallest value up; in the questions listed as wrong, the largest first.
-    static void Play(GamePlay play, params int[] wrong)
+    static void Play(GamePlay play, params int[] wrong) => Play(() => play.records.Count > 0, wrong);
+
+    static void Play(System.Func<bool> ended, params int[] wrong)
     {
-        for (int q = 0; play.records.Count == 0; q++)
+        for (int q = 0; !ended(); q++)
         {
-            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || ended(), 60 * 60));
+            if (ended()) break;
             List<LabelView> labels = GameGM.instance.labelViewPresenter.listOfLabels.OrderBy(l => l.attr.actualValue).ToList();
             if (wrong.Contains(q)) labels.Reverse();
             foreach (LabelView label in labels.Take(wrong.Contains(q) ? 1 : labels.Count)) GameScenes.Tap(label);
@@ -28,9 +30,9 @@ public class e008_fromsmalltobigTests
     [Fact]
     public void NormalGameScoresEachClearedQuestionAndGoesUpALevel()
     {
-        var play = new GamePlay(Game, 1, new[] { 1, 1, 1 });
-        Play(play, 2);
-        var record = (GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1, 1, 1 });
+        Play(app.Ended, 2);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         // 7 cleared questions of 4 labels: 4 x 10 + the clear bonus 20 + the full time bonus (10 - 2) x 2.
         Assert.Equal(7 * 76, record.marks);
         Assert.Equal((3, 1, 2), (record.star.Value, record.start_level.Value, record.end_level.Value));
@@ -41,6 +43,7 @@ public class e008_fromsmalltobigTests
         Assert.Equal(questions[2].correct_ans.Last(), questions[2].player_ans.Single());
         Assert.Equal(new[] { "7", "28", "0.00" }, GameGM.instance.gameDataModel.stats.Select(s => s.value));
         Assert.Equal("等級 1", GamePlay.Result().currLevel.text);
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -57,17 +60,18 @@ public class e008_fromsmalltobigTests
     }
 
     [Fact]
-    public void TrainingClearingEveryQuestionReachesTheTargetAndOffersTheNextTraining()
+    public void TrainingClearingEveryQuestionThenContinued()
     {
-        var play = new GamePlay(Game, 6, new[] { 1, 1, 1 }, trainingTarget: 300);
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 6, new[] { 1, 1, 1 }, trainingTarget: 1000);
+        Play(app.Ended);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         // 9 questions of 5 labels: 5 x 10 + 20 + (12 - 2) x 2, all cleared.
         Assert.Equal(9 * 90, record.marks);
-        Assert.Equal("下一個訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
-        GamePlay.Press(GamePlay.Result(), "btnLeft");
-        Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 120));
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended, 0);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 }

@@ -69,44 +69,51 @@ public class e012_otherhalfTests
     }
 
     // Solves every question (or, not right, leaves each to run out of time) until the record is handed over.
-    internal static void Play(GamePlay play, bool right = true)
+    internal static void Play(GamePlay play, bool right = true) => Play(() => play.records.Count > 0, right);
+
+    internal static void Play(System.Func<bool> ended, bool right = true)
     {
-        while (play.records.Count == 0)
+        while (!ended())
         {
-            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || ended(), 60 * 60));
+            if (ended()) break;
             object engine = GamePlay.Engine_(Game);
             if (right) Solve(engine);
-            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine) || play.records.Count > 0, 60 * 60));
+            Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine) || ended(), 60 * 60));
         }
     }
 
     [Fact]
     public void NormalGameAllSolvedScoresThreeStarsAndGoesUpALevel()
     {
-        var play = new GamePlay(Game, 5, new[] { 1, -1, -1 });
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1, -1, -1 });
+        Play(app.Ended);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         GameDataModel data = GameGM.instance.gameDataModel;
         Assert.Equal(data.totalQuestion, data.correctQuestion);
         Assert.Equal(record.marks, data.currentScore);
         Assert.Equal(3, record.star);
         Assert.Equal((5, 6), (record.start_level, record.end_level));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingLeftToRunOutOfTimeScoresOnlyTheMatchedPairs()
+    public void TrainingLeftToRunOutOfTimeScoresOnlyTheMatchedPairsThenContinues()
     {
-        var play = new GamePlay(Game, 5, new[] { 1, -1, -1 }, trainingTarget: 240);
-        Play(play, right: false);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1, -1, -1 }, trainingTarget: 240);
+        Play(app.Ended, right: false);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         GameDataModel data = GameGM.instance.gameDataModel;
         int marks = record.marks.Value;
         Assert.True(record.isTraining);
         Assert.Equal(0, data.correctQuestion);
         Assert.Equal(data.totalCorrectPairs * data.baseScore, marks);
         Assert.Equal(marks >= data.twoStarScore ? 6 : marks < data.oneStarScore ? 4 : 5, record.end_level);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -13,13 +13,15 @@ public class f003_pietmondrianmansionTests
     const string Game = "f003_pietmondrianmansion";
 
     // Answers every question as the player sees it (wrong where wrong(question), not at all where idle(question)).
-    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle)
+    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle) => Play(() => play.records.Count > 0, wrong, idle);
+
+    static void Play(Func<bool> ended, Func<int, bool> wrong, Func<int, bool> idle)
     {
-        for (int q = 0; play.records.Count == 0; q++)
+        for (int q = 0; !ended(); q++)
         {
             MonoBehaviour engine = null;
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => ended() || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (ended()) break;
             if (idle(q))
             {
                 Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 60 * 10));
@@ -38,9 +40,9 @@ public class f003_pietmondrianmansionTests
     [Fact]
     public void NormalGameJudgesInkOrMeaningAndDropsFloorsOnMisses()
     {
-        var play = new GamePlay(Game, 5, new[] { 2 });
-        Play(play, q => q == 4, q => q == 9);
-        var record = (GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 2 });
+        Play(app.Ended, q => q == 4, q => q == 9);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         var questions = record.stageRecords.Single().questionRecords;
         Assert.Equal(21, questions.Count);
         foreach (GameQuestionRecord q in questions)
@@ -61,22 +63,23 @@ public class f003_pietmondrianmansionTests
         Assert.Equal(84 + 84 + 84 + 7 * 26, record.marks);
         Assert.Equal((3, 5, 6), (record.star, record.start_level, record.end_level));
         Assert.Equal(new[] { "19", "11" }, new[] { record.stats[0].value, record.stats[1].value });
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingThatReachesItsTargetLeadsToTheNextTraining()
+    public void TrainingNeverShowsAWordInItsOwnColourThenContinues()
     {
-        var play = new GamePlay(Game, 23, new[] { 2 }, trainingTarget: 300);
-        Play(play, q => false, q => false);
-        var record = (GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 23, new[] { 2 }, trainingTarget: 100000);
+        Play(app.Ended, q => false, q => false);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         // From level 23 a lift word is never in its own colour.
         Assert.All(record.stageRecords[0].questionRecords, q => Assert.NotEqual(q.questionDetailRecords[0].lift_attr.lift_char, q.questionDetailRecords[0].lift_attr.lift_color));
-        ResultPopupView result = GamePlay.Result();
-        Assert.Equal("下一個訓練", result.btnLeft.GetComponentInChildren<Text>().text);
-        GamePlay.Press(result, "btnLeft");
-        Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 60 * 5));
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended, q => q == 0, q => false);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -47,12 +47,14 @@ public class f009_darumaotoshiTests
 
     // Answers each bottom board as its pictures ask (the first wrong ones the other way round, the one at timeOut not at
     // all) until the game has ended.
-    internal static void Play(GamePlay play, int wrong = 0, int timeOut = -1)
+    internal static void Play(GamePlay play, int wrong = 0, int timeOut = -1) => Play(() => play.records.Count > 0, wrong, timeOut);
+
+    internal static void Play(System.Func<bool> ended, int wrong = 0, int timeOut = -1)
     {
-        for (int board = 0; play.records.Count == 0; board++)
+        for (int board = 0; !ended(); board++)
         {
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GM != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60), string.Join("\n", Engine.Exceptions));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => ended() || GM != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60), string.Join("\n", Engine.Exceptions));
+            if (ended()) break;
             object engine = GamePlay.Engine_(Game);
             BoardView bottom = Bottom(engine);
             if (board == timeOut)
@@ -63,16 +65,16 @@ public class f009_darumaotoshiTests
             CorrectAction action = Needed(bottom.attr);
             Assert.Equal(bottom.attr.correctAction, action);
             Act(board < wrong ? (action == CorrectAction.left ? CorrectAction.right : CorrectAction.left) : action);
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || !GamePlay.Accepts(engine) || Bottom(engine) != bottom, 10));
+            Assert.True(Engine.RunUntil(() => ended() || !GamePlay.Accepts(engine) || Bottom(engine) != bottom, 10));
         }
     }
 
     [Fact]
     public void NormalGameWithAWrongAndALateBoardStillGoesUp()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 });
-        Play(play, wrong: 1, timeOut: 1);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1 });
+        Play(app.Ended, wrong: 1, timeOut: 1);
+        TrainingGameRecord record = GM.gameRecordModel.record;
         // Twenty boards, two of them lost, the others answered at once (the fastest reaction bonus, 8):
         // 18 * (10 + 8) + combo 2 + 4 + 6 + 8 * 14.
         Assert.Equal(448, record.marks);
@@ -81,15 +83,16 @@ public class f009_darumaotoshiTests
         List<GameQuestionRecord> questions = GM.gameRecordModel.record.stageRecords[0].questionRecords;
         Assert.Equal((false, false, true), (questions[0].is_correct, questions[1].is_correct, questions[2].is_correct));
         Assert.Equal("none", questions[1].player_ans);
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingWithBombsSwitchesToArrowsAndBack()
+    public void TrainingWithBombsSwitchesToArrowsAndBackThenContinues()
     {
-        var play = new GamePlay(Game, 10, new[] { 1, 1 }, trainingTarget: 100);
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 10, new[] { 1, 1 }, trainingTarget: 1000);
+        Play(app.Ended);
+        TrainingGameRecord record = GM.gameRecordModel.record;
         Assert.True(record.isTraining);
         // Twenty-six boards at once: 26 * (10 + 8) + combo 2 + 4 + 6 + 8 * 22.
         Assert.Equal(656, record.marks);
@@ -97,7 +100,10 @@ public class f009_darumaotoshiTests
         Assert.Contains(boards, b => b.is_bomb == true);
         Assert.Contains(boards, b => b.left_choice_attr.color_index == null);
         Assert.Equal(26, boards.Count(b => b.is_bomb == false));
-        Assert.Equal("下一個訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended, wrong: 1);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

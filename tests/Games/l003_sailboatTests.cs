@@ -13,18 +13,20 @@ public class l003_sailboatTests
 
     // Taps the correctly written word (the other one where wrong(question), none where idle(question), then Continue),
     // after delay(question) frames.
-    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle, Func<int, int> delay)
+    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle, Func<int, int> delay) => Play(() => play.records.Count > 0, wrong, idle, delay);
+
+    static void Play(Func<bool> ended, Func<int, bool> wrong, Func<int, bool> idle, Func<int, int> delay)
     {
-        for (int q = 0; play.records.Count == 0; q++)
+        for (int q = 0; !ended(); q++)
         {
             MonoBehaviour engine = null;
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => ended() || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (ended()) break;
             ButtonViewPresenter buttons = GameGM.instance.buttonPresenter;
             if (idle(q))
             {
-                Assert.True(Engine.RunUntil(() => GamePlay.Get<bool>(engine, "waitingContinue") || play.records.Count > 0, 60 * 15));
-                if (play.records.Count == 0) GameScenes.Tap(buttons.continueButton);
+                Assert.True(Engine.RunUntil(() => GamePlay.Get<bool>(engine, "waitingContinue") || ended(), 60 * 15));
+                if (!ended()) GameScenes.Tap(buttons.continueButton);
                 continue;
             }
             Engine.RunFrames(delay(q));
@@ -38,10 +40,10 @@ public class l003_sailboatTests
     [Fact]
     public void NormalGameScoresTheRightWordsAndANewShipFollowsASunkOne()
     {
-        var play = new GamePlay(Game, 3, new[] { 1 });
+        using var app = new AppGame(Game, 3, new[] { 1 });
         ShipView first = null;
-        Play(play, q => q == 3, q => q == 7, q => { first ??= GameGM.instance.shipPresenter.currentShip; return q == 0 ? 75 : 0; });
-        var record = (GameRecord)Assert.Single(play.records);
+        Play(app.Ended, q => q == 3, q => q == 7, q => { first ??= GameGM.instance.shipPresenter.currentShip; return q == 0 ? 75 : 0; });
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         var questions = record.stageRecords.Single().questionRecords;
         Assert.Equal(16, questions.Count);
         Assert.Equal(16, questions.Select(q => q.player_ans_index).Distinct().Count());
@@ -56,23 +58,23 @@ public class l003_sailboatTests
         Assert.Equal(new int?[] { 17, 20, 22, 0 }, questions.Take(4).Select(q => q.marks));
         Assert.Equal(59 + 60 + 84 + 4 * 26, record.marks);
         Assert.Equal((2, 3, 4), (record.star, record.start_level, record.end_level));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
     public void TrainingBelowItsTargetContinuesTheSameTraining()
     {
-        var play = new GamePlay(Game, 20, new[] { 1 }, trainingTarget: 100000);
-        Play(play, q => q % 3 == 0, q => false, q => 0);
-        var record = (GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 20, new[] { 1 }, trainingTarget: 100000);
+        Play(app.Ended, q => q % 3 == 0, q => false, q => 0);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         Assert.Equal(22, record.stageRecords[0].questionRecords.Count);
-        ResultPopupView result = GamePlay.Result();
-        Assert.Equal("繼續訓練", result.btnLeft.GetComponentInChildren<Text>().text);
-        GamePlay.Press(result, "btnLeft");
-        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 30));
-        Assert.Contains("continue", play.calls);
+        app.PlayAgain("繼續訓練");
         Assert.Equal(0, GameGM.instance.gameDataModel.currentScore);
+        Play(app.Ended, q => false, q => false, q => 0);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

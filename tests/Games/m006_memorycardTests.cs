@@ -11,12 +11,14 @@ public class m006_memorycardTests
 
     // Closes the shown cards with a tap on the screen, then turns the cards over kind by kind (or, wrong, a fire card
     // first) until the record is handed over.
-    internal static void Play(GamePlay play, bool right = true)
+    internal static void Play(GamePlay play, bool right = true) => Play(() => play.records.Count > 0, right);
+
+    internal static void Play(System.Func<bool> ended, bool right = true)
     {
-        while (play.records.Count == 0)
+        while (!ended())
         {
-            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || ended(), 60 * 60));
+            if (ended()) break;
             if (GameGM.instance.flipButtonView.flipInstantly.activeSelf) GameScenes.Tap(GameGM.instance.flipButtonView);
             List<CardView> cards = GameGM.instance.cardViewPresenter.listOfCards;
             CardView card = cards.Where(c => !c.opened && (c.attr.type != 0) == right).OrderBy(c => c.attr.type).First();
@@ -28,26 +30,30 @@ public class m006_memorycardTests
     [Fact]
     public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 });
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 });
+        Play(app.Ended);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.Equal(record.marks, GameGM.instance.gameDataModel.currentScore);
         Assert.Equal(3, record.star);
         Assert.Equal((5, 6), (record.start_level, record.end_level));
         Assert.Equal("9", record.stats[0].value);
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingLostOnFireCardsGoesDownALevelAndOffersToContinue()
+    public void TrainingLostOnFireCardsGoesDownALevelThenContinues()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 800);
-        Play(play, right: false);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 }, trainingTarget: 800);
+        Play(app.Ended, right: false);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         Assert.Equal((0, 0, 4), (record.marks, record.star, record.end_level));
         Assert.Equal(3, GameGM.instance.gameDataModel.wrongQuestion);
-        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

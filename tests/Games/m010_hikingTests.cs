@@ -15,15 +15,17 @@ public class m010_hikingTests
 
     // Remembers each page and taps the item new on the next one (another item where wrong(question)), a little after
     // the page has dropped in, until the record is handed over.
-    static void Play(GamePlay play, Func<int, bool> wrong)
+    static void Play(GamePlay play, Func<int, bool> wrong) => Play(() => play.records.Count > 0, wrong);
+
+    static void Play(Func<bool> ended, Func<int, bool> wrong)
     {
         Assert.True(Engine.RunUntil(() => GameGM.instance != null && Items().Count > 0, 60 * 20));
         List<int> remembered = Items().Select(g => g.itemId).ToList();
-        for (int q = 0; play.records.Count == 0; q++)
+        for (int q = 0; !ended(); q++)
         {
             object engine = null;
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => ended() || GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (ended()) break;
             Engine.RunFrames(70);
             List<GridView> page = Items();
             GridView fresh = page.Single(g => !remembered.Contains(g.itemId));
@@ -36,9 +38,9 @@ public class m010_hikingTests
     [Fact]
     public void NormalGameAddsAnItemAfterThreeRightAnswersInARow()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 });
-        Play(play, q => q % 4 == 3);
-        var record = (m010_hiking.GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1 });
+        Play(app.Ended, q => q % 4 == 3);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         List<GameQuestionRecord> pages = record.stageRecords.Single().questionRecords;
         Assert.True(pages[0].is_memorization);
         Assert.Equal(3, pages[0].questionDetailRecords.Count);
@@ -50,6 +52,7 @@ public class m010_hikingTests
         Assert.Equal(9 * 17 + 3 * 6, record.marks);
         Assert.Equal((1, 1, 1), (record.star, record.start_level, record.end_level));
         Assert.Equal(new[] { "9", "3", "75" }, record.stats.Select(s => s.value));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -65,16 +68,18 @@ public class m010_hikingTests
     }
 
     [Fact]
-    public void TrainingTakesAnItemAwayAfterTwoWrongAnswersInARowAndExits()
+    public void TrainingTakesAnItemAwayAfterTwoWrongAnswersInARowThenContinues()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 100000);
-        Play(play, q => q < 10);
-        var record = (m010_hiking.GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 }, trainingTarget: 100000);
+        Play(app.Ended, q => q < 10);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         Assert.Equal(new int?[] { 4, 4, 3, 3, 2 }, record.stageRecords[0].questionRecords.Skip(1).Take(5).Select(p => p.level));
         Assert.Equal((5, 4), (record.start_level, record.end_level));
-        GamePlay.Press(GamePlay.Result(), "btnRight");
-        Assert.True(Engine.RunUntil(() => play.calls.Contains("back"), 120));
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended, q => false);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 }

@@ -30,29 +30,33 @@ public class m013_clickbyorderTests
     [Fact]
     public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 });
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 });
+        Play(app.Ended);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.Equal(510, record.marks);
         Assert.Equal(3, record.star);
         Assert.Equal((5, 6), (record.start_level, record.end_level));
         Assert.False(record.isTraining);
         Assert.True(record.active);
         Assert.Equal("等級 5", GamePlay.Result().currLevel.text);
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingAllWrongScoresNothingAndGoesDownALevel()
+    public void TrainingAllWrongScoresNothingAndGoesDownALevelThenContinues()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 400);
-        Play(play, right: false);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 }, trainingTarget: 400);
+        Play(app.Ended, right: false);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         Assert.Equal((0, 0, 4), (record.marks, record.star, record.end_level));
         Assert.Equal(0, GameGM.instance.gameDataModel.correctQuestion);
         Assert.Equal(1, GameGM.instance.gameDataModel.stageLevel);
-        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -10,12 +10,14 @@ public class m015_correctcolorTests
     const string Game = "m015_correctcolor";
 
     // Taps each question's answer bulbs (or, wrong, a bulb that was not the colour) until the record is handed over.
-    internal static void Play(GamePlay play, bool right = true)
+    internal static void Play(GamePlay play, bool right = true) => Play(() => play.records.Count > 0, right);
+
+    internal static void Play(System.Func<bool> ended, bool right = true)
     {
-        while (play.records.Count == 0)
+        while (!ended())
         {
-            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || ended(), 60 * 60));
+            if (ended()) break;
             object engine = GamePlay.Engine_(Game);
             BulbViewPresenter bulbs = GameGM.instance.bulbViewPresenter;
             foreach (BulbView bulb in right ? bulbs.bulbAnsList.ToList() : bulbs.bulbActiveList.Except(bulbs.bulbAnsList).Take(1).ToList())
@@ -30,27 +32,31 @@ public class m015_correctcolorTests
     [Fact]
     public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 });
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 });
+        Play(app.Ended);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         GameDataModel data = GameGM.instance.gameDataModel;
         Assert.Equal(data.totalQuestion, data.correctQuestion);
         Assert.Equal(record.marks, data.currentScore);
         Assert.Equal(3, record.star);
         Assert.Equal((5, 6), (record.start_level, record.end_level));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingAllWrongScoresNothingAndGoesDownALevel()
+    public void TrainingAllWrongScoresNothingAndGoesDownALevelThenContinues()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 200);
-        Play(play, right: false);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 }, trainingTarget: 200);
+        Play(app.Ended, right: false);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         Assert.Equal((0, 0, 4), (record.marks, record.star, record.end_level));
         Assert.Equal(0, GameGM.instance.gameDataModel.correctQuestion);
-        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

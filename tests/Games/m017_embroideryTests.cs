@@ -18,16 +18,18 @@ public class m017_embroideryTests
 
     // Remembers each embroidery and answers whether the next is the same (wrong where wrong(question), not at all where
     // idle(question)).
-    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle)
+    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> idle) => Play(() => play.records.Count > 0, wrong, idle);
+
+    static void Play(Func<bool> ended, Func<int, bool> wrong, Func<int, bool> idle)
     {
         string previous = null;
-        for (int q = 0; play.records.Count == 0; q++)
+        for (int q = 0; !ended(); q++)
         {
             MonoBehaviour engine = null;
             string shown = previous;
             Assert.True(Engine.RunUntil(() =>
             {
-                if (play.records.Count > 0) return true;
+                if (ended()) return true;
                 if (GameGM.instance == null || !GamePlay.Accepts(engine = GamePlay.Engine_(Game)))
                 {
                     if (GameGM.instance?.embroideryViewPresenter.embroInTheScreen == true) shown = Look(GameGM.instance.embroideryViewPresenter);
@@ -35,7 +37,7 @@ public class m017_embroideryTests
                 }
                 return true;
             }, 60 * 60));
-            if (play.records.Count > 0) break;
+            if (ended()) break;
             EmbroideryViewPresenter embro = GameGM.instance.embroideryViewPresenter;
             string now = Look(embro);
             if (idle(q))
@@ -52,9 +54,9 @@ public class m017_embroideryTests
     [Fact]
     public void NormalGameComparesEachEmbroideryWithThePreviousOne()
     {
-        var play = new GamePlay(Game, 12, new[] { 1, 1 });
-        Play(play, q => q == 3, q => q == 7);
-        var record = (GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 12, new[] { 1, 1 });
+        Play(app.Ended, q => q == 3, q => q == 7);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         var questions = record.stageRecords.Single().questionRecords;
         Assert.Equal(19, questions.Count);
         // Level 12: a centre motif from two; a different embroidery changes one to three of its four parts.
@@ -75,24 +77,24 @@ public class m017_embroideryTests
         Assert.Equal(60 + 60 + 84 + 7 * 26, record.marks);
         Assert.Equal((3, 12, 13), (record.star, record.start_level, record.end_level));
         Assert.Equal(18, record.inputRecords.Count);
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
     public void TrainingBelowItsTargetContinuesTheSameTraining()
     {
-        var play = new GamePlay(Game, 1, new[] { 1, 1 }, trainingTarget: 100000);
-        Play(play, q => q % 2 == 1, q => false);
-        var record = (GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1, 1 }, trainingTarget: 100000);
+        Play(app.Ended, q => q % 2 == 1, q => false);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         // Level 1: no centre motif.
         Assert.All(record.stageRecords[0].questionRecords, q => Assert.Null(q.questionDetailRecords[0].embroidery_attr.top_index));
-        ResultPopupView result = GamePlay.Result();
-        Assert.Equal("繼續訓練", result.btnLeft.GetComponentInChildren<Text>().text);
-        GamePlay.Press(result, "btnLeft");
-        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 30));
-        Assert.Contains("continue", play.calls);
+        app.PlayAgain("繼續訓練");
         Assert.Equal(0, GameGM.instance.gameDataModel.currentScore);
+        Play(app.Ended, q => false, q => false);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

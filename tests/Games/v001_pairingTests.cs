@@ -23,12 +23,14 @@ public class v001_pairingTests
 
     // Drags the pieces of every question to the model answer's cells until the record is handed over (or, with
     // questions, plays only that many and then leaves the game alone).
-    internal static void Play(GamePlay play, int questions = int.MaxValue, bool tips = false)
+    internal static void Play(GamePlay play, int questions = int.MaxValue, bool tips = false) => Play(() => play.records.Count > 0, questions, tips);
+
+    internal static void Play(System.Func<bool> ended, int questions = int.MaxValue, bool tips = false)
     {
-        for (int q = 0; q < questions && play.records.Count == 0; q++)
+        for (int q = 0; q < questions && !ended(); q++)
         {
-            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || ended(), 60 * 60));
+            if (ended()) break;
             object engine = GamePlay.Engine_(Game);
             GameDataModel data = GameGM.instance.gameDataModel;
             for (int i = 0; tips && i < data.hint.Count; i++) GameScenes.Tap(GamePlay.Get<TipsView>(GameGM.instance.tipsViewPresenter, "tipsView"));
@@ -44,30 +46,35 @@ public class v001_pairingTests
     [Fact]
     public void NormalGameAllRightScoresThreeStarsAndGoesUpALevel()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 });
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 5, new[] { 1 });
+        Play(app.Ended);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         GameDataModel data = GameGM.instance.gameDataModel;
         Assert.Equal(data.totalQuestion, data.correctQuestion);
         Assert.Equal(record.marks, data.currentScore);
         Assert.Equal(3, record.star);
         Assert.Equal((5, 6), (record.start_level, record.end_level));
         Assert.True(record.active);
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingLeftIdleAfterOneQuestionIsForcedToEndAndGoesDownALevel()
+    public void TrainingLeftIdleAfterOneQuestionIsForcedToEndAndGoesDownALevelThenContinues()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 }, trainingTarget: 400);
-        Play(play, questions: 1, tips: true);
-        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 90));
-        TrainingGameRecord record = play.records[0];
+        using var app = new AppGame(Game, 5, new[] { 1 }, trainingTarget: 400);
+        Play(app.Ended, questions: 1, tips: true);
+        Assert.True(Engine.RunUntil(app.Ended, 60 * 90));
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         Assert.False(record.active);
         Assert.Equal(1, GameGM.instance.gameDataModel.correctQuestion);
         Assert.InRange(record.marks.Value, 1, GameGM.instance.gameDataModel.oneStarScore - 1);
         Assert.Equal((0, 4), (record.star, record.end_level));
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -18,12 +18,14 @@ public class v006_setTests
         select new[] { field[i], field[j], field[k] };
 
     // Picks a set in each question; in the "wrong" question a triple that is no set first; in the "miss" one nothing.
-    static void Play(GamePlay play, int wrong = -1, int miss = -1)
+    static void Play(GamePlay play, int wrong = -1, int miss = -1) => Play(() => play.records.Count > 0, wrong, miss);
+
+    static void Play(System.Func<bool> ended, int wrong = -1, int miss = -1)
     {
-        for (int q = 0; play.records.Count == 0; q++)
+        for (int q = 0; !ended(); q++)
         {
-            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || ended(), 60 * 60));
+            if (ended()) break;
             var field = GameGM.instance.mushroomPresenter.listOfMushroom;
             if (q == miss)
             {
@@ -45,9 +47,9 @@ public class v006_setTests
     [Fact]
     public void NormalGameScoresSetsWithComboAndTimeBonusAndAMissedSetEndsTheStreak()
     {
-        var play = new GamePlay(Game, 10, new[] { 1, 1, 1, 1 });
-        Play(play, miss: 1);
-        var record = (GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 10, new[] { 1, 1, 1, 1 });
+        Play(app.Ended, miss: 1);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         // 30 a set + the combo bonus (0, 2, 4, 6, then 8) + the full time bonus 12: 42, miss, 42, 44, 46, 48, 50 x 4.
         Assert.Equal(422, record.marks);
         Assert.Equal((3, 11), (record.star.Value, record.end_level.Value));
@@ -55,6 +57,7 @@ public class v006_setTests
         // Every mushroom grown is recorded, each picked one with the time it went.
         Assert.All(record.stageRecords[0].stageDetailRecords, d => Assert.NotNull(d.end_time));
         Assert.Equal(new[] { "9", "8", "100" }, GameGM.instance.gameDataModel.stats.Select(s => s.value));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -74,16 +77,19 @@ public class v006_setTests
     }
 
     [Fact]
-    public void TrainingWrongTripleKeepsTheQuestionButBreaksTheCombo()
+    public void TrainingWrongTripleKeepsTheQuestionButBreaksTheComboThenContinues()
     {
-        var play = new GamePlay(Game, 1, new[] { 1, 1, 1, 1 }, trainingTarget: 1000);
-        Play(play, wrong: 3);   // under the harness's seed, question 3 holds a triple that is no set
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1, 1, 1, 1 }, trainingTarget: 1000);
+        Play(app.Ended, wrong: 3);   // under the harness's seed, question 3 holds a triple that is no set
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         // 42, 44, 46, then the wrong pick: 42, 44, 46, 48, 50.
         Assert.Equal(362, record.marks);
         Assert.Equal(new[] { "8", "5", "88" }, GameGM.instance.gameDataModel.stats.Select(s => s.value));
-        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 }

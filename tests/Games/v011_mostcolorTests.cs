@@ -12,13 +12,15 @@ public class v011_mostcolorTests
     const string Game = "v011_mostcolor";
 
     // Taps a cell of the colour with the most cells (another colour where wrong(question)) until the record is handed over.
-    static void Play(GamePlay play, Func<int, bool> wrong)
+    static void Play(GamePlay play, Func<int, bool> wrong) => Play(() => play.records.Count > 0, wrong);
+
+    static void Play(Func<bool> ended, Func<int, bool> wrong)
     {
-        for (int q = 0; play.records.Count == 0; q++)
+        for (int q = 0; !ended(); q++)
         {
             object engine = null;
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => ended() || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (ended()) break;
             Engine.Step();   // the cells come to life (their Start) before the player can tap them
             List<GridView> cells = GameGM.instance.gridViewPresenter.existGrids;
             int most = cells.GroupBy(c => c.colorId).OrderByDescending(g => g.Count()).First().Key;
@@ -30,9 +32,9 @@ public class v011_mostcolorTests
     [Fact]
     public void NormalGameGrowsTheGridWithRightAnswersAndScoresOnTheStars()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 });
-        Play(play, q => q == 11);
-        var record = (v011_mostcolor.GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1 });
+        Play(app.Ended, q => q == 11);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         // Level 1: 12 grids; every 2nd right answer in a row moves the stage up (4x3, 5x4, 6x4, 6x5 at most: max level 4).
         List<GameQuestionRecord> questions = record.stageRecords.Single().questionRecords;
         Assert.Equal(new int?[] { 1, 1, 2, 2, 3, 3, 4, 4, 4, 4, 4, 4 }, questions.Select(q => q.level));
@@ -46,6 +48,7 @@ public class v011_mostcolorTests
         Assert.Equal(new[] { "11", "11" }, record.stats.Take(2).Select(s => s.value));
         Assert.Equal(12, record.inputRecords.Count);
         Assert.Equal("等級 1", GamePlay.Result().currLevel.text);
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -61,17 +64,17 @@ public class v011_mostcolorTests
     }
 
     [Fact]
-    public void TrainingReachingItsTargetOffersTheNextTraining()
+    public void TrainingWithWrongAnswersThenContinued()
     {
-        var play = new GamePlay(Game, 10, new[] { 1 }, trainingTarget: 100);
-        Play(play, q => q % 3 == 0);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 10, new[] { 1 }, trainingTarget: 100000);
+        Play(app.Ended, q => q % 3 == 0);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
-        Assert.True(record.marks >= 100);
-        ResultPopupView result = GamePlay.Result();
-        Assert.Equal("下一個訓練", result.btnLeft.GetComponentInChildren<Text>().text);
-        GamePlay.Press(result, "btnLeft");
-        Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 120));
+        Assert.Equal(9, GameGM.instance.gameDataModel.correctQuestion);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended, q => false);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 }
