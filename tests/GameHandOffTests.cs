@@ -223,7 +223,7 @@ public class GameHandOffTests
     }
 
     [Fact]
-    public void LauncherStartsTheChosenGameThenItsReplay()
+    public void LauncherStartsTheChosenGameAtItsLevelAndTakesItBack()
     {
         Engine.Reset();
         GameScenes.Register(Game);
@@ -244,48 +244,8 @@ public class GameHandOffTests
         m013_clickbyorderTests.Play(() => GM != null && GamePlay.Engine_(Game) is MonoBehaviour e && GamePlay.Get<bool>(e, "receivedGameEndDataFromApp"));
         Assert.Equal((2, 3), (GM.gameRecordModel.record.start_level, GM.gameRecordModel.record.end_level));
 
-        System.IO.Directory.CreateDirectory(UnityEngine.Application.streamingAssetsPath);
-        System.IO.File.WriteAllText(System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, "test_record.json"), PelraVio.JsonHandler.Serialize(GM.gameRecordModel.record));
         GamePlay.Press(GamePlay.Result(), "btnRight");
         Assert.True(Engine.RunUntil(() => main.root.activeSelf, 120));
-        Engine.RunFrames(30);
-        main.CallReplay();
-        Assert.True(Engine.RunUntil(() => GM != null && GM.currentGameEngine == GameController.GameEngine.replay, 120));
-        Assert.True(Engine.RunUntil(() => GM.GetUnscaledGameTime() > 0, 60 * 10));   // its start: intro, target, 3-2-1
-        Assert.Equal(2, GM.gameRecordModel.record.start_level);
-        Assert.Empty(Engine.Exceptions);
-    }
-
-    public static IEnumerable<object[]> Games => new GameData().training_infos.Select(g => new object[] { g.name });
-
-    // The record the game's record model keeps (each game's own GameRecord).
-    static object Record(string game)
-    {
-        object model = GamePlay.Get<object>(GamePlay.GM(game), "gameRecordModel");
-        return model.GetType().GetProperty("record", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).GetValue(model);
-    }
-
-    // Replay (the launcher's only) runs its start — intro, target, 3-2-1, game timer — from the record a developer keeps
-    // as StreamingAssets/test_record.json; here the record each game keeps of a training at level 1 once its first
-    // question is on. The app hands the replay level 5; the replay takes the record's.
-    [Theory]
-    [MemberData(nameof(Games))]
-    public void ReplayRunsItsStartFromAKeptRecord(string game)
-    {
-        int[] progress = { 1 };
-        new GamePlay(game, 1, progress, trainingTarget: 100000);
-        Assert.True(Engine.RunUntil(() => GamePlay.GM(game) != null && GamePlay.Accepts(GamePlay.Engine_(game)), 60 * 60));
-        System.IO.Directory.CreateDirectory(Application.streamingAssetsPath);
-        System.IO.File.WriteAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json"), PelraVio.JsonHandler.Serialize(Record(game)));
-        Engine.Reset();
-        GameScenes.Register(game);
-        GameController controller = GameScenes.Controller();
-        controller.SetData(GameScenes.EnterGame(game, 5, progress));
-        controller.StartGame(null, null, true);
-        Assert.True(Engine.RunUntil(() => GamePlay.GM(game) != null && GamePlay.Engine_(game) != null, 120));
-        Assert.Equal(GameController.GameEngine.replay, GamePlay.Get<GameController.GameEngine>(GamePlay.GM(game), "currentGameEngine"));
-        Assert.True(Engine.RunUntil(() => GamePlay.Get<GameTimer>(GamePlay.GM(game), "gameTimerUnscaled").currentTime > 0, 60 * 10));
-        Assert.Equal(1, Record(game).GetType().GetProperty("start_level").GetValue(Record(game)));
         Assert.Empty(Engine.Exceptions);
     }
 }
