@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Animator (Unity engine): holds its parameters and the state it was told to play; nothing is drawn.
-// A trigger or state named like a clip of its controller plays that clip's events on the object, over the loop's time.
+// A trigger or state named like a clip of its controller plays that clip's events and curves on the object, over the
+// loop's time.
 // parameters lists the ones set so far (there is no controller asset to declare them).
 using System.Collections.Generic;
 
@@ -75,6 +76,7 @@ namespace UnityEngine
                 if (!a.isActiveAndEnabled) continue;
                 a.m_ClipTime += (a.updateMode == AnimatorUpdateMode.UnscaledTime ? unscaledDeltaTime : deltaTime) * a.speed;
                 AnimationClip clip = a.m_Clip;
+                clip.Sample(a.transform, a.m_ClipTime);
                 AnimationEvent[] events = clip.events;
                 System.Array.Sort(events, (x, y) => x.time.CompareTo(y.time));
                 while (a.m_Clip == clip && a.m_NextEvent < events.Length && events[a.m_NextEvent].time <= a.m_ClipTime)
