@@ -73,9 +73,10 @@ public static class GameScenes
             parts = new[] { ("BoxView", typeof(Rigidbody2D), false), ("LevelSelectButtonView", typeof(Button), false), ("LevelSelectButtonView", typeof(Image), false),
                             ("LevelSelectBackButtonView", typeof(Button), false) },
             clips = new[] { ("BoxView", "destroy>DestroyGameObjectTrigger"), ("LevelSelectButtonView", "") },
-            setup = gm =>   // the level select's buttons, and each level's prefab with its number of bridges
+            setup = gm =>   // the level select's buttons, each level's prefab with its number of bridges; the boxes ride the belts (no gravity)
             {
                 var game = gm.GetComponent<a003_conveyorbelt.GameGM>();
+                game.boxPresenter.boxPrefab.ForEach(box => box.GetComponent<Rigidbody2D>().gravityScale = 0f);
                 List<a003_conveyorbelt.LevelSelectButtonView> buttons = game.levelSelectPresenter.listOfButtons;
                 for (int i = 0; i < buttons.Count; i++) buttons[i].level = i + 1;
                 game.levelPrefabPresenter.allLevelPrefabs = buttons.ConvertAll(b => Conveyor(int.Parse(GameLocalData.levelSetting[b.level.ToString()]["BridgeNum"])));
@@ -91,17 +92,39 @@ public static class GameScenes
         ["a013_dropcard"] = new Scene
         {
             entries = new[] { ("SharedGameViewPresenter._patternPool", 5), ("LineViewPresenter.lineViewTotalArray", 5) },
+            parts = new[] { ("CardView", typeof(BoxCollider2D), false), ("CardView", typeof(Rigidbody2D), false) },
             clips = new[] { ("LineView", ""), ("CardView", "") },
+            setup = gm =>   // five lanes side by side, the cards sliding down (or up) them across the detector's band
+            {
+                var cards = gm.GetComponentInChildren<a013_dropcard.CardViewPresenter>(true);
+                a013_dropcard.LineView[] lines = gm.GetComponentInChildren<a013_dropcard.LineViewPresenter>(true).lineViewTotalArray;
+                for (int i = 0; i < lines.Length; i++) lines[i].transform.position = new Vector3(2f * i - 4f, 5f, 0f);
+                Box(Get<BoxCollider2D>(cards, "detector").gameObject, new Vector2(0f, -2.5f), new Vector2(10f, 2f), true);
+                var card = Get<a013_dropcard.CardView>(cards, "cardPrefab");
+                card.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+                card.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] {
+                    Slide("down", 5f, -5f, 2f, "DestroyThisObj"), Slide("up", -5f, 5f, 2f, "DestroyThisObj"), Slide("tutDown", 5f, 0f, 1f), Slide("tutDownEnd", 0f, -5f, 1f, "DestroyThisObj") } };
+            },
         },
         ["a016_quickeye"] = new Scene { clips = new[] { ("CellView.baseCell", "") } },
         ["e002_ice"] = new Scene
         {
             entries = new[] { ("IceViewPresenter.iceFrontSprites", 10), ("IceViewPresenter.iceBGSprites", 10) },
             prefabs = new[] { "IceViewPresenter.smoke" },
-            parts = new[] { ("IceView", typeof(Image), false), ("IceView.bgNum", typeof(Image), false), ("IceView.frontNum", typeof(Image), false),
+            parts = new[] { ("IceView", typeof(Image), false), ("IceView", typeof(BoxCollider2D), false), ("IceView", typeof(Rigidbody2D), false),
+                            ("BackgroundViewPresenter.deadline", typeof(BoxCollider2D), false), ("IceView.bgNum", typeof(Image), false), ("IceView.frontNum", typeof(Image), false),
                             ("SmokeView", typeof(Rigidbody2D), false), ("SmokeView", typeof(Image), false), ("QuestionTagView.reset", typeof(Button), false),
                             ("QuestionTagView.question", typeof(Text), false), ("QuestionTagView.answer", typeof(Text), false) },
             clips = new[] { ("IceView", "destroy>DestroyIce"), ("QuestionTagView", "") },
+            setup = gm =>   // nine columns in a row; a block (1 x 1) drops in its column onto the ground or the stack, and the
+            {               // fifth block of a column reaches the deadline
+                var game = gm.GetComponent<e002_ice.GameGM>();
+                game.iceViewPresenter.horiGroup.transform.position = new Vector3(-4.8f, -2.5f, 0f);
+                game.iceViewPresenter.columnPrefab.AddComponent<InRow>().spacing = 1.2f;
+                game.iceViewPresenter.iceCubePrefab.GetComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.FreezePositionX | RigidbodyConstraints2D.FreezeRotation;
+                Box(game.backgroundViewPresenter.deadline.gameObject, new Vector2(0f, 0.2f), new Vector2(20f, 0.5f), true);
+                Box(Child(gm, "Ground"), new Vector2(0f, -5.5f), new Vector2(20f, 1f));
+            },
         },
         ["e008_fromsmalltobig"] = new Scene
         {
@@ -130,24 +153,59 @@ public static class GameScenes
         {
             entries = new[] { ("SharedGameViewPresenter._lines", 4), ("SharedGameViewPresenter._back", 4), ("SharedGameViewPresenter._img", 4), ("SignalViewPresenter.startPositionPrefab", 4),
                               ("TargetViewPresenter.listOfTargets", 2), ("LineViewPresenter.listOfLines", 4), ("LineViewPresenter.hints", 4) },
-            parts = new[] { ("SignalView", typeof(BoxCollider2D), false), ("TargetView", typeof(BoxCollider2D), false), ("LeakageView", typeof(BoxCollider2D), false) },
-            clips = new[] { ("SignalView", "correct>SelfDisable; incorrect>SelfDisable; combo>SelfDisable"), ("TargetView", ""), ("LineView", ""), ("LeakageView", "") },
-            setup = gm =>   // the wires: upper (0, 1) and lower (2, 3), from the left and the right, to the pole's upper and lower part
-            {
+            parts = new[] { ("SignalView", typeof(BoxCollider2D), false), ("SignalView", typeof(Rigidbody2D), false), ("TargetView", typeof(BoxCollider2D), false),
+                            ("LeakageView", typeof(BoxCollider2D), false) },
+            clips = new[] { ("SignalView", "correct>SelfDisable; incorrect>SelfDisable; combo>SelfDisable"), ("TargetView", ""), ("LineView", ""),
+                            ("LeakageView", "*appear>CanUse; disappear>DestroyObject") },
+            setup = gm =>   // the wires: upper (0, 1) and lower (2, 3), from the left and the right, 25 long, to the pole's upper and
+            {               // lower part; the signals (unit boxes) slide through the leakages and the poles, triggers on kinematic bodies
                 var game = gm.GetComponent<f008_colorshape.GameGM>();
+                game.signalPresenter.signalPrefab.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+                game.signalPresenter.signalPrefab.GetComponent<BoxCollider2D>().isTrigger = true;
                 for (int i = 0; i < 4; i++)
                     game.signalPresenter.startPositionPrefab[i].transform.position = game.linePresenter.listOfLines[i].transform.position
-                        = new Vector3(i % 2 == 0 ? -10f : 10f, i < 2 ? 1f : -1f, 0f);
+                        = new Vector3(i % 2 == 0 ? -25f : 25f, i < 2 ? 1f : -1f, 0f);
                 for (int i = 0; i < 2; i++) game.targetPresenter.listOfTargets[i].transform.position = new Vector3(0f, 1f - 2 * i, 0f);
             },
         },
         ["f009_darumaotoshi"] = new Scene
         {
             entries = new[] { ("PictureViewPresenter._pictureViewList", 2), ("PictureViewPresenter._objectPool", 3), ("BoardView.arrows", 2) },
-            parts = new[] { ("BoardView", typeof(BoxCollider2D), false) },
+            parts = new[] { ("BoardView", typeof(BoxCollider2D), false), ("BoardView", typeof(Rigidbody2D), false) },
             clips = new[] { ("PictureView", "change>ChangeQuestion"), ("BoardView.element", ""), ("DarumaView", "") },
+            setup = gm =>   // the boards (600 x 150 on a canvas of scale 0.01) drop from 3000 onto the platform: its ground, and
+            {               // its trigger over the bottom board's place
+                var boards = gm.GetComponentInChildren<f009_darumaotoshi.BoardViewPresenter>(true);
+                Get<Transform>(boards, "_boardParent").localScale = Vector3.one * 0.01f;
+                Get<f009_darumaotoshi.BoardView>(boards, "boardPrefab").GetComponent<BoxCollider2D>().size = new Vector2(600f, 150f);
+                GameObject platform = Get<f009_darumaotoshi.PlatformView>(gm.GetComponentInChildren<f009_darumaotoshi.PlatformViewPresenter>(true), "platform").gameObject;
+                BoxCollider2D ground = Box(platform, Vector2.zero, new Vector2(8f, 1f)), place = platform.AddComponent<BoxCollider2D>();
+                ground.offset = new Vector2(0f, -0.5f);
+                place.size = new Vector2(8f, 1f);
+                place.offset = new Vector2(0f, 0.5f);
+                place.isTrigger = true;
+            },
         },
-        ["l002_antonym"] = new Scene { parts = new[] { ("BubbleView", typeof(Rigidbody2D), false) }, clips = new[] { ("BubbleView", "") } },
+        ["l002_antonym"] = new Scene
+        {
+            parts = new[] { ("BubbleView", typeof(Rigidbody2D), false), ("BubbleView", typeof(CircleCollider2D), false) },
+            clips = new[] { ("BubbleView", "") },
+            setup = gm =>   // a field 6 wide between walls, from the floor up to the ceiling 7 above it, the top bound over it; the
+            {               // bubbles (radius 1, from scale 0.2) come in on the floor and pile up
+                var game = gm.GetComponent<l002_antonym.GameGM>();
+                l002_antonym.BoundaryViewPresenter bounds = game.boundaryPresenter;
+                Box(bounds.leftBound, new Vector2(-3.5f, 0f), new Vector2(1f, 14f));
+                Box(bounds.rightBound, new Vector2(3.5f, 0f), new Vector2(1f, 14f));
+                Box(bounds.topBound, new Vector2(0f, 6.5f), new Vector2(8f, 1f));
+                Box(bounds.dBound.gameObject, new Vector2(0f, 3.5f), new Vector2(6f, 1f), true);
+                Box(Child(gm, "Floor"), new Vector2(0f, -4.5f), new Vector2(8f, 1f));
+                game.bubblePresenter.leftBound.transform.position = new Vector3(-3f, -3.5f, 0f);
+                game.bubblePresenter.rightBound.transform.position = new Vector3(3f, -3.5f, 0f);
+                game.bubblePresenter.bubbleGroupTransform.position = new Vector3(0f, -3.5f, 0f);
+                game.bubblePresenter.bubblePrefab.transform.localScale = Vector3.one * 0.2f;
+                game.bubblePresenter.bubblePrefab.GetComponent<CircleCollider2D>().radius = 1f;
+            },
+        },
         ["l003_sailboat"] = new Scene
         {
             entries = new[] { ("ButtonViewPresenter.choicesButtons", 2), ("ShipViewPresenter.shipPrefabs", 2) },
@@ -185,7 +243,7 @@ public static class GameScenes
             entries = new[] { ("GridViewPresenter.gridTotalList", 12), ("BulbViewPresenter.bulbTotalList", 12) },
             parts = new[] { ("BulbView.animator", typeof(m015_correctcolor.Fly), false), ("BulbView.animator", typeof(Rigidbody2D), false) },
             clips = new[] { ("BulbView.animator", "") },
-            setup = gm =>   // grid i holds bulb i
+            setup = gm =>   // grid i holds bulb i; a bulb stays where it is flown to (no gravity)
             {
                 var grids = gm.GetComponentInChildren<m015_correctcolor.GridViewPresenter>(true).gridTotalList;
                 var bulbs = gm.GetComponentInChildren<m015_correctcolor.BulbViewPresenter>(true).bulbTotalList;
@@ -193,6 +251,7 @@ public static class GameScenes
                 {
                     typeof(m015_correctcolor.GridView).GetField("_gridId", Declared).SetValue(grids[i], i);
                     grids[i].bulbView = bulbs[i];
+                    bulbs[i].GetComponentInChildren<Rigidbody2D>(true).gravityScale = 0f;
                 }
             },
         },
@@ -234,9 +293,12 @@ public static class GameScenes
                       .Select(e => ("SharedGameViewPresenter." + e.Item1, e.Item2)).ToArray(),
             parts = new[] { ("UmbrellaView", typeof(CircleCollider2D), false), ("UmbrellaView", typeof(Rigidbody2D), false), ("HintViewPresenter.hintsParents", typeof(HorizontalLayoutGroup), false) },
             clips = new[] { ("UmbrellaView", ""), ("HintView", "correct>DestroyGameObject; incorrect>DestroyGameObject") },
-            setup = gm =>   // the umbrellas' field: its top-left and bottom-right corners
-            {
+            setup = gm =>   // the umbrellas' field (a canvas of scale 0.01): its top-left and bottom-right corners; the umbrellas
+            {               // (radius 50) are kinematic bodies that drift by their velocity
                 var umbrellas = gm.GetComponentInChildren<v009_cantseeme.UmbrellaViewPresenter>(true);
+                umbrellas.transform.localScale = Vector3.one * 0.01f;
+                umbrellas.umbrellaPrefab.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+                umbrellas.umbrellaPrefab.GetComponent<CircleCollider2D>().radius = 50f;
                 umbrellas.leftTop.position = new Vector3(-5f, 5f, 0f);
                 umbrellas.rightBottom.position = new Vector3(5f, -5f, 0f);
             },
@@ -548,6 +610,41 @@ public static class GameScenes
             parent = go.transform;
         }
         return root;
+    }
+
+    // A box collider on the object (the one it has, or a new one), centred at a world point, of a size, solid or a trigger.
+    static BoxCollider2D Box(GameObject go, Vector2 at, Vector2 size, bool trigger = false)
+    {
+        go.transform.position = at;
+        BoxCollider2D box = go.GetComponent<BoxCollider2D>() ?? go.AddComponent<BoxCollider2D>();
+        box.size = size;
+        box.isTrigger = trigger;
+        return box;
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static T Get<T>(object owner, string field) => (T)owner.GetType().GetField(field, Declared).GetValue(owner);
+
+    // A clip that moves its object's localPosition.y from one place to another over its length (and calls an event there).
+    static AnimationClip Slide(string name, float from, float to, float length, string end = null)
+    {
+        var clip = new AnimationClip { name = name, length = length };
+        clip.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, from, length, to));
+        if (end != null) clip.AddEvent(new AnimationEvent { functionName = end, time = length });
+        return clip;
+    }
+
+    // A layout group's child put in its row by its sibling index (the stand-in's layout groups place nothing).
+    public sealed class InRow : MonoBehaviour
+    {
+        public float spacing;
+        void Start() { transform.localPosition = new Vector3(transform.GetSiblingIndex() * spacing, 0f, 0f); }
     }
 
     // The clip an Animator plays by itself when its object is enabled (its controller's default state).

@@ -40,7 +40,7 @@ namespace StandIn
 
         // ---- host API ----
 
-        // Destroys every object and scene (no messages), clears registries and records, time back to 0.
+        // Destroys every object and scene (no messages), clears registries and records, time back to 0, physics cleared.
         public static void Reset()
         {
             foreach (GameObject go in s_Objects)
@@ -68,12 +68,13 @@ namespace StandIn
             AssetBundle.Clear();
             PlayerPrefs.Load();
             WebCamTexture.Clear();
+            Physics2D.Reset();
             Application.ClearLogHandlers();
             InitScenes();
         }
 
-        // One frame: queued loads and operations, Start of new behaviours, FixedUpdate, Update, coroutines,
-        // LateUpdate, end-of-frame coroutines, destroys.
+        // One frame: queued loads and operations, Start of new behaviours, FixedUpdate and the 2D physics step over the
+        // frame's time, Update, coroutines, LateUpdate, end-of-frame coroutines, destroys.
         public static void Step(float dt = 1f / 60f)
         {
             if (s_RequestsInFlight > 0) Thread.Sleep(1);
@@ -88,7 +89,11 @@ namespace StandIn
             foreach (AsyncOperation op in ops) op.Complete();
 
             RunStarts();
-            if (Time.timeScale > 0f) Tick("FixedUpdate");
+            if (Time.timeScale > 0f)
+            {
+                Tick("FixedUpdate");
+                Physics2D.Simulate(Time.deltaTime);
+            }
             Tick("Update");
             Animator.Tick(Time.deltaTime, Time.unscaledDeltaTime);
             Coroutine.RunFramePass();

@@ -54,6 +54,35 @@ public class a013_dropcardTests
     }
 
     [Fact]
+    public void MatchingCardsLeftAloneAreMissedUntilTheLivesRunOut()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        // No taps: the cards slide through the detector; each matching one that leaves it costs a life.
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 120));
+        TrainingGameRecord record = Assert.Single(play.records);
+        Assert.Equal(0, record.marks);
+        Assert.Equal(0, GameGM.instance.gameDataModel.currentLife);
+        GameQuestionRecord first = GameGM.instance.gameRecordModel.record.stageRecords[0].questionRecords.Single();
+        Assert.Equal((0, 0, 3, false), (first.correct_count, first.incorrect_count, first.missed_count, first.is_correct));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FirstPlayIsTheTutorialThenTheGame()
+    {
+        // Each step that waits for a tap asks for the matching card of the hint (the cards already tapped take no more).
+        var play = GamePlay.FirstPlay(Game, 1, engine =>
+        {
+            CardView card = GamePlay.Accepts(engine) ? GameGM.instance.cardViewPresenter.cardParent.GetComponentsInChildren<CardView>().FirstOrDefault(c => c.attr.isAnswer && c.GetComponent<EventTrigger>().enabled) : null;
+            return card == null ? null : () => GameScenes.Tap(card);
+        });
+        Assert.Equal(new List<int> { 1, -1 }, play.tutorialProgress);
+        Play(play);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void TrainingWithBothHintsAllRightScoresTheMaximumAndGoesOnToTheNextTraining()
     {
         var play = new GamePlay(Game, 12, new[] { 1, 1 }, trainingTarget: 100);

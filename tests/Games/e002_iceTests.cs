@@ -108,15 +108,15 @@ public class e002_iceTests
         int ice = GameGM.instance.iceViewPresenter.listOfIce.Sum(c => c.Count);
         // The late answer drops OvertimeIce (2) blocks at once.
         Assert.True(ice >= 2 + GameGM.instance.gameDataModel.columnAmt);
-        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 5));
-        // The stack touches the deadline's trigger.
-        typeof(deadlineView).GetMethod("OnTriggerEnter2D", Any).Invoke(GameGM.instance.backgroundViewPresenter.deadline, new object[] { null });
-        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 5));
+        // No more answers: the blocks keep falling (a question runs out meanwhile) until a column's stack touches the
+        // deadline, before every column is full.
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 60));
+        Assert.True(GameGM.instance.iceViewPresenter.listOfIce.Sum(c => c.Count) < GameGM.instance.gameDataModel.maxIce);
         var record = (GameRecord)play.records[0];
         Assert.True(record.isTraining);
         // Two right answers (26 + 28); below one star, so the level goes down.
         Assert.Equal((54, 0, 3), (record.marks.Value, record.star.Value, record.end_level.Value));
-        Assert.Equal(new bool?[] { true, true, false, null }, record.stageRecords[0].questionRecords.Select(q => q.is_correct));
+        Assert.Equal(new bool?[] { true, true, false, false, null }, record.stageRecords[0].questionRecords.Select(q => q.is_correct));
         Assert.Empty(Engine.Exceptions);
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using f008_colorshape;
 using StandIn;
-using UnityEngine;
 using Xunit;
 
 // f008: signals travel along the wires to the pole; the player taps the screen to swap the pole's patterns so that the
@@ -13,50 +12,23 @@ public class f008_colorshapeTests
 
     static GameGM GM => GameGM.instance;
 
-    static bool Near(float a, float b) => System.Math.Abs(a - b) < 0.001f;
-
     static TargetView TargetOf(SignalView signal) => GM.targetPresenter.listOfTargets[signal.attr.lineId / 2];
-
-    // The physics the stand-in leaves out: a signal touches the leakage on its wire when it passes it, and the pole part
-    // it reaches.
-    static void TouchLeakages(HashSet<Component> touched)
-    {
-        foreach (SignalView signal in GM.signalPresenter.listOfSignals.Where(s => !touched.Contains(s)).ToList())
-        {
-            Vector3 wire = GM.signalPresenter.startPositionPrefab[signal.attr.lineId].transform.position;
-            LeakageView leak = GM.leakagePresenter.listOfLeakage.FirstOrDefault(l => !touched.Contains(l) && Near(l.transform.position.y, wire.y)
-                && System.Math.Sign(l.transform.position.x) == System.Math.Sign(wire.x) && Passing(signal.transform.position.x, l.transform.position.x));
-            if (leak != null && touched.Add(leak)) signal.OnTriggerEnter2D(leak._collider);
-        }
-    }
-
-    // The signal has just gone past x (within half a unit).
-    static bool Passing(float signal, float x) => System.Math.Abs(signal) <= System.Math.Abs(x) && System.Math.Abs(x) - System.Math.Abs(signal) < 0.5f;
-
-    static bool TouchPole(SignalView signal, HashSet<Component> touched)
-    {
-        if (!Near(signal.transform.position.x, TargetOf(signal).transform.position.x)) return false;
-        touched.Add(signal);
-        signal.OnTriggerEnter2D(TargetOf(signal).GetComponent<Collider2D>());
-        return true;
-    }
 
     // Plays until the game has ended: before the next signal reaches the pole, a tap puts up the pattern it needs (not
     // for the signal numbered miss).
     internal static void Play(GamePlay play, int miss = -1)
     {
-        var touched = new HashSet<Component>();
         for (int frame = 0; play.records.Count == 0; frame++)
         {
             Assert.True(frame < 60 * 60 * 5, "the game does not end");
             Engine.Step();
             if (GM == null || !GamePlay.Accepts(GamePlay.Engine_(Game))) continue;
             object engine = GamePlay.Engine_(Game);
-            TouchLeakages(touched);
-            SignalView next = GM.signalPresenter.listOfSignals.Where(s => !touched.Contains(s)).OrderBy(s => System.Math.Abs(s.transform.position.x)).FirstOrDefault();
-            if (next == null || TouchPole(next, touched)) continue;
+            Dictionary<int, DiffCondition> flying = GamePlay.Get<Dictionary<int, DiffCondition>>(engine, "flyingSignals");
+            SignalView next = GM.signalPresenter.listOfSignals.Where(s => flying.ContainsKey(s.attr.objectId)).OrderBy(s => System.Math.Abs(s.transform.position.x)).FirstOrDefault();
+            if (next == null) continue;
             SignalAttr[] patterns = GamePlay.Get<SignalAttr[]>(engine, "patterns");
-            DiffCondition rule = GamePlay.Get<Dictionary<int, DiffCondition>>(engine, "flyingSignals")[next.attr.objectId];
+            DiffCondition rule = flying[next.attr.objectId];
             int needed = rule == DiffCondition.Color ? (patterns[0].colorId == next.attr.colorId ? 0 : 1) : (patterns[0].typeId == next.attr.typeId ? 0 : 1);
             if ((TargetOf(next).currentTypeNum == needed) == (next.attr.objectId == miss))
                 GameScenes.Tap(GM.detectorView);
@@ -99,13 +71,7 @@ public class f008_colorshapeTests
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
-        var touched = new HashSet<Component>();
-        var play = GamePlay.FirstPlay(Game, 1, engine =>
-        {
-            if (GamePlay.Accepts(engine)) return () => GameScenes.Tap(GM.detectorView);
-            SignalView arrived = GM.signalPresenter.listOfSignals.FirstOrDefault(s => !touched.Contains(s) && Near(s.transform.position.x, 0f));
-            return arrived == null ? null : () => TouchPole(arrived, touched);
-        });
+        var play = GamePlay.FirstPlay(Game, 1, engine => GamePlay.Accepts(engine) ? () => GameScenes.Tap(GM.detectorView) : null);
         Play(play);
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);

@@ -60,10 +60,8 @@ public class l002_antonymTests
     {
         var play = new GamePlay(Game, 1, new[] { 1 }, trainingTarget: 100);
         Play(play, 2);
-        Assert.True(Engine.RunUntil(() => GameGM.instance.bubblePresenter.bubbleList.Count > 0, 60 * 15));
-        // A bubble enters the death line's trigger.
-        typeof(DeathBoundaryView).GetMethod("OnTriggerEnter2D", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameGM.instance.boundaryPresenter.dBound, new object[] { null });
-        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 5));
+        // No more pairs: the bubbles pile up from the floor until one enters the ceiling's trigger.
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 180));
         TrainingGameRecord record = play.records[0];
         Assert.True(record.isTraining);
         Assert.Equal((22, 0, 1), (record.marks.Value, record.star.Value, record.end_level.Value));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using StandIn;
-using UnityEngine;
 using UnityEngine.UI;
 using v009_cantseeme;
 using Xunit;
@@ -40,18 +39,11 @@ public class v009_cantseemeTests
             List<object> shown = GameGM.instance.hintPresenter.listOfHints.Select(h => h.hintImage.sprite != null ? (object)h.hintImage.sprite : h.hintImage.color).ToList();
             List<UmbrellaView> umbrellas = GameGM.instance.umbrellaPresenter.listOfUmbrellas;
             UmbrellaView target = umbrellas.Single(u => Hints(u.attr).SequenceEqual(shown));
-            if (q == 0)
-            {
-                // One umbrella drifts off the screen and comes back in at the top, as another one (a new id).
-                UmbrellaView drifting = umbrellas.First(u => u != target);
-                int id = drifting.umbrellaId;
-                drifting.transform.localPosition = new Vector3(10000, 0, 0);
-                Engine.Step();
-                Assert.Contains(drifting, umbrellas);
-                Assert.NotEqual(id, drifting.umbrellaId);
-            }
+            List<int> ids = umbrellas.Select(u => u.umbrellaId).ToList();
             if (!late(q)) GameScenes.Tap(wrong(q) ? umbrellas.First(u => u != target) : target);
             Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(engine), 60 * 12));
+            // While the question runs out, umbrellas drift off the field and come back in at the top, as other ones (new ids).
+            if (late(q)) Assert.Contains(umbrellas, u => !ids.Contains(u.umbrellaId));
         }
     }
 
@@ -61,9 +53,9 @@ public class v009_cantseemeTests
         var play = new GamePlay(Game, 1, new[] { 1, 1, 1, 1, 1 });
         Play(play, q => q == 5, q => q == 2);
         var record = (v009_cantseeme.GameRecord)Assert.Single(play.records);
-        // Level 1: 12 questions over 3 stages, 3 umbrellas each (one more for each one found or come back).
+        // Level 1: 12 questions over 3 stages, 3 umbrellas each (one more for each one found or drifted off and come back).
         Assert.Equal(new[] { 4, 4, 4 }, record.stageRecords.Select(s => s.questionRecords.Count));
-        Assert.Equal(new[] { 7, 6, 7 }, record.stageRecords.Select(s => s.stageDetailRecords.Count));
+        Assert.Equal(new[] { 13, 8, 9 }, record.stageRecords.Select(s => s.stageDetailRecords.Count));
         Assert.All(record.stageRecords.SelectMany(s => s.stageDetailRecords), d => Assert.NotNull(d.end_time));
         Assert.Equal(new bool?[] { true, true, false, true, true, false, true, true, true, true, true, true },
             record.stageRecords.SelectMany(s => s.questionRecords).Select(q => q.is_correct));
@@ -80,8 +72,6 @@ public class v009_cantseemeTests
         var play = GamePlay.FirstPlay(Game, 1, engine =>
         {
             List<UmbrellaView> umbrellas = GameGM.instance.umbrellaPresenter.listOfUmbrellas;
-            // No physics here: the umbrellas still falling are put below the bottom bound, where the tutorial stops them.
-            foreach (UmbrellaView u in umbrellas.Where(u => u.canClick)) u.transform.localPosition = new Vector3(u.transform.localPosition.x, -10000, 0);
             if (!GamePlay.Accepts(engine)) return null;
             // The one hint shows a colour (green) or a shape (hexagon): tap the umbrella that has it.
             HintViewPresenter hints = GameGM.instance.hintPresenter;
