@@ -101,4 +101,45 @@ public class v009_cantseemeTests
         Assert.Equal("下一個訓練", result.btnLeft.GetComponentInChildren<Text>().text);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong tap and a missed question: the umbrellas come and go as recorded,
+    // each question's hints show the look of the recorded answer, the taps in order, the recorded score at the end,
+    // nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1, 1, 1, 1, 1 });
+        Play(play, q => q == 5, q => q == 2);
+        var record = (v009_cantseeme.GameRecord)Assert.Single(play.records);
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+        List<GameStageDetailRecord> umbrellas = record.stageRecords.SelectMany(s => s.stageDetailRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            float time = replay.Question(k);
+            List<UmbrellaView> shown = GameGM.instance.umbrellaPresenter.listOfUmbrellas;
+            List<GameStageDetailRecord> on = umbrellas.Where(u => u.start_time <= time && time < u.end_time).ToList();
+            Assert.Equal(on.Select(u => u.element_index).OrderBy(id => id), shown.Select(u => u.umbrellaId.ToString()).OrderBy(id => id));
+            // Each moves from its recorded start with its recorded velocity (give or take a frame or two).
+            Assert.All(shown, uv =>
+            {
+                GameStageDetailRecord u = on.Single(d => d.element_index == uv.umbrellaId.ToString());
+                var start = new UnityEngine.Vector2(u.start_position.x, u.start_position.y);
+                var velocity = new UnityEngine.Vector2(u.start_velocity.x, u.start_velocity.y);
+                Assert.InRange(((UnityEngine.Vector2)uv.transform.position - (start + velocity * (time - u.start_time.Value))).magnitude, 0, 0.1f);
+            });
+            GameQuestionDetailRecord answer = questions[k].questionDetailRecords.Single();
+            GameStageDetailRecord found = on.Single(u => (u.umbrella_attr.color_index1, u.umbrella_attr.color_index2, u.umbrella_attr.pattern_index, u.umbrella_attr.shape_index, u.umbrella_attr.top_index, u.umbrella_attr.rotate)
+                == (answer.ans_color_index1, answer.ans_color_index2, answer.ans_pattern_index, answer.ans_shape_index, answer.ans_top_index, answer.ans_rotate_index));
+            Assert.Equal(Hints(shown.Single(u => u.umbrellaId.ToString() == found.element_index).attr),
+                         GameGM.instance.hintPresenter.listOfHints.Select(h => h.hintImage.sprite != null ? (object)h.hintImage.sprite : h.hintImage.color));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            Assert.Equal((k == 0 ? 0 : questions[k - 1].marks_cumulative).ToString(), Replay.Score);   // the score the earlier answers left
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
