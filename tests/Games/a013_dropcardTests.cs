@@ -116,4 +116,43 @@ public class a013_dropcardTests
         Assert.Equal(11, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong tap and a missed card: each hint as recorded at its recorded time, the
+    // cards of their recorded looks on their recorded lines, the taps in order, the miss costing its life, the recorded
+    // score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        CardView other = null;
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game))
+            && (other = GameGM.instance.cardViewPresenter.cardParent.GetComponentsInChildren<CardView>().FirstOrDefault(c => !Matches(c.attr))) != null, 60 * 60));
+        GameScenes.Tap(other);
+        Assert.True(Engine.RunUntil(() => GameGM.instance.gameDataModel.currentLife == 1, 60 * 60));
+        Play(play);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+        List<GameQuestionDetailRecord> cards = questions.SelectMany(q => q.questionDetailRecords).ToList();
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            Assert.True(replay.Question(k) >= questions[k].start_time);
+            GameQuestionRecord hint = questions[k];
+            UnityEngine.UI.Image shown = GamePlay.Get<UnityEngine.UI.Image>(GameGM.instance.hintViewPresenter.currentHints[0], "element");
+            Assert.True(hint.correct_color_index == null ? shown.sprite == GameGM.instance.sharedViewPresenter.patternPool[hint.correct_pattern_index.Value]
+                : shown.color == GameGM.instance.sharedViewPresenter.colorPool[hint.correct_color_index.Value]);
+            foreach (CardView card in GameGM.instance.cardViewPresenter.cardParent.GetComponentsInChildren<CardView>())
+            {
+                CardAttrRecord drop = cards.Single(c => c.element_index == card.attr.cardID.ToString()).card_attr;
+                Assert.Equal((drop.line_index, drop.color_index, drop.pattern_index ?? -1), (card.attr.belongingLineID, card.attr.colorID, card.attr.patternID));
+            }
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(1, GameGM.instance.gameDataModel.currentLife);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
