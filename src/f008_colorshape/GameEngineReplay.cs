@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using PelraVio;
 using UnityEngine;
@@ -13,6 +14,11 @@ namespace f008_colorshape
     public class GameEngineReplay : GameEngineBase
     {
         private BackgroundViewPresenter backgroundPresenter;
+        private SharedGameViewPresenter sharedPresenter;
+        private TargetViewPresenter targetPresenter;
+        private SignalViewPresenter signalPresenter;
+        private LineViewPresenter linePresenter;
+        private LeakageViewPresenter leakagePresenter;
 
         private GameDataModel dataModel;
         private bool gameStarted;
@@ -30,6 +36,15 @@ namespace f008_colorshape
 
         List<Vector2> finalStep = new List<Vector2>();
 
+        // The signals (one a question), the leakages as they appeared, and the signals that have
+        // reached the pole.
+        private List<GameQuestionRecord> questions;
+        private List<GameQuestionDetailRecord> leakages;
+        private int leakageNum;
+        private int arrived;
+        private int lineMode;
+        private SignalAttr[] patterns;
+
         private void Start()
         {
             gameStarted = false;
@@ -42,8 +57,107 @@ namespace f008_colorshape
             ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the next recorded tap once its signal is out and its time has come; else the
+        /// next leakage at its recorded start; else the next signal at its recorded start; else,
+        /// with all played and every signal at the pole, the end. The signals meet the leakages
+        /// and the pole on their own.
+        /// </summary>
         private void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+            {
+                return;
+            }
+            float time = GameGM.instance.GetUnscaledGameTime();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count && questionReadyList[record.inputRecords[inputDetailNum].question_index.Value] && time >= record.inputRecords[inputDetailNum].action_detail[inputActionDetailNum].t)
+            {
+                targetPresenter.ChangeTarget();
+                inputDetailNum++;
+                return;
+            }
+            if (leakageNum < leakages.Count && time >= leakages[leakageNum].start_time)
+            {
+                GameQuestionDetailRecord leakage = leakages[leakageNum++];
+                leakagePresenter.InstantiateLeakage(int.Parse(leakage.element_index), new Vector2(leakage.pos_x.Value, linePresenter.listOfLines[leakage.line_index.Value].transform.position.y));
+                GameGM.instance.commonUI.PlaySFX(leakagePresenter.lightningAppear);
+                return;
+            }
+            if (next >= 0)
+            {
+                if (time >= questionStartTimeList[next])
+                {
+                    StartCoroutine(QuestionSetup());
+                }
+            }
+            else if (inputDetailNum == record.inputRecords.Count && arrived == questions.Count(q => Signal(q).end_time != null))
+            {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd());
+            }
+        }
+
+        private GameQuestionDetailRecord Signal(GameQuestionRecord question)
+        {
+            return question.questionDetailRecords.Find(d => d.element_type == "signal");
+        }
+
+        /// <summary>
+        /// A signal meeting a leakage it changed at in the record takes the other pole pattern's
+        /// asked feature (its other feature, random in the game, the lowest other one here); one
+        /// reaching the pole shows its recorded result with the game's feedback and score.
+        /// </summary>
+        private void SignalCollision(SignalView sv, Collider2D obj)
+        {
+            GameQuestionRecord question = questions[sv.attr.objectId];
+            GameQuestionDetailRecord signal = Signal(question);
+            LeakageView leakage = obj.GetComponent<LeakageView>();
+            if (leakage != null && signal.is_changed == true)
+            {
+                bool color = question.line_mode == DiffCondition.Color.ToString();
+                SignalAttr other = (color ? patterns[0].colorId == sv.attr.colorId : patterns[0].typeId == sv.attr.typeId) ? patterns[1] : patterns[0];
+                SignalAttr changed = color ? new SignalAttr(other.colorId, sv.attr.typeId == 0 ? 1 : 0, sv.attr.lineId) : new SignalAttr(sv.attr.colorId == 0 ? 1 : 0, other.typeId, sv.attr.lineId);
+                changed.objectId = sv.attr.objectId;
+                signalPresenter.SwitchSignal(sv, changed);
+                sv.attr = changed;
+                leakagePresenter.DisableLeakage(leakage);
+                GameGM.instance.commonUI.PlaySFX(leakagePresenter.lightningHit);
+            }
+            else if (obj.GetComponent<TargetView>() != null)
+            {
+                dataModel.combo = signal.is_correct == true ? dataModel.combo + 1 : 0;
+                if (signal.is_correct == true)
+                {
+                    if (dataModel.combo > 1)
+                    {
+                        sv.ComboAnim();
+                    }
+                    else
+                    {
+                        sv.CorrectAnim();
+                    }
+                    GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.correct, dataModel.combo - 1);
+                }
+                else
+                {
+                    sv.IncorrectAnim();
+                    obj.GetComponent<TargetView>().WrongAnim();
+                    GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.incorrect);
+                }
+                GameGM.instance.commonUI.hud.SetGameScore(signal.marks_cumulative.Value);
+                GameGM.instance.commonUI.hud.UpdateCurrentQuestion(++arrived);
+            }
+        }
+
+        private IEnumerator ReplayEnd()
+        {
+            yield return new WaitForSeconds(1f);
+            signalPresenter.DisappearAllSignal();
+            leakagePresenter.RemoveAllLeakage();
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
 
         public IEnumerator Init(List<GameObject> background)
@@ -53,6 +167,11 @@ namespace f008_colorshape
             //shortcut
             SetupShortCut();
             backgroundPresenter.Init();
+            sharedPresenter.Init();
+            targetPresenter.Init(sharedPresenter.dataClass);
+            signalPresenter.Init(sharedPresenter.dataClass);
+            linePresenter.Init();
+            leakagePresenter.Init();
             // Reuses the current background if one is already set, and only builds from the passed
             // list when none exists.
             if (!backgroundPresenter.GetCurrentBackground())
@@ -82,7 +201,11 @@ namespace f008_colorshape
                 }
             }
 
+            questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            leakages = questions.SelectMany(q => q.questionDetailRecords).Where(d => d.element_type == "leakage").OrderBy(d => d.start_time).ToList();
+
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
             if (onEngineReady != null)
                 onEngineReady.Invoke();
@@ -91,11 +214,20 @@ namespace f008_colorshape
         private void SetupShortCut()
         {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            sharedPresenter = GameGM.instance.sharedViewPresenter;
+            targetPresenter = GameGM.instance.targetPresenter;
+            signalPresenter = GameGM.instance.signalPresenter;
+            linePresenter = GameGM.instance.linePresenter;
+            leakagePresenter = GameGM.instance.leakagePresenter;
             dataModel = GameGM.instance.gameDataModel;
         }
 
+        // No live input: a tap on the screen swaps nothing. The signals' collisions are shown.
         private void AssignViewEvents()
         {
+            GameGM.instance.detectorView.onScreenClicked.RemoveAllListeners();
+            signalPresenter.onSignalCollision.RemoveAllListeners();
+            signalPresenter.onSignalCollision.AddListener(SignalCollision);
         }
 
         private void SetupCommonUI()
@@ -151,6 +283,7 @@ namespace f008_colorshape
             GameGM.instance.commonUI.on321CountEnd.AddListener(delegate
             {
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 // Read just after the timer starts, so it uses the same unscaled clock as the
                 // recorded start times.
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -174,9 +307,39 @@ namespace f008_colorshape
             yield return new WaitForSeconds(0.5f);
         }
 
+        /// <summary>
+        /// The next recorded signal sets out on its wire towards the pole; at the stage's start
+        /// the pole takes the recorded patterns and the wires run. The wires' rules swap where the
+        /// signal's wire asks for another feature than before.
+        /// </summary>
         private IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = questions[k];
+            ItemAttrRecord item = Signal(question).item_attr;
+            if (stageUpdate)
+            {
+                patterns = new SignalAttr[] { Pattern(question.choice_attr1), Pattern(question.choice_attr2) };
+                targetPresenter.CreateTarget(patterns[0], patterns[1]);
+                linePresenter.ActiveLines(dataModel.lineNum, lineMode);
+                linePresenter.LinesAnimation();
+            }
+            if (linePresenter.Condition(item.line_index.Value).ToString() != question.line_mode)
+            {
+                lineMode = 1 - lineMode;
+                linePresenter.ActiveLines(dataModel.lineNum, lineMode);
+            }
+            SignalAttr attr = new SignalAttr(item.color_index.Value, int.Parse(item.shape), item.line_index.Value);
+            attr.objectId = k;
+            signalPresenter.CreateSignal(attr, targetPresenter.listOfTargets[attr.lineId / 2].transform.position, dataModel.speed);
+            questionReadyList[k] = true;
+            yield break;
+        }
+
+        private SignalAttr Pattern(ChoiceAttrRecord choice)
+        {
+            return new SignalAttr(choice.color_index.Value, int.Parse(choice.shape), 0);
         }
     }
 }

@@ -76,4 +76,32 @@ public class f008_colorshapeTests
         Assert.Equal(1, Assert.Single(play.records).start_level);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with leakages, swapping rules and a missed signal: the recorded pole patterns, each
+    // signal of its recorded look on its wire at its recorded time, the wire's recorded rule, the taps in order, the
+    // recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 10, new[] { 1, 1 });
+        Play(play, miss: 2);
+        GameRecord record = GM.gameRecordModel.record;
+        List<GameQuestionRecord> questions = record.stageRecords[0].questionRecords;
+        Assert.Contains(questions.SelectMany(q => q.questionDetailRecords), d => d.is_changed == true);
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            Assert.True(replay.Question(k) >= questions[k].start_time);
+            ItemAttrRecord item = questions[k].questionDetailRecords.Single(d => d.element_type == "signal").item_attr;
+            SignalAttr shown = GM.signalPresenter.listOfSignals.Single(s => s.attr.objectId == k).attr;
+            Assert.Equal((item.color_index, item.shape, item.line_index), (shown.colorId, shown.typeId.ToString(), shown.lineId));
+            Assert.Equal(questions[k].line_mode, GM.linePresenter.Condition(shown.lineId).ToString());
+            Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
