@@ -121,6 +121,7 @@ public class a003_conveyorbeltTests
             BoxView box = GM.boxPresenter.listOfBoxes.Single(b => b.boxId == k);
             Assert.Equal((kind.type, GM.sharePresenter.boxColors[kind.color_index1.Value]), (box.attr.type.ToString(), box.attr.topColor));
             Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
+            Assert.Equal((boxes.Where(b => b.end_time <= boxes[k].start_time).OrderBy(b => b.end_time).LastOrDefault()?.marks_cumulative ?? 0).ToString(), Replay.Score);   // the boxes in by then
         }
         Assert.Equal(record.stageRecords[0].stageDetailRecords.Select(d => d.endpoint_attr.type), GM.endPointPresenter.listOfCurrentEndPoint.Select(e => e.attr.boxAttr.type.ToString()));
         replay.End();

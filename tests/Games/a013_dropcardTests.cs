@@ -148,6 +148,7 @@ public class a013_dropcardTests
                 Assert.Equal((drop.line_index, drop.color_index, drop.pattern_index ?? -1), (card.attr.belongingLineID, card.attr.colorID, card.attr.patternID));
             }
             Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            Assert.Equal((record.inputRecords.Take(replay.Inputs).LastOrDefault()?.marks_cumulative ?? 0).ToString(), Replay.Score);   // the score the earlier taps left
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -98,6 +98,7 @@ public class f008_colorshapeTests
             Assert.Equal((item.color_index, item.shape, item.line_index), (shown.colorId, shown.typeId.ToString(), shown.lineId));
             Assert.Equal(questions[k].line_mode, GM.linePresenter.Condition(shown.lineId).ToString());
             Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
+            Assert.Equal((questions.Where(q => q.end_time < questions[k].start_time).OrderBy(q => q.end_time).LastOrDefault()?.marks_cumulative ?? 0).ToString(), Replay.Score);   // the signals in by then
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

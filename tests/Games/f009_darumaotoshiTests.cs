@@ -140,6 +140,7 @@ public class f009_darumaotoshiTests
             Assert.Equal(new int?[] { detail.left_choice_attr.color_index, detail.right_choice_attr.color_index },
                          GM.pictureViewPresenter.pictureViewList.Select(p => p.attr.shapeType == ShapeType.arrow ? null : (int?)p.attr.colorId));
             Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
+            Assert.Equal((questions.Take(k).LastOrDefault(q => q.marks_cumulative != null)?.marks_cumulative ?? 0).ToString(), Replay.Score);   // the score the earlier boards left
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);
