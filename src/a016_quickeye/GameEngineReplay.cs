@@ -128,9 +128,7 @@ namespace a016_quickeye
                 beeHousePresenter.WrongAnim(false);
                 GameGM.instance.commonUI.AnswerWrong(cv.transform.position, Vector3.one, true);
             }
-            // The question keeps the score after its tap (a tap's own marks go to the first tap on
-            // the same number).
-            GameGM.instance.commonUI.hud.SetGameScore(questions[k].marks_cumulative.Value);
+            GameGM.instance.commonUI.hud.SetGameScore(input.marks_cumulative.Value);
             GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
         }
 

@@ -379,8 +379,8 @@ namespace a016_quickeye
         }
 
         /// <summary>
-        /// Matches the first entry whose element and action strings equal the given ones, so with
-        /// repeated clicks on one cell, marks go to the earliest click. The fallback entry is
+        /// Matches the last entry whose element and action strings equal the given ones, so with
+        /// repeated clicks on one cell, marks go to the latest click. The fallback entry is
         /// detached and always has the click action.
         /// </summary>
         private GameInputRecord GetInputRecord(InputActions _action, int? cellIndex)
@@ -389,7 +389,7 @@ namespace a016_quickeye
             {
                 GameInputRecord inputRec = new GameInputRecord();
 
-                int index = record.inputRecords.FindIndex(x => (x.element == cellIndex.ToString()) && (x.action == _action.ToString()));
+                int index = record.inputRecords.FindLastIndex(x => (x.element == cellIndex.ToString()) && (x.action == _action.ToString()));
 
                 if (index != -1)
                 {
