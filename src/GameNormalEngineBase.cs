@@ -618,7 +618,8 @@ public abstract class GameNormalEngineBase<TGM, TData> : GameEngineBase
                     chineseName = dataModel.gameChineseName, scope = dataModel.gameScopeChinese, currentLevel = dataModel.currentLevel,
                     pageInEndAction = () => EnableInput(InputGroupType.commonUI),
                     resumeAction = ResumeGame,
-                    restartAction = PauseViewRestartGame,
+                    // Training has no restart in the pause menu (the GameGM wires none for it).
+                    restartAction = isTraining ? null : PauseViewRestartGame,
                     exitAction = PauseMenuExitEngine,
                     quickRecapAction = QuickRecap
                 });

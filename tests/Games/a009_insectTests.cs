@@ -86,6 +86,13 @@ public class a009_insectTests
         Assert.Contains(insects, a => a.direction != 0);
         app.PlayAgain("繼續訓練");
         Assert.Equal(0, GameGM.instance.gameDataModel.currentScore);
+        // Training's pause menu has no restart (the GameGM wires none for training).
+        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game), "hud"), 60 * 20));
+        GamePlay.Press(GamePlay.Get<HUDButtonView>(GamePlay.UI.hud, "pauseButtonView"), "buttonView");
+        PauseView pause = GamePlay.Get<PauseView>(GamePlay.UI, "pauseView");
+        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game), "commonUI"), 60));
+        Assert.False(GamePlay.Get<Button>(pause, "restartBtn").gameObject.activeSelf);
+        GamePlay.Press(pause, "resumeBtn");
         Play(app.Ended, q => false);
         app.Leave();
         Assert.Equal(2, app.Uploaded.Count);
