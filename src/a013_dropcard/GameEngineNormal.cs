@@ -419,6 +419,11 @@ namespace a013_dropcard
             hintPresenter.ClearHints();
         }
 
+        protected override void ResultViewLeft()
+        {
+            SceneClear();
+        }
+
         protected override void PlayEndAnim(int starNum)
         {
             backgroundPresenter.PlayEndAnim();
