@@ -18,13 +18,15 @@ public class a013_dropcardTests
     }
 
     // Taps, for each hint, a card that matches it (before that, wrong times a card that does not) until the game ends.
-    internal static void Play(GamePlay play, int wrong = 0)
+    internal static void Play(GamePlay play, int wrong = 0) => Play(() => play.records.Count > 0, wrong);
+
+    internal static void Play(System.Func<bool> ended, int wrong = 0)
     {
         var tapped = new HashSet<CardView>();
-        while (play.records.Count == 0)
+        while (!ended())
         {
             CardView card = null;
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game))
+            Assert.True(Engine.RunUntil(() => ended() || GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game))
                 && (card = GameGM.instance.cardViewPresenter.cardParent.GetComponentsInChildren<CardView>().FirstOrDefault(c => c.GetComponent<EventTrigger>() != null && !tapped.Contains(c) && Matches(c.attr) == (wrong == 0))) != null, 60 * 60));
             if (card == null) break;
             tapped.Add(card);
@@ -37,19 +39,19 @@ public class a013_dropcardTests
     [Fact]
     public void NormalGameWithAWrongTapLosesALifeAndGoesUp()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 });
-        Play(play, wrong: 1);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1 });
+        Play(app.Ended, wrong: 1);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         // Ten hints, each tapped before its card reached the detector (the fastest reaction bonus, 5), the wrong tap
         // before the first: 10 * (10 + 5) + combo 2 + 4 + 6 + 8 * 6.
         Assert.Equal(210, record.marks);
         Assert.Equal(3, record.star);
         Assert.Equal((1, 2), (record.start_level, record.end_level));
         Assert.Equal(2, GameGM.instance.gameDataModel.currentLife);
-        GameRecord game = GameGM.instance.gameRecordModel.record;
-        Assert.Equal(11, game.inputRecords.Count);
-        GameQuestionRecord first = game.stageRecords[0].questionRecords[0];
+        Assert.Equal(11, record.inputRecords.Count);
+        GameQuestionRecord first = record.stageRecords[0].questionRecords[0];
         Assert.Equal((1, 1, 0, true), (first.correct_count, first.incorrect_count, first.missed_count, first.is_correct));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -83,19 +85,19 @@ public class a013_dropcardTests
     }
 
     [Fact]
-    public void TrainingWithBothHintsAllRightScoresTheMaximumAndGoesOnToTheNextTraining()
+    public void TrainingWithBothHintsAllRightScoresTheMaximumThenContinues()
     {
-        var play = new GamePlay(Game, 12, new[] { 1, 1 }, trainingTarget: 100);
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 12, new[] { 1, 1 }, trainingTarget: 1000);
+        Play(app.Ended);
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         // Fourteen hints at the fastest reaction: 14 * (10 + 5) + combo 2 + 4 + 6 + 8 * 10.
         Assert.Equal(302, record.marks);
         Assert.All(GameGM.instance.gameRecordModel.record.stageRecords[0].questionRecords, q => Assert.NotNull(q.correct_pattern_index));
-        ResultPopupView result = GamePlay.Result();
-        Assert.Equal("下一個訓練", result.btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
-        GamePlay.Press(result, "btnLeft");
-        Assert.True(Engine.RunUntil(() => play.calls.Contains("next"), 120));
+        app.PlayAgain("繼續訓練");   // the last game's hints are gone: the new game's hint list starts empty
+        Play(app.Ended, wrong: 1);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

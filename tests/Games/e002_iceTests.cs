@@ -37,12 +37,14 @@ public class e002_iceTests
 
     // Answers each question (count of them, or up to the end); the "wrong" one with its first digit typed and cleared
     // with the cross, then another first digit; the "late" one not at all.
-    static void Play(GamePlay play, int count = 100, int wrong = -1, int late = -1)
+    static void Play(GamePlay play, int count = 100, int wrong = -1, int late = -1) => Play(() => play.records.Count > 0, count, wrong, late);
+
+    static void Play(System.Func<bool> ended, int count = 100, int wrong = -1, int late = -1)
     {
-        for (int q = 0; q < count && play.records.Count == 0; q++)
+        for (int q = 0; q < count && !ended(); q++)
         {
-            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || play.records.Count > 0, 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) || ended(), 60 * 60));
+            if (ended()) break;
             if (q == late)
             {
                 Assert.True(Engine.RunUntil(() => !GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 16));
@@ -73,9 +75,9 @@ public class e002_iceTests
     [Fact]
     public void NormalGameScoresRightAnswersAndBreaksTheirBlocks()
     {
-        var play = new GamePlay(Game, 1, new[] { 2 });
-        Play(play, wrong: 2);
-        var record = (GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 2 });
+        Play(app.Ended, wrong: 2);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         // 10 a right answer + the combo bonus + the full time bonus (10 - 2) x 2: 26, 28, wrong, 26, 28, 30, 32, 34 x 8.
         Assert.Equal(442, record.marks);
         Assert.Equal((3, 2), (record.star.Value, record.end_level.Value));
@@ -85,6 +87,7 @@ public class e002_iceTests
         if (questions[2].correct_ans.Length > 1) Assert.Contains(record.inputRecords, input => input.action == "reset");
         // The blocks broken by right answers (and their bombs) are recorded as gone; the others still stand.
         Assert.Equal(GameGM.instance.iceViewPresenter.listOfIce.Sum(c => c.Count), record.stageRecords[0].stageDetailRecords.Count(d => d.end_time == null));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -101,22 +104,26 @@ public class e002_iceTests
     }
 
     [Fact]
-    public void TrainingEndsWhenTheIceReachesTheLine()
+    public void TrainingEndsWhenTheIceReachesTheLineThenContinues()
     {
-        var play = new GamePlay(Game, 4, new[] { 2 }, trainingTarget: 100);
-        Play(play, count: 3, late: 2);
+        using var app = new AppGame(Game, 4, new[] { 2 }, trainingTarget: 100);
+        Play(app.Ended, count: 3, late: 2);
         int ice = GameGM.instance.iceViewPresenter.listOfIce.Sum(c => c.Count);
         // The late answer drops OvertimeIce (2) blocks at once.
         Assert.True(ice >= 2 + GameGM.instance.gameDataModel.columnAmt);
         // No more answers: the blocks keep falling (a question runs out meanwhile) until a column's stack touches the
         // deadline, before every column is full.
-        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 60));
+        Assert.True(Engine.RunUntil(app.Ended, 60 * 60));
         Assert.True(GameGM.instance.iceViewPresenter.listOfIce.Sum(c => c.Count) < GameGM.instance.gameDataModel.maxIce);
-        var record = (GameRecord)play.records[0];
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         // Two right answers (26 + 28); below one star, so the level goes down.
         Assert.Equal((54, 0, 3), (record.marks.Value, record.star.Value, record.end_level.Value));
         Assert.Equal(new bool?[] { true, true, false, false, null }, record.stageRecords[0].questionRecords.Select(q => q.is_correct));
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 }

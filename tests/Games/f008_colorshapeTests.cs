@@ -16,9 +16,11 @@ public class f008_colorshapeTests
 
     // Plays until the game has ended: before the next signal reaches the pole, a tap puts up the pattern it needs (not
     // for the signal numbered miss).
-    internal static void Play(GamePlay play, int miss = -1)
+    internal static void Play(GamePlay play, int miss = -1) => Play(() => play.records.Count > 0, miss);
+
+    internal static void Play(System.Func<bool> ended, int miss = -1)
     {
-        for (int frame = 0; play.records.Count == 0; frame++)
+        for (int frame = 0; !ended(); frame++)
         {
             Assert.True(frame < 60 * 60 * 5, "the game does not end");
             Engine.Step();
@@ -38,25 +40,26 @@ public class f008_colorshapeTests
     [Fact]
     public void NormalGameWithOneSignalMissedGoesUp()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 });
-        Play(play, miss: 2);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1 });
+        Play(app.Ended, miss: 2);
+        GameRecord record = GM.gameRecordModel.record;
         // Twenty signals, the third one wrong: 19 * 10 + combo 2 + (2 + 4 + 6 + 8 * 13).
         Assert.Equal(308, record.marks);
         Assert.Equal(3, record.star);
         Assert.Equal((1, 2), (record.start_level, record.end_level));
-        List<GameQuestionRecord> questions = GM.gameRecordModel.record.stageRecords[0].questionRecords;
+        List<GameQuestionRecord> questions = record.stageRecords[0].questionRecords;
         Assert.Equal(20, questions.Count);
         Assert.Equal(new bool?[] { true, true, false, true }, questions.Take(4).Select(q => q.questionDetailRecords.Single().is_correct));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingWithLeakagesAndSwappingRulesAllRight()
+    public void TrainingWithLeakagesAndSwappingRulesAllRightThenContinued()
     {
-        var play = new GamePlay(Game, 10, new[] { 1, 1 }, trainingTarget: 100);
-        Play(play);
-        TrainingGameRecord record = Assert.Single(play.records);
+        using var app = new AppGame(Game, 10, new[] { 1, 1 }, trainingTarget: 1000);
+        Play(app.Ended);
+        TrainingGameRecord record = GM.gameRecordModel.record;
         Assert.True(record.isTraining);
         // Twenty-six signals: 26 * 10 + combo 2 + 4 + 6 + 8 * 22.
         Assert.Equal(448, record.marks);
@@ -64,7 +67,10 @@ public class f008_colorshapeTests
         Assert.Contains(details, d => d.element_type == "leakage" && d.end_time != null);
         Assert.Contains(details, d => d.element_type == "signal" && d.is_changed == true);
         Assert.Equal(2, details.Where(d => d.element_type == "signal").Select(d => GM.gameRecordModel.record.stageRecords[0].questionRecords[d.question_index.Value].line_mode).Distinct().Count());
-        Assert.Equal("下一個訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended, miss: 0);
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

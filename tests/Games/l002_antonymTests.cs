@@ -17,9 +17,11 @@ public class l002_antonymTests
         .FirstOrDefault();
 
     // Pairs the bubbles as they come, up to count pairs (or the end of the game).
-    static void Play(GamePlay play, int count)
+    static void Play(GamePlay play, int count) => Play(() => play.records.Count > 0, count);
+
+    static void Play(System.Func<bool> ended, int count)
     {
-        for (int n = 0; n < count && play.records.Count == 0; n++)
+        for (int n = 0; n < count && !ended(); n++)
         {
             BubbleView[] pair = null;
             Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)) && (pair = Pair()) != null, 60 * 60));
@@ -31,7 +33,7 @@ public class l002_antonymTests
     [Fact]
     public void NormalGameEndsWhenAllPairsAreFoundAndAWrongPairGrowsTheBubbles()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 });
+        using var app = new AppGame(Game, 1, new[] { 1 });
         Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
         Assert.Equal(4, GameGM.instance.bubblePresenter.bubbleList.Count);
         BubbleView first = GameGM.instance.bubblePresenter.bubbleList[0];
@@ -43,30 +45,35 @@ public class l002_antonymTests
         Assert.True(other.transform.localScale.x >= scale * GameGM.instance.gameDataModel.enlargeScale);
         Assert.Equal(4, GameGM.instance.bubblePresenter.bubbleList.Count);
 
-        Play(play, 10);
-        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 5));
-        var record = (GameRecord)play.records[0];
+        Play(app.Ended, 10);
+        Assert.True(Engine.RunUntil(app.Ended, 60 * 5));
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         // 10 pairs of 10 points with the combo bonus 0, 2, 4, 6, then 8.
         Assert.Equal(160, record.marks);
         Assert.Equal((3, 2), (record.star.Value, record.end_level.Value));
         Assert.Equal(10, record.stageRecords[0].questionRecords.Count);
         Assert.Equal(1, record.stageRecords[0].questionRecords[0].incorrect_count);
         Assert.Equal(new[] { "10", "10", "90" }, GameGM.instance.gameDataModel.stats.Select(s => s.value));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
-    public void TrainingEndsWhenTheBubblesReachTheTop()
+    public void TrainingEndsWhenTheBubblesReachTheTopThenContinues()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 }, trainingTarget: 100);
-        Play(play, 2);
+        using var app = new AppGame(Game, 1, new[] { 1 }, trainingTarget: 100);
+        Play(app.Ended, 2);
         // No more pairs: the bubbles pile up from the floor until one enters the ceiling's trigger.
-        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 180));
-        TrainingGameRecord record = play.records[0];
+        Assert.True(Engine.RunUntil(app.Ended, 60 * 180));
+        TrainingGameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         Assert.Equal((22, 0, 1), (record.marks.Value, record.star.Value, record.end_level.Value));
         Assert.Empty(GameGM.instance.bubblePresenter.bubbleList);
-        Assert.Equal("繼續訓練", GamePlay.Result().btnLeft.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended, 2);
+        Assert.True(Engine.RunUntil(app.Ended, 60 * 180));
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -28,13 +28,15 @@ public class v009_cantseemeTests
 
     // Reads the hints and taps the umbrella they show (another one where wrong(question), none where late(question))
     // until the record is handed over.
-    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> late)
+    static void Play(GamePlay play, Func<int, bool> wrong, Func<int, bool> late) => Play(() => play.records.Count > 0, wrong, late);
+
+    static void Play(Func<bool> ended, Func<int, bool> wrong, Func<int, bool> late)
     {
-        for (int q = 0; play.records.Count == 0; q++)
+        for (int q = 0; !ended(); q++)
         {
             object engine = null;
-            Assert.True(Engine.RunUntil(() => play.records.Count > 0 || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
-            if (play.records.Count > 0) break;
+            Assert.True(Engine.RunUntil(() => ended() || GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game)), 60 * 60));
+            if (ended()) break;
             Engine.RunFrames(10);
             List<object> shown = GameGM.instance.hintPresenter.listOfHints.Select(h => h.hintImage.sprite != null ? (object)h.hintImage.sprite : h.hintImage.color).ToList();
             List<UmbrellaView> umbrellas = GameGM.instance.umbrellaPresenter.listOfUmbrellas;
@@ -50,9 +52,9 @@ public class v009_cantseemeTests
     [Fact]
     public void NormalGameOverThreeStagesScoresRightTapsOnly()
     {
-        var play = new GamePlay(Game, 1, new[] { 1, 1, 1, 1, 1 });
-        Play(play, q => q == 5, q => q == 2);
-        var record = (v009_cantseeme.GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 1, new[] { 1, 1, 1, 1, 1 });
+        Play(app.Ended, q => q == 5, q => q == 2);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         // Level 1: 12 questions over 3 stages, 3 umbrellas each (one more for each one found or drifted off and come back).
         Assert.Equal(new[] { 4, 4, 4 }, record.stageRecords.Select(s => s.questionRecords.Count));
         Assert.Equal(new[] { 13, 8, 9 }, record.stageRecords.Select(s => s.stageDetailRecords.Count));
@@ -63,6 +65,7 @@ public class v009_cantseemeTests
         // Right answers at once: 10 + 7 (reaction) + combo 0, 2 / 0, 2 / 0, 2, 4, 6, 8, 8.
         Assert.Equal(10 * 17 + 2 + 2 + 28, record.marks);
         Assert.Equal((2, 1, 2), (record.star, record.start_level, record.end_level));
+        app.Leave();
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -86,19 +89,23 @@ public class v009_cantseemeTests
     }
 
     [Fact]
-    public void TrainingWithEveryFeatureReachesItsTarget()
+    public void TrainingWithEveryFeatureThenContinuedForAsManyQuestions()
     {
-        var play = new GamePlay(Game, 26, new[] { 1, 1, 1, 1, 1 }, trainingTarget: 100);
-        Play(play, q => false, q => false);
-        var record = (v009_cantseeme.GameRecord)Assert.Single(play.records);
+        using var app = new AppGame(Game, 26, new[] { 1, 1, 1, 1, 1 }, trainingTarget: 100000);
+        Play(app.Ended, q => false, q => false);
+        GameRecord record = GameGM.instance.gameRecordModel.record;
         Assert.True(record.isTraining);
         GameQuestionDetailRecord answer = record.stageRecords[0].questionRecords[0].questionDetailRecords.Single();
         Assert.NotNull(answer.ans_color_index2);
         Assert.NotNull(answer.ans_pattern_index);
         Assert.NotNull(answer.ans_top_index);
         Assert.NotNull(answer.ans_rotate_index);
-        ResultPopupView result = GamePlay.Result();
-        Assert.Equal("下一個訓練", result.btnLeft.GetComponentInChildren<Text>().text);
+        int questions = record.stageRecords.Sum(s => s.questionRecords.Count);
+        app.PlayAgain("繼續訓練");
+        Play(app.Ended, q => false, q => false);
+        Assert.Equal(questions, GameGM.instance.gameRecordModel.record.stageRecords.Sum(s => s.questionRecords.Count));
+        app.Leave();
+        Assert.Equal(2, app.Uploaded.Count);
         Assert.Empty(Engine.Exceptions);
     }
 }
