@@ -4,6 +4,7 @@ using PelraVio;
 using DG.Tweening;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace l002_antonym {
@@ -14,6 +15,8 @@ namespace l002_antonym {
     public class GameEngineReplay : GameEngineBase {
 
         private BackgroundViewPresenter backgroundPresenter;
+        private BubbleViewPresenter bubblePresenter;
+        private BoundaryViewPresenter boundaryPresenter;
         private GameDataModel dataModel;
 
         private bool gameStarted;
@@ -28,6 +31,12 @@ namespace l002_antonym {
         private int inputDetailNum;
         private int inputActionDetailNum;
 
+        // The bubbles in the order they came up (how many have), the ones picked, the streak.
+        private List<GameQuestionDetailRecord> bubbles;
+        private int bubblesShown;
+        private List<BubbleView> selected = new List<BubbleView>();
+        private int combo;
+
         void Start() {
             gameStarted = false;
             finishAllRecord = false;
@@ -38,7 +47,110 @@ namespace l002_antonym {
             ReplayActions();
         }
 
+        /// <summary>
+        /// Each frame: the bubbles due come up; then the next recorded input once its question is
+        /// open and its time has come; else the next question at its recorded start, once the one
+        /// before it is open; else, with all played, the end.
+        /// </summary>
         void ReplayActions() {
+            if (!gameStarted || finishAllRecord)
+                return;
+            float time = GameGM.instance.GetUnscaledGameTime();
+            ShowBubbles(time);
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count) {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t) {
+                    PlayInput(input, inputQuestion);
+                    inputDetailNum++;
+                    return;
+                }
+                if (next < 0 || inputQuestion < next)
+                    return;
+            }
+            if (next >= 0) {
+                if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+                    StartCoroutine(QuestionSetup(questions[next].stage_index != questions[next - 1].stage_index));
+            } else if (questionReadyList.All(ready => ready) && bubblesShown == bubbles.Count) {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd(questions[questions.Count - 1]));
+            }
+        }
+
+        /// <summary>
+        /// The recorded bubbles due by then come up where they did (the nearest spawn point), with
+        /// their words, colours and sizes.
+        /// </summary>
+        void ShowBubbles(float time) {
+            for (; bubblesShown < bubbles.Count && time >= bubbles[bubblesShown].start_time; bubblesShown++)
+                SpawnBubble(bubbles[bubblesShown]);
+        }
+
+        void SpawnBubble(GameQuestionDetailRecord detail) {
+            BubbleAttrRecord b = detail.bubble_attr;
+            BubbleAttr attr = new BubbleAttr { index = b.index.Value, wordIndex = detail.correct_ans.Value, colorIndex = b.color_index.Value, scaleIndex = b.scale_index.Value,
+                scale = b.scale.Value, word = b.word, spawnTime = detail.start_time.Value };
+            List<float> points = bubblePresenter.origSpawnPoints;
+            bubblePresenter.CreateBubble(points.IndexOf(points.OrderBy(x => Mathf.Abs(x - b.pos.Value.x)).First()), attr);
+        }
+
+        /// <summary>
+        /// A recorded tap: the bubble is picked or put back; a second pick is judged as the record
+        /// says (a pair bursts and the next question opens, a wrong pair grows), with the score it left.
+        /// </summary>
+        void PlayInput(GameInputRecord input, int k) {
+            BubbleView bv = bubblePresenter.bubbleList.Find(bubble => bubble.attr.index.ToString() == input.element);
+            if (selected.Remove(bv)) {
+                bv.UnselectAnim();
+            } else {
+                selected.Add(bv);
+                bv.SelectAnim();
+                bv.PlaySelectParticle();
+            }
+            if (input.is_correct == null) {
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.selectDeselect);
+                return;
+            }
+            combo = input.is_correct == true ? combo + 1 : 0;
+            if (input.is_correct == true) {
+                GameGM.instance.commonUI.AnswerCorrect(combo - 1, true);
+                foreach (BubbleView b in selected) {
+                    b.playCorrectParticle();
+                    bubblePresenter.RemoveBubbleFromList(b);
+                }
+                GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+            } else {
+                GameGM.instance.commonUI.AnswerWrong(true);
+                foreach (BubbleView b in selected)
+                    b.StartCoroutine(b.IncorrectEnlarge(dataModel.enlargeScale));
+            }
+            selected = new List<BubbleView>();
+            GameGM.instance.commonUI.hud.SetGameScore(input.marks_cumulative.Value);
+        }
+
+        /// <summary>
+        /// At the recorded end of the stage: all pairs found opens the top and the bubbles float
+        /// away, else the bubbles reached the ceiling and burst; then the end state with the
+        /// recorded score.
+        /// </summary>
+        IEnumerator ReplayEnd(GameQuestionRecord last) {
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= record.stageRecords[record.stageRecords.Count - 1].end_time);
+            if (last.correct_count == 1) {
+                boundaryPresenter.RemoveWinBound();
+                GameGM.instance.commonUI.PlaySFX(backgroundPresenter.winAudio);
+                backgroundPresenter.WinParticle();
+                bubblePresenter.PushAllBubbleUp();
+            } else {
+                yield return StartCoroutine(bubblePresenter.BurstAllBubble());
+            }
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= record.end_time);
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            backgroundPresenter.PlayEndAnim();
+            yield return new WaitForSeconds(1f);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
 
         new public IEnumerator Init(List<GameObject> background) {
@@ -48,6 +160,9 @@ namespace l002_antonym {
             // fields are only assigned here.
             SetupShortCut();
             backgroundPresenter.Init();
+            bubblePresenter.Init();
+            boundaryPresenter.Init();
+            bubblePresenter.SetSpawnPoints(dataModel.amtOfStep);
 
             if (backgroundPresenter.GetCurrentBackground() == null)
                 backgroundPresenter.SetupBackground(background);
@@ -74,7 +189,10 @@ namespace l002_antonym {
                 }
             }
 
+            bubbles = record.stageRecords.SelectMany(s => s.questionRecords).SelectMany(q => q.questionDetailRecords).OrderBy(d => d.bubble_attr.index).ToList();
+
             Debug.Log("Record = " + JsonHandler.Serialize<GameRecord>(record));
+            AssignViewEvents();
             SetupCommonUI();
 
             if (onEngineReady != null)
@@ -83,10 +201,16 @@ namespace l002_antonym {
 
         private void SetupShortCut() {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            bubblePresenter = GameGM.instance.bubblePresenter;
+            boundaryPresenter = GameGM.instance.boundaryPresenter;
             dataModel = GameGM.instance.gameDataModel;
         }
 
+        // No live input: a tap on a bubble picks nothing, and a bubble of the replay at the ceiling
+        // ends nothing (the recorded end does).
         void AssignViewEvents() {
+            bubblePresenter.onBubbleClicked.RemoveAllListeners();
+            boundaryPresenter.onBubbleTouchCeiling.RemoveAllListeners();
         }
 
         void SetupCommonUI() {
@@ -137,6 +261,7 @@ namespace l002_antonym {
             GameGM.instance.commonUI.on321CountEnd.RemoveAllListeners();
             GameGM.instance.commonUI.on321CountEnd.AddListener(() => {
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 // gameStartTime is taken after StartGameTimer so it marks the moment the countdown
                 // finished.
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
@@ -159,8 +284,16 @@ namespace l002_antonym {
             yield return new WaitForSeconds(0.5f);
         }
 
+        /// <summary>
+        /// Opens the next recorded question with the bubbles due by then (the first ones come up
+        /// with the first question); the rest come up at their own recorded times.
+        /// </summary>
         IEnumerator QuestionSetup(bool stageUpdate = false) {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            ShowBubbles(GameGM.instance.GetUnscaledGameTime());
+            questionReadyList[k] = true;
+            yield break;
         }
     }
 }

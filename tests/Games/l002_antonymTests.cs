@@ -81,4 +81,38 @@ public class l002_antonymTests
         Assert.Empty(play.records);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong pair that ends at the ceiling: the bubbles come up at their times with
+    // their words and colours, each question opens with the bubbles of its time on the field, the taps play in order,
+    // the bubbles burst at the recorded ceiling, the recorded score at the end, nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 1, new[] { 1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        BubbleView first = GameGM.instance.bubblePresenter.bubbleList[0];
+        Tap(first);
+        Tap(GameGM.instance.bubblePresenter.bubbleList.First(b => b.attr.wordIndex != first.attr.wordIndex));
+        Engine.RunFrames(30);   // the wrong pair grows
+        Play(play, 3);
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 180));
+        var record = (GameRecord)play.records[0];
+        var questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+        var bubbles = questions.SelectMany(q => q.questionDetailRecords).ToList();
+        Assert.Equal((4, 0), (questions.Count, questions[3].correct_count.Value));   // three pairs, then the ceiling
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            float time = replay.Question(k);
+            Assert.Equal(bubbles.Where(d => d.start_time <= time && !(d.is_correct == true && d.end_time <= time)).Select(d => (d.bubble_attr.index.Value, d.bubble_attr.word, d.bubble_attr.color_index.Value)).OrderBy(b => b),
+                         GameGM.instance.bubblePresenter.bubbleList.Select(b => (b.attr.index, b.attr.word, b.attr.colorIndex)).OrderBy(b => b));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Empty(GameGM.instance.bubblePresenter.bubbleList);
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
