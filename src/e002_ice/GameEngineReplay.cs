@@ -4,6 +4,7 @@ using PelraVio;
 using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace e002_ice
@@ -11,6 +12,8 @@ namespace e002_ice
     public class GameEngineReplay : GameEngineBase
     {
         private BackgroundViewPresenter backgroundPresenter;
+        private IceViewPresenter icePresenter;
+        private QuestionTagViewPresenter questionPresenter;
         private GameDataModel dataModel;
 
         private bool gameStarted;
@@ -23,6 +26,12 @@ namespace e002_ice
 
         private int inputDetailNum;
         private int inputActionDetailNum;
+
+        // The blocks in the order they dropped (how many have), the ones tapped, the streak.
+        private List<GameStageDetailRecord> ice;
+        private int iceShown;
+        private List<IceView> selected = new List<IceView>();
+        private int combo;
 
         private void Start()
         {
@@ -42,6 +51,141 @@ namespace e002_ice
         /// </summary>
         private void ReplayActions()
         {
+            if (!gameStarted || finishAllRecord)
+            {
+                return;
+            }
+            float time = GameGM.instance.GetUnscaledGameTime();
+            ShowIce(time);
+            List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+            int next = questionStartedList.IndexOf(false);
+            if (inputDetailNum < record.inputRecords.Count)
+            {
+                GameInputRecord input = record.inputRecords[inputDetailNum];
+                int inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+                if (questionReadyList[inputQuestion] && time >= input.action_detail[inputActionDetailNum].t)
+                {
+                    PlayInput(input, questions[inputQuestion], inputQuestion);
+                    inputDetailNum++;
+                    return;
+                }
+                if (next < 0 || inputQuestion < next)
+                {
+                    return;
+                }
+            }
+            if (next >= 0)
+            {
+                if (time >= questionStartTimeList[next] && questionReadyList[next - 1])
+                {
+                    StartCoroutine(QuestionSetup(questions[next].stage_index != questions[next - 1].stage_index));
+                }
+            }
+            else if (questionReadyList.All(ready => ready) && iceShown == ice.Count)
+            {
+                finishAllRecord = true;
+                StartCoroutine(ReplayEnd());
+            }
+        }
+
+        /// <summary>
+        /// The blocks dropped by then fall into their columns, with their digits and bombs.
+        /// </summary>
+        private void ShowIce(float time)
+        {
+            for (; iceShown < ice.Count && time >= ice[iceShown].start_time; iceShown++)
+            {
+                IceAttrRecord attr = ice[iceShown].ice_attr;
+                icePresenter.CreateCube(attr.column_index.Value, int.Parse(attr.value), attr.is_bomb == true, attr.ice_index.Value);
+            }
+        }
+
+        /// <summary>
+        /// A right answer breaks the blocks recorded as gone by its end: those tapped, a bomb with
+        /// its smoke, and those beside a bomb.
+        /// </summary>
+        private void BreakIce(GameQuestionRecord question)
+        {
+            List<IceView> broken = icePresenter.listOfIce.SelectMany(c => c).Where(iv => ice[iv.index].end_time <= question.end_time).ToList();
+            foreach (IceView iv in broken.Where(iv => iv.bomb && ice[iv.index].is_bombed == false))
+            {
+                icePresenter.SmokeAnimationForBomb(iv);
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.boom);
+            }
+            icePresenter.DeleteIceFromList(broken);
+        }
+
+        /// <summary>
+        /// A recorded tap: the cross empties the answer box; a block adds its digit, and a full
+        /// box ends the question as the record says.
+        /// </summary>
+        private void PlayInput(GameInputRecord input, GameQuestionRecord question, int k)
+        {
+            if (input.action == InputActions.reset.ToString())
+            {
+                selected.ForEach(iv => iv.Unhighlight());
+                selected = new List<IceView>();
+                questionPresenter.SetAnswerText(string.Empty);
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.selectDeselect);
+                return;
+            }
+            IceView tapped = icePresenter.listOfIce.SelectMany(c => c).First(iv => iv.index.ToString() == input.element);
+            selected.Add(tapped);
+            tapped.Highlight();
+            questionPresenter.SetAnswerText(input.number_in_answerbox);
+            if (input.is_correct == null)
+            {
+                GameGM.instance.commonUI.PlaySFX(GameCommonUI.CommonGameSoundType.selectDeselect);
+            }
+            else
+            {
+                QuestionEnd(question, k);
+            }
+        }
+
+        /// <summary>
+        /// The question ends as recorded: a right answer breaks its blocks, else the field shakes;
+        /// the score it left.
+        /// </summary>
+        private void QuestionEnd(GameQuestionRecord question, int k)
+        {
+            combo = question.is_correct == true ? combo + 1 : 0;
+            if (question.is_correct == true)
+            {
+                GameGM.instance.commonUI.AnswerCorrect(combo - 1, true);
+                BreakIce(question);
+            }
+            else
+            {
+                GameGM.instance.commonUI.AnswerWrong(true);
+                StartCoroutine(backgroundPresenter.Shake());
+                selected.ForEach(iv => iv.Unhighlight());
+            }
+            selected = new List<IceView>();
+            GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
+            GameGM.instance.commonUI.hud.SetGameScore(question.marks_cumulative.Value);
+            questionPresenter.SetAnswerText(string.Empty);
+            questionPresenter.SetQuestionText(string.Empty);
+        }
+
+        private IEnumerator TimeUp(GameQuestionRecord question, int k)
+        {
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= question.end_time);
+            QuestionEnd(question, k);
+        }
+
+        /// <summary>
+        /// At the recorded end (all questions, or the ice at the deadline): the end state with the
+        /// recorded score.
+        /// </summary>
+        private IEnumerator ReplayEnd()
+        {
+            yield return new WaitUntil(() => GameGM.instance.GetUnscaledGameTime() >= record.end_time);
+            GameGM.instance.StopGameTimer();
+            GameGM.instance.commonUI.hud.SetGameScore(record.marks.Value);
+            backgroundPresenter.PlayEndAnim();
+            yield return new WaitForSeconds(1f);
+            GameGM.instance.commonUI.CallGameEndStatePopup(record.active == true ? GameCommonUI.GameEndState.complete : GameCommonUI.GameEndState.idleOvertime);
         }
 
         /// <summary>
@@ -52,6 +196,9 @@ namespace e002_ice
             yield return StartCoroutine(base.Init());
             SetupShortCut();
             backgroundPresenter.Init();
+            questionPresenter.Init();
+            icePresenter.Init();
+            icePresenter.CreateColumn(dataModel.columnAmt);
 
             // An existing background is kept, so the passed list is only used the first time a
             // background is needed.
@@ -79,7 +226,10 @@ namespace e002_ice
                 }
             }
 
+            ice = record.stageRecords.SelectMany(s => s.stageDetailRecords).ToList();
+
             Debug.Log("Record = " + JsonHandler.Serialize(record));
+            AssignViewEvents();
             SetupCommonUI();
 
             if (this.onEngineReady != null)
@@ -89,11 +239,18 @@ namespace e002_ice
         void SetupShortCut()
         {
             backgroundPresenter = GameGM.instance.backgroundViewPresenter;
+            icePresenter = GameGM.instance.iceViewPresenter;
+            questionPresenter = GameGM.instance.questionViewPresenter;
             dataModel = GameGM.instance.gameDataModel;
         }
 
+        // No live input: a tap on a block or the cross answers nothing, and the replay's ice at the
+        // deadline ends nothing (the recorded end does).
         void AssignViewEvents()
         {
+            icePresenter.onIceClickedListener.RemoveAllListeners();
+            questionPresenter.onResetListener.RemoveAllListeners();
+            backgroundPresenter.onDeadlineTriggered.RemoveAllListeners();
         }
 
         void SetupCommonUI()
@@ -152,6 +309,7 @@ namespace e002_ice
                 // The timer and gameStartTime are set only once the countdown ends, so the target
                 // popup and countdown are excluded from game time.
                 GameGM.instance.StartGameTimer();
+                gameStarted = true;
                 dataModel.gameStartTime = GameGM.instance.GetUnscaledGameTime();
                 StartCoroutine(QuestionSetup(true));
             });
@@ -173,9 +331,24 @@ namespace e002_ice
             yield return new WaitForSeconds(0.5f);
         }
 
+        /// <summary>
+        /// Shows the next recorded question: the field as it was then, its formula, an empty answer
+        /// box; a question left unanswered ends at its recorded time-up.
+        /// </summary>
         IEnumerator QuestionSetup(bool stageUpdate = false)
         {
-            yield return null;
+            int k = questionStartedList.IndexOf(false);
+            questionStartedList[k] = true;
+            GameQuestionRecord question = record.stageRecords.SelectMany(s => s.questionRecords).ElementAt(k);
+            ShowIce(GameGM.instance.GetUnscaledGameTime());
+            selected = new List<IceView>();
+            questionPresenter.SetQuestionText(question.questionDetailRecords[0].question);
+            questionPresenter.SetAnswerText(string.Empty);
+            questionReadyList[k] = true;
+            if (question.is_correct == false && !record.inputRecords.Exists(i => i.stage_index == question.stage_index && i.question_index == question.question_index && i.is_correct != null))
+            {
+                yield return StartCoroutine(TimeUp(question, k));
+            }
         }
     }
 }

@@ -119,4 +119,37 @@ public class e002_iceTests
         Assert.Equal(new bool?[] { true, true, false, false, null }, record.stageRecords[0].questionRecords.Select(q => q.is_correct));
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay of a game with a wrong answer and a late one, ended by the ice at the deadline: the blocks
+    // drop at their times into their columns with their digits and bombs and break with the answers that broke them,
+    // each question shows its formula over the field of its time, the taps play in order, the recorded score at the end,
+    // nothing to the app.
+    [Fact]
+    public void ReplayPlaysTheRecordedGameBack()
+    {
+        var play = new GamePlay(Game, 4, new[] { 2 });
+        Play(play, count: 4, wrong: 0, late: 2);
+        Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 60));
+        var record = (GameRecord)play.records[0];
+        List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+        List<GameStageDetailRecord> ice = record.stageRecords[0].stageDetailRecords;
+        // Wrong (typed, cleared with the cross, mistyped), right, late; the ice reaches the deadline before the next question.
+        Assert.Equal(new bool?[] { false, true, false }, questions.Select(q => q.is_correct));
+        Assert.Contains(record.inputRecords, input => input.action == "reset");
+
+        var replay = new Replay(Game);
+        for (int k = 0; k < questions.Count; k++)
+        {
+            float time = replay.Question(k);
+            Assert.Equal(questions[k].questionDetailRecords[0].question, GameGM.instance.questionViewPresenter.tagView.question.GetComponent<Text>().text);
+            Assert.Equal(ice.Where(d => d.start_time <= time && !(d.end_time <= questions[k].start_time)).Select(d => (d.ice_attr.ice_index.Value, d.ice_attr.value, d.ice_attr.is_bomb.Value, d.column_index.Value)),
+                         GameGM.instance.iceViewPresenter.listOfIce.SelectMany((c, column) => c.Select(i => (i.index, i.value.ToString(), i.bomb, column))).OrderBy(i => i.index));
+            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+        }
+        replay.End();
+        Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        Assert.Equal(ice.Count(d => d.end_time == null), GameGM.instance.iceViewPresenter.listOfIce.Sum(c => c.Count));
+        Assert.Equal(record.marks.ToString(), Replay.Score);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
