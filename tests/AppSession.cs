@@ -28,12 +28,14 @@ public class AppSession : IDisposable
         Facebook.Unity.FacebookStandIn.SignOut();
     }
 
-    // The app removed and installed again: nothing left under persistentDataPath, the engine fresh.
+    // The app removed and installed again: nothing left under persistentDataPath, the engine fresh, the last requests
+    // of the removed app answered.
     public static void Reinstall()
     {
         foreach (string path in Directory.GetFileSystemEntries(Application.persistentDataPath))
             if (Directory.Exists(path)) Directory.Delete(path, true); else File.Delete(path);
         Engine.Reset();
+        Assert.True(Until(() => Engine.RequestsInFlight == 0, 600));
     }
 
     public void Dispose() { Facebook.Unity.FacebookStandIn.SignOut(); Backend.Stop(); }

@@ -22,6 +22,9 @@ namespace StandIn
         // The device has no network while this is set (Application.internetReachability).
         public static bool Offline { get; set; }
 
+        // HTTP requests (WWW) sent and not yet answered.
+        public static int RequestsInFlight => s_RequestsInFlight;
+
         internal static readonly List<GameObject> s_Objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         internal static readonly List<SceneData> s_Scenes = new List<SceneData>();
