@@ -1,4 +1,6 @@
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 [System.Serializable]
@@ -123,6 +125,38 @@ public class GameEngineBase : MonoBehaviour
     protected void TimeScaleControl(float timeScale)
     {
         Time.timeScale = Mathf.Clamp(timeScale, 0f, 1f);
+    }
+
+    /// <summary>
+    /// What a replay does next (ReplayStepDue).
+    /// </summary>
+    protected enum ReplayStep { Nothing, Input, Question, End }
+
+    /// <summary>
+    /// A replay's step at the game time: the next recorded input (its question's index in record order, -1 for none,
+    /// and its time) once its question is ready and its time has come; else, unless that input waits on a question
+    /// already started, the next question (the first not started) at its recorded start once the one before it is
+    /// ready; else, with every question ready and no input left, the end.
+    /// </summary>
+    protected static ReplayStep ReplayStepDue(float time, int inputQuestion, float? inputTime, List<float> questionStartTimeList, List<bool> questionStartedList, List<bool> questionReadyList)
+    {
+        int next = questionStartedList.IndexOf(false);
+        if (inputQuestion >= 0)
+        {
+            if (questionReadyList[inputQuestion] && time >= inputTime)
+            {
+                return ReplayStep.Input;
+            }
+            if (next < 0 || inputQuestion < next)
+            {
+                return ReplayStep.Nothing;
+            }
+        }
+        if (next >= 0)
+        {
+            return time >= questionStartTimeList[next] && questionReadyList[next - 1] ? ReplayStep.Question : ReplayStep.Nothing;
+        }
+        return questionReadyList.All(ready => ready) ? ReplayStep.End : ReplayStep.Nothing;
     }
     #endregion
 

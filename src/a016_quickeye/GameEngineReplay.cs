@@ -58,44 +58,32 @@ namespace a016_quickeye
                 return;
             }
             float time = GameGM.instance.GetUnscaledGameTime();
-            int next = questionStartedList.IndexOf(false);
-            int inputQuestion = -1;
-            float inputTime = float.MaxValue;
-            if (inputDetailNum < record.inputRecords.Count)
-            {
-                GameInputRecord input = record.inputRecords[inputDetailNum];
-                inputQuestion = questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
-                inputTime = input.action_detail[inputActionDetailNum].t;
-            }
+            GameInputRecord input = record.inputRecords.ElementAtOrDefault(inputDetailNum);
+            int inputQuestion = input == null ? -1 : questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+            float inputTime = input == null ? float.MaxValue : input.action_detail[inputActionDetailNum].t;
             // Taps and elements in the order of their times; a number that a right tap brings comes
             // after the tap.
             float elementTime = elementNum < elements.Count ? elements[elementNum].start_time.Value : float.MaxValue;
-            if (inputTime <= elementTime)
-            {
-                if (inputQuestion >= 0 && questionReadyList[inputQuestion] && time >= inputTime)
-                {
-                    PlayInput(record.inputRecords[inputDetailNum], inputQuestion);
-                    inputDetailNum++;
-                    return;
-                }
-            }
-            else if (time >= elementTime)
+            if (elementTime < inputTime && time >= elementTime)
             {
                 ShowElement(elements[elementNum++]);
                 return;
             }
             GameQuestionRecord last = questions[questions.Count - 1];
-            if (next >= 0)
+            switch (ReplayStepDue(time, inputQuestion, inputTime, questionStartTimeList, questionStartedList, questionReadyList))
             {
-                if ((inputQuestion < 0 || inputQuestion >= next) && time >= questionStartTimeList[next] && questionReadyList[next - 1])
-                {
+                case ReplayStep.Input:
+                    PlayInput(input, inputQuestion);
+                    inputDetailNum++;
+                    break;
+                case ReplayStep.Question:
+                    int next = questionStartedList.IndexOf(false);
                     StartCoroutine(QuestionSetup(questions[next].stage_index != questions[next - 1].stage_index));
-                }
-            }
-            else if (inputQuestion < 0 && questionReadyList.All(ready => ready) && time >= (last.end_time ?? record.end_time))
-            {
-                finishAllRecord = true;
-                StartCoroutine(ReplayEnd(last.is_correct != null));
+                    break;
+                case ReplayStep.End when time >= (last.end_time ?? record.end_time):
+                    finishAllRecord = true;
+                    StartCoroutine(ReplayEnd(last.is_correct != null));
+                    break;
             }
         }
 

@@ -64,13 +64,12 @@ namespace f009_darumaotoshi
                 return;
             }
             float time = GameGM.instance.GetUnscaledGameTime();
-            int next = this.questionStartedList.IndexOf(false);
-            if (this.inputDetailNum < this.record.inputRecords.Count)
+            GameInputRecord input = this.record.inputRecords.ElementAtOrDefault(this.inputDetailNum);
+            int inputQuestion = input == null ? -1 : this.questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+            GameQuestionRecord last = this.questions[this.questions.Count - 1];
+            switch (ReplayStepDue(time, inputQuestion, input?.action_detail[this.inputActionDetailNum].t, this.questionStartTimeList, this.questionStartedList, this.questionReadyList))
             {
-                GameInputRecord input = this.record.inputRecords[this.inputDetailNum];
-                int inputQuestion = this.questions.FindIndex(q => q.stage_index == input.stage_index && q.question_index == input.question_index);
-                if (this.questionReadyList[inputQuestion] && time >= input.action_detail[this.inputActionDetailNum].t)
-                {
+                case ReplayStep.Input:
                     if (++this.inputActionDetailNum == input.action_detail.Count)
                     {
                         // A release after the time ran out answers nothing.
@@ -81,25 +80,14 @@ namespace f009_darumaotoshi
                         this.inputDetailNum++;
                         this.inputActionDetailNum = 0;
                     }
-                    return;
-                }
-                if (next < 0 || inputQuestion < next)
-                {
-                    return;
-                }
-            }
-            GameQuestionRecord last = this.questions[this.questions.Count - 1];
-            if (next >= 0)
-            {
-                if (time >= this.questionStartTimeList[next] && this.questionReadyList[next - 1])
-                {
+                    break;
+                case ReplayStep.Question:
                     this.StartCoroutine(this.QuestionSetup());
-                }
-            }
-            else if (this.questionReadyList.All(ready => ready) && time >= (last.end_time ?? this.record.end_time))
-            {
-                this.finishAllRecord = true;
-                this.StartCoroutine(this.ReplayEnd(last));
+                    break;
+                case ReplayStep.End when time >= (last.end_time ?? this.record.end_time):
+                    this.finishAllRecord = true;
+                    this.StartCoroutine(this.ReplayEnd(last));
+                    break;
             }
         }
 

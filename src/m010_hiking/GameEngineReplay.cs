@@ -48,29 +48,22 @@ namespace m010_hiking {
 			if (!gameStarted || finishAllRecord) {
 				return;
 			}
-			float time = GameGM.instance.GetUnscaledGameTime ();
 			List<GameQuestionRecord> questions = record.stageRecords.SelectMany (s => s.questionRecords).ToList ();
-			int next = questionStartedList.IndexOf (false);
-			if (inputDetailNum < record.inputRecords.Count) {
-				GameInputRecord input = record.inputRecords [inputDetailNum];
-				int inputQuestion = questions.FindIndex (q => q.stage_index == input.stage_index && q.question_index == input.question_index);
-				if (questionReadyList [inputQuestion] && time >= input.action_detail [inputActionDetailNum].t) {
+			GameInputRecord input = record.inputRecords.ElementAtOrDefault (inputDetailNum);
+			int inputQuestion = input == null ? -1 : questions.FindIndex (q => q.stage_index == input.stage_index && q.question_index == input.question_index);
+			switch (ReplayStepDue (GameGM.instance.GetUnscaledGameTime (), inputQuestion, input?.action_detail [inputActionDetailNum].t, questionStartTimeList, questionStartedList, questionReadyList)) {
+				case ReplayStep.Input:
 					PlayInput (input, questions [inputQuestion], inputQuestion == questions.Count - 1);
 					inputDetailNum++;
 					GameGM.instance.commonUI.hud.UpdateCurrentQuestion (inputDetailNum);
-					return;
-				}
-				if (next < 0 || inputQuestion < next) {
-					return;
-				}
-			}
-			if (next >= 0) {
-				if (time >= questionStartTimeList [next] && questionReadyList [next - 1]) {
+					break;
+				case ReplayStep.Question:
 					StartCoroutine (QuestionSetup ());
-				}
-			} else if (questionReadyList.All (ready => ready)) {
-				finishAllRecord = true;
-				StartCoroutine (ReplayEnd ());
+					break;
+				case ReplayStep.End:
+					finishAllRecord = true;
+					StartCoroutine (ReplayEnd ());
+					break;
 			}
 		}
 

@@ -4,7 +4,7 @@ namespace v009_cantseeme
     /// <summary>
     /// One player action, such as a tap, with its timing, correctness, marks and touch samples.
     /// </summary>
-    public class GameInputRecord
+    public class GameInputRecord : GameInputRecordBase
     {
         /// <summary>
         /// action_detail starts empty rather than null, so samples can be added without a check.
@@ -16,10 +16,6 @@ namespace v009_cantseeme
         public float? response_time { get; set; }
 
         public float? reaction_time { get; set; }
-
-        public int? stage_index { get; set; }
-
-        public int? question_index { get; set; }
 
         public string action { get; set; }
 

@@ -52,6 +52,15 @@ sealed class Replay
     // The score on the HUD.
     public static string Score => GamePlay.Get<Text>(GamePlay.Get<ScoreView>(GamePlay.UI.hud, "scoreView"), "scoreText").text;
 
+    // At recorded question k: the inputs of the earlier questions have played, no more (inputs play in order); with
+    // score, the HUD shows the score the earlier answers left.
+    public void PlayedBefore(int k, IReadOnlyList<GameQuestionRecordBase> questions, IEnumerable<GameInputRecordBase> inputs, bool score = false)
+    {
+        Assert.Equal(inputs.Count(i => questions.ToList().FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), Inputs);
+        if (score)
+            Assert.Equal((k == 0 ? 0 : questions[k - 1].marks_cumulative).ToString(), Score);
+    }
+
     // Runs until the replay has played every recorded question and input and shows its end state; nothing reached the app.
     public void End()
     {

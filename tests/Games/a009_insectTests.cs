@@ -116,8 +116,7 @@ public class a009_insectTests
             replay.Question(k);
             Assert.Equal(questions[k].questionDetailRecords.Select(d => Key(d.insect_attr)),
                          GameGM.instance.insectPresenter.listOfInsects.Select(i => Key(new InsectAttrRecord(i.attr))));
-            Assert.Equal(k, replay.Inputs);
-            Assert.Equal((k == 0 ? 0 : questions[k - 1].marks_cumulative).ToString(), Replay.Score);   // the score the earlier answers left
+            replay.PlayedBefore(k, questions, record.inputRecords, score: true);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

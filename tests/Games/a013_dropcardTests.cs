@@ -149,7 +149,7 @@ public class a013_dropcardTests
                 CardAttrRecord drop = cards.Single(c => c.element_index == card.attr.cardID.ToString()).card_attr;
                 Assert.Equal((drop.line_index, drop.color_index, drop.pattern_index ?? -1), (card.attr.belongingLineID, card.attr.colorID, card.attr.patternID));
             }
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
             Assert.Equal((record.inputRecords.Take(replay.Inputs).LastOrDefault()?.marks_cumulative ?? 0).ToString(), Replay.Score);   // the score the earlier taps left
         }
         replay.End();

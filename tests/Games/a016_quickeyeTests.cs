@@ -98,8 +98,7 @@ public class a016_quickeyeTests
             Assert.True(replay.Question(k) >= questions[k].start_time);
             Assert.Equal(questions[k].question, Asked);
             Assert.Equal(questions[k].correct_ans, GameGM.instance.cellViewPresenter.AnswerCell(int.Parse(Asked)).attr.posIndex);
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
-            Assert.Equal((k == 0 ? 0 : questions[k - 1].marks_cumulative).ToString(), Replay.Score);   // the score the earlier answers left
+            replay.PlayedBefore(k, questions, record.inputRecords, score: true);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

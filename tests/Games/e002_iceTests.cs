@@ -151,7 +151,7 @@ public class e002_iceTests
             Assert.Equal(questions[k].questionDetailRecords[0].question, GameGM.instance.questionViewPresenter.tagView.question.GetComponent<Text>().text);
             Assert.Equal(ice.Where(d => d.start_time <= time && !(d.end_time <= questions[k].start_time)).Select(d => (d.ice_attr.ice_index.Value, d.ice_attr.value, d.ice_attr.is_bomb.Value, d.column_index.Value)),
                          GameGM.instance.iceViewPresenter.listOfIce.SelectMany((c, column) => c.Select(i => (i.index, i.value.ToString(), i.bomb, column))).OrderBy(i => i.index));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

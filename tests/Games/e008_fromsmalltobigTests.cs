@@ -93,7 +93,7 @@ public class e008_fromsmalltobigTests
             replay.Question(k);
             Assert.Equal(questions[k].questionDetailRecords.Select(d => (d.card_attr.pos_index, d.card_attr.value, d.card_attr.type, d.card_attr.display_value.Replace("dice", ""))),
                          GameGM.instance.labelViewPresenter.listOfLabels.Select(l => (l.attr.posIndex, l.attr.actualValue, l.attr.typeIndex, l.txt.text + l.attr.discountText)));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

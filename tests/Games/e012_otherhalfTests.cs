@@ -158,7 +158,7 @@ public class e012_otherhalfTests
             replay.Question(k);
             Assert.Equal(questions[k].questionDetailRecords.Select(d => (d.fishgroup_attr.type, d.fishgroup_attr.grid_index, string.Join(",", d.fishgroup_attr.fishes.Select(f => (f.color_index, f.pattern_index))))),
                          GameGM.instance.fishGroupViewPresenter.totalFishGroupList.Select(g => (g.attr.fishGroupTypeIndex, g.GetBelongingGridIndex(), string.Join(",", g.fish.Select(f => (f.attr.colorId, f.attr.patternId))))));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

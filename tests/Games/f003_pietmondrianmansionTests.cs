@@ -119,8 +119,7 @@ public class f003_pietmondrianmansionTests
             FloorAttr floor = GameGM.instance.floorPresenter.listOfFloor[GamePlay.Get<int>(replay.engine, "currentFloor")].attr;
             Assert.Equal((questions[k].floor_index, questions[k].floor_attr.window_index, questions[k].floor_attr.floor_color),
                          (floor.floorNum, floor.windowType, GameGM.instance.sharePresenter.CC[floor.floorColorId].name));
-            Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
-            Assert.Equal((k == 0 ? 0 : questions[k - 1].marks_cumulative).ToString(), Replay.Score);   // the score the earlier answers left
+            replay.PlayedBefore(k, questions, record.inputRecords, score: true);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -114,7 +114,7 @@ public class l002_antonymTests
             float time = replay.Question(k);
             Assert.Equal(bubbles.Where(d => d.start_time <= time && !(d.is_correct == true && d.end_time <= questions[k].start_time)).Select(d => (d.bubble_attr.index.Value, d.bubble_attr.word, d.bubble_attr.color_index.Value)).OrderBy(b => b),
                          GameGM.instance.bubblePresenter.bubbleList.Select(b => (b.attr.index, b.attr.word, b.attr.colorIndex)).OrderBy(b => b));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -106,7 +106,7 @@ public class l003_sailboatTests
             replay.Question(k);
             first ??= GameGM.instance.shipPresenter.currentShip;
             Assert.Equal(questions[k].questionDetailRecords.Select(d => d.value), GameGM.instance.buttonPresenter.choicesButtons.Select(b => b.word));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -93,7 +93,7 @@ public class m006_memorycardTests
         {
             replay.Question(k);
             Assert.Equal(questions[k].questionDetailRecords.Select(d => (d.card_attr.type, d.card_attr.pos_index)), GameGM.instance.cardViewPresenter.listOfCards.Select(c => (c.attr.type, c.attr.pos_index)));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

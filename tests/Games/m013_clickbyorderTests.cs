@@ -92,7 +92,7 @@ public class m013_clickbyorderTests
         {
             replay.Question(k);
             Assert.Equal(questions[k].correct_ans.OrderBy(a => a), GameGM.instance.starViewPresenter.listOfExistStars.Select(s => s.id).OrderBy(a => a));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -100,7 +100,7 @@ public class m014_sushimiTests
             replay.Question(k);
             Assert.Equal(questions[k].questionDetailRecords.Where(d => d.start_time <= questions[k].start_time).Select(d => (d.element_index, d.belt_index.Value, d.sushi_attr.type)),
                          GameGM.instance.sushiPresenter.allSushisInBelt.SelectMany(b => b).Select(s => (s.sushiIndex.ToString(), s.beltNum, GameGM.instance.sushiPresenter.TypeReturn(s.attr.typeId, s.attr.numberId))));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -91,7 +91,7 @@ public class m015_correctcolorTests
             BulbViewPresenter bulbs = GameGM.instance.bulbViewPresenter;
             Assert.Equal(questions[k].questionDetailRecords.Select(d => (d.bulb_attr.pos_index.Value, d.bulb_attr.color_index.Value)), bulbs.bulbActiveList.Select(b => (b.attr.posID, b.attr.colorID)));
             Assert.Equal(questions[k].correct_ans, bulbs.bulbAnsList.Select(b => b.attr.posID));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

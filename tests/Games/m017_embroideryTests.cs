@@ -135,8 +135,7 @@ public class m017_embroideryTests
             EmbroideryAttrRecord a = questions[k].questionDetailRecords.Single().embroidery_attr;
             Assert.Equal((GamePlay.Get<Color[]>(embro, "colorList")[a.color_index.Value], a.btm_index, a.mid_index, a.top_index ?? -1),
                          (embro.embroItem.bg.color, embro.bgList.IndexOf(embro.embroItem.bg.sprite), embro.mgList.IndexOf(embro.embroItem.mg.sprite), embro.fgList.IndexOf(embro.embroItem.fg.sprite)));
-            Assert.Equal(record.inputRecords.Count(i => i.question_index < k), replay.Inputs);
-            Assert.Equal((k == 0 ? 0 : questions[k - 1].marks_cumulative).ToString(), Replay.Score);   // the score the earlier answers left
+            replay.PlayedBefore(k, questions, record.inputRecords, score: true);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -122,7 +122,7 @@ public class v001_pairingTests
             Assert.Equal(questions[k].questionDetailRecords.Where(d => d.block_attr != null).Select(d => (d.block_attr.block_index.Value, d.block_attr.type.Value, d.block_attr.color_index.Value)),
                          GameGM.instance.blockGroupViewPresenter.blockGroupGrid.GetComponentsInChildren<BlockDragView>(true).Select(p => p.blockQuestion)
                              .Select(b => (b.blockGroupIndex, b.type, b.colorIndex)).OrderBy(b => b.blockGroupIndex));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -114,7 +114,7 @@ public class v006_setTests
                              .Select(m => (m.index, m.color_index.Value, m.shape, m.pattern, m.size.Value - 1, m.pos_index.Value)).OrderBy(m => m.index),
                          GameGM.instance.mushroomPresenter.listOfMushroom.Select(mv => mv.attr)
                              .Select(a => (a.mushroomIndex, (int)a.mushroomColor, a.mushroomShape.ToString(), a.mushroomPattern.ToString(), a.mushroomNum, a.positionId)).OrderBy(m => m.mushroomIndex));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
+            replay.PlayedBefore(k, questions, record.inputRecords);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

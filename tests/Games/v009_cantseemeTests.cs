@@ -141,8 +141,7 @@ public class v009_cantseemeTests
                 == (answer.ans_color_index1, answer.ans_color_index2, answer.ans_pattern_index, answer.ans_shape_index, answer.ans_top_index, answer.ans_rotate_index));
             Assert.Equal(Hints(shown.Single(u => u.umbrellaId.ToString() == found.element_index).attr),
                          GameGM.instance.hintPresenter.listOfHints.Select(h => h.hintImage.sprite != null ? (object)h.hintImage.sprite : h.hintImage.color));
-            Assert.Equal(record.inputRecords.Count(i => questions.FindIndex(q => q.stage_index == i.stage_index && q.question_index == i.question_index) < k), replay.Inputs);
-            Assert.Equal((k == 0 ? 0 : questions[k - 1].marks_cumulative).ToString(), Replay.Score);   // the score the earlier answers left
+            replay.PlayedBefore(k, questions, record.inputRecords, score: true);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);

@@ -93,8 +93,7 @@ public class v011_mostcolorTests
         {
             replay.Question(k);
             Assert.Equal(questions[k].layout, GameGM.instance.gridViewPresenter.existGrids.OrderBy(c => c.posId).Select(c => c.colorId));
-            Assert.Equal(k, replay.Inputs);
-            Assert.Equal((k == 0 ? 0 : questions[k - 1].marks_cumulative).ToString(), Replay.Score);   // the score the earlier answers left
+            replay.PlayedBefore(k, questions, record.inputRecords, score: true);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);
