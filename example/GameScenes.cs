@@ -28,7 +28,7 @@ public static class GameScenes
         // prefabs).
         public (string field, int count)[] entries = { };
         public string[] prefabs = { };
-        // Components a place needs on its object (child: on new child objects, in order).
+        // Components a place needs on its object (child: on new child objects, in order; the project's views dressed).
         public (string at, Type part, bool child)[] parts = { };
         // Animators and their clips: "trigger>Event,Event; ...", events at the clip's end; "*name" plays when enabled.
         public (string at, string clips)[] clips = { };
@@ -107,7 +107,12 @@ public static class GameScenes
                     Slide("down", 5f, -5f, 2f, "DestroyThisObj"), Slide("up", -5f, 5f, 2f, "DestroyThisObj"), Slide("tutDown", 5f, 0f, 1f), Slide("tutDownEnd", 0f, -5f, 1f, "DestroyThisObj") } };
             },
         },
-        ["a016_quickeye"] = new Scene { backgrounds = 1, clips = new[] { ("CellView.baseCell", "") } },
+        ["a016_quickeye"] = new Scene
+        {
+            backgrounds = 1,
+            parts = new[] { ("BirdViewPresenter.birdPrefab", typeof(a016_quickeye.BirdView), true) },   // the bird under the prefab's root
+            clips = new[] { ("CellView.baseCell", ""), ("BirdView", "in>StartStealing; out>OutOfTheScreen") },
+        },
         ["e002_ice"] = new Scene
         {
             entries = new[] { ("IceViewPresenter.iceFrontSprites", 10), ("IceViewPresenter.iceBGSprites", 10) },
@@ -568,7 +573,7 @@ public static class GameScenes
         foreach (var p in PartsOf(type, field, scene))
         {
             GameObject on = go;
-            if (p.child) (on = new GameObject(p.part.Name)).transform.SetParent(go.transform, false);
+            if (p.child) (on = p.part.Assembly == App_ ? Prefab(p.part, scene) : new GameObject(p.part.Name)).transform.SetParent(go.transform, false);
             if (on.GetComponent(p.part) == null) on.AddComponent(p.part);
         }
         string clips = Find(scene.clips, type, field, c => c.at).clips;

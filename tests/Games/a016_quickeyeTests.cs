@@ -82,26 +82,36 @@ public class a016_quickeyeTests
         Assert.Empty(Engine.Exceptions);
     }
 
-    // The launcher's replay of a game with a wrong first tap: each question asks at its recorded time its recorded number,
-    // which shows on its recorded cell, the taps in order, the recorded score at the end, nothing to the app.
+    // The launcher's replay of a game at a level with hummingbirds, a bird tapped away and a wrong tap: the bird from its
+    // recorded side, in the air until its recorded tap sends it away; each question asks at its recorded time its recorded
+    // number, which shows on its recorded cell, the taps in order, the recorded score at the end, nothing to the app.
     [Fact]
     public void ReplayPlaysTheRecordedGameBack()
     {
-        var play = new GamePlay(Game, 1, new[] { 1 });
+        var play = new GamePlay(Game, 13, new[] { 1, 1 });
+        BirdView bird = null;
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && (bird = GameGM.instance.birdViewPresenter.listOfBird.FirstOrDefault(b => b.canClick)) != null, 60 * 60));
+        GameScenes.Tap(bird);
         Play(play, wrong: 1);
         GameRecord record = GameGM.instance.gameRecordModel.record;
         List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
+        GameStageDetailRecord flown = record.stageRecords[0].stageDetailRecords.Single(d => d.bird_attr != null);
+        Assert.Contains(record.inputRecords, i => i.action == InputActions.click_bird.ToString());
 
         var replay = new Replay(Game);
         for (int k = 0; k < questions.Count; k++)
         {
-            Assert.True(replay.Question(k) >= questions[k].start_time);
+            float time = replay.Question(k);
+            Assert.True(time >= questions[k].start_time);
+            Assert.Equal(flown.start_time <= time && !(flown.end_time <= time), GameGM.instance.birdViewPresenter.listOfBird.Any(b => b.canClick));   // in the air
             Assert.Equal(questions[k].question, Asked);
             Assert.Equal(questions[k].correct_ans, GameGM.instance.cellViewPresenter.AnswerCell(int.Parse(Asked)).attr.posIndex);
             replay.PlayedBefore(k, questions, record.inputRecords, score: true);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);
+        bird = GameGM.instance.birdViewPresenter.listOfBird.Single();
+        Assert.Equal((flown.bird_attr.bird_index, flown.bird_attr.direction), (bird.index, bird.GetDirection()));
         Assert.Equal(record.marks.ToString(), Replay.Score);
         Assert.Empty(Engine.Exceptions);
     }
