@@ -129,7 +129,7 @@ namespace e002_ice
                 playing = true;
                 for (int i = 0; i < dataModel.columnAmt; i++)
                 {
-                    DropIce(null);
+                    DropIce(null, i);
                 }
                 dropRoutine = StartCoroutine(DropLoop());
             }
@@ -163,11 +163,11 @@ namespace e002_ice
         }
 
         /// <summary>
-        /// A block (a bomb at bombPercentage) falls into a random column that still has room; a
-        /// column holds maxIce / columnAmt blocks, so a block with no room left means the stack
-        /// has reached the line and the game ends.
+        /// A block (a bomb at bombPercentage) falls into the column given, else into a random column
+        /// that still has room; a column holds maxIce / columnAmt blocks, so a block with no room left
+        /// means the stack has reached the line and the game ends.
         /// </summary>
-        void DropIce(int? value)
+        void DropIce(int? value, int? into = null)
         {
             if (!playing)
             {
@@ -186,7 +186,7 @@ namespace e002_ice
                 StackReachedLine();
                 return;
             }
-            int column = HelperFunctions.ChooseRandomly(open);
+            int column = into ?? HelperFunctions.ChooseRandomly(open);
             int iceValue = value ?? Random.Range(0, 10);
             bool bomb = Random.value < dataModel.bombPercentage;
             icePresenter.CreateCube(column, iceValue, bomb, iceCount);

@@ -38,6 +38,8 @@ namespace m006_memorycard
 
 		private bool screenClicked;
 
+		private bool questionClosing;
+
 		private void Start()
 		{
 			gameStarted = false;
@@ -51,13 +53,14 @@ namespace m006_memorycard
 		}
 
 		/// <summary>
-		/// Each frame: the next recorded input once its question shows and its time has come; else
-		/// the next question at its recorded start, once the one before it shows; else, with all
-		/// played, the end. The game recorded its times on the scaled game clock.
+		/// Each frame, once the question before has closed as in the game: the next recorded input
+		/// once its question shows and its time has come; else the next question at its recorded
+		/// start, once the one before it shows; else, with all played, the end. The game recorded
+		/// its times on the scaled game clock.
 		/// </summary>
 		private void ReplayActions()
 		{
-			if (!gameStarted || finishAllRecord)
+			if (!gameStarted || finishAllRecord || questionClosing)
 			{
 				return;
 			}
@@ -116,6 +119,7 @@ namespace m006_memorycard
 			if (input.is_correct != true || rightCards.Count == question.questionDetailRecords.Count(card => card.card_attr.type != 0))
 			{
 				bool isCorrect = input.is_correct == true;
+				questionClosing = true;
 				GameGM.instance.commonUI.hud.UpdateCurrentQuestion(k + 1);
 				yield return new WaitForSeconds(isCorrect ? 0f : 0.25f);
 				cardViewPresenter.OpenAllCards();
@@ -124,6 +128,7 @@ namespace m006_memorycard
 				yield return StartCoroutine(isCorrect ? cardViewPresenter.LeafAllCards() : cardViewPresenter.BurnAllCards());
 				yield return new WaitForSeconds(0.5f);
 				cardViewPresenter.ResetLabel();
+				questionClosing = false;
 			}
 		}
 

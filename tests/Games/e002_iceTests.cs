@@ -99,7 +99,12 @@ public class e002_iceTests
             GameGM.instance.iceViewPresenter.listOfIce.SelectMany(c => c).Single(i => i.value == Answer()[GamePlay.Get<int>(engine, "tutStepNum") - 3] - '0')));
         Assert.Equal(new List<int> { 2 }, play.tutorialProgress);
         Play(play);
-        Assert.Equal(1, Assert.Single(play.records).start_level);
+        var record = (GameRecord)Assert.Single(play.records);
+        Assert.Equal(1, record.start_level);
+        // The opening row lays a block in each column, so a game played right runs through its 15 questions.
+        int columns = GameGM.instance.gameDataModel.columnAmt;
+        Assert.Equal(Enumerable.Range(0, columns), record.stageRecords[0].stageDetailRecords.Take(columns).Select(d => d.column_index.Value));
+        Assert.Equal((15, 3), (record.stageRecords[0].questionRecords.Count, record.star.Value));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -134,14 +139,14 @@ public class e002_iceTests
     [Fact]
     public void ReplayPlaysTheRecordedGameBack()
     {
-        var play = new GamePlay(Game, 4, new[] { 2 });
-        Play(play, count: 4, wrong: 0, late: 2);
+        var play = new GamePlay(Game, 8, new[] { 2 });
+        Play(play, count: 3, wrong: 0, late: 2);
         Assert.True(Engine.RunUntil(() => play.records.Count > 0, 60 * 60));
         var record = (GameRecord)play.records[0];
         List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
         List<GameStageDetailRecord> ice = record.stageRecords[0].stageDetailRecords;
-        // Wrong (typed, cleared with the cross, mistyped), right, late; the ice reaches the deadline before the next question.
-        Assert.Equal(new bool?[] { false, true, false }, questions.Select(q => q.is_correct));
+        // Wrong (typed, cleared with the cross, mistyped), right, late; then no answers until the ice reaches the deadline.
+        Assert.Equal(new bool?[] { false, true, false }, questions.Take(3).Select(q => q.is_correct));
         Assert.Contains(record.inputRecords, input => input.action == "reset");
 
         var replay = new Replay(Game);

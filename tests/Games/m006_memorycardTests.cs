@@ -10,10 +10,12 @@ public class m006_memorycardTests
     const string Game = "m006_memorycard";
 
     // Closes the shown cards with a tap on the screen, then turns the cards over kind by kind (or, wrong, a fire card
-    // first) until the record is handed over.
+    // first, or where fire(question, cards turned in it) says so) until the record is handed over.
     internal static void Play(GamePlay play, bool right = true) => Play(() => play.records.Count > 0, right);
 
-    internal static void Play(System.Func<bool> ended, bool right = true)
+    internal static void Play(System.Func<bool> ended, bool right = true) => Play(ended, (question, turned) => !right);
+
+    internal static void Play(System.Func<bool> ended, System.Func<int, int, bool> fire)
     {
         while (!ended())
         {
@@ -21,7 +23,8 @@ public class m006_memorycardTests
             if (ended()) break;
             if (GameGM.instance.flipButtonView.flipInstantly.activeSelf) GameScenes.Tap(GameGM.instance.flipButtonView);
             List<CardView> cards = GameGM.instance.cardViewPresenter.listOfCards;
-            CardView card = cards.Where(c => !c.opened && (c.attr.type != 0) == right).OrderBy(c => c.attr.type).First();
+            bool wrong = fire(GameGM.instance.gameDataModel.currentQuestion, cards.Count(c => c.opened));
+            CardView card = cards.Where(c => !c.opened && (c.attr.type == 0) == wrong).OrderBy(c => c.attr.type).First();
             GameScenes.Tap(card);
             Assert.True(Engine.RunUntil(() => card.opened, 10));
         }
@@ -73,18 +76,19 @@ public class m006_memorycardTests
         Assert.Empty(Engine.Exceptions);
     }
 
-    // The launcher's replay of a game with a fire card turned over in its first question: each question's cards as
-    // recorded, the taps in order, the recorded score at the end, nothing to the app.
+    // The launcher's replay of Ann's third game in a row from the games list, whose second question ends on a fire card
+    // turned first and whose fourth on one turned after a right card (late in the app's run its waits took other frame
+    // counts than the launcher's): each question's cards as recorded once the one before has closed, the taps in order,
+    // the score each question left, the recorded score at the end, nothing to the app.
     [Fact]
     public void ReplayPlaysTheRecordedGameBack()
     {
-        var play = new GamePlay(Game, 5, new[] { 1 });
-        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
-        GameScenes.Tap(GameGM.instance.flipButtonView);
-        CardView fire = GameGM.instance.cardViewPresenter.listOfCards.First(c => c.attr.type == 0);
-        GameScenes.Tap(fire);
-        Assert.True(Engine.RunUntil(() => fire.opened, 10));
-        Play(play);
+        using var app = new AppGame(Game, 2, new[] { 1 });
+        Play(app.Ended);
+        app.PlayAgain("");
+        Play(app.Ended);
+        app.PlayAgain("");
+        Play(app.Ended, (question, turned) => question == 1 && turned == 0 || question == 3 && turned == 1);
         GameRecord record = GameGM.instance.gameRecordModel.record;
         List<GameQuestionRecord> questions = record.stageRecords.SelectMany(s => s.questionRecords).ToList();
 
@@ -93,7 +97,7 @@ public class m006_memorycardTests
         {
             replay.Question(k);
             Assert.Equal(questions[k].questionDetailRecords.Select(d => (d.card_attr.type, d.card_attr.pos_index)), GameGM.instance.cardViewPresenter.listOfCards.Select(c => (c.attr.type, c.attr.pos_index)));
-            replay.PlayedBefore(k, questions, record.inputRecords);
+            replay.PlayedBefore(k, questions, record.inputRecords, score: true);
         }
         replay.End();
         Assert.Equal(record.inputRecords.Count, replay.Inputs);
