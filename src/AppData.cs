@@ -402,8 +402,8 @@ public class TrainingProgress
     }
 
     /// <summary>
-    /// Copies every field except scope, mtt_id and mttp_id, so the copy constructor leaves those
-    /// null.
+    /// Copies every field except scope, mtt_id and mttp_id; the copy constructor copies those
+    /// itself.
     /// </summary>
     public void UpdateTrainingProgress(TrainingProgress trainingProgress)
     {
@@ -427,6 +427,9 @@ public class TrainingProgress
     public TrainingProgress(TrainingProgress trainingProgress)
     {
         UpdateTrainingProgress(trainingProgress);
+        scope = trainingProgress.scope;
+        mtt_id = trainingProgress.mtt_id;
+        mttp_id = trainingProgress.mttp_id;
     }
     #endregion
 }
