@@ -46,13 +46,13 @@ public class ComboView : MonoBehaviour
     {
         // Combos above what the icons can show are ignored.
         int currentMaxDisplayable = comboPrefabList.Count * countToFillFull;
-        if (currentCombo <= currentMaxDisplayable)
+        if (currentCombo <= currentMaxDisplayable && comboPrefabList.Count > 0)
         {
             // Example: a combo of 3 fills icon 1 to 0.5; a combo of 4 fills it to 1.
             int indexToAccess = (currentCombo - 1) / countToFillFull;
             currentIndex = indexToAccess;
             float fill;
-            if (currentCombo % countToFillFull == 0) { fill = 1; }
+            if (currentCombo % countToFillFull == 0 && currentCombo > 0) { fill = 1; }
             else { fill = (float)(currentCombo % countToFillFull) / countToFillFull; }
             comboPrefabList[indexToAccess].UpdateCombo(fill);
         }
