@@ -470,7 +470,7 @@ public partial class DataProxy : Proxy, IProxy
             // saveCount is a field, so a second load started before this one finishes would
             // overwrite it.
             saveCount = saveFilePaths.Length;
-            for (int i = 0; i < saveCount; i++)
+            for (int i = 0; i < saveFilePaths.Length; i++)
             {
                 bool isNoUseFile = false;
                 if (filtersFileName != null)
@@ -482,6 +482,7 @@ public partial class DataProxy : Proxy, IProxy
                         if (saveFilePaths[i] == path + "\\" + filtersFileName[j])
                         {
                             isNoUseFile = true;
+                            saveCount--;
                             break;
                         }
                     }
@@ -593,9 +594,8 @@ public partial class DataProxy : Proxy, IProxy
                         }
 
                         saveLoadedCount++;
-                        // saveCount is the total number of paths, but filtered files never call
-                        // back. When any file is filtered, this count is never reached and
-                        // onComplete does not fire.
+                        // saveCount is the number of paths left after filtering, since filtered
+                        // files never call back.
                         if (saveLoadedCount == saveCount)
                         {
                             saveCount = 0;
@@ -606,6 +606,15 @@ public partial class DataProxy : Proxy, IProxy
                             }
                         }
                     });
+                }
+            }
+            if (saveLoadedCount == saveCount)
+            {
+                saveCount = 0;
+                isAllLocalDataLoaded = true;
+                if (onComplete != null)
+                {
+                    onComplete.Invoke();
                 }
             }
         }
