@@ -64,7 +64,7 @@ public partial class DataProxy : Proxy, IProxy {
                             lastServerAccessTime = null;
                             if (!string.IsNullOrEmpty(s)) {
                                 ServerAllInfoData serverAllInfoData = PelraVio.JsonHandler.Deserialize<ServerAllInfoData>(s);
-                                if (serverAllInfoData != null) {
+                                if (serverAllInfoData != null && serverAllInfoData.infos != null) {
                                     if (serverAllInfoData.infos.trainingTargets != null) {
                                         List<TrainingTarget> nonDuplicateTrainingTarget = new List<TrainingTarget>();
                                         for (int i = 0; i < serverAllInfoData.infos.trainingTargets.Length; i++) {
@@ -83,9 +83,9 @@ public partial class DataProxy : Proxy, IProxy {
                                     }
                                     haveChange = ConvertServerDataToLocalData(uploadServerDatas, serverAllInfoData);
                                 }
-                                // This runs even when deserializing gave null, so it relies on the
-                                // reply having parsed.
-                                TryAddTodayTrainingTarget(serverAllInfoData.infos.trainingTargets);
+                                // This runs only when the reply parsed and holds infos.
+                                if (serverAllInfoData != null && serverAllInfoData.infos != null)
+                                    TryAddTodayTrainingTarget(serverAllInfoData.infos.trainingTargets);
                             }
                         }
                         // Clearing comes after the merge, because ConvertServerDataToLocalData
@@ -364,9 +364,9 @@ public partial class DataProxy : Proxy, IProxy {
             }
         }
         if (!Server.instance.isNetworking) return;
-        // A questionnaire upload still waiting on a reply blocks new ones. Unlike the other
-        // uploads, this callback never clears the pending questionnaires, so they stay until
-        // RemoveNonUploadData removes them.
+        // A questionnaire upload still waiting on a reply blocks new ones. The callback clears
+        // the pending questionnaires whatever the reply was; the local non-uploaded copy is what
+        // gets sent next time.
         if (lastNewSaveUploadServerDatas.questionnaires != null && lastNewSaveUploadServerDatas.questionnaires.Count > 0) {
             return;
         }
@@ -385,6 +385,7 @@ public partial class DataProxy : Proxy, IProxy {
                         }
                     }
                 }
+                lastNewSaveUploadServerDatas.ClearUploadedData(4);
             });
         }
     }
@@ -545,7 +546,7 @@ public partial class DataProxy : Proxy, IProxy {
                 lastServerAccessTime = null;
                 if (!string.IsNullOrEmpty(s)) {
                     ServerAllInfoData serverAllInfoData = PelraVio.JsonHandler.Deserialize<ServerAllInfoData>(s);
-                    if (serverAllInfoData != null) {
+                    if (serverAllInfoData != null && serverAllInfoData.infos != null) {
                         if (serverAllInfoData.infos.trainingTargets != null) {
                             List<TrainingTarget> nonDuplicateTrainingTarget = new List<TrainingTarget>();
                             for (int i = 0; i < serverAllInfoData.infos.trainingTargets.Length; i++) {
