@@ -685,11 +685,11 @@ public partial class DataProxy : Proxy
         {
             Debugger.Log(Debugger.LogType.Proxy, "DataProxy::CheckTodayQuestionnireDate");
         }
-        if (memberCard.todayQuestionnaire != null)
+        if (memberCard.todayQuestionnaire != null && memberCard.todayQuestionnaire.Count > 0)
         {
             // Only the last entry's creation date is checked against the server's "now"; when the
             // dates differ the cached questionnaire is dropped so a new day starts without one. An
-            // empty list would throw here, and a null oncreate_datetime or now would throw on
+            // empty list is left as it is, and a null oncreate_datetime or now would throw on
             // .Value.
             if (memberCard.todayQuestionnaire[memberCard.todayQuestionnaire.Count - 1].oncreate_datetime.Value.Date != serverData.now.Value.Date)
             {
