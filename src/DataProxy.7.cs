@@ -36,7 +36,8 @@ public partial class DataProxy : Proxy
             {
 				// The version is recorded before the records are merged, so a failure further down
 				// still marks this version as applied.
-				memberCard.dataVersions.game_records = serverData.data_versions.game_records;
+				if(memberCard.dataVersions != null)
+					memberCard.dataVersions.game_records = serverData.data_versions.game_records;
 
 				// Builds a fresh per-game map, so any local last_trainings are replaced outright
 				// rather than merged.
@@ -67,7 +68,8 @@ public partial class DataProxy : Proxy
 						// When a full record list is absent, the records this device just uploaded
 						// are merged in instead. Only entries whose flag is true are used, and an
 						// index past the end of the flag array counts as not accepted.
-						memberCard.dataVersions.game_records = serverData.data_versions.game_records;
+						if(memberCard.dataVersions != null)
+							memberCard.dataVersions.game_records = serverData.data_versions.game_records;
 
 						//因為可能server傳回來時使用者有更新相同訓練的最新紀錄，所以需要以這個為主
 						Dictionary<string, List<TrainingGameRecord>> last_trainings = memberCard.last_trainings;
@@ -141,7 +143,8 @@ public partial class DataProxy : Proxy
 
                 if (serverData.infos.gameLevels != null)
                 {
-                    memberCard.dataVersions.game_levels = serverData.data_versions.game_levels;
+                    if (memberCard.dataVersions != null)
+                        memberCard.dataVersions.game_levels = serverData.data_versions.game_levels;
 
                     for (int i = 0; i < game_infos.Length; i++)
                     {
@@ -177,7 +180,8 @@ public partial class DataProxy : Proxy
                 {
                     // This path sets every game to the member's default level. It leaves isUpdated
                     // false, so the caller is not told that anything changed.
-                    memberCard.dataVersions.game_levels = serverData.data_versions.game_levels;
+                    if (memberCard.dataVersions != null)
+                        memberCard.dataVersions.game_levels = serverData.data_versions.game_levels;
                     UpdateGameLevel(memberCard.member.default_level.Value);
                 }
                 else
@@ -500,7 +504,8 @@ public partial class DataProxy : Proxy
 			if(isChanged)
 			{
 				// The settings version only advances when at least one part was actually applied.
-				memberCard.dataVersions.settings = serverData.data_versions.settings;
+				if(memberCard.dataVersions != null)
+					memberCard.dataVersions.settings = serverData.data_versions.settings;
 			}
 
 			return isChanged;
