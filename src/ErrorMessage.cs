@@ -27,13 +27,13 @@ public class ErrorMessage : MonoBehaviour {
     {
         if (instance!=null&&instance.gameObject!=null)
         {
-            instance.GetComponentInChildren<Image>().color = instance.errorColor;
+            instance.GetComponentInChildren<Image>(true).color = instance.errorColor;
             if (string.IsNullOrEmpty(message))
             {
                 // A null or empty message falls back to the default can't-reach-server text.
                 message = "無法連接伺服器";
             }
-            Text t = instance.GetComponentInChildren<Text>();
+            Text t = instance.GetComponentInChildren<Text>(true);
             if (t != null)
             {
                 t.text = message;
