@@ -27,7 +27,7 @@ public class FBConnectCommand : SimpleCommand {
 				if (Server.instance.isNetworking) {
 					// Without an access token there is nothing to send to the server, so this is
 					// treated as a Facebook error.
-					if (fbUserInfo != null && fbUserInfo.accessToken != null) {
+					if (fbUserInfo != null && fbUserInfo.accessToken != null && fbUserInfo.fbLoginUserData != null) {
 						DataProxy dataProxy = (Facade.RetrieveProxy (DataProxy.NAME) as DataProxy);
 						Member member = dataProxy.GetMember();
 						Server.instance.MemberConnectFb (member.m_id, fbUserInfo.fbLoginUserData.fbid, fbUserInfo.accessToken.TokenString, delegate (string s) {
