@@ -190,11 +190,11 @@ public class FBController : MonoBehaviour
                 }
                 DateTime? birthdate = null;
                 bool birthdate_isyearonly = false;
-                if (Utilities.TryGetValue(ResultDictionary, "age_range", out Dictionary<string, string> age_range))
+                if (Utilities.TryGetValue(ResultDictionary, "age_range", out Dictionary<string, object> age_range))
                 {
                     // The indexer throws if age_range has no "min" key, for example when it holds
                     // only "max".
-                    if (int.TryParse(age_range["min"], out int min))
+                    if (int.TryParse(age_range["min"].ToString(), out int min))
                     {
                         // The birth date is estimated as 1 January of (current year - min). For
                         // example, 2024 with min 18 gives 2006-01-01. birthdate_isyearonly marks
