@@ -225,11 +225,13 @@ public class LoginCommand : SimpleCommand {
                         ServerBaseData data = JsonHandler.Deserialize<ServerBaseData>(s);
                         if (data != null && string.IsNullOrEmpty(data.error)) {
                             dataProxy.DeleteOldSave();
-                            // In this branch a login failure shows the error but does not run
-                            // onFail.
+                            // In this branch a login failure shows the error and runs onFail.
                             dataProxy.LoginPageLogin(
                                 () => { dataProxy.OnLoginPageLoginSuccess(); },
-                                LoginErrorCallBack,
+                                (e) => {
+                                    LoginErrorCallBack(e);
+                                    onFail?.Invoke();
+                                },
                                 loginDataVO.name,
                                 loginDataVO.password);
                             pass = true;
