@@ -210,7 +210,7 @@ public class NotificationView : BaseView
         {
             if (onNeedConfirm != null)
             {
-                onNeedConfirm(new PopUpVO() { message = "你是否確認放棄變更？", buttonCallbacks = new ActionStringPair[] { new ActionStringPair() { name = "是", clickCallback = (BaseClickContent content) => { Out(); } }, new ActionStringPair() { name = "否" } } });
+                onNeedConfirm(new PopUpVO() { message = "你是否確認放棄變更？", buttonCallbacks = new ActionStringPair[] { new ActionStringPair() { name = "是", clickCallback = (BaseClickContent content) => { if (onClose != null) { onClose(); } Out(); } }, new ActionStringPair() { name = "否" } } });
             }
         }
         else
