@@ -284,10 +284,15 @@ namespace PelraVio
                 b = b.Remove(0, 1);
             }
 
-            // Gives "0" whenever a is not greater than b; a negative difference is never returned.
-            if (Math.stringNumericCompare(a, b)<=0)
+            // Gives "0" when a equals b; when a is smaller the difference b - a is returned negated.
+            int compareResult = Math.stringNumericCompare(a, b);
+            if (compareResult == 0)
             {
                 return "0";
+            }
+            if (compareResult < 0)
+            {
+                return "-" + Math.stringSubtraction(b, a);
             }
             //長度相同化
             while (a.Length > b.Length)
