@@ -56,6 +56,7 @@ public class PlayerLevelCalculater
 			percentage = ( (float)( levelExpLimit - currentExp ) / (float)levelExpLimit);
 			remainExp -= levelExpLimit;
 			addedLevel ++;
+			levelExpLimit = GetExpLimit( currentLevel + addedLevel );
 
 			while( remainExp >= levelExpLimit ){
 				remainExp -= levelExpLimit;
