@@ -169,14 +169,16 @@ public class PopUpGroupView : BaseView
             {
                 MessageBoxView messageBoxView = (MessageBoxView)maintenanceLoadingPopUp;
                 messageBoxView.Close(null);
-                OnPopUpClose(maintenanceLoadingPopUp);
+                if (popUpBaseViews.Contains(maintenanceLoadingPopUp))
+                    OnPopUpClose(maintenanceLoadingPopUp);
                 i--;
             }
             else if (maintenanceWarningPopUp != null && popUpBaseViews[i] == maintenanceWarningPopUp)
             {
                  MessageBoxView messageBoxView = (MessageBoxView)maintenanceWarningPopUp;
                  messageBoxView.Close(null);
-                OnPopUpClose(maintenanceWarningPopUp);
+                if (popUpBaseViews.Contains(maintenanceWarningPopUp))
+                    OnPopUpClose(maintenanceWarningPopUp);
                 i--;
             }
         }
@@ -354,6 +356,7 @@ public class PopUpGroupView : BaseView
         // Always fades the newest backdrop, whichever pop-up closed; an empty list makes this
         // index -1 and throws.
         ImageFade imageFade = imgBlockList[imgBlockList.Count - 1];
+        imgBlockList.Remove(imageFade);
         imageFade.StartFade(0, 0.5f);
         Wait(WaitConst.Wait0500, () => {
             // Removal waits half a second so the 0.5 second fade can finish.
