@@ -168,47 +168,47 @@ public static class PublicColor
     //HighlightedButton
     public static Color HighlightedButtonBg = new Color(17f / 255f, 88f / 255f, 116f / 255f);
     public static Color HighlightedText = new Color(255f / 255f, 255f / 255f, 255f / 255f);
-    public static Color HighlightedButtonFront = new Color(33, 73, 87) / 255f;
+    public static Color HighlightedButtonFront = new Color(33, 73, 87, 255) / 255f;
 
     //NormalButton
-    public static Color NormalButtonBg = new Color(209f, 211f, 212) / 255;
-    public static Color NormalText = new Color(35, 31, 32) / 255f;
-    public static Color NormalButtonFornt = new Color(167f, 169f, 172) / 255f;
+    public static Color NormalButtonBg = new Color(209f, 211f, 212, 255) / 255;
+    public static Color NormalText = new Color(35, 31, 32, 255) / 255f;
+    public static Color NormalButtonFornt = new Color(167f, 169f, 172, 255) / 255f;
 
 
     //Init Page
-    public static Color InitPageOnColor = new Color(17, 91, 116) / 255f;
-    public static Color InitPageOffColor = new Color(211, 212, 202) / 255f;
+    public static Color InitPageOnColor = new Color(17, 91, 116, 255) / 255f;
+    public static Color InitPageOffColor = new Color(211, 212, 202, 255) / 255f;
 
     //Verify
     public static Color ResendFocus = White;
     public static Color ResendNotFocus = new Color(65f / 255f, 64f / 255f, 66f / 255f);
 
-    public static Color VerifyActive = new Color(17, 91, 116) / 255f;
-    public static Color VerifyBackActive = new Color(147, 149, 151) / 255f;
-    public static Color VerifyInactive = new Color(33, 73, 87) / 255f;
-    public static Color VerifyBackInactive = new Color(128 , 130 , 133) /  255f;
+    public static Color VerifyActive = new Color(17, 91, 116, 255) / 255f;
+    public static Color VerifyBackActive = new Color(147, 149, 151, 255) / 255f;
+    public static Color VerifyInactive = new Color(33, 73, 87, 255) / 255f;
+    public static Color VerifyBackInactive = new Color(128 , 130 , 133, 255) /  255f;
     //ResetPw
-    public static Color GenderBackOn = new Color(17, 91, 116) / 255f;
-    public static Color GenderBackOff = new Color(209, 211, 212) / 255f;
-    public static Color GenderShadowOn = new Color(33, 73, 87) / 255f;
+    public static Color GenderBackOn = new Color(17, 91, 116, 255) / 255f;
+    public static Color GenderBackOff = new Color(209, 211, 212, 255) / 255f;
+    public static Color GenderShadowOn = new Color(33, 73, 87, 255) / 255f;
 
 
     //Reg
-    public static Color RegisterViewButtonDisable = new Color(147f, 149f, 152f) / 255f;
-    public static Color RegisterButtonBackDisable = new Color(128f, 130f, 133f) / 255f;
+    public static Color RegisterViewButtonDisable = new Color(147f, 149f, 152f, 255f) / 255f;
+    public static Color RegisterButtonBackDisable = new Color(128f, 130f, 133f, 255f) / 255f;
 
     //BaseTabButton
-    public static Color BaseTabButtonShadowOn = new Color(17, 91, 116) / 255f;
+    public static Color BaseTabButtonShadowOn = new Color(17, 91, 116, 255) / 255f;
     /// <summary>
     /// Black's value is copied here by the same rule as ResendFocus.
     /// </summary>
     public static Color BaseTabButtonShadowOff = Black;
-    public static Color BaseTabButtonBgOn = new Color(17, 91, 116) / 255f;
+    public static Color BaseTabButtonBgOn = new Color(17, 91, 116, 255) / 255f;
     public static Color BaseTabButtonBgOff = Black;
-    public static Color BaseTabButtonTextOn = new Color(17, 91, 116) / 255f;
-    public static Color BaseTabButtonTextOff = new Color(128, 130, 133) / 255f;
+    public static Color BaseTabButtonTextOn = new Color(17, 91, 116, 255) / 255f;
+    public static Color BaseTabButtonTextOff = new Color(128, 130, 133, 255) / 255f;
 
     //BG
-    public static Color BGColor = new Color(231, 231, 220) / 255f;
+    public static Color BGColor = new Color(231, 231, 220, 255) / 255f;
 }
