@@ -67,6 +67,10 @@ public class QRScanView : BaseCameraPageView {
 
 		Close();
 
+		if (onClose != null) {
+			onClose();
+		}
+
 		PlayOtherButtonSound();
 	}
 
