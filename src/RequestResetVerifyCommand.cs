@@ -142,10 +142,10 @@ public class RequestResetVerifyCommand : SimpleCommand
 						ServerVerifyingLogin serverVerifyLogin = JsonHandler.Deserialize<ServerVerifyingLogin>(s);
 						if (serverVerifyLogin != null)
 						{
-							if (!string.IsNullOrEmpty(serverVerifyLogin.done))
+							if (serverVerifyLogin.done == "verified")
 							{
-								// A done value other than "verified" shows nothing and does not
-								// close the loading page.
+								// Only a "verified" done value reaches this branch; other done values
+								// are handled below.
 								if (serverVerifyLogin.done == "verified")
 								{
 									SendNotification("E_PopUpMessageBox", new PopUpVO()
@@ -278,6 +278,11 @@ public class RequestResetVerifyCommand : SimpleCommand
 									});
 								}
 								// Closes the loading page for every error outcome above.
+								SendNotification("E_CloseLoadingPage");
+							}
+							else
+							{
+								SendNotification("E_ErrorPopUp", ErrorType.unknown_error);
 								SendNotification("E_CloseLoadingPage");
 							}
 						}
