@@ -60,6 +60,8 @@ public class ResetPasswordCommand : SimpleCommand
 										}
 									});
 
+									// Closed before the login below shows its own loading page.
+									SendNotification("E_CloseLoadingPage");
 									// send notification
 									SendNotification("E_LoginPageLoginFailToInitPage", new LoginDataVO
 									{
@@ -68,8 +70,7 @@ public class ResetPasswordCommand : SimpleCommand
 									});
 
 									ResetPasswordMediator mediator = Facade.RetrieveMediator("ResetPasswordMediator") as ResetPasswordMediator;
-									// The reset page is hidden, but on success the loading page is
-									// closed only by the line after the request call.
+									// The reset page is hidden once the reply has arrived.
 									mediator.Hide();
 								}else if(!string.IsNullOrEmpty(serverVerifyLogin.error))
 								{
@@ -126,10 +127,9 @@ public class ResetPasswordCommand : SimpleCommand
 						});
 				}else{
 					SendNotification("E_ErrorPopUp", ErrorType.no_network_error);
+					// No request is pending here, so the loading page can be closed at once.
+					SendNotification("E_CloseLoadingPage");
 				}
-				// Runs as soon as the request is sent, before the reply arrives, so the loading
-				// page may close while the call is still pending.
-				SendNotification("E_CloseLoadingPage");
 			}
 			else{
 				SendNotification("E_PopUpMessageBoxToNextAction", new PopUpVO()
