@@ -541,13 +541,16 @@ public class ResultPopupView : MonoBehaviour
 
 		if ( isNewHighScore )
 		{
-			// This loop has no yield, so the medal's scale changes all finish within one frame.
+			// The medal shrinks toward full size while fading in, one step every 0.025s.
 			for ( int i = 0; i < 10; i++ )
 			{
 				newScoreMedal.rectTransform.localScale = Vector3.one * ( 1 + 0.1f * ( 10 - i ) );
+				newScoreMedal.color = new Color( newScoreMedal.color.r, newScoreMedal.color.g, newScoreMedal.color.b, i * 0.1f );
+				yield return new WaitForSeconds( 0.025f );
 			}
 
 			newScoreMedal.rectTransform.localScale = Vector3.one;
+			newScoreMedal.color = new Color( newScoreMedal.color.r, newScoreMedal.color.g, newScoreMedal.color.b, 1 );
 		}
 
 		// At most one of the level-change animations runs, and neither runs when the level is
