@@ -143,8 +143,9 @@ public class StatCompareView : MonoBehaviour
 
         prolock.gameObject.SetActive(false);
         this.statPageDataGroupVO = statPageDataGroupVO;
-        // Resets to the overall tab; the index guard skips this when that tab is already shown, so
-        // the new data is not drawn.
+        // Resets to the overall tab; index is cleared first so the guard still draws the new data
+        // when that tab is already shown.
+        index = -1;
         UIUpdate(0);
     }
 
