@@ -165,7 +165,8 @@ public class StatOverallView : MonoBehaviour
 
             for (int j = 0; j < temp_point_part.Count; j++)
             {
-                compareHexGraph.VerticesDistances[j] = 0.1f + temp_point_part[j] * i * 0.9f;
+                if (j > 0)
+                    compareHexGraph.VerticesDistances[j - 1] = 0.1f + temp_point_part[j] * i * 0.9f;
             }
 
             compareHexGraph.DrawPolygon(6, compareHexGraph.VerticesDistances);
@@ -178,7 +179,8 @@ public class StatOverallView : MonoBehaviour
 
         for (int i = 0; i < temp_point_part.Count; i++)
         {
-            compareHexGraph.VerticesDistances[i] = 0.1f + compareTargetScale[i] * 0.9f;
+            if (i > 0)
+                compareHexGraph.VerticesDistances[i - 1] = 0.1f + compareTargetScale[i] * 0.9f;
         }
 
         compareHexGraph.enabled = false;
