@@ -448,6 +448,7 @@ public class StatProgressView : MonoBehaviour
         this.today = today;
         this.statPageDataGroupVO = statPageDataGroupVO;
         prolock.gameObject.SetActive(false);
+        index = -1;
         UIUpdate(0, today);
     }
 
