@@ -19,7 +19,7 @@ public class TextureConvertTool
     public static Texture2D CalculateTexture(int h, int w, float r, float cx, float cy, Texture2D sourceTex)
     {
         Color[] pix = sourceTex.GetPixels(0, 0, sourceTex.width, sourceTex.height);
-        Texture2D destTex = new Texture2D(h, w);
+        Texture2D destTex = new Texture2D(w, h);
 
         // pix[i] is read with the destination index, so each source row is taken as w pixels.
         for (int i = 0; i < h * w; i++) {
