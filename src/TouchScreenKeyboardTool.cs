@@ -60,6 +60,7 @@ public class TouchScreenKeyboardTool
                 mobileKeyboard.text = test;
 
             }
+            mobile_password = text;
             return mobileKeyboard.text;
         }
         else
