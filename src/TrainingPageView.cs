@@ -342,7 +342,7 @@ public class TrainingPageView : BaseView
             PlayNormalButtonSound();
 
             //若是目前進度，顯示遊戲說明；否則縮小遊戲點
-            for (int i = 0; i < uiProgress; i++)
+            for (int i = 0; i < trainingProgressPoints.Length; i++)
             {
                 if (trainingProgressPoints[i] == trainingProgressPoint)
                 {
@@ -753,8 +753,8 @@ public class TrainingPageView : BaseView
                     UpdateTrainingPage(() =>
                     {
                         // Input is blocked at the top of this method and comes back only after the
-                        // point animation ends. The other branches leave it blocked, and it
-                        // returns only through a later button-sound wait.
+                        // point animation ends. The other branches restore it once the bar
+                        // reaches the centre.
                         rootCanvasGroup.interactable = true;
                         if (onComplete != null)
                         {
@@ -768,6 +768,7 @@ public class TrainingPageView : BaseView
                 callback = () =>
                 {
                     CheckParticle();
+                    rootCanvasGroup.interactable = true;
                     if (onComplete != null)
                     {
                         onComplete();
@@ -780,6 +781,7 @@ public class TrainingPageView : BaseView
             callback = () =>
             {
                 CheckParticle();
+                rootCanvasGroup.interactable = true;
                 if (onComplete != null)
                 {
                     onComplete();
