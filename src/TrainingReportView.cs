@@ -397,7 +397,7 @@ public class TrainingReportView : BaseView
             for (int i = 0; i < trainingTargetBPIRecordVO.scopeBPIsRecord.Length; i++)
             {
                 scopeBPIsRecord = trainingTargetBPIRecordVO.scopeBPIsRecord[i];
-                if (scopeBPIsRecord.scopeName == scope)
+                if (scopeBPIsRecord != null && scopeBPIsRecord.scopeName == scope)
                 {
                     SetMVI(Mathf.RoundToInt((float)scopeBPIsRecord.GetLastBPI(0)), Mathf.RoundToInt((float)scopeBPIsRecord.GetLastDifferent()));
 
