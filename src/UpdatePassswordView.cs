@@ -108,6 +108,7 @@ public class UpdatePassswordView : BaseView
                         name = "是",
                             clickCallback = (arg) =>
                             {
+                                onClickCancel?.Invoke();
                                 Out();
                             },
                     },
