@@ -80,10 +80,10 @@ public class WebCamTool
     {
         if (webcamTexture != null)
         {
-            if (rawData == null)
+            if (rawData == null || rawData.Length != webcamTexture.width * webcamTexture.height)
             {
-                // The buffer is sized on first use and reused afterwards, so every call returns
-                // the same array, overwritten.
+                // The buffer is sized on first use and reused while the frame size holds, so
+                // calls return the same array, overwritten.
                 rawData = new Color32[webcamTexture.width * webcamTexture.height];
             }
 
@@ -150,6 +150,7 @@ public class WebCamTool
 
             // PNG-encoded RGB24 square.
             byte[] bytes = tex.EncodeToPNG();
+            Object.Destroy(tex);
 
             return bytes;
         }
@@ -239,6 +240,7 @@ public class WebCamTool
             j = rowj + y3;
         }
         rotImage.Apply();
+        Object.Destroy(tex);
         return rotImage;
     }
 
@@ -288,6 +290,7 @@ public class WebCamTool
             }
         }
         flipped.Apply();
+        Object.Destroy(original);
 
         return flipped;
     }
