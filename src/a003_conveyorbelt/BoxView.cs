@@ -114,7 +114,7 @@ namespace a003_conveyorbelt {
                             }
                         }
                         currentPoint++;
-                    } else if (current.nextRoad.Length == 0) {
+                    } else if (path.Count <= currentPoint + 1 && current.nextRoad.Length == 0) {
                         //reach end
                         current = next;
                         reachEnd = true;
