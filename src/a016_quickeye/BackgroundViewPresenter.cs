@@ -37,18 +37,17 @@ namespace a016_quickeye
             if (background != null)
             {
                 currentBackground = background;
-                // The loop body always touches element 0, so the elements after the first are
-                // never reparented. Repeating the steps on the same element has the same result as
-                // doing them once.
+                // The loop body touches each element in turn, so every element is reparented.
+                // Each element gets the same steps.
                 for (int i = 0; i < currentBackground.Count; i++)
                 {
-                    currentBackground[0].transform.SetParent(gameSceneTransform);
+                    currentBackground[i].transform.SetParent(gameSceneTransform);
                     // Moving it to first sibling draws the background behind the other children of
                     // the scene.
-                    currentBackground[0].transform.SetAsFirstSibling();
-                    currentBackground[0].transform.localScale = Vector3.one;
+                    currentBackground[i].transform.SetAsFirstSibling();
+                    currentBackground[i].transform.localScale = Vector3.one;
                     RectTransform bRect;
-                    bRect = currentBackground[0].GetComponent<RectTransform>();
+                    bRect = currentBackground[i].GetComponent<RectTransform>();
                     // Centres the background horizontally and keeps its vertical anchored offset.
                     Vector3 newPos = new Vector3(0, bRect.anchoredPosition.y, 0);
                     bRect.anchoredPosition3D = newPos;
