@@ -87,8 +87,7 @@ namespace e002_ice
                     gameDataModel.LoadDatas(datas);
                     gameDataModel.InitGameData();
                     // With no record handed in, replay falls back to a JSON file in
-                    // StreamingAssets; if that file is also missing, the start_level read below is
-                    // reached with a null record.
+                    // StreamingAssets; if that file is also missing, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         string path = System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -102,6 +101,8 @@ namespace e002_ice
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     // Replay uses the level the recorded game started at, not the server level.
