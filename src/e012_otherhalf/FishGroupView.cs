@@ -151,6 +151,7 @@ namespace e012_otherhalf
 
 		//rotate the position of all the fish in the fishGroup
 		bool rotating;
+		private int pendingTurns;
 		/// <summary>
 		/// Turns the group a quarter turn clockwise and shifts the fish list by one, so the list
 		/// order follows the new positions.
@@ -171,11 +172,15 @@ namespace e012_otherhalf
 				float waitToRotate = ac.animationClips.First().length;
 
 				// While a turn is running, the extra trigger and fish animations still play and
-				// the list still shifts, but no second tween starts.
+				// the list still shifts, and the extra turn is queued to run after the current tween.
 				if (rotating == false)
 				{
 					rotating = true;
 					StartCoroutine(_Rotate(Vector3.back * 90 ,waitToRotate));
+				}
+				else
+				{
+					pendingTurns++;
 				}
 				
 				for (int i = 0; i < fish.Count; i++)
@@ -203,7 +208,15 @@ namespace e012_otherhalf
 					yield return null;
 				}
 				transform.rotation = toAngle;
-				rotating = false;
+				if (pendingTurns > 0)
+				{
+					pendingTurns--;
+					StartCoroutine(_Rotate(byAngles, inTime));
+				}
+				else
+				{
+					rotating = false;
+				}
 			}
 		}
 		
