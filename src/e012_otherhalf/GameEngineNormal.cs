@@ -1526,7 +1526,7 @@ namespace e012_otherhalf
 
             // Shuffle Two Types FishGroup's grid
             int shuffleLoopCounter = Random.Range(totalArray + 1, (totalArray * 2) + 1);
-            if (counterArray + freeArray > 0)
+            if (counterArray + freeArray > 1)
             {
                 for (int i = 0; i < shuffleLoopCounter; i++)
                 {
@@ -1812,7 +1812,7 @@ namespace e012_otherhalf
                     // Main Action
                     fishGroup.BeginDragAnim();
                     gridLayout.enabled = false;
-                    fishGroup.parentToReturn = fishGroup.transform;
+                    fishGroup.parentToReturn = fishGroup.transform.parent;
                     fishGroup.transform.SetParent(gridLayout.transform);
                     fishGroup.transform.SetAsLastSibling();
                     ResetMatchedFishAnim(fishGroup);
