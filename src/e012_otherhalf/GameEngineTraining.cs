@@ -777,7 +777,7 @@ namespace e012_otherhalf
                         surroundGrid = surroundGridList[surroundGridList.Count - 1];
                     }
 
-                    if (remainingPoints >= 0)
+                    if (remainingPoints >= surroundGrid.connectionPointsAffect)
                     {
                         FishGroupGenerate(gridAttrPosArray, surroundGrid.gridRowPosIndex, surroundGrid.gridColumnPosIndex, i, ref totalFishGroupArray, ref totalFishGroupArrayCounter, ref totalFishGroupList, ref usedGridList, ref unusedGridList, ref surroundGridList);
 
@@ -787,6 +787,13 @@ namespace e012_otherhalf
                         // records for the cell.
                         remainingPoints -= surroundGrid.connectionPointsAffect;
                         pointsCounter = ConnectionPointsCheck(surroundGrid.gridRowPosIndex, surroundGrid.gridColumnPosIndex, pointsCounter, ref gridAttrPosArray, ref usedGridList, ref connectPoints);
+                    }
+                    else
+                    {
+                        // This layout cannot reach the target without exceeding it, so it is
+                        // marked as missed and the caller retries.
+                        remainingPoints = -1;
+                        break;
                     }
                 }
             }
@@ -1335,7 +1342,7 @@ namespace e012_otherhalf
             // swappable groups.
             int crashTime = UnityEngine.Random.Range(_shiftNum + _freeNum + 1, (_shiftNum + _freeNum) * 2 + 1);
 
-            if ((_shiftNum + _freeNum) > 0)
+            if ((_shiftNum + _freeNum) > 1)
             {
                 for (int i = 0; i < crashTime; i++)
                 {
