@@ -1782,10 +1782,10 @@ namespace e012_otherhalf
                         // dragged group back into its cell every frame. EndDragAction turns it on
                         // again.
                         gridLayout.enabled = false;
-                        fishGroup.parentToReturn = fishGroup.transform;
+                        fishGroup.parentToReturn = fishGroup.transform.parent;
                         // The group is reparented to the grid container and made the last sibling
                         // so that it draws above the other groups while dragged. parentToReturn
-                        // records the group's own transform before the move.
+                        // records the group's parent before the move.
                         fishGroup.transform.SetParent(gridLayout.transform);
                         fishGroup.transform.SetAsLastSibling();
 
