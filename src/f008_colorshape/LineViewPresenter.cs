@@ -117,8 +117,8 @@ namespace f008_colorshape
 
         public void TutorialActiveMode(int linesNum) {
             // linesNum is used here as a lane index, not a count. The condition always comes from
-            // entry 0 of mode 0, while the hint comes from entry linesNum.
-            listOfLines[linesNum].SetMode(0, defaultCondition[0][0]);
+            // entry linesNum of mode 0, as does the hint.
+            listOfLines[linesNum].SetMode(0, defaultCondition[0][linesNum]);
             hints[linesNum].text = hintsWords[0][linesNum];
         }
 
