@@ -112,6 +112,9 @@ namespace f008_colorshape
         /// </summary>
         public IEnumerator Movement(Vector2 endPos, float _speed) {
             move = true;
+            // endPos comes as a world position; the checks below and the snap work in the
+            // parent's space.
+            endPos = gameObject.transform.parent.InverseTransformPoint(endPos);
 
             if (gameObject.transform.localPosition.x < endPos.x) {
                 speed = _speed;
@@ -143,9 +146,9 @@ namespace f008_colorshape
                 yield return null;
             }
 
-            // The overshoot is snapped back to the exact end x in world space, then local z is
+            // The overshoot is snapped back to the exact end x in local space, then local z is
             // reset to 0.
-            gameObject.transform.position = new Vector2(endPos.x, gameObject.transform.position.y);
+            gameObject.transform.localPosition = new Vector2(endPos.x, gameObject.transform.localPosition.y);
             gameObject.transform.localPosition = new Vector3(gameObject.transform.localPosition.x,
                 gameObject.transform.localPosition.y, 0f);
         }
