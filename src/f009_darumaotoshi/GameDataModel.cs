@@ -1,5 +1,6 @@
 using PelraVio;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace f009_darumaotoshi
@@ -165,20 +166,20 @@ namespace f009_darumaotoshi
             _maxBoardToBomb = int.Parse(levelSetting[serverLevel.ToString()]["MaxBoardToBomb"]);
             _randomSwitchMode = bool.Parse(levelSetting[serverLevel.ToString()]["RandomMode"]);
             _totalQuestion = int.Parse(levelSetting[serverLevel.ToString()]["TotalQuestion"]);
-            _questionTime = float.Parse(levelSetting[serverLevel.ToString()]["QuestionTimeLimit"]);
+            _questionTime = float.Parse(levelSetting[serverLevel.ToString()]["QuestionTimeLimit"], CultureInfo.InvariantCulture);
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Star scores are fractions of MaxScore rounded down, e.g. 0.6 * 1000 = 600, and 0.555
             // * 1000 = 555.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
             _maxComboCount = int.Parse(levelSetting[serverLevel.ToString()]["MaxComboCount"]);
             _comboBaseBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);
             _comboPlusBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboPlusBonus"]);
-            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"]);
-            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"]);
-            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"]);
+            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"], CultureInfo.InvariantCulture);
+            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"], CultureInfo.InvariantCulture);
+            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"], CultureInfo.InvariantCulture);
             _reactGapBonus = int.Parse(levelSetting[serverLevel.ToString()]["ReactGapBonus"]);
 
             // The values below are fixed for all levels and not read from the table.
