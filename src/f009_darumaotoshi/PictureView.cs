@@ -45,7 +45,10 @@ namespace f009_darumaotoshi
             }
 
             // Setup Event
-            onChangePicQuestion = new OnChangePicQuestionEvent();
+            if (onChangePicQuestion == null)
+            {
+                onChangePicQuestion = new OnChangePicQuestionEvent();
+            }
         }
 
         // Update is called once per frame
