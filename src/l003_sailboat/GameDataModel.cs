@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 using PelraVio;
 
@@ -135,22 +136,22 @@ namespace l003_sailboat
 			currentLevel = serverLevel;
 
 			_totalQuestion 	= int.Parse (levelSetting [serverLevel.ToString ()] ["TotalQuestion"]);
-			_questionTime 	= float.Parse (levelSetting [serverLevel.ToString ()] ["QuestionTimeLimit"]);
+			_questionTime 	= float.Parse (levelSetting [serverLevel.ToString ()] ["QuestionTimeLimit"], CultureInfo.InvariantCulture);
 			_maxScore 		= int.Parse (levelSetting [serverLevel.ToString ()] ["MaxScore"]);
 			// Star thresholds are fractions of MaxScore, rounded down; e.g. LevelDown 0.6 with
 			// MaxScore 1000 gives 600.
-			_oneStarScore 	= Mathf.FloorToInt(float.Parse (levelSetting [serverLevel.ToString ()] ["LevelDown"]) * maxScore);
-			_twoStarScore 	= Mathf.FloorToInt(float.Parse (levelSetting [serverLevel.ToString ()] ["LevelUp"]) * maxScore);
-			_threeStarScore = Mathf.FloorToInt(float.Parse (levelSetting [serverLevel.ToString ()] ["Excellent"]) * maxScore);
+			_oneStarScore 	= Mathf.FloorToInt(float.Parse (levelSetting [serverLevel.ToString ()] ["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+			_twoStarScore 	= Mathf.FloorToInt(float.Parse (levelSetting [serverLevel.ToString ()] ["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+			_threeStarScore = Mathf.FloorToInt(float.Parse (levelSetting [serverLevel.ToString ()] ["Excellent"], CultureInfo.InvariantCulture) * maxScore);
 			_baseScore 		= int.Parse (levelSetting [serverLevel.ToString ()] ["BaseScore"]);
 			_maxComboCount 	= int.Parse (levelSetting [serverLevel.ToString ()] ["MaxComboCount"]);
 			_comboBaseBonus = int.Parse (levelSetting [serverLevel.ToString ()] ["ComboBaseBonus"]);
 			_comboPlusBonus = int.Parse (levelSetting [serverLevel.ToString ()] ["ComboPlusBonus"]);
 
 			_reactGapBonus 	= int.Parse (levelSetting [serverLevel.ToString ()] ["ReactGapBonus"]);
-			_minReactTime 	= float.Parse (levelSetting [serverLevel.ToString ()] ["MinReactTime"]);
-			_maxReactTime 	= float.Parse (levelSetting [serverLevel.ToString ()] ["MaxReactTime"]);
-			_reactGap 		= float.Parse (levelSetting [serverLevel.ToString ()] ["ReactGap"]);
+			_minReactTime 	= float.Parse (levelSetting [serverLevel.ToString ()] ["MinReactTime"], CultureInfo.InvariantCulture);
+			_maxReactTime 	= float.Parse (levelSetting [serverLevel.ToString ()] ["MaxReactTime"], CultureInfo.InvariantCulture);
+			_reactGap 		= float.Parse (levelSetting [serverLevel.ToString ()] ["ReactGap"], CultureInfo.InvariantCulture);
 
 			// Word list resource path comes from the namespace, so renaming the namespace breaks
 			// loading.
