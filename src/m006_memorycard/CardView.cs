@@ -61,9 +61,8 @@ namespace m006_memorycard
 
             Vector3 touchPos = new Vector3();
 	        touchPos = new Vector3();
-	        // The position always comes from the first touch. With no active touch, Input.GetTouch
-	        // throws, so mouse-only clicks fail here.
-	        touchPos = Input.GetTouch(0).position;
+	        // The position comes from the first touch, or from the mouse when no touch is active.
+	        touchPos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
 
 	        if (onCardClickedListener != null)
 	            onCardClickedListener.Invoke(this, touchPos);

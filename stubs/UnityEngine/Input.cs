@@ -9,5 +9,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => button == 0 && StandIn.Engine.s_MouseDownFrame == Time.frameCount;
         public static Touch GetTouch(int index) => new Touch();
+        public static int touchCount => 0;
+        public static Vector3 mousePosition => Vector3.zero;
     }
 }
