@@ -625,11 +625,9 @@ namespace m006_memorycard
             else
             {
                 GameGM.instance.gameDataModel.currentQuestion ++;
-                // Every correctToLevelUp correct questions the sub-level rises. Because
-                // correctQuestion does not change after a wrong question, a wrong question that
-                // follows a level-up question raises the sub-level again; correctToLevelUp must be
-                // non-zero.
-                if(dataModel.correctQuestion % dataModel.correctToLevelUp == 0)
+                // Every correctToLevelUp correct questions the sub-level rises. Only a correct
+                // question can raise it; correctToLevelUp must be non-zero.
+                if(isCorrect && dataModel.correctQuestion % dataModel.correctToLevelUp == 0)
                 {
                     // Pre-increment: the raised sub-level is stored before its settings are
                     // loaded.
