@@ -828,10 +828,10 @@ namespace m006_memorycard
             else // Other questions
             {
                 GameGM.instance.gameDataModel.currentQuestion++;
-                // subLevel rises whenever correctQuestion is a multiple of correctToLevelUp, which
-                // must be non-zero. LoadSubLevelSettingData is given the already-incremented
-                // value.
-                if (dataModel.correctQuestion % dataModel.correctToLevelUp == 0)
+                // After a correct answer, subLevel rises when correctQuestion is a multiple of
+                // correctToLevelUp, which must be non-zero. LoadSubLevelSettingData is given the
+                // already-incremented value.
+                if (isCorrect && dataModel.correctQuestion % dataModel.correctToLevelUp == 0)
                 {
                     dataModel.LoadSubLevelSettingData(++dataModel.subLevel);
                 }
