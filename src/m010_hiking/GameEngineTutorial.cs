@@ -1277,7 +1277,7 @@ namespace m010_hiking
 
 			yield return new WaitUntil(() => afterRestartPopupShown);
 
-			// Only the finish-window route resets the board and stops all coroutines, this one
+			// GameReset resets the board and stops all coroutines, this one
 			// included, so the switch event must come after this line. Any code after
 			// StopAllCoroutines in this coroutine must not rely on further yields.
 			GameReset();
@@ -1324,6 +1324,8 @@ namespace m010_hiking
 			GameGMBase<GameGM>.instance.commonUI.ShowRestartPopup();
 
 			yield return new WaitUntil(() => afterRestartPopupShown);
+
+			GameReset();
 
 			TimeScaleControl(1);
 
