@@ -85,7 +85,7 @@ namespace m010_hiking
                     gameDataModel.InitGameData();
 
                     // A record handed in through datas wins; the streaming-assets file is read
-                    // only when none arrived.
+                    // only when none arrived, and without it control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         string readFilePath = Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -97,11 +97,14 @@ namespace m010_hiking
                             Debug.Log(recordData);
                         }
                         else
+                        {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
+                        }
                     }
 
-                    // start_level is not clamped like serverLevel, and if the file was missing the
-                    // record stays null and this line dereferences it.
+                    // start_level is not clamped like serverLevel.
                     gameDataModel.BasicSetup(gameRecordModel.record.start_level.Value);
                     tutorialDataModel.SetQuickRecapString();
                     break;
