@@ -65,9 +65,9 @@ namespace m010_hiking{
 			canPress = false;
 
 			Vector3 _pos = new Vector3();
-			// The screen position comes from the first touch, so on a pointer event without a
-			// touch (for example a mouse) Input.GetTouch throws.
-			_pos = Input.GetTouch(0).position;
+			// The screen position comes from the first touch, or from the mouse position when
+			// there is no touch.
+			_pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
 			this.anim.SetTrigger ("press");
 
 			if (this.onGridClickedListener != null) {
