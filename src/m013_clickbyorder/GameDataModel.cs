@@ -182,8 +182,8 @@ namespace m013_clickbyorder {
         item = new GameStatisticRecord();
         item.type = "最高倒序星數";
         item.unit = "顆";
-        // Unlike the two entries above, this statistic is flagged as not larger-is-better.
-        item.isLargerBetter = false;
+        // Like the two entries above, this statistic is flagged as larger-is-better.
+        item.isLargerBetter = true;
         stats.Add(item);
       }
     }
