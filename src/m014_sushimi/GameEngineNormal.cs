@@ -1058,7 +1058,7 @@ namespace m014_sushimi
             // it shows minutes and seconds, so 75 seconds shows as "1分15秒".
             statContent[1] = totalGameTime < 60 ?
                 totalGameTime.ToString("F2") + "秒" :
-                (totalGameTime / 60f).ToString("F0") + "分" + (totalGameTime % 60f).ToString("F0") + "秒";
+                (Mathf.FloorToInt(totalGameTime) / 60).ToString() + "分" + (Mathf.FloorToInt(totalGameTime) % 60).ToString() + "秒";
 
             data.infoStatTitle = statTitle;
             data.infoStatContent = statContent;
