@@ -615,6 +615,7 @@ namespace m014_sushimi
                 {
                     isCorrect = null;
                     StartCoroutine(QuestionEnd(sv, isCorrect, beltNum));
+                    return;
                 }
             }
             else
@@ -973,7 +974,7 @@ namespace m014_sushimi
                                         (dataModel.totalQuestion * dataModel.totalStage).ToString() + dataModel.stats[0].unit;
             // Times under a minute show two decimals, for example 42.5 s gives "42.50秒". Longer
             // times show minutes and seconds, for example 125 s gives "2分5秒".
-            statContent[1] = totalGameTime < 60 ? totalGameTime.ToString("F2") + "秒" : (totalGameTime / 60).ToString("F0") + "分" + (totalGameTime % 60).ToString("F0") + "秒";
+            statContent[1] = totalGameTime < 60 ? totalGameTime.ToString("F2") + "秒" : Mathf.Floor(totalGameTime / 60).ToString("F0") + "分" + Mathf.Floor(totalGameTime % 60).ToString("F0") + "秒";
 
             data.nameSpace = dataModel.tName;
             data.engineType = GameController.GameEngine.training;
