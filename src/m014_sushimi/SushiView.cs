@@ -64,14 +64,14 @@ namespace m014_sushimi
         }
 
         /// <summary>
-        /// The touch position comes from Input.GetTouch(0). This throws when there is no active
-        /// touch, for example with a mouse-only click in the editor.
+        /// The touch position comes from Input.GetTouch(0). When there is no active touch, for
+        /// example with a mouse-only click in the editor, Input.mousePosition is used instead.
         /// </summary>
         void OnMouseDown()
         {
             Vector3 _pos = new Vector3();
 
-            _pos = Input.GetTouch(0).position;
+            _pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
 
             // invoke sushiView click
             onSushiClicked.Invoke(this, this.beltNum, _pos);
