@@ -704,11 +704,12 @@ namespace v001_pairing
             }
             else
             {
-                reactionTime = GameGMBase<GameGM>.instance.GetUnscaledGameTime() - lastReactTime;
+                reactionTime = GameGMBase<GameGM>.instance.GetScaledGameTime() - lastReactTime;
             }
-            // lastReactTime gets unscaled time here, while other places store scaled game time in
-            // it, so the next difference can mix the two clocks.
-            tempInputRecord.response_time = lastReactTime = GameGMBase<GameGM>.instance.GetUnscaledGameTime();
+            // lastReactTime holds scaled game time, the same clock as every other place that
+            // stores it, while response_time keeps the unscaled time.
+            tempInputRecord.response_time = GameGMBase<GameGM>.instance.GetUnscaledGameTime();
+            lastReactTime = GameGMBase<GameGM>.instance.GetScaledGameTime();
 
             tempInputRecord.action_detail = new List<ELLEVO.TouchRecord>();
 
@@ -1043,9 +1044,9 @@ namespace v001_pairing
 
             statContent[0] = dataModel.correctQuestion.ToString() + "/" + dataModel.totalQuestion.ToString() + dataModel.stats[0].unit;
             // Times under a minute are shown with two decimals. Longer times show whole minutes
-            // and seconds. Example: 75.4 s gives "1分15秒", but 90 s gives "2分30秒" because "F0"
-            // rounds 1.5 up.
-            statContent[1] = totalGameTime < 60F ? totalGameTime.ToString("F2") + "秒" : (totalGameTime / 60F).ToString("F0") + "分" + (totalGameTime % 60F).ToString("F0") + "秒";
+            // and seconds. Example: 75.4 s gives "1分15秒", and 90 s gives "1分30秒" because both
+            // parts are floored.
+            statContent[1] = totalGameTime < 60F ? totalGameTime.ToString("F2") + "秒" : Mathf.Floor(totalGameTime / 60F).ToString("F0") + "分" + Mathf.Floor(totalGameTime % 60F).ToString("F0") + "秒";
 
             data.infoStatTitle = statTitle;
             data.infoStatContent = statContent;
