@@ -684,7 +684,7 @@ namespace v001_pairing
             }
             else
             {
-                reactionTime = GameGM.instance.GetUnscaledGameTime() - lastReactTime;
+                reactionTime = GameGM.instance.GetScaledGameTime() - lastReactTime;
             }
             inputRecord.response_time = lastReactTime = GameGM.instance.GetUnscaledGameTime();
             inputRecord.action_detail = new List<ELLEVO.TouchRecord>();
@@ -1011,7 +1011,7 @@ namespace v001_pairing
             // Times under 60 seconds show two decimals. Longer times show minutes and seconds, so
             // 125 s shows as 2分5秒.
             statContent[1] = totalGameTime < 60 ? totalGameTime.ToString("F2") + "秒" :
-                            (totalGameTime / 60).ToString("F0") + "分" + (totalGameTime % 60).ToString("F0") + "秒";
+                            Mathf.FloorToInt(totalGameTime / 60).ToString() + "分" + Mathf.FloorToInt(totalGameTime % 60).ToString() + "秒";
 
             data.infoStatTitle = statTitle;
             data.infoStatContent = statContent;
