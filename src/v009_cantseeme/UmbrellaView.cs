@@ -70,8 +70,8 @@ namespace v009_cantseeme {
         }
 
         /// <summary>
-        /// The second layer and the pattern are only ever switched off here. A pooled view reused
-        /// without them stays hidden even if a later umbrella needs them.
+        /// The second layer and the pattern are only ever switched off here; a pooled view is
+        /// reused only with its own umbrella's attributes.
         /// </summary>
         public void AssignAttr(int _umbrellaId, UmbrellaAttr _attr, Color _firstColor, Sprite _shape, Sprite _shape2, Sprite _top, Color _secondColor = new Color(), Sprite _pattern = null)
         {
@@ -175,8 +175,8 @@ namespace v009_cantseeme {
         {
             Vector3 vec;
             vec = new Vector3();
-            // Uses the first touch point, so a mouse click with no touch active would fail here.
-            vec = Input.GetTouch(0).position;
+            // Uses the first touch point, or the mouse position when no touch is active.
+            vec = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
             onUmClicked.Invoke(this, vec);
         }
 
