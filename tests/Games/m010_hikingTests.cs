@@ -67,6 +67,27 @@ public class m010_hikingTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    // The player skips the tutorial at its first page: the game then plays through without an error.
+    [Fact]
+    public void SkippingTheTutorialLeavesNothingOfItInTheGame()
+    {
+        var play = new GamePlay(Game, 1, new[] { -1 });
+        object engine = null;
+        TutorialDialogView dialog = null;
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(engine = GamePlay.Engine_(Game), "commonUI")
+            && GamePlay.Get<UnityEngine.UI.Button>(dialog = GamePlay.Get<TutorialDialogView>(GamePlay.UI, "tutorialDialogView"), "continueBtn").gameObject.activeInHierarchy, 60 * 20));
+        GamePlay.Press(dialog, "continueBtn");   // the first page of the tutorial comes up
+        Assert.True(Engine.RunUntil(() => Items().Count > 0 && GamePlay.Accepts(engine, "hud"), 60 * 5));
+        GamePlay.Press(GamePlay.Get<HUDButtonView>(GamePlay.UI.hud.tutHudType0, "skipButtonView"), "buttonView");
+        TutorialWindowView popup = GamePlay.UI.tutorWindowList[2];
+        Assert.True(Engine.RunUntil(() => popup.windowView.activeSelf && GamePlay.Accepts(engine, "commonUI"), 60 * 5));
+        GamePlay.Press(popup, "leftBtn");
+        Assert.True(Engine.RunUntil(() => GameGM.instance.currentGameEngine == GameController.GameEngine.normal, 60 * 10));
+        Play(play, q => false);
+        Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact]
     public void TrainingTakesAnItemAwayAfterTwoWrongAnswersInARowThenContinues()
     {
