@@ -99,8 +99,7 @@ namespace a003_conveyorbelt
                     gameDataModel.LoadDatas(datas);
                     gameDataModel.InitGameData();
                     // With no record passed in, replay falls back to a JSON file in
-                    // StreamingAssets; if that file is also absent only an error is logged and the
-                    // record stays null.
+                    // StreamingAssets; if that file is also absent, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         var filePath = Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -115,10 +114,12 @@ namespace a003_conveyorbelt
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
-                    // start_level is nullable, and .Value throws when the record or its start
-                    // level is missing.
+                    // start_level is nullable, and .Value throws when the record has no start
+                    // level.
                     gameDataModel.BasicSetup(gameRecordModel.record.start_level.Value);
                     tutorialDataModel.SetQuickRecapString();
                     break;

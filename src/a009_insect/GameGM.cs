@@ -105,11 +105,12 @@ namespace a009_insect
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
 
-                    // Replay runs at the level the record started at, not at serverLevel; if no
-                    // record was loaded above, record is still null here.
+                    // Replay runs at the level the record started at, not at serverLevel.
                     gameDataModel.BasicSetup((int)gameRecordModel.record.start_level);
                     tutorialDataModel.SetQuickRecapString();
                     break;

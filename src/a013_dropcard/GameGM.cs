@@ -101,8 +101,7 @@ namespace a013_dropcard
                     gameDataModel.LoadDatas(datas);
                     gameDataModel.InitGameData();
                     // With no record supplied, replay falls back to test_record.json in
-                    // StreamingAssets. If that file is missing it only logs an error, and the
-                    // start_level read below then fails on a null record.
+                    // StreamingAssets. If that file is missing too, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         string path = System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -116,6 +115,8 @@ namespace a013_dropcard
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     // Replay uses the level stored in the record, not serverLevel, so the replay

@@ -103,8 +103,7 @@ namespace a016_quickeye
                     gameDataModel.InitGameData();
 
                     // With no record passed in, replay falls back to a file in StreamingAssets. If
-                    // that file is missing too, the record stays null and start_level below
-                    // throws.
+                    // that file is missing too, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         string path = System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -119,6 +118,8 @@ namespace a016_quickeye
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
 

@@ -88,8 +88,7 @@ namespace e008_fromsmalltobig
                     gameDataModel.InitGameData();
                     #region editorTest
                     // With no record passed in, replay falls back to test_record.json in
-                    // StreamingAssets; if that file is absent only an error is logged and
-                    // start_level is still read below.
+                    // StreamingAssets; if that file is absent, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         // Editor Check
@@ -104,6 +103,8 @@ namespace e008_fromsmalltobig
                         else
                         {   
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     #endregion

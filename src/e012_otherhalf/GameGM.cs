@@ -88,8 +88,8 @@ namespace e012_otherhalf {
 					gameDataModel.LoadDatas(datas);
 					gameDataModel.InitGameData();
 					// With no record handed in by the app, replay falls back to test_record.json
-					// under StreamingAssets; if that file is missing too, record stays null and
-					// the next line throws.
+					// under StreamingAssets; if that file is missing too, control goes back to
+					// the app.
 					if (gameRecordModel.record == null) {
 						string recordPath = System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json");
 						if (System.IO.File.Exists(recordPath)) {
@@ -99,6 +99,8 @@ namespace e012_otherhalf {
 							Debug.Log(jsonStr);
 						} else {
 							Debug.LogError("Cannot Get File Path!");
+							GameController.instance.BackToApp();
+							return;
 						}
 					}
 					gameDataModel.BasicSetup(gameRecordModel.record.start_level.Value);

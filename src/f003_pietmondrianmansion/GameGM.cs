@@ -87,8 +87,7 @@ namespace f003_pietmondrianmansion
                     gameDataModel.LoadDatas(datas);
                     gameDataModel.InitGameData();
                     // With no record passed in, replay falls back to a JSON file in
-                    // StreamingAssets. If that file is missing, record stays null and reading
-                    // start_level below throws.
+                    // StreamingAssets. If that file is missing, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         string path = Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -102,6 +101,8 @@ namespace f003_pietmondrianmansion
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
 

@@ -107,8 +107,7 @@ namespace f008_colorshape
                     gameDataModel.LoadDatas(datas);
                     gameDataModel.InitGameData();
                     // With no record supplied, a test_record.json under StreamingAssets is read
-                    // instead. If that file is also absent, only an error is logged and record
-                    // stays null when it is used just below.
+                    // instead. If that file is also absent, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         string path = System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -122,6 +121,8 @@ namespace f008_colorshape
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     // start_level is cast to int; it is not clamped the way serverLevel is.

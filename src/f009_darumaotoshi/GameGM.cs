@@ -112,6 +112,8 @@ namespace f009_darumaotoshi
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     // Replay uses the level stored in the record, not serverLevel, so scoring

@@ -75,8 +75,7 @@ namespace l002_antonym
                     gameDataModel.LoadDatas(datas);
                     gameDataModel.InitGameData();
                     // With no record passed in, replay falls back to a record file in
-                    // StreamingAssets; if that file is also absent the record stays null and the
-                    // start_level read below throws.
+                    // StreamingAssets; if that file is also absent, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         string pathToJson = Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -90,6 +89,8 @@ namespace l002_antonym
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     // Replay starts at the level stored in the record, not at serverLevel.

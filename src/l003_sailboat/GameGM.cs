@@ -102,9 +102,10 @@ namespace l003_sailboat
 					} 
 					else {
 						Debug.LogError ("Cannot Get File Path!");
+						GameController.instance.BackToApp ();
+						return;
 					}
 				}
-				// If the file was missing the record stays null and this line throws.
 				gameDataModel.BasicSetup (gameRecordModel.record.start_level.Value);
 				tutorialDataModel.SetQuickRecapString ();
 				break;

@@ -104,8 +104,7 @@ namespace m006_memorycard
                     gameDataModel.InitGameData();
 
                     // With no record passed in, the replay falls back to test_record.json in
-                    // StreamingAssets. If that file is missing, only an error is logged, and the
-                    // record is still read on the next line.
+                    // StreamingAssets. If that file is missing, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         string path = Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -120,6 +119,8 @@ namespace m006_memorycard
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     // Replay uses the level stored in the record, not serverLevel. start_level is

@@ -92,9 +92,10 @@ namespace m013_clickbyorder {
                 Debug.Log(textFromJson);
             }
             else {
-              // When neither a record nor the file exists, record stays null and start_level below
-              // throws.
+              // When neither a record nor the file exists, control goes back to the app.
               Debug.LogError("Cannot Get File Path!");
+              GameController.instance.BackToApp();
+              return;
             }
           }
           //--- Read Record

@@ -115,8 +115,7 @@ namespace m014_sushimi
                 if (gameRecordModel.record == null)
                 {
                     // With no record supplied, replay falls back to a test file in
-                    // StreamingAssets. If that file is missing, record stays null and the
-                    // start_level read below throws.
+                    // StreamingAssets. If that file is missing, control goes back to the app.
                     string path = Path.Combine(Application.streamingAssetsPath, "test_record.json");
                     //Read the text directly from the test_record.json file
                     if (System.IO.File.Exists(path))
@@ -129,6 +128,8 @@ namespace m014_sushimi
                     else
                     {
                         Debug.LogError("Cannot Get File Path!");
+                        GameController.instance.BackToApp();
+                        return;
                     }
                 }
                 // Replay difficulty comes from the recorded start level, not from serverLevel.

@@ -85,8 +85,7 @@ namespace m015_correctcolor
                     gameDataModel.LoadDatas(datas);
                     gameDataModel.InitGameData();
                     // With no record handed in, replay falls back to a JSON file in
-                    // StreamingAssets. If that file is also absent, only an error is logged and
-                    // the record stays null when it is read just below.
+                    // StreamingAssets. If that file is also absent, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         string _filepath = System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -100,6 +99,8 @@ namespace m015_correctcolor
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     // Replay takes its level from the record itself and not from the clamped

@@ -115,9 +115,10 @@ namespace m017_embroidery
                         }
                         else
                         {
-                            // Only logged; if the file is missing, record stays null and the
-                            // start_level read below throws.
+                            // Without the file, control goes back to the app.
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     // Replay uses the recorded start level, not serverLevel; start_level is

@@ -114,9 +114,10 @@ namespace v001_pairing
                         }
                         else
                         {
-                            // If the file is absent the record stays null and the start_level read
-                            // below throws.
+                            // Without the file, control goes back to the app.
                             Debug.LogError ("Cannot Get File Path!");
+                            GameController.instance.BackToApp ();
+                            return;
                         }
                     }
 

@@ -106,8 +106,7 @@ namespace v006_set
                         gameDataModel.InitGameData();
 
                         // A replay with no record handed in falls back to a JSON file in
-                        // StreamingAssets. If that file is missing, the record stays null and
-                        // start_level below throws.
+                        // StreamingAssets. If that file is missing, control goes back to the app.
                         if (gameRecordModel.record == null)
                         {
                             string scriptFileName = "test_record.json";
@@ -123,6 +122,8 @@ namespace v006_set
                             else
                             {
                                 Debug.LogError("Cannot Get File Path!");
+                                GameController.instance.BackToApp();
+                                return;
                             }
                         }
 

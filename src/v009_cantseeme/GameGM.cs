@@ -91,8 +91,7 @@ namespace v009_cantseeme
                     gameDataModel.LoadDatas(datas);
                     gameDataModel.InitGameData();
                     // With no record supplied, replay falls back to a JSON file in
-                    // StreamingAssets; if that file is absent, record stays null and the
-                    // start_level read below throws.
+                    // StreamingAssets; if that file is absent, control goes back to the app.
                     if (gameRecordModel.record == null)
                     {
                         var _path = Path.Combine(Application.streamingAssetsPath, "test_record.json");
@@ -106,6 +105,8 @@ namespace v009_cantseeme
                         else
                         {
                             Debug.LogError("Cannot Get File Path!");
+                            GameController.instance.BackToApp();
+                            return;
                         }
                     }
                     // Replay uses the level stored in the record, not the clamped serverLevel.

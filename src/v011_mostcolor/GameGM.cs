@@ -85,8 +85,7 @@ namespace v011_mostcolor {
 				gameDataModel.InitGameData();
 
 				// With no record supplied, replay falls back to test_record.json under
-				// StreamingAssets. If that file is absent only an error is logged, and the
-				// start_level read after this fails on a null record.
+				// StreamingAssets. If that file is absent, control goes back to the app.
 				if (gameRecordModel.record == null) {
 					string game_record_file_100 = Path.Combine(Application.streamingAssetsPath, "test_record.json");
 					if (File.Exists(game_record_file_100)) {
@@ -97,6 +96,8 @@ namespace v011_mostcolor {
 					}
 					else {
 						Debug.LogError("Cannot Get File Path!");
+						GameController.instance.BackToApp();
+						return;
 					}
 				}
 
