@@ -164,4 +164,21 @@ public class e002_iceTests
         Assert.Equal(record.marks.ToString(), Replay.Score);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The launcher's replay with no record file: the launcher comes back.
+    [Fact]
+    public void ReplayWithNoRecordFileGoesBackToTheLauncher()
+    {
+        System.IO.File.Delete(System.IO.Path.Combine(Application.streamingAssetsPath, "test_record.json"));
+        Engine.Reset();
+        GameScenes.Register(Game);
+        GameScenes.RegisterLauncher();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("init");
+        Main main = null;
+        Assert.True(Engine.RunUntil(() => (main = Object.FindObjectOfType<Main>()) != null && main.title.text != "", 10));
+        main.CallReplay();
+        Assert.False(main.root.activeSelf);
+        Assert.True(Engine.RunUntil(() => main.root.activeSelf, 120));
+        Assert.Empty(Engine.Exceptions);
+    }
 }
