@@ -50,8 +50,8 @@ public class ErrorMessage : MonoBehaviour {
     {
         if (instance != null && instance.gameObject != null)
         {
-            instance.GetComponentInChildren<Image>().color = instance.clearColor;
-            Text t = instance.GetComponentInChildren<Text>();
+            instance.GetComponentInChildren<Image>(true).color = instance.clearColor;
+            Text t = instance.GetComponentInChildren<Text>(true);
             if (t != null)
             {
                 t.text = message;
