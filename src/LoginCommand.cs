@@ -51,6 +51,12 @@ public class LoginCommand : SimpleCommand {
         }else if(noti.Name == "E_FacebookRegister") {
             if (Server.instance.isNetworking) {
                 FBController.FBUserInfo userInfo = FBController.instance.GetFBUserInfo();
+                // A session without a profile (the /me request gave nothing) cannot register.
+                if (userInfo == null || userInfo.fbLoginUserData == null) {
+                    SendNotification("E_ErrorPopUp", ErrorType.facebook_account_error);
+                    SendNotification("E_CloseLoadingPage");
+                    return;
+                }
                 // Registration always marks the account active and agreed, because this path runs
                 // only after the agreement popup.
                 userInfo.fbLoginUserData.active = true;
