@@ -129,10 +129,12 @@ public class GameSettingView : BaseView {
 		}
 		if (IsSettingChanged()) {
 			if (onNeedConfirm != null) {
-				// Discarding only plays Out; onClose is not called on this path.
 				onNeedConfirm(new PopUpVO() { message = "你是否確認放棄變更？", buttonCallbacks = new ActionStringPair[] { new ActionStringPair {
 								name = "是",
 								clickCallback = content => {
+									if (onClose != null) {
+										onClose();
+									}
 									Out();
 								}
 							} ,
