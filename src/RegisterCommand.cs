@@ -188,9 +188,7 @@ public class RegisterCommand : SimpleCommand {
                     var serverVerifyLogin = JsonHandler.Deserialize<ServerVerifyingLogin>(s);
                     if (serverVerifyLogin != null)
                     {
-                        // A done value other than "verified" does nothing, and the loading page is
-                        // not closed.
-                        if (!string.IsNullOrEmpty(serverVerifyLogin.done))
+                        if (serverVerifyLogin.done == "verified")
                         {
                             if (serverVerifyLogin.done == "verified")
                             {
@@ -238,6 +236,11 @@ public class RegisterCommand : SimpleCommand {
                             }
                            cen(NotiConst.E_CloseLoadingPage);
                         }
+                        else
+                        {
+                            cem(NotiConst.E_ErrorPopUp, ErrorType.app_error);
+                            cen(NotiConst.E_CloseLoadingPage);
+                        }
                     }
                     else
                     {
@@ -264,7 +267,7 @@ public class RegisterCommand : SimpleCommand {
                     var serverVerifyLogin = JsonHandler.Deserialize<ServerVerifyingLogin>(s);
                     if (serverVerifyLogin != null)
                     {
-                        if (!string.IsNullOrEmpty(serverVerifyLogin.done))
+                        if (serverVerifyLogin.done == "verified")
                         {
                             if (serverVerifyLogin.done == "verified")
                             {
@@ -315,6 +318,11 @@ public class RegisterCommand : SimpleCommand {
                             {
                                 InValidCodeError();
                             }
+                            cen(NotiConst.E_CloseLoadingPage);
+                        }
+                        else
+                        {
+                            cem(NotiConst.E_ErrorPopUp, ErrorType.app_error);
                             cen(NotiConst.E_CloseLoadingPage);
                         }
                     }
