@@ -129,6 +129,27 @@ public class SignInTests : AppSession
         Assert.Empty(Engine.Exceptions);
     }
 
+    // An old save the start could not upload (server down) goes up at the password sign-in; a wrong password then gives
+    // the error pop-up and the loading page closes.
+    [Fact]
+    public void OldSaveUploadedAtSignInThenWrongPasswordClosesLoading()
+    {
+        MemberRecord m = Member();
+        string save = "{\"v001_pairing\":[{\"m_id\":\"" + m.m_id + "\",\"t_name\":\"v001_pairing\",\"marks\":5}]}";
+        File.WriteAllBytes(AppConst.SavePath, PelraVio.Sec.encryptToBytes(save));
+        Backend.State.SetMaintenance(true);
+        StartApp();
+        Backend.State.SetMaintenance(false);
+        Assert.True(Until(() => AppHost.FirstScreen() == "init page"));
+
+        Login(LoginPage(), "ann@example.com", "secret999");
+        Assert.Equal("找不到此帳戶或密碼不正確，請重新輸入。", BoxText());
+        Assert.True(Until(() => !Facade.HasMediator(LoadingPageMediator.NAME)));
+        Assert.False(File.Exists(AppConst.SavePath));
+        Assert.Single(m.GameRecords);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // ---- A3/A4: Facebook ----
 
     // Nobody signed in to Facebook: an error; an unknown Facebook user registers after agreeing, then completes the profile later.
