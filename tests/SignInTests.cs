@@ -413,6 +413,28 @@ public class SignInTests : AppSession
         Assert.Empty(Engine.Exceptions);
     }
 
+    // A9: the terms opened from the agreement box and closed just before agreeing: each box takes its own backdrop away.
+    [Fact]
+    public void TermsClosedJustBeforeAgreeingLeaveNoBackdrop()
+    {
+        Member().agreed = false;
+        StartApp();
+        Login(LoginPage(), "ann@example.com");
+        AgreementView agreement = WaitFor<AgreementView>();
+        Engine.RunFrames(60);
+        agreement.btnDetail.onClick.Invoke();
+        AgreementTermsView terms = WaitFor<AgreementTermsView>();
+        Engine.RunFrames(60);
+        terms.btnClose.onClick.Invoke();
+        Engine.RunFrames(20);   // a third of a second
+        agreement.btnAgree.onClick.Invoke();
+
+        Assert.True(Until(MainPage));
+        Engine.RunFrames(120);
+        Assert.Null(Shown<ImageFade>());
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // A9/A35: declining the terms logs out to the init page, and nothing is kept for the next start.
     [Fact]
     public void DecliningTermsLogsOut()
