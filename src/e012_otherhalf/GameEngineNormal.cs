@@ -886,7 +886,7 @@ namespace e012_otherhalf
                     }
 
                     // Connecting Process
-                    if (remainingPoints >= 0)
+                    if (remainingPoints >= surroundGrid.connectionPointsAffect)
                     {
                         FishGroupGenerate(gridAttrPosArray, surroundGrid.gridRowPosIndex, surroundGrid.gridColumnPosIndex, fishGroupCounter,
                             ref totalFishGroupArray, ref totalFishGroupArrayCounter, ref totalFishGroupList,
@@ -897,6 +897,12 @@ namespace e012_otherhalf
                         // Check the connectable valid point and Record
                         pointsCounter = ConnectionPointsCheck(surroundGrid.gridRowPosIndex, surroundGrid.gridColumnPosIndex,
                             pointsCounter, ref gridAttrPosArray, ref usedGridList, ref connectPoints);
+                    }
+                    else
+                    {
+                        // More points than are left: this try is a miss and QuestionSetup retries.
+                        remainingPoints = -1;
+                        break;
                     }
                 }
             }
