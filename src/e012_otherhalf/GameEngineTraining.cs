@@ -1636,7 +1636,7 @@ namespace e012_otherhalf
                     // the grid, so the dragged group renders above the others and the layout does
                     // not snap it back.
                     gridLayout.enabled = false;
-                    fishGroup.parentToReturn = fishGroup.transform;
+                    fishGroup.parentToReturn = fishGroup.transform.parent;
                     fishGroup.transform.SetParent(gridLayout.transform);
                     fishGroup.transform.SetAsLastSibling();
                     ResetMatchedFishAnim(fishGroup);
