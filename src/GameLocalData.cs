@@ -1,5 +1,6 @@
 using ELLEVO;
 using System.Collections.Generic;
+using System.Globalization;
 using PelraVio;
 
 public static class PathUtility
@@ -142,9 +143,9 @@ public class GameLocalData
         {
             if (levelSetting[level.ToString()].ContainsKey("Excellent"))
             {
-                // Excellent, LevelUp and LevelDown are fractions of MaxScore, parsed with the
-                // current culture. Their defaults are 1, 0.6 and 0.3.
-                return float.Parse(levelSetting[level.ToString()]["Excellent"]);
+                // Excellent, LevelUp and LevelDown are fractions of MaxScore, written with a dot
+                // decimal. Their defaults are 1, 0.6 and 0.3.
+                return float.Parse(levelSetting[level.ToString()]["Excellent"], CultureInfo.InvariantCulture);
             }
         }
         return 1;
@@ -157,7 +158,7 @@ public class GameLocalData
         {
             if (levelSetting[level.ToString()].ContainsKey("LevelUp"))
             {
-                return float.Parse(levelSetting[level.ToString()]["LevelUp"]);
+                return float.Parse(levelSetting[level.ToString()]["LevelUp"], CultureInfo.InvariantCulture);
             }
         }
         return 0.6f;
@@ -170,7 +171,7 @@ public class GameLocalData
         {
             if (levelSetting[level.ToString()].ContainsKey("LevelDown"))
             {
-                return float.Parse(levelSetting[level.ToString()]["LevelDown"]);
+                return float.Parse(levelSetting[level.ToString()]["LevelDown"], CultureInfo.InvariantCulture);
             }
         }
         return 0.3f;

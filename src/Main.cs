@@ -9,6 +9,7 @@ using DG.Tweening;
 using System.Collections.Generic;
 using UnityEngine.UI.Extensions;
 using System.Linq;
+using System.Globalization;
 using UnityEngine.EventSystems;
 
 /// <summary>
@@ -408,7 +409,7 @@ public class Main : MonoBehaviour {
             GameLocalData.levelSetting[hardLevel.ToString()].ContainsKey("MaxScore") &&
             GameLocalData.levelSetting[hardLevel.ToString()].ContainsKey("Excellent"))
         {
-            trainingProgress.target = Mathf.FloorToInt((int.Parse(GameLocalData.levelSetting[hardLevel.ToString()]["MaxScore"]) * float.Parse(GameLocalData.levelSetting[hardLevel.ToString()]["Excellent"])));
+            trainingProgress.target = Mathf.FloorToInt((int.Parse(GameLocalData.levelSetting[hardLevel.ToString()]["MaxScore"]) * float.Parse(GameLocalData.levelSetting[hardLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture)));
         }
         trainingProgress.progress = 0;
         trainingProgress.t_name = enterGameVO.localGameInfo.name;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using DG.Tweening;
 using UnityEngine;
 
@@ -155,22 +156,22 @@ namespace a003_conveyorbelt
             _doubleColorExitNum = int.Parse(levelSetting[serverLevel.ToString()]["DoubleColorExitNum"]);
             _limitExitNum = int.Parse(levelSetting[serverLevel.ToString()]["LimitExitNum"]);
             // speed
-            _goodsSpeed = float.Parse(levelSetting[serverLevel.ToString()]["GoodsSpeed"]);
+            _goodsSpeed = float.Parse(levelSetting[serverLevel.ToString()]["GoodsSpeed"], CultureInfo.InvariantCulture);
             _expressGoodsNum = int.Parse(levelSetting[serverLevel.ToString()]["ExpressGoodsNum"]);
-            _expressGoodsSpeed = float.Parse(levelSetting[serverLevel.ToString()]["ExpressGoodsSpeed"]);
+            _expressGoodsSpeed = float.Parse(levelSetting[serverLevel.ToString()]["ExpressGoodsSpeed"], CultureInfo.InvariantCulture);
             // generate time 
-            _minSpawnTime = float.Parse(levelSetting[serverLevel.ToString()]["MinSpawnTimer"]);
-            _maxSpawnTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxSpawnTimer"]);
+            _minSpawnTime = float.Parse(levelSetting[serverLevel.ToString()]["MinSpawnTimer"], CultureInfo.InvariantCulture);
+            _maxSpawnTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxSpawnTimer"], CultureInfo.InvariantCulture);
             // endpoint
             _totalExitNum = int.Parse(levelSetting[serverLevel.ToString()]["TotalExitNum"]);
             _totalQuestion = int.Parse(levelSetting[serverLevel.ToString()]["TotalQuestion"]);
             // score
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Each star threshold is a fraction times MaxScore, rounded down, e.g. 0.6 × 25 = 15.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
             _threeStarScore =
-                Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+                Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
             _maxComboCount = int.Parse(levelSetting[serverLevel.ToString()]["MaxComboCount"]);
             _comboBaseBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);

@@ -1,6 +1,7 @@
 using static GameController;
 using PelraVio;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace a009_insect
@@ -174,24 +175,24 @@ namespace a009_insect
         {
             currentLevel = serverLevel;
 
-            // Each key must exist for the level or the lookup throws; parsing uses the current
-            // culture, so decimal values depend on the locale.
+            // Each key must exist for the level or the lookup throws; decimals are read with a
+            // dot, whatever the device's locale.
             _totalQuestion = int.Parse(levelSetting[serverLevel.ToString()]["TotalQuestion"]);
 
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
 
             // Star thresholds are ratios of MaxScore rounded down; for example LevelUp 0.6 with
             // MaxScore 1000 gives a two-star score of 600.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
 
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
 
             _reactGapBonus = int.Parse(levelSetting[serverLevel.ToString()]["ReactGapBonus"]);
-            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"]);
-            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"]);
-            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"]);
+            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"], CultureInfo.InvariantCulture);
+            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"], CultureInfo.InvariantCulture);
+            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"], CultureInfo.InvariantCulture);
 
             _maxCombo = int.Parse(levelSetting[serverLevel.ToString()]["MaxComboCount"]);
             _comboBaseScore = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);
@@ -199,18 +200,18 @@ namespace a009_insect
 
             _maxInsectGroupNum = int.Parse(levelSetting[serverLevel.ToString()]["MaxInsectGroupNum"]);
             _similarInsectNum = int.Parse(levelSetting[serverLevel.ToString()]["SimilarInsectNum"]);
-            _colorFactor = float.Parse(levelSetting[serverLevel.ToString()]["ColorFactor"]);
-            _colorPool = float.Parse(levelSetting[serverLevel.ToString()]["ColorPool"]);
-            _patternFactor = float.Parse(levelSetting[serverLevel.ToString()]["PatternFactor"]);
-            _patternPool = float.Parse(levelSetting[serverLevel.ToString()]["PatternPool"]);
-            _shapeFactor = float.Parse(levelSetting[serverLevel.ToString()]["ShapeFactor"]);
-            _shapePool = float.Parse(levelSetting[serverLevel.ToString()]["ShapePool"]);
-            _directionTypeNum = float.Parse(levelSetting[serverLevel.ToString()]["DirectionTypeNum"]);
-            _directionFactor = float.Parse(levelSetting[serverLevel.ToString()]["DirectionFactor"]);            
-            _insectNumFactor = float.Parse(levelSetting[serverLevel.ToString()]["InsectNumFactor"]);
-            _insectNum = float.Parse(levelSetting[serverLevel.ToString()]["InsectNum"]);
-            _differenceTypeNum = float.Parse(levelSetting[serverLevel.ToString()]["DifferenceTypeNum"]);
-            _differenceTypeNumFactor = float.Parse(levelSetting[serverLevel.ToString()]["DifferenceTypeNumFactor"]);
+            _colorFactor = float.Parse(levelSetting[serverLevel.ToString()]["ColorFactor"], CultureInfo.InvariantCulture);
+            _colorPool = float.Parse(levelSetting[serverLevel.ToString()]["ColorPool"], CultureInfo.InvariantCulture);
+            _patternFactor = float.Parse(levelSetting[serverLevel.ToString()]["PatternFactor"], CultureInfo.InvariantCulture);
+            _patternPool = float.Parse(levelSetting[serverLevel.ToString()]["PatternPool"], CultureInfo.InvariantCulture);
+            _shapeFactor = float.Parse(levelSetting[serverLevel.ToString()]["ShapeFactor"], CultureInfo.InvariantCulture);
+            _shapePool = float.Parse(levelSetting[serverLevel.ToString()]["ShapePool"], CultureInfo.InvariantCulture);
+            _directionTypeNum = float.Parse(levelSetting[serverLevel.ToString()]["DirectionTypeNum"], CultureInfo.InvariantCulture);
+            _directionFactor = float.Parse(levelSetting[serverLevel.ToString()]["DirectionFactor"], CultureInfo.InvariantCulture);            
+            _insectNumFactor = float.Parse(levelSetting[serverLevel.ToString()]["InsectNumFactor"], CultureInfo.InvariantCulture);
+            _insectNum = float.Parse(levelSetting[serverLevel.ToString()]["InsectNum"], CultureInfo.InvariantCulture);
+            _differenceTypeNum = float.Parse(levelSetting[serverLevel.ToString()]["DifferenceTypeNum"], CultureInfo.InvariantCulture);
+            _differenceTypeNumFactor = float.Parse(levelSetting[serverLevel.ToString()]["DifferenceTypeNumFactor"], CultureInfo.InvariantCulture);
             _rotationTypeNum = int.Parse(levelSetting[serverLevel.ToString()]["RotationTypeNum"]);
             _maxInsect = int.Parse(levelSetting[serverLevel.ToString()]["MaxInsect"]);
         }

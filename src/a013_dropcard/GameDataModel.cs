@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace a013_dropcard
@@ -189,16 +190,16 @@ namespace a013_dropcard
         private void LoadLevelSettingData(int serverLevel)
         {
             currentLevel = serverLevel;
-            // Each key has to exist for the level, or the lookup throws. The values are parsed
-            // with the current culture, so decimal separators must match it.
+            // Each key has to exist for the level, or the lookup throws. Decimals are read with a
+            // dot, whatever the device's locale.
             _lineCount = int.Parse(levelSetting[serverLevel.ToString()]["LineCount"]);
             _mode = int.Parse(levelSetting[serverLevel.ToString()]["Mode"]);
             _colorPool = int.Parse(levelSetting[serverLevel.ToString()]["ColorPool"]);
             _patternPool = int.Parse(levelSetting[serverLevel.ToString()]["TypePool"]);
-            _minSpeed = float.Parse(levelSetting[serverLevel.ToString()]["MinSpeed"]);
-            _maxSpeed = float.Parse(levelSetting[serverLevel.ToString()]["MaxSpeed"]);
-            _minInterval = float.Parse(levelSetting[serverLevel.ToString()]["MinInterval"]);
-            _maxInterval = float.Parse(levelSetting[serverLevel.ToString()]["MaxInterval"]);
+            _minSpeed = float.Parse(levelSetting[serverLevel.ToString()]["MinSpeed"], CultureInfo.InvariantCulture);
+            _maxSpeed = float.Parse(levelSetting[serverLevel.ToString()]["MaxSpeed"], CultureInfo.InvariantCulture);
+            _minInterval = float.Parse(levelSetting[serverLevel.ToString()]["MinInterval"], CultureInfo.InvariantCulture);
+            _maxInterval = float.Parse(levelSetting[serverLevel.ToString()]["MaxInterval"], CultureInfo.InvariantCulture);
             _lineDownNum = int.Parse(levelSetting[serverLevel.ToString()]["LineDown"]);
             _lineUpNum = int.Parse(levelSetting[serverLevel.ToString()]["LineUp"]);
 
@@ -211,15 +212,15 @@ namespace a013_dropcard
             _comboBaseBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);
             _comboPlusBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboPlusBonus"]);
             _reactGapBonus = int.Parse(levelSetting[serverLevel.ToString()]["ReactGapBonus"]);
-            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"]);
-            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"]);
-            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"]);
+            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"], CultureInfo.InvariantCulture);
+            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"], CultureInfo.InvariantCulture);
+            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"], CultureInfo.InvariantCulture);
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Star thresholds are fractions of maxScore, rounded down. For example, LevelDown 0.6
             // with maxScore 1000 gives 600.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-			_twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-			_threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+			_twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+			_threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
         }
 		
 		private void SetTargetScore(){

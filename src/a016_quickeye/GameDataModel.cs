@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace a016_quickeye
@@ -156,8 +157,8 @@ namespace a016_quickeye
         {
             this.currentLevel = serverLevel;
 
-            // Every key must be present and parse, or this throws. float.Parse follows the current
-            // culture, so a decimal comma locale changes how "0.5" is read.
+            // Every key must be present and parse, or this throws. Decimals are read with a dot,
+            // whatever the device's locale.
             this._minNum                = int.Parse(this.levelSetting[serverLevel.ToString()]["MinNum"]);
             this._maxNum                = int.Parse(this.levelSetting[serverLevel.ToString()]["MaxNum"]);
 
@@ -169,18 +170,18 @@ namespace a016_quickeye
             this._totalQuestion         = int.Parse(this.levelSetting[serverLevel.ToString()]["TotalQuestion"]);
 
 
-            this._startHoney            = float.Parse(this.levelSetting[serverLevel.ToString()]["StartHoney"]);
-            this._honeyRefillAmout      = float.Parse(this.levelSetting[serverLevel.ToString()]["HoneyRefillAmout"]);
-            this._birdAppearSpeed       = float.Parse(this.levelSetting[serverLevel.ToString()]["BirdAppearSpeed"]);
-            this._birdStealSpeed        = float.Parse(this.levelSetting[serverLevel.ToString()]["BirdStealSpeed"]);
-            this._honeyDecreaseSpeed    = float.Parse(this.levelSetting[serverLevel.ToString()]["HoneyDecreaseSpeed"]);
+            this._startHoney            = float.Parse(this.levelSetting[serverLevel.ToString()]["StartHoney"], CultureInfo.InvariantCulture);
+            this._honeyRefillAmout      = float.Parse(this.levelSetting[serverLevel.ToString()]["HoneyRefillAmout"], CultureInfo.InvariantCulture);
+            this._birdAppearSpeed       = float.Parse(this.levelSetting[serverLevel.ToString()]["BirdAppearSpeed"], CultureInfo.InvariantCulture);
+            this._birdStealSpeed        = float.Parse(this.levelSetting[serverLevel.ToString()]["BirdStealSpeed"], CultureInfo.InvariantCulture);
+            this._honeyDecreaseSpeed    = float.Parse(this.levelSetting[serverLevel.ToString()]["HoneyDecreaseSpeed"], CultureInfo.InvariantCulture);
 
             this._maxScore              = int.Parse(this.levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Star thresholds are fractions of MaxScore, rounded down. For example, MaxScore 1000
             // with LevelDown 0.45 gives 450, and LevelUp 0.7 gives 700.
-            this._oneStarScore          = Mathf.FloorToInt(float.Parse(this.levelSetting[serverLevel.ToString()]["LevelDown"]) * this.maxScore);
-            this._twoStarScore          = Mathf.FloorToInt(float.Parse(this.levelSetting[serverLevel.ToString()]["LevelUp"]) * this.maxScore);
-            this._threeStarScore        = Mathf.FloorToInt(float.Parse(this.levelSetting[serverLevel.ToString()]["Excellent"]) * this.maxScore);
+            this._oneStarScore          = Mathf.FloorToInt(float.Parse(this.levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * this.maxScore);
+            this._twoStarScore          = Mathf.FloorToInt(float.Parse(this.levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * this.maxScore);
+            this._threeStarScore        = Mathf.FloorToInt(float.Parse(this.levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * this.maxScore);
             this._baseScore             = int.Parse(this.levelSetting[serverLevel.ToString()]["BaseScore"]);
 
             this._maxCombo              = int.Parse(this.levelSetting[serverLevel.ToString()]["MaxComboCount"]);
@@ -189,9 +190,9 @@ namespace a016_quickeye
 
             this._reactGapBonus         = int.Parse(this.levelSetting[serverLevel.ToString()]["ReactGapBonus"]);
 
-            this._minReactTime          = float.Parse(this.levelSetting[serverLevel.ToString()]["MinReactTime"]);
-            this._maxReactTime          = float.Parse(this.levelSetting[serverLevel.ToString()]["MaxReactTime"]);
-            this._reactGap              = float.Parse(this.levelSetting[serverLevel.ToString()]["ReactGap"]);  
+            this._minReactTime          = float.Parse(this.levelSetting[serverLevel.ToString()]["MinReactTime"], CultureInfo.InvariantCulture);
+            this._maxReactTime          = float.Parse(this.levelSetting[serverLevel.ToString()]["MaxReactTime"], CultureInfo.InvariantCulture);
+            this._reactGap              = float.Parse(this.levelSetting[serverLevel.ToString()]["ReactGap"], CultureInfo.InvariantCulture);  
         }
 
         private void SetTargetScore()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace e002_ice
@@ -316,7 +317,7 @@ namespace e002_ice
 
         /// <summary>
         /// Every key must be present and parse for this level, or Parse and the dictionary lookup
-        /// throw. float.Parse follows the current culture's decimal separator.
+        /// throw. Decimals are read with a dot, whatever the device's locale.
         /// </summary>
         private void LoadLevelSettingData(int serverLevel)
         {
@@ -328,23 +329,23 @@ namespace e002_ice
             _quotientDigit = int.Parse(levelSetting[serverLevel.ToString()]["QuotientDigit"]);
             _formulaNumber = int.Parse(levelSetting[serverLevel.ToString()]["FormulaNumber"]);
             _overtimeIce = int.Parse(levelSetting[serverLevel.ToString()]["OvertimeIce"]);
-            _iceTime = float.Parse(levelSetting[serverLevel.ToString()]["IceFallTimer"]);
-            _questionTime = float.Parse(levelSetting[serverLevel.ToString()]["QuestionTimeLimit"]);
+            _iceTime = float.Parse(levelSetting[serverLevel.ToString()]["IceFallTimer"], CultureInfo.InvariantCulture);
+            _questionTime = float.Parse(levelSetting[serverLevel.ToString()]["QuestionTimeLimit"], CultureInfo.InvariantCulture);
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             _maxComboCount = int.Parse(levelSetting[serverLevel.ToString()]["MaxComboCount"]);
             _comboBaseBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);
             _comboPlusBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboPlusBonus"]);
             _timeGapBonus = int.Parse(levelSetting[serverLevel.ToString()]["TimeGapBonus"]);
-            _minTime = float.Parse(levelSetting[serverLevel.ToString()]["MinTime"]);
+            _minTime = float.Parse(levelSetting[serverLevel.ToString()]["MinTime"], CultureInfo.InvariantCulture);
             // MaxTime is parsed as an integer, so a value such as "3.5" throws here while the
             // other time fields accept decimals.
             _maxTime = int.Parse(levelSetting[serverLevel.ToString()]["MaxTime"]);
-            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"]);
+            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"], CultureInfo.InvariantCulture);
             // Star thresholds are fractions of MaxScore, read after maxScore is set above; e.g.
             // LevelDown 0.5 with MaxScore 1000 gives 500, and 0.333 gives 333 after flooring.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DG.Tweening;
 using Newtonsoft.Json;
 using PelraVio;
@@ -166,14 +167,14 @@ namespace e008_fromsmalltobig
 
             // Star targets are fractions of maxScore, rounded down; for example 0.6 of 1000 gives
             // 600. _maxScore must be set first, so it is read before these lines.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
 
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
             _minTime = int.Parse(levelSetting[serverLevel.ToString()]["MinTime"]);
             _maxTime = int.Parse(levelSetting[serverLevel.ToString()]["MaxTime"]);
-            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"]);
+            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"], CultureInfo.InvariantCulture);
             _timeGapBouns = int.Parse(levelSetting[serverLevel.ToString()]["TimeGapBonus"]);
 
             _correctBouns = int.Parse(levelSetting[serverLevel.ToString()]["CorrectBonus"]);

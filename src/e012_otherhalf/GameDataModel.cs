@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -188,19 +189,19 @@ namespace e012_otherhalf {
 			_requiredConnectPoints = int.Parse(levelSetting[serverLevel.ToString()]["ConnectPoint"]);
 
 			_totalQuestion = int.Parse(levelSetting[serverLevel.ToString()]["TotalQuestion"]);
-			_questionTime = float.Parse(levelSetting[serverLevel.ToString()]["QuestionTimeLimit"]);
+			_questionTime = float.Parse(levelSetting[serverLevel.ToString()]["QuestionTimeLimit"], CultureInfo.InvariantCulture);
 			_maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
 			// Star thresholds are fractions of maxScore, rounded down: with maxScore 1000 and
 			// LevelDown 0.45 this gives 450.
-			_oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore); //Level Down: Stage Min Score
-			_twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore); //Level Up: Stage Target Score
-			_threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore); //Excellent: Stage Perfect Score
+			_oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore); //Level Down: Stage Min Score
+			_twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore); //Level Up: Stage Target Score
+			_threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore); //Excellent: Stage Perfect Score
 
 			_baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
 			_timeGapBonus = int.Parse(levelSetting[serverLevel.ToString()]["TimeGapBonus"]);
-			_minTime = float.Parse(levelSetting[serverLevel.ToString()]["MinTime"]); //基本上用不到 依照程式碼
-			_maxTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxTime"]); //基本上用不到 依照程式碼
-			_timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"]);
+			_minTime = float.Parse(levelSetting[serverLevel.ToString()]["MinTime"], CultureInfo.InvariantCulture); //基本上用不到 依照程式碼
+			_maxTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxTime"], CultureInfo.InvariantCulture); //基本上用不到 依照程式碼
+			_timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"], CultureInfo.InvariantCulture);
 		}
 
 		//设定设定通关门槛

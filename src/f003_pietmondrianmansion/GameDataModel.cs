@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace f003_pietmondrianmansion
@@ -120,19 +121,19 @@ namespace f003_pietmondrianmansion
             _colorPoolNum = int.Parse(levelSetting[serverLevel.ToString()]["ColorPool"]);
             _dropWhenWrong = int.Parse(levelSetting[serverLevel.ToString()]["DropWhenWrong"]);
             _totalQuestion = int.Parse(levelSetting[serverLevel.ToString()]["TotalQuestion"]);
-            _questionTime = float.Parse(levelSetting[serverLevel.ToString()]["QuestionTimeLimit"]);
+            _questionTime = float.Parse(levelSetting[serverLevel.ToString()]["QuestionTimeLimit"], CultureInfo.InvariantCulture);
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Star thresholds are fractions of MaxScore, rounded down. For example, LevelDown 0.6
             // with MaxScore 1000 gives a one-star score of 600.
-            _oneStarScore = Mathf.FloorToInt((float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore));
+            _oneStarScore = Mathf.FloorToInt((float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore));
             // maxScore is read here, so _maxScore has to be assigned before these three lines.
-            _twoStarScore = Mathf.FloorToInt((float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore));
-            _threeStarScore = Mathf.FloorToInt((float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore));
+            _twoStarScore = Mathf.FloorToInt((float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore));
+            _threeStarScore = Mathf.FloorToInt((float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore));
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
             _reactGapBonus = int.Parse(levelSetting[serverLevel.ToString()]["ReactGapBonus"]);
-            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"]);
-            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"]);
-            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"]);
+            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"], CultureInfo.InvariantCulture);
+            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"], CultureInfo.InvariantCulture);
+            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"], CultureInfo.InvariantCulture);
             // combo bonus
             _maxCombo = int.Parse(levelSetting[serverLevel.ToString()]["MaxComboCount"]);
             _comboBaseScore = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);

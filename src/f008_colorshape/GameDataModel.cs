@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace f008_colorshape
@@ -160,22 +161,22 @@ namespace f008_colorshape
             currentLevel = serverLevel;
 
             _lineNum            =   int.Parse(levelSetting[serverLevel.ToString()]["LineNum"]);
-            _speed              =   float.Parse(levelSetting[serverLevel.ToString()]["Speed"]);
-            _objectTimer        =   float.Parse(levelSetting[serverLevel.ToString()]["ObjectTimer"]);
+            _speed              =   float.Parse(levelSetting[serverLevel.ToString()]["Speed"], CultureInfo.InvariantCulture);
+            _objectTimer        =   float.Parse(levelSetting[serverLevel.ToString()]["ObjectTimer"], CultureInfo.InvariantCulture);
             _changeLine         =   bool.Parse(levelSetting[serverLevel.ToString()]["ChangeLine"]);
             _typePoolNum        =   int.Parse(levelSetting[serverLevel.ToString()]["TypePool"]);
             _colorPoolNum       =   int.Parse(levelSetting[serverLevel.ToString()]["ColorPool"]);
             _mustDifferent      =   bool.Parse(levelSetting[serverLevel.ToString()]["MustDifferent"]);
             _leakageNum         =   int.Parse(levelSetting[serverLevel.ToString()]["LeakageNum"]);
-            _minLeakageTimer      =   float.Parse(levelSetting[serverLevel.ToString()]["MinLeakageTimer"]);
-            _maxLeakageTimer    =   float.Parse(levelSetting[serverLevel.ToString()]["MaxLeakageTimer"]);
+            _minLeakageTimer      =   float.Parse(levelSetting[serverLevel.ToString()]["MinLeakageTimer"], CultureInfo.InvariantCulture);
+            _maxLeakageTimer    =   float.Parse(levelSetting[serverLevel.ToString()]["MaxLeakageTimer"], CultureInfo.InvariantCulture);
             _totalQuestion = int.Parse(levelSetting[serverLevel.ToString()]["TotalQuestion"]);
             _maxScore      = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Star thresholds are fractions of maxScore, floored. For example LevelDown 0.45 with
             // MaxScore 1000 gives 450. maxScore must be read first, and it is.
-            _oneStarScore = Mathf.FloorToInt( float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore );
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore );
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt( float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore );
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore );
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             _maxComboCount = int.Parse(levelSetting[serverLevel.ToString()]["MaxComboCount"]);
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
             _comboBaseBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using PelraVio;
 
 
@@ -221,15 +222,15 @@ namespace l002_antonym
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Thresholds are fractions of maxScore rounded down; with MaxScore 1000 and LevelDown
             // 0.55 the one-star score is 550.
-            _oneStarScore = UnityEngine.Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = UnityEngine.Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = UnityEngine.Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = UnityEngine.Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = UnityEngine.Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = UnityEngine.Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
 
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
 
-            _minScale = float.Parse(levelSetting[serverLevel.ToString()]["MinScale"]);
-            _maxScale = float.Parse(levelSetting[serverLevel.ToString()]["MaxScale"]);
-            _enlargeScale = float.Parse(levelSetting[serverLevel.ToString()]["EnlargeScale"]);
+            _minScale = float.Parse(levelSetting[serverLevel.ToString()]["MinScale"], CultureInfo.InvariantCulture);
+            _maxScale = float.Parse(levelSetting[serverLevel.ToString()]["MaxScale"], CultureInfo.InvariantCulture);
+            _enlargeScale = float.Parse(levelSetting[serverLevel.ToString()]["EnlargeScale"], CultureInfo.InvariantCulture);
 
             // The word file is found by this class's namespace, so renaming the namespace also
             // needs the resource folder renamed.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace m006_memorycard
@@ -206,11 +207,11 @@ namespace m006_memorycard
             _setBonus = int.Parse(levelSetting[server_level.ToString()]["SetBonus"]);
             // Star thresholds are fractions of MaxScore, rounded down. For example, MaxScore 1000
             // with LevelUp 0.65 gives 650.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[server_level.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[server_level.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[server_level.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[server_level.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[server_level.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[server_level.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             _baseScore = int.Parse(levelSetting[server_level.ToString()]["BaseScore"]);
-            _waitTime = float.Parse(levelSetting[server_level.ToString()]["MaxTimerForMemory"]);
+            _waitTime = float.Parse(levelSetting[server_level.ToString()]["MaxTimerForMemory"], CultureInfo.InvariantCulture);
             _correctToLevelUp = int.Parse(levelSetting[server_level.ToString()]["CorrectToLevelUp"]);
             _wrongToLevelDown = int.Parse(levelSetting[server_level.ToString()]["WrongToLose"]);
             // Card counts come from the sub-level table, indexed by StartLevel and not by the

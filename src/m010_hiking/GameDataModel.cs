@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using PelraVio;
 using UnityEngine;
 
@@ -144,15 +145,15 @@ namespace m010_hiking
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Star thresholds are fractions of MaxScore, rounded down; for example LevelDown 0.6
             // with MaxScore 1000 gives 600.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
             _minTime = int.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"]);
             _maxTime = int.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"]);
             _maxCombo = int.Parse(levelSetting[serverLevel.ToString()]["MaxComboCount"]);
-            // Parsed with the current culture's decimal separator.
-            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"]);
+            // Parsed with a dot as the decimal separator, whatever the device's locale.
+            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"], CultureInfo.InvariantCulture);
             _timeGapBouns = int.Parse(levelSetting[serverLevel.ToString()]["ReactGapBonus"]);
             _comboPlusBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboPlusBonus"]);
             _comboBaseBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);

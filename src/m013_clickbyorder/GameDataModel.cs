@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using PelraVio;
 using UnityEngine;
 using UnityEngine.Events;
@@ -201,9 +202,9 @@ namespace m013_clickbyorder {
       _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
       // Star thresholds are fractions of maxScore rounded down; for example 0.6 with a maxScore of
       // 1000 gives 600.
-      _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-      _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-      _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+      _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+      _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+      _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
       _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
       _correctBonus = int.Parse(levelSetting[serverLevel.ToString()]["CorrectBonus"]);
       // The highest stage level is the row count of inGameLevelSetting, so stage keys are assumed

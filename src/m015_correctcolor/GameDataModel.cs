@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -280,8 +281,8 @@ namespace m015_correctcolor
             _minLevel = int.Parse(levelSetting[serverLevel.ToString()]["MinLevel"]);
             _startLevel = int.Parse(levelSetting[serverLevel.ToString()]["StartLevel"]);
             _maxLevel = int.Parse(levelSetting[serverLevel.ToString()]["MaxLevel"]);
-            _memoryTime = float.Parse(levelSetting[serverLevel.ToString()]["MemoryTime"]);
-            _waitingTime = float.Parse(levelSetting[serverLevel.ToString()]["WaitingTime"]);
+            _memoryTime = float.Parse(levelSetting[serverLevel.ToString()]["MemoryTime"], CultureInfo.InvariantCulture);
+            _waitingTime = float.Parse(levelSetting[serverLevel.ToString()]["WaitingTime"], CultureInfo.InvariantCulture);
             _wrongToLevelDown = int.Parse(levelSetting[serverLevel.ToString()]["WrongToLevelDown"]);
             _correctToLevelUp = int.Parse(levelSetting[serverLevel.ToString()]["CorrectToLevelUp"]);
             _oneBulbAnsNum = int.Parse(levelSetting[serverLevel.ToString()]["OneBulbAnswerNum"]);
@@ -291,9 +292,9 @@ namespace m015_correctcolor
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // The star thresholds are fractions of maxScore, rounded down. For example, LevelUp
             // 0.6 with MaxScore 1000 gives a two-star score of 600.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
             _correctBonus = int.Parse(levelSetting[serverLevel.ToString()]["CorrectBonus"]);
             maxPresetStageLevel = DetermineMaxStageLevel();

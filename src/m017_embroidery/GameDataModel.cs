@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace m017_embroidery
@@ -159,25 +160,24 @@ namespace m017_embroidery
         }
         /// <summary>
         /// Every field is required; a missing key or text that will not parse throws, leaving
-        /// earlier fields set. float.Parse uses the current culture, so a locale with comma
-        /// decimals can misread "0.5".
+        /// earlier fields set. Decimals are read with a dot, whatever the device's locale.
         /// </summary>
         void LoadLevelSettingData(int serverLevel)
         {
             currentLevel = serverLevel;
             _totalQuestion = int.Parse(levelSetting[serverLevel.ToString()]["TotalQuestion"]);
-            _questionTime = float.Parse(levelSetting[serverLevel.ToString()]["EachTimer"]);
+            _questionTime = float.Parse(levelSetting[serverLevel.ToString()]["EachTimer"], CultureInfo.InvariantCulture);
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Star thresholds are fractions of maxScore, rounded down, e.g. LevelDown 0.6 with
             // MaxScore 1000 gives 600.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
             _reactGapBonus = int.Parse(levelSetting[serverLevel.ToString()]["ReactGapBonus"]);
-            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"]);
-            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"]);
-            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"]);
+            _minReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MinReactTime"], CultureInfo.InvariantCulture);
+            _maxReactTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxReactTime"], CultureInfo.InvariantCulture);
+            _reactGap = float.Parse(levelSetting[serverLevel.ToString()]["ReactGap"], CultureInfo.InvariantCulture);
             _maxComboCount = int.Parse(levelSetting[serverLevel.ToString()]["MaxComboCount"]);
             _comboBaseBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);
             _comboPlusBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboPlusBonus"]);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -205,17 +206,17 @@ namespace v001_pairing
             maxObjectSize = int.Parse(levelSetting[serverLevel.ToString()]["MaxObjectSize"]);
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Star scores are fractions of maxScore, floored. Example: 0.6 × 1000 gives 600.
-            _oneStarScore = Mathf.FloorToInt(float.Parse( levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse( levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             _totalQuestion = int.Parse(levelSetting[serverLevel.ToString()]["TotalQuestion"]);
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
             _timeGapBonus = int.Parse(levelSetting[serverLevel.ToString()]["TimeGapBonus"]);
-            _minTime = float.Parse(levelSetting[serverLevel.ToString()]["MinTime"]);
-            _maxTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxTime"]);
-            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"]);
+            _minTime = float.Parse(levelSetting[serverLevel.ToString()]["MinTime"], CultureInfo.InvariantCulture);
+            _maxTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxTime"], CultureInfo.InvariantCulture);
+            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"], CultureInfo.InvariantCulture);
             noTipsBonus = int.Parse(levelSetting[serverLevel.ToString()]["NoTipsBonus"]);
-            noTipsBonusCutoff = float.Parse(levelSetting[serverLevel.ToString()]["NoTipsBonusCutoff"]);
+            noTipsBonusCutoff = float.Parse(levelSetting[serverLevel.ToString()]["NoTipsBonusCutoff"], CultureInfo.InvariantCulture);
         }
 
         /// <summary>

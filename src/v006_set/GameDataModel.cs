@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using PelraVio;
 
 namespace v006_set
@@ -154,12 +155,12 @@ namespace v006_set
             _maxScore = int.Parse(levelSetting[serverLevel.ToString()]["MaxScore"]);
             // Star thresholds are fractions of MaxScore, rounded down: with MaxScore 1000 and
             // LevelUp 0.7, twoStarScore is 700.
-            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"]) * maxScore);
-            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"]) * maxScore);
-            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"]) * maxScore);
+            _oneStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelDown"], CultureInfo.InvariantCulture) * maxScore);
+            _twoStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["LevelUp"], CultureInfo.InvariantCulture) * maxScore);
+            _threeStarScore = Mathf.FloorToInt(float.Parse(levelSetting[serverLevel.ToString()]["Excellent"], CultureInfo.InvariantCulture) * maxScore);
             
             _totalQuestion = int.Parse(levelSetting[serverLevel.ToString()]["TotalQuestion"]);
-            _timeLimit = float.Parse(levelSetting[serverLevel.ToString()]["TimeLimit"]);
+            _timeLimit = float.Parse(levelSetting[serverLevel.ToString()]["TimeLimit"], CultureInfo.InvariantCulture);
 
             _baseScore = int.Parse(levelSetting[serverLevel.ToString()]["BaseScore"]);
 
@@ -167,9 +168,9 @@ namespace v006_set
             _comboBaseBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboBaseBonus"]);
             _comboPlusBonus = int.Parse(levelSetting[serverLevel.ToString()]["ComboPlusBonus"]);
 
-            _minTime = float.Parse(levelSetting[serverLevel.ToString()]["MinTime"]);
-            _maxTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxTime"]);
-            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"]);
+            _minTime = float.Parse(levelSetting[serverLevel.ToString()]["MinTime"], CultureInfo.InvariantCulture);
+            _maxTime = float.Parse(levelSetting[serverLevel.ToString()]["MaxTime"], CultureInfo.InvariantCulture);
+            _timeGap = float.Parse(levelSetting[serverLevel.ToString()]["TimeGap"], CultureInfo.InvariantCulture);
             _timeGapBonus = int.Parse(levelSetting[serverLevel.ToString()]["TimeGapBonus"]);
         }
 
