@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using l003_sailboat;
 using StandIn;
@@ -86,6 +87,23 @@ public class l003_sailboatTests
         Assert.Equal(new System.Collections.Generic.List<int> { 1 }, play.tutorialProgress);
         Play(play, q => false, q => false, q => 0);
         Assert.Equal(1, Assert.Single(play.records).start_level);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // On a device whose locale writes decimals with a comma, the level table's dot decimals still give the star scores.
+    [Fact]
+    public void ACommaDecimalLocaleKeepsTheStarScoresAndTheLevel()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var play = new GamePlay(Game, 3, new[] { 1 });
+            Play(play, q => false, q => false, q => 0);
+            TrainingGameRecord record = Assert.Single(play.records);
+            Assert.Equal((3, 3, 4), (record.star, record.start_level, record.end_level));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Empty(Engine.Exceptions);
     }
 
