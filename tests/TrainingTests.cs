@@ -122,6 +122,28 @@ public class TrainingTests : AppSession
         Assert.Empty(Engine.Exceptions);
     }
 
+    // A training game that scores nothing, then left: back on the page, today's progress as it was and the page takes
+    // taps again.
+    [Fact]
+    public void TrainingGameScoringNothingLeavesThePageUsable()
+    {
+        MemberRecord m = Member();
+        AnsweredToday(m);
+        m.TrainingTargets.Add(Target(m, DateTime.Now, 5, (Game, 0f), ("a009_insect", 0f), ("e002_ice", 0f), ("f003_pietmondrianmansion", 0f)));
+        SignIn();
+        Assert.True(Until(() => Page.btnSubmit.gameObject.activeInHierarchy && Page.txtSubmit.text == "繼續", 600));
+
+        Tap(NextGameSplash().btnStart, 300);
+        Assert.True(Until(() => GM != null && GM.currentGameEngine == GameController.GameEngine.training));
+        m013_clickbyorderTests.Play(() => GamePlay.UI != null && GamePlay.UI.uiBlocker.blocksRaycasts, right: false);
+        GamePlay.Press(GamePlay.Result(), "btnRight");
+        Assert.True(Until(() => Shown<TrainingPageView>() != null && Page.btnSubmit.gameObject.activeInHierarchy, 60 * 20));
+        Engine.RunFrames(300);
+        Assert.Equal(0, Data.GetTodayCompletedProgress());
+        Assert.True(Page.rootCanvasGroup.interactable);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // The day's last game: the end animation, the level-up, the questionnaire after training, then the report.
     [Fact]
     public void LastGameOfTheDayEndsWithTheLevelUpTheQuestionnaireAndTheReport()
