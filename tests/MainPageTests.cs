@@ -182,6 +182,33 @@ public class MainPageTests : AppSession
         Assert.Empty(Engine.Exceptions);
     }
 
+    // A pro member's performance page shown again after a sync brought a new BPI: the progress and the comparison show
+    // the new data.
+    [Fact]
+    public void PerformancePageShownAgainAfterASyncShowsTheNewData()
+    {
+        MemberRecord m = TrainedYesterday(6);
+        m.premium_expiry = DateTime.Now.AddDays(30);
+        MemberRecord bob = Member("bob@example.com", name: "Bob");
+        bob.GameRecords.Add(Record(bob, "a009_insect", DateTime.Now.AddDays(-1), 9));
+        SignIn(closeWelcome: true);
+        OpenPage(MenuBarButtonType.preformance);
+        StatPageView page = Shown<StatPageView>();
+        Assert.Equal("1600", page.statProgressView.subview.mvi.text);
+        Assert.Equal("1%", page.statCompareView.percentage.text);
+
+        m.GameRecords.Add(Record(m, "v001_pairing", DateTime.Now.AddDays(-1), 30));
+        m.Versions["statistics"]++;
+        Engine.RunFrames(310, 1f);
+        Assert.True(Until(() => Data.GetScopeBPIsRecordByName("v") != null, 600));
+        OpenPage(MenuBarButtonType.training);
+        OpenPage(MenuBarButtonType.preformance);
+        // MVI: the mean of the five scopes; Ann now ranks first of two.
+        Assert.Equal("2880", page.statProgressView.subview.mvi.text);
+        Assert.Equal("99%", page.statCompareView.percentage.text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // The leaderboard from the user bar: the members by MVI with their photos, and the member's own row.
     [Fact]
     public void LeaderboardListsTheMembersByMviWithTheirPhotos()
