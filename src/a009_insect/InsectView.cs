@@ -203,9 +203,8 @@ namespace a009_insect
         private void OnMouseDown()
         {
             Vector3 ClickPos = new Vector3();
-            // Takes the first touch's position; this needs an active touch, so a mouse-only click
-            // has no touch 0 to read.
-            ClickPos = Input.GetTouch(0).position;
+            // Takes the first touch's position, or the mouse position when no touch is active.
+            ClickPos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
             onInsectClicked.Invoke(this, ClickPos);
         }
     }

@@ -84,9 +84,8 @@ namespace e002_ice
             if (onClickedListener != null)
             {
                 Vector3 mouse_pos = new Vector3();
-                // Reads the first touch, so this expects touch input; with no active touch
-                // GetTouch throws.
-                mouse_pos = Input.GetTouch(0).position;
+                // Reads the first touch, or the mouse position when no touch is active.
+                mouse_pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
                 onClickedListener.Invoke(this, mouse_pos);
             }
         }

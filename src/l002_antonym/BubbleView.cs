@@ -142,9 +142,8 @@ namespace l002_antonym
         void OnMouseDown()
         {
             Vector3 pos = new Vector3();
-            // Reads the first touch, so this expects a touch to be active when the collider is
-            // pressed.
-            pos = Input.GetTouch(0).position;
+            // Reads the first touch, or the mouse position when no touch is active.
+            pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
             if (onBubbleClicked != null)
             {
                 onBubbleClicked.Invoke(this, pos);
