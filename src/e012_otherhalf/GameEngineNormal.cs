@@ -2382,7 +2382,7 @@ namespace e012_otherhalf
             statContent[1] = dataModel.totalCorrectPairs.ToString() + dataModel.stats[1].unit;
 
             // GamePlay Total Time
-            statContent[2] = totalGamePlayTime < 60 ? totalGamePlayTime.ToString("F2") + "秒" : (totalGamePlayTime / 60).ToString("F0") + "分" + (totalGamePlayTime % 60).ToString("F0") + "秒";
+            statContent[2] = totalGamePlayTime < 60 ? totalGamePlayTime.ToString("F2") + "秒" : Mathf.Floor(totalGamePlayTime / 60).ToString("F0") + "分" + Mathf.Floor(totalGamePlayTime % 60).ToString("F0") + "秒";
 
             data.infoStatTitle = statTitle;
             data.infoStatContent = statContent;

@@ -2156,9 +2156,9 @@ namespace e012_otherhalf
             statContent[0] = dataModel.correctQuestion.ToString() + "/" + dataModel.totalQuestion.ToString() + dataModel.stats[0].unit;
             statContent[1] = dataModel.totalCorrectPairs.ToString() + dataModel.stats[1].unit;
             // Under 60 seconds the time is shown with two decimals. Otherwise it is shown as whole
-            // minutes and seconds. For example, 125 s becomes "2分5秒". F0 rounds, so 119.6 s would
-            // show as 2分0秒.
-            statContent[2] = totalGamePlayTime < 60 ? totalGamePlayTime.ToString("F2") + "秒" : (totalGamePlayTime / 60).ToString("F0") + "分" + (totalGamePlayTime % 60).ToString("F0") + "秒";
+            // minutes and seconds, both floored. For example, 125 s becomes "2分5秒" and 119.6 s
+            // becomes "1分59秒".
+            statContent[2] = totalGamePlayTime < 60 ? totalGamePlayTime.ToString("F2") + "秒" : Mathf.Floor(totalGamePlayTime / 60).ToString("F0") + "分" + Mathf.Floor(totalGamePlayTime % 60).ToString("F0") + "秒";
 
             resultMenuData.infoStatTitle = statTitle;
             resultMenuData.infoStatContent = statContent;
