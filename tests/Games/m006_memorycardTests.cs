@@ -44,6 +44,19 @@ public class m006_memorycardTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    // A first question lost on a fire card leaves the card layout's level where it was; it rises after every second
+    // question won.
+    [Fact]
+    public void NormalGameLevelRisesOnlyAfterQuestionsWon()
+    {
+        using var app = new AppGame(Game, 5, new[] { 1 });
+        Play(app.Ended, (question, turned) => question == 0);
+        List<int> levels = GameGM.instance.gameRecordModel.record.stageRecords.SelectMany(s => s.questionRecords).Select(q => q.level).ToList();
+        Assert.Equal(new[] { 2, 2, 2, 3, 3, 4, 4, 5, 5 }, levels);
+        app.Leave();
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact]
     public void TrainingLostOnFireCardsGoesDownALevelThenContinues()
     {
