@@ -59,6 +59,25 @@ public class v001_pairingTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    // A pause at the first question is left out of the reaction times of the moves after each question's first (the
+    // moves come half a second apart).
+    [Fact]
+    public void NormalGamePauseIsLeftOutOfReactionTimes()
+    {
+        using var app = new AppGame(Game, 5, new[] { 1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GamePlay.Accepts(GamePlay.Engine_(Game), "hud"), 60 * 60));
+        GamePlay.Press(GamePlay.Get<HUDButtonView>(GamePlay.UI.hud, "pauseButtonView"), "buttonView");
+        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game), "commonUI"), 60));
+        Engine.RunFrames(60 * 10);
+        GamePlay.Press(GamePlay.Get<PauseView>(GamePlay.UI, "pauseView"), "resumeBtn");
+        Play(app.Ended);
+        var later = GameGM.instance.gameRecordModel.record.inputRecords.GroupBy(i => i.question_index).SelectMany(q => q.Skip(1)).ToList();
+        Assert.NotEmpty(later);
+        Assert.All(later, i => Assert.InRange(i.reaction_time.Value, 0f, 1f));
+        app.Leave();
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact]
     public void TrainingLeftIdleAfterOneQuestionIsForcedToEndAndGoesDownALevelThenContinues()
     {
