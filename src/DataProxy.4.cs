@@ -918,7 +918,7 @@ public partial class DataProxy : Proxy, IProxy
                             if (!string.IsNullOrEmpty(s))
                             {
                                 ServerAllInfoData serverData = JsonHandler.Deserialize<ServerAllInfoData>(s);
-                                if (serverData != null)
+                                if (serverData != null && serverData.infos != null)
                                 {
                                     if (serverData.infos.trainingTargets != null)
                                     {
@@ -996,7 +996,7 @@ public partial class DataProxy : Proxy, IProxy
                 if (!string.IsNullOrEmpty(s))
                 {
                     ServerAllInfoData serverData = JsonHandler.Deserialize<ServerAllInfoData>(s);
-                    if (serverData != null)
+                    if (serverData != null && serverData.infos != null)
                     {
                         bool saved = false;
                         
