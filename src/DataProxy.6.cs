@@ -371,7 +371,8 @@ public partial class DataProxy : Proxy
                 isMemberUpdated = true;
                 if (serverData.infos.member != null)
                 {
-                    memberCard.dataVersions.member_infos = serverData.data_versions.member_infos;
+                    if (memberCard.dataVersions != null)
+                        memberCard.dataVersions.member_infos = serverData.data_versions.member_infos;
                     if (member != null)
                     {
                         // Same carry-over as in the login path: scope_bpi, level and exp stay
@@ -713,7 +714,8 @@ public partial class DataProxy : Proxy
             {
                 // The version is stored only when progress data came with the reply, yet true is
                 // returned whenever the server version was newer.
-                memberCard.dataVersions.tut_progress = serverData.data_versions.tut_progress;
+                if (memberCard.dataVersions != null)
+                    memberCard.dataVersions.tut_progress = serverData.data_versions.tut_progress;
 
                 for (int i = 0; i < memberCard.game_infos.Length; i++)
                 {
