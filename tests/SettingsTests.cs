@@ -84,6 +84,25 @@ public class SettingsTests : AppSession
         Assert.Empty(Engine.Exceptions);
     }
 
+    // The server answers the client's upload with an error (the client's account is gone there): the change is kept and
+    // the loading page closes.
+    [Fact]
+    public void OtClientGameSettingsAreKeptWhenTheServerRefusesTheUpload()
+    {
+        Account = SignInOtClient();
+        AcountView page = AccountPage();
+        Backend.State.Members.Remove(Account);
+        Tap(page.btnGameSetting, 60);
+        page.gameSettingView.switchButton._button.onClick.Invoke();
+        Tap(page.gameSettingView.btnComfirm, 30);
+        if (Box()?.txtMessage.text == "今天的訓練將會重新生成，是否繼續？") Press("是");
+        UntilLoaded();
+
+        Assert.Equal("已成功變更遊戲設定。", BoxText());
+        Assert.Equal(0, Data.GetGameSetting().isLangGameOn);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // The information pages open over the settings and close with their back button; the web site, support e-mail (with
     // the member's id) and the purchase box's terms and privacy open outside the app.
     [Fact]
