@@ -185,4 +185,30 @@ public class TrainingTests : AppSession
         Assert.NotNull(Shown<TrainingReportView>());
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The day's last game played offline: the app works out the level itself. Level 1 with 150 exp (yesterday's three games)
+    // and the day's 257 (three games started at level 20) pass level 1's limit (200), and the 207 left stay under level 2's
+    // (242): one level up, not two.
+    [Fact]
+    public void LevelUpTakesEachLevelsOwnLimit()
+    {
+        MemberRecord m = Member();
+        AnsweredToday(m);
+        foreach (string g in new[] { "v001_pairing", "e008_fromsmalltobig", "a013_dropcard" }) m.GameRecords.Add(Record(m, g, DateTime.Now.AddDays(-1), 2));
+        string[] done = { "a009_insect", "e002_ice", "f003_pietmondrianmansion" };
+        JObject target = Target(m, DateTime.Now, 5, (done[0], 1f), (done[1], 1f), (done[2], 1f), (Game, 0f));
+        for (int i = 0; i < done.Length; i++) target["progresses"][i]["progress_start_level"] = 20;
+        m.TrainingTargets.Add(target);
+        SignIn();
+
+        Tap(NextGameSplash().btnStart, 300);
+        Assert.True(Until(() => GM != null && GM.currentGameEngine == GameController.GameEngine.training));
+        Engine.Offline = true;
+        GamePlay.Press(PlayGame(), "btnLeft");
+        Assert.True(Until(() => Shown<EndTrainingAnimationView>() != null, 60 * 20));
+        Engine.RunFrames(180);
+        Tap(Shown<EndTrainingAnimationView>().btnScreen, 300);
+        Assert.Equal("你的熟練度等級上升至<color=#EEA35B> 2</color>!", Shown<LevelUpAnimationView>().txtLevelUp.text);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
