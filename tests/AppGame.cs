@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using static PublicEnum;
 
-// A game as the app runs it (issue 18): Ann signs in and starts the game from its splash — from the games page, or in
+// A game as the app runs it: Ann signs in and starts the game from its splash — from the games page, or in
 // training from the training page as today's first game; the test plays it (its Play with Ended) to the result screen,
 // then leaves it or plays again in place.
 sealed class AppGame : AppSession

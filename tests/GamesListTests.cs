@@ -6,8 +6,8 @@ using StandIn.Backend;
 using Xunit;
 using static PublicEnum;
 
-// The games page: the skill tabs, favourites and the pro lock (A11); a game's splash, started in normal mode or as its
-// tutorial (A12, A13), the record it hands back; an OT client's level change (A14) (issue 7).
+// The games page: the skill tabs, favourites and the pro lock; a game's splash, started in normal mode or as its
+// tutorial, the record it hands back; an OT client's level change.
 public class GamesListTests : AppSession
 {
     static GamePageView Page { get { return Shown<GamePageView>(); } }

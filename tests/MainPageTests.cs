@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 using static PublicEnum;
 
 // The main page after sign-in (its pages, menu bar, user bar, page jumps and drag), the record and performance pages,
-// the leaderboard and the background sync (issue 7: A18-A20, A38).
+// the leaderboard and the background sync.
 public class MainPageTests : AppSession
 {
     // The member trained yesterday: four games and the day's target done.

@@ -6,8 +6,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Issue 8: the profile photo (A24), display name (A25), personal profile (A26), e-mail and phone (A27), Facebook (A28)
-// and password (A29), from the account page.
+// The profile photo, display name, personal profile, e-mail and phone, Facebook and password, from the account page.
 public class ProfileTests : AppSession
 {
     static Color32[] Frame(int w, int h, Color32 c) { return Enumerable.Repeat(c, w * h).ToArray(); }

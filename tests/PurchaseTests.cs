@@ -5,7 +5,7 @@ using UnityEngine.Purchasing;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Issue 8: buying the pro version (A21), restoring purchases (A22), redeeming a gift card (A23), from the account page.
+// Buying the pro version, restoring purchases, redeeming a gift card, from the account page.
 public class PurchaseTests : AppSession
 {
     // Account page "buy" -> the purchase box -> a subscription button; waits for the loading page to close.

@@ -6,8 +6,8 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Issue 8: training reminders (A31), sound effects (A32), game settings of an OT client (A33), and the FAQ, terms,
-// privacy, about, web site and support e-mail (A34), from the account page's settings.
+// Training reminders, sound effects, game settings of an OT client, and the FAQ, terms, privacy, about, web site and
+// support e-mail, from the account page's settings.
 public class SettingsTests : AppSession
 {
     static SettingView Settings(AcountView page)

@@ -5,7 +5,7 @@ using StandIn;
 using StandIn.Backend;
 using Xunit;
 
-// Signing in and reaching an account (issue 6: jobs A1-A10, A35-A37): the app started as the engine runs it, against the
+// Signing in and reaching an account: the app started as the engine runs it, against the
 // backend stand-in, driven through its views' buttons and fields, checked by what the user sees.
 public class SignInTests : AppSession
 {

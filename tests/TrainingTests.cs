@@ -5,8 +5,8 @@ using StandIn;
 using StandIn.Backend;
 using Xunit;
 
-// Today's training on the training page: the questionnaires (A16), the four games chosen for the day, each game's
-// splash and the return to the page, the end and level-up animations and the report (A15, A17) (issue 7).
+// Today's training on the training page: the questionnaires, the four games chosen for the day, each game's splash
+// and the return to the page, the end and level-up animations and the report.
 public class TrainingTests : AppSession
 {
     static TrainingPageView Page { get { return Shown<TrainingPageView>(); } }
