@@ -202,9 +202,8 @@ namespace a009_insect
 
         private void OnMouseDown()
         {
-            Vector3 ClickPos = new Vector3();
             // Takes the first touch's position, or the mouse position when no touch is active.
-            ClickPos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
+            Vector3 ClickPos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
             onInsectClicked.Invoke(this, ClickPos);
         }
     }

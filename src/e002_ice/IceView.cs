@@ -83,9 +83,8 @@ namespace e002_ice
         {
             if (onClickedListener != null)
             {
-                Vector3 mouse_pos = new Vector3();
                 // Reads the first touch, or the mouse position when no touch is active.
-                mouse_pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
+                Vector3 mouse_pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
                 onClickedListener.Invoke(this, mouse_pos);
             }
         }

@@ -44,9 +44,8 @@ public class QuestionTagView : GameViewBase {
 	
 	public void ResetClick () {
 		if(this.onResetListener != null){
-			Vector3 pos = new Vector3();
 			// Reads the first touch, or the mouse position when no touch is active.
-			pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
+			Vector3 pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
 			this.onResetListener.Invoke(pos);
 		}
 	}

@@ -141,9 +141,8 @@ namespace l002_antonym
 
         void OnMouseDown()
         {
-            Vector3 pos = new Vector3();
             // Reads the first touch, or the mouse position when no touch is active.
-            pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
+            Vector3 pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
             if (onBubbleClicked != null)
             {
                 onBubbleClicked.Invoke(this, pos);

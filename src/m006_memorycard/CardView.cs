@@ -59,10 +59,8 @@ namespace m006_memorycard
             if (!canPress)
                 return;
 
-            Vector3 touchPos = new Vector3();
-	        touchPos = new Vector3();
 	        // The position comes from the first touch, or from the mouse when no touch is active.
-	        touchPos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
+	        Vector3 touchPos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
 
 	        if (onCardClickedListener != null)
 	            onCardClickedListener.Invoke(this, touchPos);

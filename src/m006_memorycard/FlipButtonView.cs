@@ -33,9 +33,8 @@ namespace m006_memorycard
         {
             if (!canPress) return;
             
-            Vector3 pos = new Vector3();
             // Reads the first active touch, or the pointer position when there are no touches.
-            pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
+            Vector3 pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
             if (onScreenClickedListener != null)
             {
                 onScreenClickedListener.Invoke(pos);

@@ -64,10 +64,9 @@ namespace m010_hiking{
 			}
 			canPress = false;
 
-			Vector3 _pos = new Vector3();
 			// The screen position comes from the first touch, or from the mouse position when
 			// there is no touch.
-			_pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
+			Vector3 _pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
 			this.anim.SetTrigger ("press");
 
 			if (this.onGridClickedListener != null) {

@@ -69,9 +69,7 @@ namespace m014_sushimi
         /// </summary>
         void OnMouseDown()
         {
-            Vector3 _pos = new Vector3();
-
-            _pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
+            Vector3 _pos = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
 
             // invoke sushiView click
             onSushiClicked.Invoke(this, this.beltNum, _pos);

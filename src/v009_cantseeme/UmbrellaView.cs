@@ -173,10 +173,8 @@ namespace v009_cantseeme {
 
         void OnMouseDown()
         {
-            Vector3 vec;
-            vec = new Vector3();
             // Uses the first touch point, or the mouse position when no touch is active.
-            vec = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
+            Vector3 vec = Input.touchCount > 0 ? (Vector3)Input.GetTouch(0).position : Input.mousePosition;
             onUmClicked.Invoke(this, vec);
         }
 
