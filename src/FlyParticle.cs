@@ -18,8 +18,7 @@ public class FlyParticle : MonoBehaviour
         {
             Vector3 offsetDistance = new Vector3();
 
-            // 0.0174532924 converts degrees to radians.
-            float angle = 0.0174532924f * (increaseAngle * i + UnityEngine.Random.Range(-5, 5));
+            float angle = Mathf.Deg2Rad * (increaseAngle * i + UnityEngine.Random.Range(-5, 5));
             // x and y are scaled by separate random factors, so the ring comes out slightly
             // uneven.
             offsetDistance.x = Mathf.Cos(angle) * distance * UnityEngine.Random.Range(0.8f, 1.2f);
