@@ -160,8 +160,8 @@ public class PopUpGroupView : BaseView
             {
                 MaintenancePopUpView maintenancePopUpView = (MaintenancePopUpView)maintenancePopUp;
                 maintenancePopUpView.Close(null);
-                // Close has already reported the removal through its own onClose, so this second
-                // report removes nothing from the list but fades out one more backdrop.
+                // The maintenance box is given no onClose, so Close reports nothing and this is its
+                // only report.
                 OnPopUpClose(maintenancePopUp);
                 i--;
             }

@@ -6,10 +6,10 @@ namespace e012_otherhalf {
 	public class GridAttr {
 		public int gridIndex;
 		/// <summary>
-		/// Stored as 1-based; subtract 1 before indexing gridAttrPosArray.
+		/// 0-based, as every grid set-up writes them; they index gridAttrPosArray as they are.
 		/// </summary>
-		public int gridRowPosIndex; //from top to bottom, need minus 1 while used in the code for computation
-		public int gridColumnPosIndex; //from left to right, need minus 1 while used in the code for computation
+		public int gridRowPosIndex; //from top to bottom
+		public int gridColumnPosIndex; //from left to right
 		public int connectionPointsTotal;
 		public int connectionPointsAffect;
 

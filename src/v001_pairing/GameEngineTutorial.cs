@@ -1450,7 +1450,8 @@ namespace v001_pairing
         #region On Block Interaction
         /// <summary>
         /// Pointer down and begin drag both call TryPickUpBlock, and pointer up and end drag both
-        /// call ReleaseBlock. A single gesture can therefore run each of them twice.
+        /// call ReleaseBlock; BlockDragView passes on only the first of each pair, so each runs
+        /// once a gesture.
         /// </summary>
         private void OnPointerDown(BlockDragView blockDragView, PointerEventData pointerEventData)
         {
