@@ -22,7 +22,7 @@ namespace e012_otherhalf
 		/// index.
 		/// </summary>
 		AnimatorControllerParameter[] parameter;
-		object[] animatorarameters;
+		object[] animatorParameters;
 		int currentAnimationState;
 		float normalizedTime;
 		
@@ -76,7 +76,7 @@ namespace e012_otherhalf
 			// This runs even when no Animator was found, so a missing Animator fails here right
 			// after the logged error.
 			parameter = anim.parameters;
-			animatorarameters = new object[parameter.Length];
+			animatorParameters = new object[parameter.Length];
 		}
 
 		// Update is called once per frame
@@ -339,21 +339,21 @@ namespace e012_otherhalf
 			{
 				if (parameter[i].type == AnimatorControllerParameterType.Bool)
 				{
-					animatorarameters[i] = anim.GetBool(parameter[i].name);
+					animatorParameters[i] = anim.GetBool(parameter[i].name);
 				}
 				else if (parameter[i].type == AnimatorControllerParameterType.Float)
 				{
-					animatorarameters[i] = anim.GetFloat(parameter[i].name);
+					animatorParameters[i] = anim.GetFloat(parameter[i].name);
 				}
 				else if (parameter[i].type == AnimatorControllerParameterType.Int)
 				{
-					animatorarameters[i] = anim.GetInteger(parameter[i].name);
+					animatorParameters[i] = anim.GetInteger(parameter[i].name);
 				}
 				else if (parameter[i].type == AnimatorControllerParameterType.Trigger)
 				{
 					// Triggers are read as bools, so a trigger still pending at save time is fired
 					// again on load.
-					animatorarameters[i] = anim.GetBool(parameter[i].name);
+					animatorParameters[i] = anim.GetBool(parameter[i].name);
 				}
 			}
 		}
@@ -367,19 +367,19 @@ namespace e012_otherhalf
 				{
 					if (parameter[i].type == AnimatorControllerParameterType.Bool)
 					{
-						anim.SetBool(parameter[i].name, (bool)animatorarameters[i]);
+						anim.SetBool(parameter[i].name, (bool)animatorParameters[i]);
 					}
 					else if (parameter[i].type == AnimatorControllerParameterType.Float)
 					{
-						anim.SetFloat(parameter[i].name, (float)animatorarameters[i]);
+						anim.SetFloat(parameter[i].name, (float)animatorParameters[i]);
 					}
 					else if (parameter[i].type == AnimatorControllerParameterType.Int)
 					{
-						anim.SetInteger(parameter[i].name, (int)animatorarameters[i]);
+						anim.SetInteger(parameter[i].name, (int)animatorParameters[i]);
 					}
 					else if (parameter[i].type == AnimatorControllerParameterType.Trigger)
 					{
-						if ((bool)animatorarameters[i])
+						if ((bool)animatorParameters[i])
 						{
 							anim.SetTrigger(parameter[i].name);
 						}

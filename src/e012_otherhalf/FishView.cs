@@ -12,7 +12,7 @@ namespace e012_otherhalf
 	public class FishView : GameViewBase
 	{
 		AnimatorControllerParameter[] parameter;
-		object[] animatorarameters;
+		object[] animatorParameters;
 		int currentAnimationState;
 		float normalizedTime;
 		
@@ -45,7 +45,7 @@ namespace e012_otherhalf
         {
 	        // Parameters are read in Start, after Awake has found the Animator.
 	        parameter = anim.parameters;
-	        animatorarameters = new object[parameter.Length];
+	        animatorParameters = new object[parameter.Length];
         }
 
         //Set the color of the fish and remeber the attribute of each fish(to ensure that this fish need to be clear).
@@ -116,21 +116,21 @@ namespace e012_otherhalf
 	        {
 		        if (parameter[i].type == AnimatorControllerParameterType.Bool)
 		        {
-			        animatorarameters[i] = anim.GetBool(parameter[i].name);
+			        animatorParameters[i] = anim.GetBool(parameter[i].name);
 		        }
 		        else if (parameter[i].type == AnimatorControllerParameterType.Float)
 		        {
-			        animatorarameters[i] = anim.GetFloat(parameter[i].name);
+			        animatorParameters[i] = anim.GetFloat(parameter[i].name);
 		        }
 		        else if (parameter[i].type == AnimatorControllerParameterType.Int)
 		        {
-			        animatorarameters[i] = anim.GetInteger(parameter[i].name);
+			        animatorParameters[i] = anim.GetInteger(parameter[i].name);
 		        }
 		        else if (parameter[i].type == AnimatorControllerParameterType.Trigger)
 		        {
 			        // Triggers are stored as bools and fired again on load only if they were still
 			        // pending.
-			        animatorarameters[i] = anim.GetBool(parameter[i].name);
+			        animatorParameters[i] = anim.GetBool(parameter[i].name);
 		        }
 	        }
         }
@@ -143,19 +143,19 @@ namespace e012_otherhalf
 		        {
 			        if (parameter[i].type == AnimatorControllerParameterType.Bool)
 			        {
-				        anim.SetBool(parameter[i].name, (bool)animatorarameters[i]);
+				        anim.SetBool(parameter[i].name, (bool)animatorParameters[i]);
 			        }
 			        else if (parameter[i].type == AnimatorControllerParameterType.Float)
 			        {
-				        anim.SetFloat(parameter[i].name, (float)animatorarameters[i]);
+				        anim.SetFloat(parameter[i].name, (float)animatorParameters[i]);
 			        }
 			        else if (parameter[i].type == AnimatorControllerParameterType.Int)
 			        {
-				        anim.SetInteger(parameter[i].name, (int)animatorarameters[i]);
+				        anim.SetInteger(parameter[i].name, (int)animatorParameters[i]);
 			        }
 			        else if (parameter[i].type == AnimatorControllerParameterType.Trigger)
 			        {
-				        if ((bool) animatorarameters[i])
+				        if ((bool) animatorParameters[i])
 				        {
 					        anim.SetTrigger(parameter[i].name);
 				        }

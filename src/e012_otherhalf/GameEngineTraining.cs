@@ -1340,11 +1340,11 @@ namespace e012_otherhalf
 
             // The number of swaps is between n + 1 and 2n inclusive, where n is the number of
             // swappable groups.
-            int crashTime = UnityEngine.Random.Range(_shiftNum + _freeNum + 1, (_shiftNum + _freeNum) * 2 + 1);
+            int shuffleLoopCounter = UnityEngine.Random.Range(_shiftNum + _freeNum + 1, (_shiftNum + _freeNum) * 2 + 1);
 
             if ((_shiftNum + _freeNum) > 1)
             {
-                for (int i = 0; i < crashTime; i++)
+                for (int i = 0; i < shuffleLoopCounter; i++)
                 {
                     int destinationIndex = UnityEngine.Random.Range(0, tempSumArray.Length);
                     int draggingIndex;

@@ -87,9 +87,9 @@ namespace v011_mostcolor {
 				// With no record supplied, replay falls back to test_record.json under
 				// StreamingAssets. If that file is absent, control goes back to the app.
 				if (gameRecordModel.record == null) {
-					string game_record_file_100 = Path.Combine(Application.streamingAssetsPath, "test_record.json");
-					if (File.Exists(game_record_file_100)) {
-						string s = File.ReadAllText(game_record_file_100);
+					string path = Path.Combine(Application.streamingAssetsPath, "test_record.json");
+					if (File.Exists(path)) {
+						string s = File.ReadAllText(path);
 						GameGM.instance.gameRecordModel.record = JsonHandler.Deserialize<GameRecord> (s);
 						Debug.Log("Get Path Record");
 						Debug.Log(s);
