@@ -387,7 +387,7 @@ public class TrainingPageView : BaseView
         for (int i = 0; i < trainingProgressPoints.Length; i++)
         {
             // Only the chosen stage stays visible while the suggestion text shows. This needs
-            // currentProgressInt between 0 and 3, because line 379 indexes with it.
+            // currentProgressInt between 0 and 3.
             if (i == currentProgressInt)
             {
                 trainingProgressPoints[i].Off();
@@ -640,7 +640,7 @@ public class TrainingPageView : BaseView
         }
 
         // Same snap-then-tween order as ShowPointProgressBarAndToCenter. ProgressBarToCenter
-        // already calls ForceShowProgressBar, so line 615 repeats it after the tween has started.
+        // already calls ForceShowProgressBar, so the last line repeats it after the tween has started.
         ForceToToRight();
         ProgressBarToCenter(() =>
         {

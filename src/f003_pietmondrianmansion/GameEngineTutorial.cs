@@ -898,7 +898,7 @@ namespace f003_pietmondrianmansion
             TutorialWindowDataClass data = new TutorialWindowDataClass();
             data.scrollStringArray = GameGM.instance.tutorialDataModel.tutorialTitles;
             // GoalStateSetup may raise tutorialProgress for the finished goal, so it has to run
-            // before the count below and the check on line 855 read that list.
+            // before the count below and the progress check read that list.
             data.goalStates = GoalStateSetup(currentPart, finished);
             data.progressList = tutDataModel.tutorialProgress;
             data.totalList = GameGM.instance.tutorialDataModel.totalList;
