@@ -336,20 +336,22 @@ namespace a003_conveyorbelt
                 }
                 else // not found serverLevel
                 {
-                    // Without a server level only chapter 0 can open, and only while it is still
-                    // -1; otherwise goalsCount stays 0 and availableTutBigChapter keeps its
-                    // earlier value.
+                    // Without a server level only chapter 0 counts: it adds to goalsCount and sets
+                    // availableTutBigChapter on every call, and opens only while it is still -1.
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
                         // only open first step
-                        if (i == 0 && GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i] && tutDataModel.tutorialProgress[i] == -1)
+                        if (i == 0 && GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
-                            // switch -1 to 0 because that everything from 0 to tut goal must be marked with 0
-                            tutDataModel.tutorialProgress[i] = 0;
-                            changed = true;
-
                             goalsCount += tutDataModel.totalList[i];
                             availableTutBigChapter = i;
+
+                            if (tutDataModel.tutorialProgress[i] == -1)
+                            {
+                                // switch -1 to 0 because that everything from 0 to tut goal must be marked with 0
+                                tutDataModel.tutorialProgress[i] = 0;
+                                changed = true;
+                            }
                         }
                     }
                 }

@@ -259,8 +259,8 @@ namespace a009_insect
             if (tutDataModel.tutorialProgress != null && tutDataModel.tutorialProgress.Count > 0) {
                 goalsCount = 0;
                 // Only a positive server level unlocks chapters beyond 0. With a level of 0 or
-                // below, just chapter 0 is considered, and it adds to goalsCount only when it is
-                // moved from -1.
+                // below, just chapter 0 is considered; it adds to goalsCount whatever its
+                // progress, and is moved from -1 to 0 if still unopened.
                 if (GameGM.instance.serverLevel > 0) {
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++) {
                         if (GameGM.instance.serverLevel >= tutDataModel.tutLevelList [i]) {
@@ -276,16 +276,15 @@ namespace a009_insect
                     Debug.Log ("Goals count = " + goalsCount);
                 } else {
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++) {
-                        // With no positive server level, goalsCount and availableTutBigChapter are
-                        // set only when chapter 0 moves from -1. An already started chapter 0
-                        // leaves goalsCount at 0.
+                        // With no positive server level, chapter 0 sets goalsCount and
+                        // availableTutBigChapter on every call, started or not.
                         if (i == 0) {
                             if (GameGM.instance.serverLevel >= tutDataModel.tutLevelList [i]) {
+                                goalsCount += tutDataModel.totalList [i];
+                                availableTutBigChapter = i;
                                 if (tutDataModel.tutorialProgress [i] == -1) {
                                     tutDataModel.tutorialProgress [i] = 0;
                                     changeFlag = true;
-                                    goalsCount += tutDataModel.totalList [i];
-                                    availableTutBigChapter = i;
                                 }
                             }
                         }

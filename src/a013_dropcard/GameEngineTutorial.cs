@@ -354,18 +354,20 @@ namespace a013_dropcard
                 }
                 else
                 {
-                    // Otherwise only part 0 is considered, and only when it is still -1; if part 0
-                    // was already opened goalsCount stays 0 here.
+                    // Otherwise only part 0 is considered: it adds to goalsCount whether or not it
+                    // was already opened, and is opened (set from -1 to 0) if still -1.
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
-                        if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i] &&
-                            tutDataModel.tutorialProgress[i] == -1)
+                        if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
-                            tutDataModel.tutorialProgress[i] = 0;
-                            hasChanged = true;
-
                             goalsCount += tutDataModel.totalList[i];
                             availableTutBigChapter = i;
+
+                            if (tutDataModel.tutorialProgress[i] == -1)
+                            {
+                                tutDataModel.tutorialProgress[i] = 0;
+                                hasChanged = true;
+                            }
                         }
                     }
                 }

@@ -391,19 +391,19 @@ namespace a016_quickeye
                 }
                 else
                 {
-                    // At level 0 or below only chapter 0 can open, and goalsCount and the chapter
-                    // are set only when it was still -1.
+                    // At level 0 or below only chapter 0 can open. goalsCount and the chapter are
+                    // set on every call; only a chapter still at -1 is changed to 0.
                     for (int i = 0; i < GameGM.instance.tutorialDataModel.tutorialProgress.Count; i++)
                     {
                         if (i == 0 && GameGM.instance.serverLevel >= GameGM.instance.tutorialDataModel.tutLevelList[i])
                         {
+                            goalsCount += GameGM.instance.tutorialDataModel.totalList[i];
+                            availableTutBigChapter = i;
+
                             if (GameGM.instance.tutorialDataModel.tutorialProgress[i] == -1)
                             {
                                 GameGM.instance.tutorialDataModel.tutorialProgress[i] = 0;
                                 wasAssigned = true;
-
-                                goalsCount += GameGM.instance.tutorialDataModel.totalList[i];
-                                availableTutBigChapter = i;
                             }
                         }
                     }

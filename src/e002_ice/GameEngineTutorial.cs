@@ -275,15 +275,16 @@ namespace e002_ice {
 					Debug.Log("DetermineProgress: progress_list = " + PelraVio.JsonHandler.Serialize(tutDataModel.tutorialProgress));
 					Debug.Log("Goals count = " + goalsCount);
 				} else {
-					// Without a positive server level only chapter 0 is considered, and only when
-					// it is still -1; otherwise goalsCount stays 0.
+					// Without a positive server level only chapter 0 is considered. It always adds
+					// to goalsCount, and is promoted from -1 to 0 and saved if still unseen.
 					for(int i=0; i<tutDataModel.tutorialProgress.Count; ++i) {
-						if(i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i] &&
-								tutDataModel.tutorialProgress[i] == -1) {
-							tutDataModel.tutorialProgress[i] = 0;
-							_needToSaveFlag = true;
+						if(i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i]) {
 							goalsCount += tutDataModel.totalList[i];
 							availableTutBigChapter = i;
+							if(tutDataModel.tutorialProgress[i] == -1) {
+								tutDataModel.tutorialProgress[i] = 0;
+								_needToSaveFlag = true;
+							}
 						}
 					}
 				}

@@ -362,9 +362,8 @@ namespace e008_fromsmalltobig
                 //
                 else
                 {
-                    // Without registration only chapter 0 is considered, and it is counted only
-                    // when its entry is still -1. On a later visit, with the entry already 0 or
-                    // more, goalsCount stays 0.
+                    // Without registration only chapter 0 is considered. It is counted on every
+                    // visit, and its entry is changed to 0 only while it is still -1.
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
                         //
@@ -373,12 +372,13 @@ namespace e008_fromsmalltobig
                         //
                         if (i == 0 && GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
+                            goalsCount += tutDataModel.totalList[i];
+                            availableTutBigChapter = i;
+
                             if (tutDataModel.tutorialProgress[i] == -1)
                             {
                                 tutDataModel.tutorialProgress[i] = 0;
                                 doUpdate = true;
-                                goalsCount += tutDataModel.totalList[i];
-                                availableTutBigChapter = i;
                             }
                         }
                     }

@@ -424,16 +424,18 @@ namespace e012_otherhalf
                 {
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
-                        // Without a positive server level, only chapter 0 is considered, and only
-                        // if still unseen. Otherwise goalsCount stays 0 and availableTutBigChapter
-                        // keeps its earlier value.
-                        if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i] &&
-                            tutDataModel.tutorialProgress[i] == -1)
+                        // Without a positive server level, only chapter 0 is considered. It sets
+                        // goalsCount and availableTutBigChapter even if already seen, and is
+                        // turned from -1 into 0 only if still unseen.
+                        if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
-                            tutDataModel.tutorialProgress[i] = 0;
-                            updateAnyway = true;
                             goalsCount += tutDataModel.totalList[i];
                             availableTutBigChapter = i;
+                            if (tutDataModel.tutorialProgress[i] == -1)
+                            {
+                                tutDataModel.tutorialProgress[i] = 0;
+                                updateAnyway = true;
+                            }
                         }
                     }
                 }

@@ -317,18 +317,18 @@ namespace f003_pietmondrianmansion
                 else
                 {
                     // Without a positive server level only chapter 0 is looked at. Its total is
-                    // added to goalsCount and it becomes the available chapter only on the pass
-                    // that changes it from -1 to 0.
+                    // added to goalsCount and it becomes the available chapter on every pass; it
+                    // is changed from -1 to 0 only if still -1.
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
                         if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
+                            goalsCount += tutDataModel.totalList[i];
+                            availableTutBigChapter = i;
                             if (tutDataModel.tutorialProgress[i] == -1)
                             {
                                 tutDataModel.tutorialProgress[i] = 0;
                                 hasChange = true;
-                                goalsCount += tutDataModel.totalList[i];
-                                availableTutBigChapter = i;
                             }
                         }
                     }

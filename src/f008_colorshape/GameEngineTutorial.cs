@@ -339,16 +339,19 @@ namespace f008_colorshape
                     {
                         for (int i = 0; i < this.tutDataModel.tutorialProgress.Count; i++)
                         {
-                            // With no positive server level, only chapter 0 can be opened here,
-                            // and only while it is still at -1. If chapter 0 was already opened,
-                            // goalsCount stays 0.
-                            if (i == 0&& GameGM.instance.serverLevel >= this.tutDataModel.tutLevelList[i] && this.tutDataModel.tutorialProgress[i] == -1)
+                            // With no positive server level, only chapter 0 counts toward
+                            // goalsCount, opened or not, and it is opened here only while it is
+                            // still at -1.
+                            if (i == 0&& GameGM.instance.serverLevel >= this.tutDataModel.tutLevelList[i])
                             {
-                                this.tutDataModel.tutorialProgress[i] = 0;
-
-                                progressChanged = true;
                                 this.goalsCount += this.tutDataModel.totalList[i];
                                 availableTutBigChapter = i;
+                                if (this.tutDataModel.tutorialProgress[i] == -1)
+                                {
+                                    this.tutDataModel.tutorialProgress[i] = 0;
+
+                                    progressChanged = true;
+                                }
                             }
                         }
                     }

@@ -460,18 +460,20 @@ namespace f009_darumaotoshi
 				}
 				else
 				{
-					// Without a positive server level, only chapter 0 can count. If it is already
-					// opened, goalsCount stays 0 and availableTutBigChapter keeps its earlier
-					// value.
+					// Without a positive server level, only chapter 0 can count. It counts even if
+					// already opened, and is marked opened only while still -1.
 					for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
 					{
-						if(i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i] && tutDataModel.tutorialProgress[i] == -1)
+						if(i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i])
 						{
-							tutDataModel.tutorialProgress[i] = 0;
-							changed = true;
-
 							goalsCount += tutDataModel.totalList[i];
 							availableTutBigChapter = i;
+
+							if (tutDataModel.tutorialProgress[i] == -1)
+							{
+								tutDataModel.tutorialProgress[i] = 0;
+								changed = true;
+							}
 						}
 					}
 				}

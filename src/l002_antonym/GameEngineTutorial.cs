@@ -280,19 +280,20 @@ namespace l002_antonym
                 }
                 else
                 {
-                    // When not logged in, only chapter 0 is considered, and it is counted only on
-                    // the pass that changes it from -1 to 0. If chapter 0 was already opened,
-                    // goalsCount stays 0.
+                    // When not logged in, only chapter 0 is considered. It is counted on every
+                    // pass, and changed from -1 to 0 only if it was not opened yet.
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
                         if (i == 0 &&
-                            GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i] &&
-                            tutDataModel.tutorialProgress[i] == -1)
+                            GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
-                            tutDataModel.tutorialProgress[i] = 0;
-                            loginProgressChange = true;
                             goalsCount += tutDataModel.totalList[i];
                             availableTutBigChapter = i;
+                            if (tutDataModel.tutorialProgress[i] == -1)
+                            {
+                                tutDataModel.tutorialProgress[i] = 0;
+                                loginProgressChange = true;
+                            }
                         }
                     }
                 }

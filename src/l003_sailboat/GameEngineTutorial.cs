@@ -325,19 +325,19 @@ namespace l003_sailboat
                 else // For Debug
                 {
                     // Debug levels only consider chapter 0. goalsCount and availableTutBigChapter
-                    // are set only if it was still -1, so a second call leaves goalsCount at 0.
+                    // are set on every call; it is opened only if it was still -1.
                     for( int i = 0; i < tutDataModel.tutorialProgress.Count; i++ )
                     {
                         if( i == 0 )
                         {
                             if( GameGM.instance.serverLevel >= tutDataModel.tutLevelList[ i ] )
                             {
+                                goalsCount += tutDataModel.totalList[ i ];
+                                availableTutBigChapter = i;
                                 if( tutDataModel.tutorialProgress[ i ] == -1 )
                                 {
                                     tutDataModel.tutorialProgress[ i ] = 0;
                                     changed = true;
-                                    goalsCount += tutDataModel.totalList[ i ];
-                                    availableTutBigChapter = i;
                                 }
                             }
                         }

@@ -332,19 +332,20 @@ namespace m006_memorycard
                 }
                 else
                 {
-                    // With a non-positive server level, only chapter 0 can open. Goals are counted
-                    // here only on that first opening, so an already-opened chapter 0 leaves
-                    // goalsCount at 0.
+                    // With a non-positive server level, only chapter 0 can open. Its goals are
+                    // counted whether or not it was already opened.
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
-                        if ((i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i]) && tutDataModel.tutorialProgress[i] == -1)
+                        if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
-                            tutDataModel.tutorialProgress[i] = 0;//Open the Available Tut
-                            needUpdateServerProgress = true;
-
                             //Count the total goals
                             goalsCount += tutDataModel.totalList[i];
                             availableTutBigChapter = i;
+                            if (tutDataModel.tutorialProgress[i] == -1)
+                            {
+                                tutDataModel.tutorialProgress[i] = 0;//Open the Available Tut
+                                needUpdateServerProgress = true;
+                            }
                         }
                     }
                 }

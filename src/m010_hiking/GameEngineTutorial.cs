@@ -361,22 +361,23 @@ namespace m010_hiking
 				}
 				else
 				{
-					// With no positive level only chapter 0 is counted, and only when it is still
-					// -1. If chapter 0 was already started, goalsCount stays 0 and
-					// availableTutBigChapter keeps its value.
+					// With no positive level only chapter 0 is counted, started or not, and it is
+					// changed from -1 to 0 only when it is still -1.
 					for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
 					{
 						if (
 							i == 0
 							&& GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i]
-							&& tutDataModel.tutorialProgress[i] == -1
 						)
 						{
-							tutDataModel.tutorialProgress[i] = 0;
-							hasUpdate = true;
-
 							goalsCount += tutDataModel.totalList[i];
 							availableTutBigChapter = i;
+
+							if (tutDataModel.tutorialProgress[i] == -1)
+							{
+								tutDataModel.tutorialProgress[i] = 0;
+								hasUpdate = true;
+							}
 						}
 					}
 				}

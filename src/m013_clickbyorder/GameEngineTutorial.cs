@@ -379,19 +379,19 @@ namespace m013_clickbyorder
                 }
                 else
                 {
-                    // With a level of zero or below, only chapter 0 is considered, and its total
-                    // is added only if it was still -1. A chapter 0 that was already opened leaves
-                    // goalsCount at 0 and availableTutBigChapter unchanged.
+                    // With a level of zero or below, only chapter 0 is considered. Its total is
+                    // added and availableTutBigChapter set whether or not it was already opened;
+                    // it is opened (set to 0) only if it was still -1.
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
                         if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
+                            goalsCount += tutDataModel.totalList[i];
+                            availableTutBigChapter = i;
                             if (tutDataModel.tutorialProgress[i] == -1)
                             {
                                 tutDataModel.tutorialProgress[i] = 0;
                                 needUpdateProgress = true;
-                                goalsCount += tutDataModel.totalList[i];
-                                availableTutBigChapter = i;
                             }
                         }
                     }

@@ -267,13 +267,15 @@ namespace m014_sushimi
                 {
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
-                        if (i == 0 &&  GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i] &&
-                            tutDataModel.tutorialProgress[i] == -1)
+                        if (i == 0 &&  GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
-                            tutDataModel.tutorialProgress[i]++;
-                            saveData = true;
                             goalsCount += tutDataModel.totalList[i];
                             availableTutBigChapter = i;
+                            if (tutDataModel.tutorialProgress[i] == -1)
+                            {
+                                tutDataModel.tutorialProgress[i]++;
+                                saveData = true;
+                            }
                         }
                     }
                 }

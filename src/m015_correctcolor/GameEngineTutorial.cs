@@ -320,18 +320,20 @@ namespace m015_correctcolor
                 }
                 else
                 {
-                    // When not logged in, only chapter 0 can open, and only while it is still -1.
-                    // If chapter 0 is already opened, goalsCount stays 0 and
-                    // availableTutBigChapter is not set here.
+                    // When not logged in, only chapter 0 counts. It sets goalsCount and
+                    // availableTutBigChapter even if already opened, and opens only while still -1.
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
-                        if (i == 0 && GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i]
-                            && tutDataModel.tutorialProgress[i] == -1)
+                        if (i == 0 && GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
-                            tutDataModel.tutorialProgress[i] = 0;
-                            progressUpdate = true;
                             goalsCount += tutDataModel.totalList[i];
                             availableTutBigChapter = i;
+
+                            if (tutDataModel.tutorialProgress[i] == -1)
+                            {
+                                tutDataModel.tutorialProgress[i] = 0;
+                                progressUpdate = true;
+                            }
                         }
                     }
                 }

@@ -391,16 +391,16 @@ namespace m017_embroidery
                         ///
                         if (i == 0)
                         {
-                            if
-                            (
-                                GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i] &&
-                                tutDataModel.tutorialProgress[i] == -1
-                            )
+                            if (GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i])
                             {
-                                tutDataModel.tutorialProgress[i] = 0;
-                                modifiedFlag = true;
                                 goalsCount += tutDataModel.totalList[i];
                                 availableTutBigChapter = i;
+
+                                if (tutDataModel.tutorialProgress[i] == -1)
+                                {
+                                    tutDataModel.tutorialProgress[i] = 0;
+                                    modifiedFlag = true;
+                                }
                             }
                         }
                     }

@@ -344,12 +344,12 @@ namespace v001_pairing
                         {
                             if (GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i])
                             {
+                                goalsCount += tutDataModel.totalList[i];
+                                availableTutBigChapter = i;
                                 if (tutDataModel.tutorialProgress[i] == -1)
                                 {
                                     tutDataModel.tutorialProgress[i] = 0;
                                     posted = true;
-                                    goalsCount += tutDataModel.totalList[i];
-                                    availableTutBigChapter = i;
                                 }
                             }
                         }

@@ -260,12 +260,13 @@ namespace v006_set
 					Debug.Log("Goals count = " + goalsCount);
 				}else{
 					for(int i = 0; i < tutDataModel.tutorialProgress.Count; i++){
-						if(i == 0 && GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i] &&
-							tutDataModel.tutorialProgress[i] == -1){
-							tutDataModel.tutorialProgress[i] = 0;
-							isChange = true;
+						if(i == 0 && GameGMBase<GameGM>.instance.serverLevel >= tutDataModel.tutLevelList[i]){
 							goalsCount += tutDataModel.totalList[i];
 							availableTutBigChapter = i;
+							if(tutDataModel.tutorialProgress[i] == -1){
+								tutDataModel.tutorialProgress[i] = 0;
+								isChange = true;
+							}
 						}
 					}
 				}

@@ -316,18 +316,18 @@ namespace v009_cantseeme{
                     }
                     else
                     {
-                        // At a server level of 0 or below, only chapter 0 is considered, and only
-                        // while it is still at -1.
+                        // At a server level of 0 or below, only chapter 0 is considered. It always
+                        // counts, and is opened only while it is still at -1.
                         for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                         {
                             if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i])
                             {
+                                goalsCount += tutDataModel.totalList[i];
+                                availableTutBigChapter = i;
                                 if (tutDataModel.tutorialProgress[i] == -1)
                                 {
                                     tutDataModel.tutorialProgress[i] = 0;
                                     hasTaken = true;
-                                    goalsCount += tutDataModel.totalList[i];
-                                    availableTutBigChapter = i;
                                 }
                             }
                         }

@@ -353,16 +353,20 @@ namespace v011_mostcolor
                 }
                 else
                 {
-                    // With serverLevel <= 0, only chapter 0 is considered, and it is counted only
-                    // while it is still at -1. If it was already opened, goalsCount stays 0.
+                    // With serverLevel <= 0, only chapter 0 is considered. It is counted whether or
+                    // not it was already opened, and moves from -1 to 0 only while still at -1.
                     for (int i = 0; i < tutDataModel.tutorialProgress.Count; i++)
                     {
-                        if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i] && tutDataModel.tutorialProgress[i] == -1)
+                        if (i == 0 && GameGM.instance.serverLevel >= tutDataModel.tutLevelList[i])
                         {
-                            tutDataModel.tutorialProgress[i] = 0;
-                            saveProgress = true;
                             goalsCount += tutDataModel.totalList[i];
                             availableTutBigChapter = i;
+
+                            if (tutDataModel.tutorialProgress[i] == -1)
+                            {
+                                tutDataModel.tutorialProgress[i] = 0;
+                                saveProgress = true;
+                            }
                         }
                     }
                 }
