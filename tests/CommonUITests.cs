@@ -125,6 +125,20 @@ public class CommonUITests
     }
 
     [Fact]
+    public void HintsLayoutInTheGameSceneShowsHintCounts()
+    {
+        var play = new GamePlay("m013_clickbyorder", 5, new[] { 1 });
+        Assert.True(Engine.RunUntil(() => play.calls.Contains("loaded"), 120));
+        HUD hud = GamePlay.UI.hud;
+        hud.SetHUDType(new HUDDataClass { hudType = HUDTypeName.Type4, totalQuestion = 10, firstStarScore = 100, secondStarScore = 200, thirdStarScore = 300, maxScore = 400 });
+        hud.UpdateTotalHints(3);
+        hud.UpdateUsedHints(1);
+        HintsView hints = Get<HintsView>(hud, "hintsView");
+        Assert.Equal(("1", "3"), (Get<Text>(hints, "usedHintsText").text, Get<Text>(hints, "totalHintsText").text));
+        Assert.True(hints.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
     public void TrainingPauseMenuHasNoRestart()
     {
         CommonUI ui = NewCommonUI();

@@ -15,6 +15,7 @@ namespace GameCommonUI
         public HUDType hudType1;
         public HUDType hudType2;
         public HUDType hudType3;
+        public HUDType hudType4;
 
         public HUDType tutHudType0;
 
@@ -52,6 +53,7 @@ namespace GameCommonUI
             hudNameToHud.Add(HUDTypeName.Type1, hudType1);
             hudNameToHud.Add(HUDTypeName.Type2, hudType2);
             hudNameToHud.Add(HUDTypeName.Type3, hudType3);
+            hudNameToHud.Add(HUDTypeName.Type4, hudType4);
             hudNameToHud.Add(HUDTypeName.TutType0, tutHudType0);
 
             onPauseButtonClick = new OnBasicBtnClickEvent();
@@ -83,7 +85,6 @@ namespace GameCommonUI
 
         private void SetupHUDType(HUDTypeName selectedType)
         {
-            // Type4 has no entry in the lookup, so selecting it throws KeyNotFoundException here.
             currentHud = hudNameToHud[selectedType];
 
             //Get Components

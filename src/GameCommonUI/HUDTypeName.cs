@@ -1,6 +1,5 @@
 /// <summary>
-/// HUD layouts: Type0 to Type3 for the games, TutType0 for the tutorial. Type4 (hints) has no
-/// layout in HUD.
+/// HUD layouts: Type0 to Type4 for the games (Type4 with hints), TutType0 for the tutorial.
 /// </summary>
 public enum HUDTypeName
 {
