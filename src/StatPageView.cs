@@ -100,7 +100,7 @@ public class StatPageView : BaseView
 
 
 		// Lookback windows in days for past-training points, one row per window.
-		int[] yearList = new int[] { 7, 30, 60, 90, 365};
+		int[] yearList = new int[] { 7, 30, 90, 180, 365};
 		
 		// Rows are windows and columns are scopes; a missing scope record leaves its column at the
 		// default 0.
