@@ -142,15 +142,15 @@ namespace a009_insect
             }
 
             // Rotate adds to the current rotation, so this sets the facing correctly only once, on
-            // a freshly made instance. North adds nothing, east adds +90 degrees, and west adds
-            // -90 degrees about z.
+            // a freshly made instance. North adds nothing, east adds -90 degrees (clockwise), and
+            // west adds +90 degrees about z.
             if (attr.directionId == Direction.north)
             {
                 this.transform.Rotate(new Vector3(0, 0, 0));
             }
             else if (attr.directionId == Direction.east)
             {
-                this.transform.Rotate(new Vector3(0, 0, 90));
+                this.transform.Rotate(new Vector3(0, 0, -90));
             }
             else if (attr.directionId == Direction.south)
             {
@@ -158,7 +158,7 @@ namespace a009_insect
             }
             else if (attr.directionId == Direction.west)
             {
-                this.transform.Rotate(new Vector3(0, 0, -90));
+                this.transform.Rotate(new Vector3(0, 0, 90));
             }
         }
 

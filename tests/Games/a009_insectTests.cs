@@ -99,6 +99,16 @@ public class a009_insectTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    // Level 24's first question has insects facing east: they point to the right of the screen (+x).
+    [Fact]
+    public void AnEastInsectFacesRight()
+    {
+        using var app = new AppGame(Game, 24, new[] { 1, 1, 1 });
+        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        InsectView east = GameGM.instance.insectPresenter.listOfInsects.First(i => i.attr.directionId == Direction.east && i.attr.rotationId == Rotation.stationary);
+        Assert.Equal(1f, east.transform.up.x, 3);
+    }
+
     // The launcher's replay of a game (level 24: insects that face other ways and turn) with two wrong answers: each
     // question's insects as recorded, the taps in order, the recorded score at the end, nothing to the app.
     [Fact]
