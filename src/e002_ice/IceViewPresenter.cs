@@ -45,6 +45,7 @@ public class IceViewPresenter : GameViewPresenterBase
 			ice.InitIce(index, spriteNo, iceBGSprites[spriteNo],iceFrontSprites[spriteNo]);
 		}
 		ice.onClickedListener.AddListener(ClickedAction);
+		ice.onCollidedListener.AddListener(IceDropDown);
 	}
 	/// <summary>
 	/// Needs listOfIce non-null (Init sets it). Adds one empty ice list per column so list indices

@@ -91,6 +91,17 @@ public class e002_iceTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    // A block that falls onto the ground or the stack is passed on by the presenter as a landing.
+    [Fact]
+    public void AFallingBlockLandsThroughThePresenter()
+    {
+        using var app = new AppGame(Game, 1, new[] { 2 });
+        Assert.True(Engine.RunUntil(() => GamePlay.Accepts(GamePlay.Engine_(Game)), 60 * 60));
+        int landed = 0;
+        GameGM.instance.iceViewPresenter.onCollidedListener.AddListener(() => landed++);
+        Assert.True(Engine.RunUntil(() => landed > 0, 60 * 20));
+    }
+
     [Fact]
     public void FirstPlayIsTheTutorialThenTheGame()
     {
