@@ -22,6 +22,7 @@ namespace m017_embroidery
         {
             anim = GetComponent<Animator>();
             fg.sprite = _fg;
+            fg.enabled = true;
             bg.sprite = _bg;
             mg.sprite = _mg;
             bg.color = _color;
@@ -29,12 +30,12 @@ namespace m017_embroidery
         }
 
         /// <summary>
-        /// Leaves fg as it was, so a sprite from an earlier pattern stays visible unless hidden
-        /// elsewhere.
+        /// Hides the fg layer, so a sprite from an earlier pattern does not stay visible.
         /// </summary>
         public void CreateEmbro(Color _color, Sprite _bg, Sprite _mg)//Set second version
         {
             anim = GetComponent<Animator>();
+            fg.enabled = false;
             bg.sprite = _bg;
             mg.sprite = _mg;
             bg.color = _color;

@@ -117,6 +117,37 @@ public class m017_embroideryTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    // Tutorial part 2 shows embroideries with a centre motif; part 1, chosen next from the window, shows none.
+    [Fact]
+    public void AnEmbroideryWithoutAMotifHidesTheMotifOfTheOneBefore()
+    {
+        new GamePlay(Game, 11, new[] { -1, -1 });
+        Assert.True(Engine.RunUntil(() => GameGM.instance != null && GameGM.instance.currentGameEngine != 0, 120));
+        EmbroideryViewPresenter embro = GameGM.instance.embroideryViewPresenter;
+        MonoBehaviour engine = GamePlay.Engine_(Game);
+        TutorialDialogView dialog = GamePlay.Get<TutorialDialogView>(GamePlay.UI, "tutorialDialogView");
+        bool motif = false;
+        for (int guard = 0; GamePlay.Get<int>(engine, "tutGoalNum") != 0 || GamePlay.Get<int>(engine, "tutStepNum") < 2; guard++)
+        {
+            Assert.True(guard < 30);
+            TutorialWindowView window = null;
+            Assert.True(Engine.RunUntil(() => GamePlay.Accepts(engine) || GamePlay.Accepts(engine, "commonUI")
+                && ((window = GamePlay.UI.tutorWindowList.FirstOrDefault(w => w.windowView.activeSelf)) != null
+                    || GamePlay.Get<GameObject>(dialog, "dialog").activeSelf && GamePlay.Get<Button>(dialog, "continueBtn").gameObject.activeInHierarchy), 60 * 30));
+            motif |= embro.embroItem.fg.sprite == embro.fgList[2] && embro.embroItem.fg.enabled;
+            if (GamePlay.Accepts(engine)) GameScenes.Tap(embro.rightButton);
+            else if (window == GamePlay.UI.tutorWindowList[1]) GamePlay.Press(window.layoutGroupParent.GetChild(0).GetComponent<TutorialGoalView>(), "playBtn");
+            else if (window != null) GamePlay.Press(window, "rightBtn");
+            else GamePlay.Press(dialog, "continueBtn");
+            Engine.RunFrames(2);
+        }
+        Engine.RunFrames(2);
+        Assert.True(motif);
+        Assert.Equal((embro.bgList[2], embro.mgList[4]), (embro.embroItem.bg.sprite, embro.embroItem.mg.sprite));
+        Assert.False(embro.embroItem.fg.enabled);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // The launcher's replay of a game with a wrong answer and a missed question: each embroidery as recorded, the
     // answers in order, the recorded score at the end, nothing to the app.
     [Fact]
