@@ -171,8 +171,8 @@ namespace m006_memorycard
         }
 
         /// <summary>
-        /// These three entries are listed in a fixed order. The third is the only one where a
-        /// smaller value counts as better.
+        /// These three entries are listed in a fixed order. A larger value counts as better for
+        /// each of them.
         /// </summary>
         void InitRecordStatistics()
         {
@@ -190,7 +190,7 @@ namespace m006_memorycard
             GameStatisticRecord stat3 = new GameStatisticRecord();
             stat3.type = "最高選取組合數";
             stat3.unit = "組";
-            stat3.isLargerBetter = false;
+            stat3.isLargerBetter = true;
             stats.Add(stat3);
         }
 

@@ -41,6 +41,8 @@ public class m006_memorycardTests
         Assert.Equal((5, 6), (record.start_level, record.end_level));
         Assert.Equal("9", record.stats[0].value);
         app.Leave();
+        // Every statistic sent with the record is a count, where more is better.
+        Assert.All(app.Uploaded.Last()["stats"], s => Assert.True((bool)s["isLargerBetter"]));
         Assert.Empty(Engine.Exceptions);
     }
 
